@@ -1,0 +1,49 @@
+using System;
+using System.Data;
+using System.Linq;
+using Abp.Linq.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Data.Query;
+using Peltafen.Compliance.EntityFrameworkCore;
+
+namespace Peltafen.Compliance.Commons
+{
+    public static class CommonsExtensions
+    {
+        public static void CreateOrUpdateNumerator(this Numerator numerator, ComplianceDbContext cntx) =>
+            CreateOrUpdateNumerator(numerator, new SqlServerApi(delegate { return cntx; }));
+
+        /// <summary>
+        /// Opens the context's own connection when it is closed and runs the merge statement built
+        /// by the numerator, so one call either inserts or updates the stored counter.
+        /// </summary>
+        public static void CreateOrUpdateNumerator(this Numerator numerator, SqlServerApi dbapi)
+        {
+            // Disposing here also disposes the connection owned by the DbContext, so a later use
+            // of that context must open it again.
+            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            {
+                if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
+                sqlhc.Execute(numerator.ToMergeSqlString().Result);
+            }
+        }
+
+        public static Numerator GetNextNumerator(this ComplianceDbContext cntx, int tenantId, string numeratorId) =>
+            GetNextNumerator(new SqlServerApi(delegate { return cntx; }), tenantId, numeratorId);
+
+        /// <summary>
+        /// Reads the stored numerator for the tenant and id using the default lookup filter;
+        /// returns null when no row matches.
+        /// </summary>
+        public static Numerator GetNextNumerator(this SqlServerApi dbapi, int tenantId, string numeratorId)
+        {
+            Numerator result = default(Numerator);
+            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            {
+                if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
+                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result).FirstOrDefault();
+            }
+            return result;
+        }
+    }
+}

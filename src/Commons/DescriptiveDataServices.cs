@@ -1,0 +1,17 @@
+using Abp.Dependency;
+using Abp.MultiTenancy;
+using Peltafen.Compliance.Data;
+
+namespace Peltafen.Compliance.Commons
+{
+    [MultiTenancySide(MultiTenancySides.Tenant)]
+    public class DescriptiveDataServices : DataServices, ITransientDependency
+    {
+        /// <summary>
+        /// Tenant-side data service for the descriptive repositories.
+        /// </summary>
+        public DescriptiveDataServices()
+        {
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using Abp.Dependency;
+using Abp.Domain.Repositories;
+using Abp.Domain.Services;
+using Abp.Domain.Uow;
+using Abp.Extensions;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.Errors;
+using Abp.MultiTenancy;
+using Peltafen.Compliance.Agent;
+using System.Text;
+
+namespace Peltafen.Compliance.Data.Capture.Services
+{
+    [MultiTenancySide(Abp.MultiTenancy.MultiTenancySides.Tenant)]
+    public partial class ImportPlainTextFileWithSeparatorsService : ImportServiceBase, ITransientDependency
+    {
+        /// <summary>
+        /// Imports a delimited text file, one line per record, merging rows in parallel and logging
+        /// each bad line.
+        /// </summary>
+        public List<InputFileException> ImportPlainTextFileWithSeparators(string icFileName, string fullFileName, MemoryStream fileContent, CancellationToken cancellationToken = default)
+        {
+            var dataServicesType = GetDataServiceType(this.Repository);
+            Debug.Assert(dataServicesType != null);
+
+            // Each character of the separator string is passed on as a separator.
+            var seps = Configuration.DetailsLineLineSeparatorString.ToArray();
+            var data = Data;
+            var src = data;
+            if (src == null)
+            {
+                var ms = fileContent;
+                if (ms == null)
+                {
+                    using (var file = File.OpenRead(fullFileName))
+                    {
+                        ms = new MemoryStream();
+                        file.CopyTo(ms);
+                    }
+                }
+
+                src = Encoding.ASCII.GetString(ms.ToArray());
+            }
+            // Computed from the fixed detail line length even for delimited files, and used only
+            // by the debug assertion.
+            long total = src.Length / Configuration.DetailsLineLength;
+
+            Debug.Assert(total > 0);
+
+            var maxInputFileErrorCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+
+            var inputFileExceptions = new ConcurrentBag<InputFileException>();
+
+            var dataServicesThreadLocal = new ThreadLocal<IDataServices>(() => (IDataServices)IocManager.GetNotTransient(dataServicesType));
+
+            Parallel
+                .ForEach(src.ParseIntoLinesWithSeparator(seps), GetParallelOptions(maxInputFileErrorCts.Token), item => { 
+                    cancellationToken.ThrowIfCancellationRequested();
+
+                    try
+                    {
+                        var dataServices = dataServicesThreadLocal.Value;                            
+                        var repoData = dataServices.Activate(this.Repository).GetDapperEntityType();
+
+                        foreach (var col in this.Repository.RepositoryColumns.Where(c => c.IsActive))
+                        {
+                            // Whole-line value for each column; CaptureColumnData handles empty,
+                            // default and enum mapping.
+                            var chunck = item.chunck.NullIfEmpty() ?? item.chunck;
+
+                            // Single throws for an active column with no or several mappings,
+                            // failing the whole row.
+                            var value = CaptureColumnData(col, this.Configuration.ColumnMappings.Single(x => x.RepositoryColumnId == col.Id), item.line, chunck);
+
+                            repoData.GetType().GetProperty(col.DatabaseColumn)
+                            ?.SetValue(repoData, value);
+                        }
+
+                        if (UserId != null)
+                        {
+                            repoData.GetType().GetProperty("CreatorUserId")
+                                ?.SetValue(repoData, (long)UserId);
+                        }
+
+                        repoData.GetType().GetProperty("Source")
+                            ?.SetValue(repoData, Path.Combine(agentDirectory, icFileName));
+
+                        repoData.GetType().GetProperty("CreationTime")
+                            ?.SetValue(repoData, DateTime.Now);
+
+                        dataServices.BulkMerge(repoData);
+                    }
+                    catch (Exception ex)
+                    {
+                        dataQualitiesService.AddDataQuality(TenantId, ExecutionId,
+                            new InputFileException($"Line: {item.chunck} Error: {ex.ToLogString()}"),
+                            this.Repository);
+                    }
+                });
+
+            cancellationToken.ThrowIfCancellationRequested();
+
+            Repository.SetRepositoryProperty(x => x.LastImportTimeStamp, DateTime.Now);
+
+            RemoveLastImportedPosition(TenantId, ExecutionId, fullFileName);
+
+            return dataQualitiesService.GetDataQualityItems(TenantId, ExecutionId);
+        }
+    }
+}

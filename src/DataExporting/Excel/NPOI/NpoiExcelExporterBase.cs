@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Abp.Dependency;
+using NPOI.XSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.SS.Util;
+using Peltafen.Compliance.Dto;
+
+namespace Peltafen.Compliance.DataExporting.Excel.NPOI
+{
+    /// <summary>
+    /// Helpers to build an xlsx file with a bold header row and striped data rows.
+    /// </summary>
+    public abstract class NpoiExcelExporterBase : ComplianceServiceBase, ITransientDependency
+    {
+        protected FileDto CreateExcelPackage(string fileName, Action<XSSFWorkbook> creator)
+        {
+            // A timestamp is appended, e.g. "Report" becomes "Report20240131093015123"; "hh" is a
+            // 12-hour hour, so runs twelve hours apart can share a name.
+            var file = new FileDto(fileName+DateTime.Now.ToString("yyyyMMddhhmmssfff"), FileDto.MimeTypes.MicrosoftExcelXlsx);
+
+            var excelPackage = new XSSFWorkbook();
+            creator(excelPackage);
+			Save(excelPackage, file);
+
+            return file;
+        }
+
+        protected void AddHeader(ISheet sheet, params string[] headerTexts)
+        {
+            if (headerTexts == null)
+            {
+                return;
+            }
+
+            ICellStyle headerStyle = sheet.Workbook.CreateCellStyle();
+            headerStyle.FillPattern = FillPattern.NoFill;
+            headerStyle.VerticalAlignment = VerticalAlignment.Center;
+
+            IFont headerFont = sheet.Workbook.CreateFont();
+            headerFont.IsBold = true;
+            headerStyle.SetFont(headerFont);
+            
+            for (var i = 0; i < headerTexts.Length; i++)
+            {
+                AddHeader(
+                    sheet,
+                    i,
+                    headerTexts[i]
+                );
+                // A starting width of 500 units per header character; AutoSizeColumn then replaces
+                // it.
+                sheet.SetColumnWidth(i, headerTexts[i].Length * 500);
+                sheet.GetRow(sheet.LastRowNum).GetCell(i).CellStyle = headerStyle;
+                sheet.AutoSizeColumn(i);
+            }
+        }
+
+        protected void AddHeader(ISheet sheet, int columnIndex, string headerText)
+        {
+            (sheet.GetRow(sheet.LastRowNum) ?? sheet.CreateRow(sheet.LastRowNum)).CreateCell(columnIndex).SetCellValue(headerText);
+        }
+
+        /// <summary>
+        /// Writes one row per item from startRowIndex, one column per selector, with alternating
+        /// fills; unsupported value types throw.
+        /// </summary>
+        protected void AddObjects<T>(ISheet sheet, int startRowIndex, IList<T> items, params Func<T, object>[] propertySelectors)
+        {
+            if (items == null)
+            {
+                return;
+            }
+
+            ICellStyle branco = sheet.Workbook.CreateCellStyle();
+            ICellStyle cinza = sheet.Workbook.CreateCellStyle();
+
+            // "branco" is filled grey and "cinza" white, the reverse of their names; even rows use
+            // branco.
+            branco.FillPattern = FillPattern.SolidForeground;
+            branco.FillBackgroundColor = IndexedColors.White.Index;
+            branco.FillForegroundColor = IndexedColors.Grey25Percent.Index;
+            cinza.FillPattern = FillPattern.SolidForeground;
+            cinza.FillBackgroundColor = IndexedColors.White.Index;
+            cinza.FillForegroundColor = IndexedColors.White.Index;
+
+            for (var i = 0; i < items.Count; i++)
+            {
+                var currentRow = sheet.GetRow(i + startRowIndex) ?? sheet.CreateRow(i + startRowIndex);
+
+                if ((i % 2) == 0)
+                {
+                    for (var j = 0; j < propertySelectors.Length; j++)
+                    {
+                        var cell = currentRow.GetCell(j) ?? currentRow.CreateCell(j);
+
+                        var value = propertySelectors[j](items[i]);
+
+
+                        switch (value)
+						{
+							// Null cells get an empty string; on even rows the existing style is
+							// kept.
+							case null:
+								cell.SetCellValue("");
+								break;
+
+							case DateTime _:
+							{
+                                // Dates get the "dd/mm/yyyy" format set on the shared row style,
+                                // so it applies to every cell with that style.
+                                cell.SetCellValue((DateTime)value);
+
+                                cell.CellStyle = branco;
+                                SetCellDataFormat(cell, "dd/mm/yyyy");
+
+                                break;
+							}
+
+							case string _:
+                                cell.SetCellValue((string)value);
+                                cell.CellStyle = branco;
+                                break;
+
+							case int _:
+                                cell.SetCellValue((int)value);
+                                cell.CellStyle = branco;
+                                break;
+
+							case short _:
+                                cell.SetCellValue((short)value);
+                                cell.CellStyle = branco;
+                                break;
+
+							case long _:
+                                cell.SetCellValue((long)value);
+                                cell.CellStyle = branco;
+                                break;
+
+							case double _:
+                                cell.SetCellValue((double)value);
+                                cell.CellStyle = branco;
+                                break;
+
+							case decimal _:
+                                // Decimals are stored as double, and very precise values may be
+                                // rounded.
+                                cell.SetCellValue(Convert.ToDouble(value));
+                                cell.CellStyle = branco;
+                                break;
+
+							case bool _:
+                                cell.SetCellValue((bool)value ? "Yes" : "No");
+                                cell.CellStyle = branco;
+                                break;
+
+							case Enum _:
+                                cell.SetCellValue(((Enum)value).ToString("G"));
+                                cell.CellStyle = branco;
+                                break;
+
+							default:
+								throw new Exception("Unknown cell type!");
+						}
+					}
+                }
+                else
+                {
+                    for (var j = 0; j < propertySelectors.Length; j++)
+                    {
+                        var cell = currentRow.GetCell(j) ?? currentRow.CreateCell(j);
+
+                        var value = propertySelectors[j](items[i]);
+
+
+                        switch (value)
+						{
+							case null:
+                                cell.SetCellValue("");
+                                cell.CellStyle = cinza;
+                                break;
+
+							case DateTime _:
+							{
+                                cell.SetCellValue((DateTime)value);
+
+                                cell.CellStyle = cinza;
+                                SetCellDataFormat(cell, "dd/mm/yyyy");
+								break;
+							}
+
+							case string _:
+                                cell.SetCellValue((string)value);
+                                cell.CellStyle = cinza;
+                                break;
+
+							case int _:
+                                cell.SetCellValue((int)value);
+                                cell.CellStyle = cinza;
+                                break;
+
+							case short _:
+                                cell.SetCellValue((short)value);
+                                cell.CellStyle = cinza;
+                                break;
+
+							case long _:
+                                cell.SetCellValue((long)value);
+                                cell.CellStyle = cinza;
+                                break;
+
+							case double _:
+                                cell.SetCellValue((double)value);
+                                cell.CellStyle = cinza;
+                                break;
+
+							case decimal _:
+                                cell.SetCellValue(Convert.ToDouble(value));
+                                cell.CellStyle = cinza;
+                                break;
+
+							case bool _:
+                                cell.SetCellValue((bool)value ? "Yes" : "No");
+                                cell.CellStyle = cinza;
+                                break;
+
+							case Enum _:
+                                cell.SetCellValue(((Enum)value).ToString("G"));
+                                cell.CellStyle = cinza;
+                                break;
+
+							default:
+								throw new Exception("Unknown cell type!");
+						}
+					}
+                }
+
+            }
+        }
+
+		protected void Save(XSSFWorkbook excelPackage, FileDto file)
+        {
+            using (var stream = new MemoryStream())
+            {
+                excelPackage.Write(stream);
+                Save(file, stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Changes the format of the cell's current style object, so all cells that share that
+        /// style change too.
+        /// </summary>
+        protected void SetCellDataFormat(ICell cell, string dataFormat)
+        {
+            var dateStyle = cell.Sheet.Workbook.CreateCellStyle();
+            var format = cell.Sheet.Workbook.CreateDataFormat();
+            dateStyle.DataFormat = format.GetFormat(dataFormat);
+            cell.CellStyle.DataFormat = dateStyle.DataFormat;
+
+            // autosize column width for all cells in the column
+            cell.Sheet.AutoSizeColumn(cell.ColumnIndex);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Abp.BackgroundJobs;
+using Abp.Dependency;
+using Abp.Domain.Uow;
+using Abp.EntityFrameworkCore.Uow;
+using Abp.Events.Bus.Handlers;
+using Abp.Localization;
+using Abp.ObjectMapping;
+using Peltafen.Compliance.Alerts;
+using Peltafen.Compliance.Authorization.Roles;
+using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.Storage;
+using Peltafen.Compliance.Workflows;
+
+namespace Peltafen.Compliance.People
+{
+    public class CustomerOficialCuentaChangedEventHandler : IEventHandler<CustomerOficialCuentaChangedEventData>, ITransientDependency
+    {
+        public ILocalizationManager LocalizationManager { get; set; }
+
+        public IUnitOfWorkManager UnitOfWorkManager { get; set; }
+
+        [UnitOfWork]
+        public void HandleEvent(CustomerOficialCuentaChangedEventData eventData)
+        {
+            // Acts only when the officer is new or actually changed and the staff value is earlier
+            // than the last known modification; the unit of work opened below does no work.
+            if (eventData.OfficialNewOrActuallyModified && (eventData.NovedonOrActualStaff < eventData.LastKnownModification))
+            {
+                using (var uow = UnitOfWorkManager.Begin())
+                using (var dbcontext = UnitOfWorkManager.Current.GetDbContext<ComplianceDbContext>())
+                {
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
+using Abp.Authorization;
+using Abp.BackgroundJobs;
+using Abp.Domain.Repositories;
+using Abp.Webhooks;
+using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Authorization;
+using Peltafen.Compliance.Webhooks.Dto;
+using Peltafen.Compliance.Webhooks.Jobs;
+
+namespace Peltafen.Compliance.WebHooks
+{
+    [AbpAuthorize(AppPermissions.Pages_Administration_WebhookSubscription)]
+    public class WebhookEventAppService : ComplianceAppServiceBase, IWebhookEventAppService
+    {
+        private readonly IWebhookEventStore _webhookEventStore;
+
+        public WebhookEventAppService(IWebhookEventStore webhookEventStore)
+        {
+            _webhookEventStore = webhookEventStore;
+        }
+
+        /// <summary>
+        /// id must be a GUID string; Guid.Parse throws FormatException otherwise.
+        /// </summary>
+        public async Task<WebhookEvent> Get(string id)
+        {
+            var webHookEvent = await _webhookEventStore.GetAsync(Guid.Parse(id));
+            return webHookEvent;
+        }
+    }
+}
