@@ -36,6 +36,11 @@ namespace Peltafen.Compliance
         public IDbContextProvider<ComplianceDbContext> DbContextProvider { get; set; }
 
         public IHttpContextAccessor HttpContextAccessor { get; set; }
+
+        protected ComplianceAppServiceBase()
+        {
+            LocalizationSourceName = ComplianceConsts.LocalizationSourceName;
+        }
         
         protected virtual Tenant GetCurrentTenant()
         {

@@ -8,13 +8,7 @@ using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Authorization.Users.Dto;
 using Peltafen.Compliance.Data.Capture;
-using Peltafen.Compliance.Data.Template;
-using Peltafen.Compliance.Data.Template.Dto.Input;
 using Peltafen.Compliance.Editions;
-using Peltafen.Compliance.Friendships.Dto;
-using Peltafen.Compliance.Localization.Dto;
-using Peltafen.Compliance.Notifications.Dto;
-using Peltafen.Compliance.Organizations.Dto;
 using Peltafen.Compliance.Sessions.Dto;
 
 namespace Peltafen.Compliance

@@ -11,20 +11,29 @@ namespace Peltafen.Compliance.Authorization
     public class AbpLoginResultTypeHelper : ComplianceServiceBase, ITransientDependency
     {
         /// <summary>
-        /// Always builds the exception with a null message regardless of the result type.
+        /// A user-facing "login failed" exception whose details say why the attempt failed.
         /// </summary>
         public Exception CreateExceptionForFailedLoginAttempt(AbpLoginResultType result, string usernameOrEmailAddress, string tenancyName)
         {
-            var message = default(string);
-            return new UserFriendlyException(message);
+            return new UserFriendlyException(L("LoginFailed"), CreateLocalizedMessageForFailedLoginAttempt(result, usernameOrEmailAddress, tenancyName));
         }
 
         public string CreateLocalizedMessageForFailedLoginAttempt(AbpLoginResultType result, string usernameOrEmailAddress, string tenancyName)
         {
-            var message = default(string);
-            // An empty name gives an empty message; any other input, including null, returns null.
-            if (string.Empty.Equals(usernameOrEmailAddress) && string.Empty.Equals(usernameOrEmailAddress)) { message = string.Empty; }
-            return message;
+            switch (result)
+            {
+                case AbpLoginResultType.InvalidUserNameOrEmailAddress:
+                case AbpLoginResultType.InvalidPassword:
+                    return L("InvalidUserNameOrPassword");
+                case AbpLoginResultType.InvalidTenancyName:
+                    return L("ThereIsNoTenantDefinedWithName{0}", tenancyName);
+                case AbpLoginResultType.TenantIsNotActive:
+                    return L("TenantIsNotActive", tenancyName);
+                case AbpLoginResultType.UserIsNotActive:
+                    return L("UserIsNotActiveAndCanNotLogin", usernameOrEmailAddress);
+                default:
+                    return L("LoginFailed");
+            }
         }
     }
 }

@@ -8,7 +8,6 @@ using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Abp.MultiTenancy;
 using Abp.Runtime.Security;
-using Peltafen.Compliance.Authorization.Impersonation;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.UiCustomization;
 using Peltafen.Compliance.Sessions.Dto;

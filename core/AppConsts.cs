@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance
+{
+    public class AppConsts
+    {
+        public const string DefaultTheme = "default";
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Authorization.Delegation
+{
+    public interface IUserDelegationConfiguration
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Abp.Dependency;
+
+namespace Peltafen.Compliance.Authorization.Delegation
+{
+    public class UserDelegationConfiguration : IUserDelegationConfiguration, ITransientDependency
+    {
+    }
+}

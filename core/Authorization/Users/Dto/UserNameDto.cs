@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Authorization.Users.Dto
+{
+    public class UserNameDto
+    {
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using Abp.Authorization.Users;
+using Abp.Threading;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using Peltafen.Compliance.Authorization.Roles;
+
+namespace Peltafen.Compliance.Authorization.Users
+{
+    public class UserManager : AbpUserManager<Role, User>
+    {
+        public UserManager(
+            IUserStore<User> store,
+            IOptions<IdentityOptions> optionsAccessor,
+            IPasswordHasher<User> passwordHasher,
+            IEnumerable<IUserValidator<User>> userValidators,
+            IEnumerable<IPasswordValidator<User>> passwordValidators,
+            ILookupNormalizer keyNormalizer,
+            IdentityErrorDescriber errors,
+            IServiceProvider services,
+            ILogger<UserManager<User>> logger)
+            : base(store, optionsAccessor, passwordHasher, userValidators, passwordValidators, keyNormalizer, errors, services, logger)
+        {
+        }
+
+        public virtual User FindById(string userId)
+        {
+            return AsyncHelper.RunSync(() => FindByIdAsync(userId));
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Abp.Configuration;
+
+namespace Peltafen.Compliance.Configuration
+{
+    public class AppSettingProvider : SettingProvider
+    {
+        public override IEnumerable<SettingDefinition> GetSettingDefinitions(SettingDefinitionProviderContext context)
+        {
+            return new[]
+            {
+                new SettingDefinition(AppSettings.UiManagement.Theme, AppConsts.DefaultTheme,
+                    scopes: SettingScopes.Application | SettingScopes.Tenant | SettingScopes.User, isVisibleToClients: true)
+            };
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using Abp.Application.Editions;
+using Abp.Authorization;
+using Abp.Authorization.Users;
+using Abp.Configuration;
+using Abp.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Authorization.Roles;
+using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.MultiTenancy;
+using Peltafen.Compliance.MultiTenancy.Payments;
+
+namespace Peltafen.Compliance.EntityFrameworkCore
+{
+    public class ComplianceDbContext : AbpDbContext
+    {
+        public ComplianceDbContext(DbContextOptions<ComplianceDbContext> options) : base(options)
+        {
+        }
+
+        public virtual DbSet<User> Users { get; set; }
+
+        public virtual DbSet<Role> Roles { get; set; }
+
+        public virtual DbSet<UserRole> UserRoles { get; set; }
+
+        public virtual DbSet<RolePermissionSetting> RolePermissions { get; set; }
+
+        public virtual DbSet<UserPermissionSetting> UserPermissions { get; set; }
+
+        public virtual DbSet<Tenant> Tenants { get; set; }
+
+        public virtual DbSet<Edition> Editions { get; set; }
+
+        public virtual DbSet<Setting> Settings { get; set; }
+
+        public virtual DbSet<SubscriptionPayment> SubscriptionPayments { get; set; }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<User>().ToTable("Users");
+            modelBuilder.Entity<User>().HasMany(u => u.Roles).WithOne().HasForeignKey(ur => ur.UserId);
+            modelBuilder.Entity<Role>().ToTable("AbpRoles");
+            modelBuilder.Entity<UserRole>().ToTable("AbpUserRoles");
+            modelBuilder.Entity<PermissionSetting>().ToTable("AbpPermissions");
+            modelBuilder.Entity<Tenant>().ToTable("AbpTenants");
+            modelBuilder.Entity<Edition>().ToTable("AbpEditions");
+            modelBuilder.Entity<Setting>().ToTable("AbpSettings");
+            modelBuilder.Entity<SubscriptionPayment>().ToTable("AbpSubscriptionPayments");
+
+            base.OnModelCreating(modelBuilder);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Abp.MultiTenancy;
+using Peltafen.Compliance.Authorization.Users;
+
+namespace Peltafen.Compliance.MultiTenancy
+{
+    public class Tenant : AbpTenant<User>
+    {
+        public const string DefaultTenantName = "Default";
+
+        public Tenant()
+        {
+        }
+
+        public Tenant(string tenancyName, string name) : base(tenancyName, name)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Timing.Dto
+{
+    public class GetTimezoneComboboxItemsInput
+    {
+        public string SelectedTimeZoneId { get; set; }
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in for Abp.EntityFrameworkCore's unit of work: one DbContext per type and connection
+// string, all sharing one transaction per connection string; saved and committed on Complete.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Abp.Domain.Uow;
+using Abp.MultiTenancy;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+
+namespace Abp.EntityFrameworkCore.Uow
+{
+    public class EfCoreUnitOfWork : UnitOfWorkBase
+    {
+        private readonly Dictionary<string, DbContext> _activeDbContexts = new();
+        private readonly Dictionary<string, IDbContextTransaction> _transactions = new();
+        private readonly IDbContextResolver _dbContextResolver;
+
+        public EfCoreUnitOfWork(
+            IDbContextResolver dbContextResolver,
+            IConnectionStringResolver connectionStringResolver,
+            IUnitOfWorkDefaultOptions defaultOptions,
+            IUnitOfWorkFilterExecuter filterExecuter)
+            : base(connectionStringResolver, defaultOptions, filterExecuter)
+        {
+            _dbContextResolver = dbContextResolver;
+        }
+
+        public IReadOnlyList<DbContext> GetAllActiveDbContexts()
+        {
+            return _activeDbContexts.Values.ToList();
+        }
+
+        public virtual TDbContext GetOrCreateDbContext<TDbContext>(MultiTenancySides? multiTenancySide = null)
+            where TDbContext : DbContext
+        {
+            var args = new ConnectionStringResolveArgs(multiTenancySide);
+            args["DbContextType"] = typeof(TDbContext);
+            var connectionString = ResolveConnectionString(args);
+            var key = typeof(TDbContext).FullName + "#" + connectionString;
+
+            if (_activeDbContexts.TryGetValue(key, out var existing))
+            {
+                return (TDbContext)existing;
+            }
+
+            TDbContext dbContext;
+            if (Options.IsTransactional == true)
+            {
+                if (_transactions.TryGetValue(connectionString, out var transaction))
+                {
+                    dbContext = _dbContextResolver.Resolve<TDbContext>(connectionString, transaction.GetDbTransaction().Connection);
+                    dbContext.Database.UseTransaction(transaction.GetDbTransaction());
+                }
+                else
+                {
+                    dbContext = _dbContextResolver.Resolve<TDbContext>(connectionString, null);
+                    _transactions[connectionString] = Options.IsolationLevel.HasValue
+                        ? dbContext.Database.BeginTransaction(ToDataIsolationLevel(Options.IsolationLevel.Value))
+                        : dbContext.Database.BeginTransaction();
+                }
+            }
+            else
+            {
+                dbContext = _dbContextResolver.Resolve<TDbContext>(connectionString, null);
+            }
+
+            if (Options.Timeout.HasValue && !dbContext.Database.GetCommandTimeout().HasValue)
+            {
+                dbContext.Database.SetCommandTimeout((int)Options.Timeout.Value.TotalSeconds);
+            }
+
+            _activeDbContexts[key] = dbContext;
+            return dbContext;
+        }
+
+        public override void SaveChanges()
+        {
+            foreach (var dbContext in GetAllActiveDbContexts())
+            {
+                dbContext.SaveChanges();
+            }
+        }
+
+        public override async Task SaveChangesAsync()
+        {
+            foreach (var dbContext in GetAllActiveDbContexts())
+            {
+                await dbContext.SaveChangesAsync();
+            }
+        }
+
+        protected override void CompleteUow()
+        {
+            SaveChanges();
+            foreach (var transaction in _transactions.Values)
+            {
+                transaction.Commit();
+            }
+        }
+
+        protected override async Task CompleteUowAsync()
+        {
+            await SaveChangesAsync();
+            foreach (var transaction in _transactions.Values)
+            {
+                await transaction.CommitAsync();
+            }
+        }
+
+        protected override void DisposeUow()
+        {
+            foreach (var transaction in _transactions.Values)
+            {
+                transaction.Dispose();
+            }
+
+            foreach (var dbContext in _activeDbContexts.Values)
+            {
+                dbContext.Dispose();
+            }
+
+            _transactions.Clear();
+            _activeDbContexts.Clear();
+        }
+
+        private static System.Data.IsolationLevel ToDataIsolationLevel(System.Transactions.IsolationLevel isolationLevel)
+        {
+            return isolationLevel switch
+            {
+                System.Transactions.IsolationLevel.Chaos => System.Data.IsolationLevel.Chaos,
+                System.Transactions.IsolationLevel.ReadCommitted => System.Data.IsolationLevel.ReadCommitted,
+                System.Transactions.IsolationLevel.ReadUncommitted => System.Data.IsolationLevel.ReadUncommitted,
+                System.Transactions.IsolationLevel.RepeatableRead => System.Data.IsolationLevel.RepeatableRead,
+                System.Transactions.IsolationLevel.Serializable => System.Data.IsolationLevel.Serializable,
+                System.Transactions.IsolationLevel.Snapshot => System.Data.IsolationLevel.Snapshot,
+                _ => System.Data.IsolationLevel.Unspecified
+            };
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for Abp.ZeroCore's user entity: the fields its Identity stores and managers use.
+using System;
+using System.Collections.Generic;
+using Abp.Domain.Entities;
+using Abp.Domain.Entities.Auditing;
+
+namespace Abp.Authorization.Users
+{
+    public abstract class AbpUserBase : FullAuditedEntity<long>, IMayHaveTenant, IPassivable
+    {
+        public virtual int? TenantId { get; set; }
+
+        public virtual string UserName { get; set; }
+
+        public virtual string NormalizedUserName { get; set; }
+
+        public virtual string EmailAddress { get; set; }
+
+        public virtual string NormalizedEmailAddress { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string Surname { get; set; }
+
+        public virtual string Password { get; set; }
+
+        public virtual string SecurityStamp { get; set; }
+
+        public virtual bool IsEmailConfirmed { get; set; }
+
+        public virtual bool IsActive { get; set; }
+
+        public virtual ICollection<UserRole> Roles { get; set; } = new List<UserRole>();
+
+        public virtual void SetNormalizedNames()
+        {
+            NormalizedUserName = UserName?.ToUpperInvariant();
+            NormalizedEmailAddress = EmailAddress?.ToUpperInvariant();
+        }
+
+        public virtual UserIdentifier ToUserIdentifier()
+        {
+            return new UserIdentifier(TenantId, Id);
+        }
+    }
+
+    public abstract class AbpUser<TUser> : AbpUserBase where TUser : AbpUser<TUser>
+    {
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for Abp.ZeroCore's tenant entity.
+using Abp.Authorization.Users;
+using Abp.Domain.Entities;
+using Abp.Domain.Entities.Auditing;
+
+namespace Abp.MultiTenancy
+{
+    public abstract class AbpTenant<TUser> : FullAuditedEntity<int>, IPassivable where TUser : AbpUserBase
+    {
+        protected AbpTenant()
+        {
+            IsActive = true;
+        }
+
+        protected AbpTenant(string tenancyName, string name) : this()
+        {
+            TenancyName = tenancyName;
+            Name = name;
+        }
+
+        public virtual string TenancyName { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual int? EditionId { get; set; }
+
+        public virtual bool IsActive { get; set; }
+    }
+}

@@ -1,0 +1,55 @@
+using System.Linq;
+using Abp.TestBase;
+using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.MultiTenancy;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Peltafen.Compliance.Tests
+{
+    /// <summary>
+    /// Boots the real modules on a fresh copy of the seeded database, logged in as the Default tenant's admin.
+    /// </summary>
+    public abstract class ComplianceTestBase : AbpIntegratedTestBase<ComplianceTestModule>
+    {
+        private readonly string _connectionString;
+
+        protected ComplianceTestBase() : base(initializeAbp: false)
+        {
+            _connectionString = TestDatabase.Create();
+            InitializeAbp();
+            LoginAsDefaultTenantAdmin();
+        }
+
+        protected void LoginAsHostAdmin()
+        {
+            AbpSession.TenantId = null;
+            AbpSession.UserId = UsingDbContext(context => context.Users.Single(u => u.TenantId == null && u.UserName == User.AdminUserName).Id);
+        }
+
+        protected void LoginAsDefaultTenantAdmin()
+        {
+            var tenantId = UsingDbContext(context => context.Tenants.Single(t => t.TenancyName == Tenant.DefaultTenantName).Id);
+            AbpSession.TenantId = tenantId;
+            AbpSession.UserId = UsingDbContext(context => context.Users.Single(u => u.TenantId == tenantId && u.UserName == User.AdminUserName).Id);
+        }
+
+        /// <summary>
+        /// A context outside any unit of work, so no tenant or soft-delete filter applies.
+        /// </summary>
+        protected T UsingDbContext<T>(System.Func<ComplianceDbContext, T> func)
+        {
+            using var context = new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(_connectionString).Options);
+            return func(context);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            TestDatabase.Drop(_connectionString);
+        }
+    }
+}

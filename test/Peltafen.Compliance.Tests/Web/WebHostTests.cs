@@ -1,0 +1,136 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.MultiTenancy;
+using Xunit;
+
+namespace Peltafen.Compliance.Tests.Web
+{
+    /// <summary>
+    /// Starts the built web host on a free port over its own copy of the seeded database.
+    /// </summary>
+    public class WebHostFixture : IDisposable
+    {
+        private readonly Process _process;
+
+        public WebHostFixture()
+        {
+            ConnectionString = TestDatabase.Create();
+            using (var context = new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(ConnectionString).Options))
+            {
+                DefaultTenantId = context.Tenants.Single(t => t.TenancyName == Tenant.DefaultTenantName).Id;
+            }
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var startInfo = new ProcessStartInfo("dotnet", $"Peltafen.Compliance.Web.Host.dll --urls http://127.0.0.1:{port}")
+            {
+                WorkingDirectory = AppContext.BaseDirectory,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            startInfo.Environment["ConnectionStrings__Default"] = ConnectionString;
+            _process = Process.Start(startInfo);
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+
+            Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    Client.GetAsync("").GetAwaiter().GetResult();
+                    break;
+                }
+                catch (HttpRequestException) when (DateTime.UtcNow < deadline && !_process.HasExited)
+                {
+                    Thread.Sleep(250);
+                }
+            }
+        }
+
+        public HttpClient Client { get; }
+
+        public string ConnectionString { get; }
+
+        public int DefaultTenantId { get; }
+
+        public void Dispose()
+        {
+            _process.Kill(true);
+            _process.WaitForExit();
+            TestDatabase.Drop(ConnectionString);
+        }
+    }
+
+    public class WebHostTests : IClassFixture<WebHostFixture>
+    {
+        private readonly WebHostFixture _host;
+
+        public WebHostTests(WebHostFixture host)
+        {
+            _host = host;
+        }
+
+        private async Task<JsonElement> PostLoginAsync(int? tenantId, string password)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/TokenAuth/Authenticate")
+            {
+                Content = JsonContent.Create(new { userNameOrEmailAddress = "admin", password })
+            };
+            if (tenantId.HasValue)
+            {
+                request.Headers.Add("Abp.TenantId", tenantId.ToString());
+            }
+
+            var response = await _host.Client.SendAsync(request);
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        }
+
+        private async Task<JsonElement> GetLoginInformationsAsync(string token)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/services/app/Session/GetCurrentLoginInformations");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var response = await _host.Client.SendAsync(request);
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("result");
+        }
+
+        [Fact]
+        public async Task Host_and_tenant_admins_log_in_and_read_their_login_informations()
+        {
+            var hostToken = (await PostLoginAsync(null, TestDatabase.AdminPassword)).GetProperty("result").GetProperty("accessToken").GetString();
+            var tenantToken = (await PostLoginAsync(_host.DefaultTenantId, TestDatabase.AdminPassword)).GetProperty("result").GetProperty("accessToken").GetString();
+
+            var host = await GetLoginInformationsAsync(hostToken);
+            var tenant = await GetLoginInformationsAsync(tenantToken);
+
+            Assert.Equal("admin", host.GetProperty("user").GetProperty("userName").GetString());
+            Assert.Equal(JsonValueKind.Null, host.GetProperty("tenant").ValueKind);
+            Assert.Equal("Default", tenant.GetProperty("tenant").GetProperty("tenancyName").GetString());
+            Assert.NotEqual(host.GetProperty("user").GetProperty("id").GetInt64(), tenant.GetProperty("user").GetProperty("id").GetInt64());
+        }
+
+        [Fact]
+        public async Task A_wrong_password_is_refused_with_the_login_failure_message()
+        {
+            var error = (await PostLoginAsync(_host.DefaultTenantId, "wrong")).GetProperty("error");
+
+            Assert.Equal("Login failed!", error.GetProperty("message").GetString());
+            Assert.Equal("Invalid user name or password", error.GetProperty("details").GetString());
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Text;
+using Abp.AspNetCore;
+using Abp.AspNetCore.Dependency;
+using Abp.Dependency;
+using Castle.Core.Logging;
+using Castle.Facilities.Logging;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.IdentityModel.Tokens;
+using Peltafen.Compliance.Identity;
+using Peltafen.Compliance.Web.Startup;
+
+namespace Peltafen.Compliance.Web
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Host.UseCastleWindsor(IocManager.Instance.IocContainer);
+
+            var jwt = builder.Configuration.GetSection("Authentication:JwtBearer");
+            builder.Services.AddControllers();
+            IdentityRegistrar.Register(builder.Services);
+            builder.Services
+                .AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
+                .AddJwtBearer(options =>
+                {
+                    options.TokenValidationParameters = new TokenValidationParameters
+                    {
+                        ValidateIssuerSigningKey = true,
+                        IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwt["SecurityKey"])),
+                        ValidIssuer = jwt["Issuer"],
+                        ValidAudience = jwt["Audience"]
+                    };
+                });
+            builder.Services.AddAbpWithoutCreatingServiceProvider<ComplianceWebHostModule>(options =>
+                options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing(new ConsoleFactory(LoggerLevel.Warn))));
+
+            var app = builder.Build();
+            app.UseAbp(options => options.UseAbpRequestLocalization = false);
+            app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
+            app.MapControllers();
+            app.Run();
+        }
+    }
+}

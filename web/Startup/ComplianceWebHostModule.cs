@@ -1,0 +1,37 @@
+using Abp.AspNetCore;
+using Abp.AspNetCore.Configuration;
+using Abp.Modules;
+using Abp.Reflection.Extensions;
+using Microsoft.Extensions.Configuration;
+using Peltafen.Compliance.EntityFrameworkCore.Seed;
+
+namespace Peltafen.Compliance.Web.Startup
+{
+    [DependsOn(typeof(ComplianceApplicationModule), typeof(AbpAspNetCoreModule))]
+    public class ComplianceWebHostModule : AbpModule
+    {
+        private readonly IConfiguration _configuration;
+
+        public ComplianceWebHostModule(IConfiguration configuration)
+        {
+            _configuration = configuration;
+        }
+
+        public override void PreInitialize()
+        {
+            Configuration.DefaultNameOrConnectionString = _configuration.GetConnectionString("Default");
+            Configuration.MultiTenancy.TenantIdResolveKey = "Abp.TenantId";
+            Configuration.Modules.AbpAspNetCore().CreateControllersForAppServices(typeof(ComplianceApplicationModule).GetAssembly());
+        }
+
+        public override void Initialize()
+        {
+            IocManager.RegisterAssemblyByConvention(typeof(ComplianceWebHostModule).GetAssembly());
+        }
+
+        public override void PostInitialize()
+        {
+            SeedHelper.SeedDb(IocManager, Configuration.DefaultNameOrConnectionString, _configuration["App:DefaultAdminPassword"]);
+        }
+    }
+}
