@@ -25,10 +25,9 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
     {
         public static void SeedDb(IIocResolver iocResolver, string connectionString, string adminPassword)
         {
-            using (var dbContext = iocResolver.Resolve<IDbContextResolver>().Resolve<ComplianceDbContext>(connectionString, null))
-            {
-                dbContext.Database.EnsureCreated();
-            }
+            var dbContext = iocResolver.Resolve<IDbContextResolver>().Resolve<ComplianceDbContext>(connectionString, null);
+            dbContext.Database.EnsureCreated();
+            iocResolver.Release(dbContext);
 
             var unitOfWorkManager = iocResolver.Resolve<IUnitOfWorkManager>();
             var permissionManager = iocResolver.Resolve<IPermissionManager>();

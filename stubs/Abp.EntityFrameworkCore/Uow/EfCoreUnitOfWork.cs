@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp.Dependency;
 using Abp.Domain.Uow;
 using Abp.MultiTenancy;
 using Microsoft.EntityFrameworkCore;
@@ -16,15 +17,18 @@ namespace Abp.EntityFrameworkCore.Uow
         private readonly Dictionary<string, DbContext> _activeDbContexts = new();
         private readonly Dictionary<string, IDbContextTransaction> _transactions = new();
         private readonly IDbContextResolver _dbContextResolver;
+        private readonly IIocResolver _iocResolver;
 
         public EfCoreUnitOfWork(
             IDbContextResolver dbContextResolver,
+            IIocResolver iocResolver,
             IConnectionStringResolver connectionStringResolver,
             IUnitOfWorkDefaultOptions defaultOptions,
             IUnitOfWorkFilterExecuter filterExecuter)
             : base(connectionStringResolver, defaultOptions, filterExecuter)
         {
             _dbContextResolver = dbContextResolver;
+            _iocResolver = iocResolver;
         }
 
         public IReadOnlyList<DbContext> GetAllActiveDbContexts()
@@ -118,7 +122,7 @@ namespace Abp.EntityFrameworkCore.Uow
 
             foreach (var dbContext in _activeDbContexts.Values)
             {
-                dbContext.Dispose();
+                _iocResolver.Release(dbContext);
             }
 
             _transactions.Clear();
