@@ -1,6 +1,5 @@
 using System.Linq;
 using Abp.TestBase;
-using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy;
@@ -37,13 +36,9 @@ namespace Peltafen.Compliance.Tests
             AbpSession.UserId = UsingDbContext(context => context.Users.Single(u => u.TenantId == tenantId && u.UserName == User.AdminUserName).Id);
         }
 
-        /// <summary>
-        /// A context outside any unit of work, so no tenant or soft-delete filter applies.
-        /// </summary>
         protected T UsingDbContext<T>(System.Func<ComplianceDbContext, T> func)
         {
-            using var context = new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(_connectionString).Options);
-            return func(context);
+            return TestDatabase.UsingDbContext(_connectionString, func);
         }
 
         public override void Dispose()

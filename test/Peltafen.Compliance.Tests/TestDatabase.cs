@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using Abp;
 using Abp.Dependency;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Npgsql;
+using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Tests
@@ -37,6 +39,15 @@ namespace Peltafen.Compliance.Tests
         {
             NpgsqlConnection.ClearAllPools();
             Execute($"DROP DATABASE IF EXISTS {new NpgsqlConnectionStringBuilder(connectionString).Database} WITH (FORCE)");
+        }
+
+        /// <summary>
+        /// A context outside any unit of work, so no tenant or soft-delete filter applies.
+        /// </summary>
+        public static T UsingDbContext<T>(string connectionString, Func<ComplianceDbContext, T> func)
+        {
+            using var context = new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(connectionString).Options);
+            return func(context);
         }
 
         private static bool CreateTemplate()

@@ -63,14 +63,14 @@ namespace Abp.Authorization
                 return false;
             }
 
-            using var uow = _unitOfWorkManager.Begin();
-            using (_unitOfWorkManager.Current.SetTenantId(user.TenantId))
+            return await _unitOfWorkManager.WithUnitOfWorkAsync(async () =>
             {
-                var userSetting = await _userPermissionRepository.FirstOrDefaultAsync(p => p.UserId == user.UserId && p.Name == permissionName);
-                var isGranted = userSetting?.IsGranted ?? await IsGrantedByRoleAsync(user.UserId, permissionName);
-                await uow.CompleteAsync();
-                return isGranted;
-            }
+                using (_unitOfWorkManager.Current.SetTenantId(user.TenantId))
+                {
+                    var userSetting = await _userPermissionRepository.FirstOrDefaultAsync(p => p.UserId == user.UserId && p.Name == permissionName);
+                    return userSetting?.IsGranted ?? await IsGrantedByRoleAsync(user.UserId, permissionName);
+                }
+            });
         }
 
         private async Task<bool> IsGrantedByRoleAsync(long userId, string permissionName)

@@ -40,7 +40,6 @@ namespace Abp.Configuration
             return InTenantAsync(settingInfo.TenantId, async () =>
             {
                 await _settingRepository.DeleteAsync(s => s.UserId == settingInfo.UserId && s.Name == settingInfo.Name);
-                return true;
             });
         }
 
@@ -55,7 +54,6 @@ namespace Abp.Configuration
                     Name = settingInfo.Name,
                     Value = settingInfo.Value
                 });
-                return true;
             });
         }
 
@@ -68,8 +66,6 @@ namespace Abp.Configuration
                 {
                     setting.Value = settingInfo.Value;
                 }
-
-                return true;
             });
         }
 
@@ -98,15 +94,24 @@ namespace Abp.Configuration
             AsyncHelper.RunSync(() => UpdateAsync(setting));
         }
 
-        private async Task<T> InTenantAsync<T>(int? tenantId, System.Func<Task<T>> action)
+        private Task<T> InTenantAsync<T>(int? tenantId, System.Func<Task<T>> action)
         {
-            using var uow = _unitOfWorkManager.Begin();
-            using (_unitOfWorkManager.Current.SetTenantId(tenantId))
+            return _unitOfWorkManager.WithUnitOfWorkAsync(async () =>
             {
-                var result = await action();
-                await uow.CompleteAsync();
-                return result;
-            }
+                using (_unitOfWorkManager.Current.SetTenantId(tenantId))
+                {
+                    return await action();
+                }
+            });
+        }
+
+        private Task InTenantAsync(int? tenantId, System.Func<Task> action)
+        {
+            return InTenantAsync(tenantId, async () =>
+            {
+                await action();
+                return true;
+            });
         }
 
         private static SettingInfo ToSettingInfo(Setting setting)

@@ -9,8 +9,6 @@ using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
-using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy;
 using Xunit;
 
@@ -26,10 +24,7 @@ namespace Peltafen.Compliance.Tests.Web
         public WebHostFixture()
         {
             ConnectionString = TestDatabase.Create();
-            using (var context = new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(ConnectionString).Options))
-            {
-                DefaultTenantId = context.Tenants.Single(t => t.TenancyName == Tenant.DefaultTenantName).Id;
-            }
+            DefaultTenantId = TestDatabase.UsingDbContext(ConnectionString, context => context.Tenants.Single(t => t.TenancyName == Tenant.DefaultTenantName).Id);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
