@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Abp.Dependency;
 using Abp.Domain.Uow;
 using Abp.MultiTenancy;
+using Abp.Transactions.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 
@@ -61,7 +62,7 @@ namespace Abp.EntityFrameworkCore.Uow
                 {
                     dbContext = _dbContextResolver.Resolve<TDbContext>(connectionString, null);
                     _transactions[connectionString] = Options.IsolationLevel.HasValue
-                        ? dbContext.Database.BeginTransaction(ToDataIsolationLevel(Options.IsolationLevel.Value))
+                        ? dbContext.Database.BeginTransaction(Options.IsolationLevel.Value.ToSystemDataIsolationLevel())
                         : dbContext.Database.BeginTransaction();
                 }
             }
@@ -127,20 +128,6 @@ namespace Abp.EntityFrameworkCore.Uow
 
             _transactions.Clear();
             _activeDbContexts.Clear();
-        }
-
-        private static System.Data.IsolationLevel ToDataIsolationLevel(System.Transactions.IsolationLevel isolationLevel)
-        {
-            return isolationLevel switch
-            {
-                System.Transactions.IsolationLevel.Chaos => System.Data.IsolationLevel.Chaos,
-                System.Transactions.IsolationLevel.ReadCommitted => System.Data.IsolationLevel.ReadCommitted,
-                System.Transactions.IsolationLevel.ReadUncommitted => System.Data.IsolationLevel.ReadUncommitted,
-                System.Transactions.IsolationLevel.RepeatableRead => System.Data.IsolationLevel.RepeatableRead,
-                System.Transactions.IsolationLevel.Serializable => System.Data.IsolationLevel.Serializable,
-                System.Transactions.IsolationLevel.Snapshot => System.Data.IsolationLevel.Snapshot,
-                _ => System.Data.IsolationLevel.Unspecified
-            };
         }
     }
 }
