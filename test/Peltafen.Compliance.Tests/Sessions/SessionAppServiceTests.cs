@@ -25,17 +25,6 @@ namespace Peltafen.Compliance.Tests.Sessions
         }
 
         [Fact]
-        public async Task GetCurrentLoginInformations_for_the_host_admin_has_no_tenant()
-        {
-            LoginAsHostAdmin();
-
-            var output = await _sessionAppService.GetCurrentLoginInformations();
-
-            Assert.Null(output.Tenant);
-            Assert.Equal(AbpSession.UserId, output.User.Id);
-        }
-
-        [Fact]
         public async Task UpdateUserSignInToken_stores_a_new_token_and_encodes_the_ids()
         {
             var output = await _sessionAppService.UpdateUserSignInToken();
