@@ -1,8 +1,10 @@
 // Stand-in for Abp.EntityFrameworkCore's module: the EF unit of work, the DbContext provider and
-// the repositories of every AbpDbContext registered by convention.
+// the repositories of every AbpDbContext registered by convention, the async queryable executer.
 using Abp.Dependency;
 using Abp.Domain.Uow;
+using Abp.EntityFrameworkCore.Linq;
 using Abp.EntityFrameworkCore.Uow;
+using Abp.Linq;
 using Abp.Modules;
 using Castle.MicroKernel.Registration;
 
@@ -18,7 +20,8 @@ namespace Abp.EntityFrameworkCore
             IocManager.IocContainer.Register(
                 Component.For<IUnitOfWork, EfCoreUnitOfWork>().ImplementedBy<EfCoreUnitOfWork>().LifestyleTransient().IsDefault(),
                 Component.For(typeof(IDbContextProvider<>)).ImplementedBy(typeof(UnitOfWorkDbContextProvider<>)).LifestyleTransient(),
-                Component.For<IDbContextResolver>().ImplementedBy<DbContextResolver>().LifestyleTransient()
+                Component.For<IDbContextResolver>().ImplementedBy<DbContextResolver>().LifestyleTransient(),
+                Component.For<IAsyncQueryableExecuter>().ImplementedBy<EfCoreAsyncQueryableExecuter>().LifestyleSingleton()
             );
         }
     }

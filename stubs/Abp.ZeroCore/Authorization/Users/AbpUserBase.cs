@@ -28,6 +28,12 @@ namespace Abp.Authorization.Users
 
         public virtual bool IsEmailConfirmed { get; set; }
 
+        public virtual string PhoneNumber { get; set; }
+
+        public virtual bool IsPhoneNumberConfirmed { get; set; }
+
+        public virtual bool IsTwoFactorEnabled { get; set; }
+
         public virtual bool IsActive { get; set; }
 
         public virtual ICollection<UserRole> Roles { get; set; } = new List<UserRole>();

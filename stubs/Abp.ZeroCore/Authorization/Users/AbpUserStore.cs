@@ -19,6 +19,7 @@ namespace Abp.Authorization.Users
         IUserRoleStore<TUser>,
         IUserSecurityStampStore<TUser>,
         IQueryableUserStore<TUser>,
+        IUserTwoFactorStore<TUser>,
         ITransientDependency
         where TRole : AbpRole<TUser>
         where TUser : AbpUser<TUser>
@@ -220,6 +221,17 @@ namespace Abp.Authorization.Users
                         where role.NormalizedName == normalizedRoleName
                         select user;
             return await AsyncQueryableExecuter.ToListAsync(query);
+        }
+
+        public virtual Task SetTwoFactorEnabledAsync(TUser user, bool enabled, CancellationToken cancellationToken)
+        {
+            user.IsTwoFactorEnabled = enabled;
+            return Task.CompletedTask;
+        }
+
+        public virtual Task<bool> GetTwoFactorEnabledAsync(TUser user, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(user.IsTwoFactorEnabled);
         }
 
         private async Task<TRole> FindRoleAsync(string normalizedRoleName)

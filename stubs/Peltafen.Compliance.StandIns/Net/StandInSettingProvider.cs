@@ -1,0 +1,23 @@
+// Stand-in settings: the folders where the mail and SMS stand-ins leave what they are sent.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Abp.Configuration;
+
+namespace Peltafen.Compliance.Net
+{
+    public class StandInSettingProvider : SettingProvider
+    {
+        public const string MailFolder = "App.StandIns.MailFolder";
+        public const string SmsFolder = "App.StandIns.SmsFolder";
+
+        public override IEnumerable<SettingDefinition> GetSettingDefinitions(SettingDefinitionProviderContext context)
+        {
+            return new[]
+            {
+                new SettingDefinition(MailFolder, Path.Combine(AppContext.BaseDirectory, "App_Data", "Mails")),
+                new SettingDefinition(SmsFolder, Path.Combine(AppContext.BaseDirectory, "App_Data", "Sms"))
+            };
+        }
+    }
+}
