@@ -10,7 +10,10 @@ namespace Peltafen.Compliance.Configuration
             return new[]
             {
                 new SettingDefinition(AppSettings.UiManagement.Theme, AppConsts.DefaultTheme,
-                    scopes: SettingScopes.Application | SettingScopes.Tenant | SettingScopes.User, isVisibleToClients: true)
+                    scopes: SettingScopes.Application | SettingScopes.Tenant | SettingScopes.User, isVisibleToClients: true),
+                new SettingDefinition(AppSettings.UserManagement.EnableGoogleAuthenticator, "false",
+                    scopes: SettingScopes.Application | SettingScopes.Tenant, isVisibleToClients: true),
+                new SettingDefinition(AppSettings.Gdpr.CollectedDataFormat, "zip")
             };
         }
     }

@@ -6,5 +6,15 @@ namespace Peltafen.Compliance.Configuration
         {
             public const string Theme = "App.UiManagement.Theme";
         }
+
+        public static class UserManagement
+        {
+            public const string EnableGoogleAuthenticator = "App.UserManagement.EnableGoogleAuthenticator";
+        }
+
+        public static class Gdpr
+        {
+            public const string CollectedDataFormat = "App.Gdpr.CollectedDataFormat";
+        }
     }
 }

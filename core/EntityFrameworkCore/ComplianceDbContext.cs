@@ -3,11 +3,16 @@ using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
 using Abp.EntityFrameworkCore;
+using Abp.Notifications;
 using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Chat;
+using Peltafen.Compliance.Friendships;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
+using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -35,6 +40,22 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<SubscriptionPayment> SubscriptionPayments { get; set; }
 
+        public virtual DbSet<BinaryObject> BinaryObjects { get; set; }
+
+        public virtual DbSet<UserDelegation> UserDelegations { get; set; }
+
+        public virtual DbSet<Friendship> Friendships { get; set; }
+
+        public virtual DbSet<ChatMessage> ChatMessages { get; set; }
+
+        public virtual DbSet<NotificationInfo> Notifications { get; set; }
+
+        public virtual DbSet<TenantNotificationInfo> TenantNotifications { get; set; }
+
+        public virtual DbSet<UserNotificationInfo> UserNotifications { get; set; }
+
+        public virtual DbSet<NotificationSubscriptionInfo> NotificationSubscriptions { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -46,6 +67,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<Edition>().ToTable("AbpEditions");
             modelBuilder.Entity<Setting>().ToTable("AbpSettings");
             modelBuilder.Entity<SubscriptionPayment>().ToTable("AbpSubscriptionPayments");
+            modelBuilder.Entity<BinaryObject>().ToTable("AppBinaryObjects");
+            modelBuilder.Entity<UserDelegation>().ToTable("AppUserDelegations");
+            modelBuilder.Entity<Friendship>().ToTable("AppFriendships");
+            modelBuilder.Entity<ChatMessage>().ToTable("AppChatMessages");
+            modelBuilder.Entity<NotificationInfo>().ToTable("AbpNotifications").Ignore(n => n.TargetNotifiersList);
+            modelBuilder.Entity<TenantNotificationInfo>().ToTable("AbpTenantNotifications");
+            modelBuilder.Entity<UserNotificationInfo>().ToTable("AbpUserNotifications").Ignore(n => n.TargetNotifiersList);
+            modelBuilder.Entity<NotificationSubscriptionInfo>().ToTable("AbpNotificationSubscriptions");
 
             base.OnModelCreating(modelBuilder);
         }

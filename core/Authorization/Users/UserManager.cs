@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Abp.Authorization.Users;
+using Abp.Domain.Repositories;
 using Abp.Threading;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
@@ -25,9 +27,16 @@ namespace Peltafen.Compliance.Authorization.Users
         {
         }
 
+        public IRepository<Role> RoleRepository { get; set; }
+
         public virtual User FindById(string userId)
         {
             return AsyncHelper.RunSync(() => FindByIdAsync(userId));
+        }
+
+        public virtual Task<Role> FindRoleByDisplayNameAsync(string displayName)
+        {
+            return RoleRepository.FirstOrDefaultAsync(r => r.DisplayName == displayName);
         }
     }
 }

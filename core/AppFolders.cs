@@ -1,0 +1,8 @@
+using Abp.Dependency;
+
+namespace Peltafen.Compliance
+{
+    public class AppFolders : IAppFolders, ISingletonDependency
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Authorization.Delegation
+{
+    public enum UserDelegationState
+    {
+        Active = 1
+    }
+}

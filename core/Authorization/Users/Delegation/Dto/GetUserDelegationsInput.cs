@@ -1,0 +1,9 @@
+using Peltafen.Compliance.Authorization.Delegation;
+
+namespace Peltafen.Compliance.Authorization.Users.Delegation.Dto
+{
+    public class GetUserDelegationsInput
+    {
+        public UserDelegationState? State { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peltafen.Compliance.Authorization.Users
+{
+    public enum GeoLocationType
+    {
+        None,
+        Manual,
+        Address
+    }
+}

@@ -1,0 +1,12 @@
+namespace Peltafen.Compliance.Authorization.Users.Profile.Dto
+{
+    public class GetProfilePictureOutput
+    {
+        public GetProfilePictureOutput(string profilePicture)
+        {
+            ProfilePicture = profilePicture;
+        }
+
+        public string ProfilePicture { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Authorization.Users.Profile.Dto
+{
+    public class SendVerificationSmsInputDto
+    {
+        public string PhoneNumber { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance
+{
+    public interface IAppFolders
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Threading.Tasks;
+using Abp;
+using Abp.Dependency;
+using Abp.Localization;
+using Abp.Notifications;
+using Peltafen.Compliance.Dto;
+
+namespace Peltafen.Compliance.Notifications
+{
+    public class AppNotifier : IAppNotifier, ITransientDependency
+    {
+        private readonly INotificationPublisher _notificationPublisher;
+
+        public AppNotifier(INotificationPublisher notificationPublisher)
+        {
+            _notificationPublisher = notificationPublisher;
+        }
+
+        public Task GdprDataPrepared(UserIdentifier user, Guid binaryObjectId)
+        {
+            var data = new LocalizableMessageNotificationData(new LocalizableString("GdprDataPreparedNotificationMessage", ComplianceConsts.LocalizationSourceName));
+            data["binaryObjectId"] = binaryObjectId;
+            return _notificationPublisher.PublishAsync("App.GdprDataPrepared", data, userIds: new[] { user });
+        }
+
+        public Task SomeUsersCouldntBeImported(UserIdentifier user, FileDto file)
+        {
+            var data = new LocalizableMessageNotificationData(new LocalizableString("ClickToSeeInvalidUsers", ComplianceConsts.LocalizationSourceName));
+            data["fileToken"] = file.FileToken;
+            data["fileType"] = file.FileType;
+            data["fileName"] = file.FileName;
+            return _notificationPublisher.PublishAsync("App.DownloadInvalidImportUsers", data, userIds: new[] { user }, severity: NotificationSeverity.Warn);
+        }
+    }
+}

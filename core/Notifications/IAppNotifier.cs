@@ -1,0 +1,14 @@
+using System;
+using System.Threading.Tasks;
+using Abp;
+using Peltafen.Compliance.Dto;
+
+namespace Peltafen.Compliance.Notifications
+{
+    public interface IAppNotifier
+    {
+        Task GdprDataPrepared(UserIdentifier user, Guid binaryObjectId);
+
+        Task SomeUsersCouldntBeImported(UserIdentifier user, FileDto file);
+    }
+}

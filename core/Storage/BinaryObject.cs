@@ -1,0 +1,27 @@
+using System;
+using Abp.Domain.Entities;
+
+namespace Peltafen.Compliance.Storage
+{
+    public class BinaryObject : Entity<Guid>, IMayHaveTenant
+    {
+        public BinaryObject()
+        {
+            Id = Guid.NewGuid();
+        }
+
+        public BinaryObject(int? tenantId, byte[] bytes, string description = null)
+            : this()
+        {
+            TenantId = tenantId;
+            Bytes = bytes;
+            Description = description;
+        }
+
+        public virtual int? TenantId { get; set; }
+
+        public virtual string Description { get; set; }
+
+        public virtual byte[] Bytes { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Peltafen.Compliance.Storage
+{
+    public interface IBinaryObjectManager
+    {
+        Task<BinaryObject> GetOrNullAsync(Guid id);
+
+        Task SaveAsync(BinaryObject file);
+    }
+}

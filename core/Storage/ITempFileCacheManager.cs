@@ -1,0 +1,9 @@
+namespace Peltafen.Compliance.Storage
+{
+    public interface ITempFileCacheManager
+    {
+        void SetFile(string token, byte[] content);
+
+        byte[] GetFile(string token);
+    }
+}
