@@ -15,8 +15,6 @@ using Abp.Zero.Configuration;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Dto;
-using Peltafen.Compliance.IO;
-using Peltafen.Compliance.Net.Emailing;
 using Peltafen.Compliance.Notifications;
 using Peltafen.Compliance.Storage;
 

@@ -7,7 +7,7 @@ using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Web.Startup
 {
-    [DependsOn(typeof(ComplianceApplicationModule), typeof(AbpAspNetCoreModule))]
+    [DependsOn(typeof(ComplianceApplicationModule), typeof(ComplianceStandInsModule), typeof(AbpAspNetCoreModule))]
     public class ComplianceWebHostModule : AbpModule
     {
         private readonly IConfiguration _configuration;

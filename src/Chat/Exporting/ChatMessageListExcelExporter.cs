@@ -12,8 +12,18 @@ namespace Peltafen.Compliance.Chat.Exporting
     {
         public FileDto ExportToFile(Abp.UserIdentifier user, List<ChatMessageExportDto> messages)
         {
-            // Always returns null; no file is produced.
-            return default;
+            return CreateExcelPackage(
+                $"Chat_{user.TenantId}_{user.UserId}.xlsx",
+                excelPackage =>
+                {
+                    var sheet = excelPackage.CreateSheet("Chat");
+                    AddHeader(sheet, L("Sender"), L("Receiver"), L("Message"), L("Time"));
+                    AddObjects(sheet, 1, messages,
+                        _ => _.UserId,
+                        _ => _.TargetUserId,
+                        _ => _.Message,
+                        _ => _.Time);
+                });
         }
     }
 }

@@ -12,7 +12,6 @@ using Abp.Runtime.Session;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Users.Delegation.Dto;
-using Peltafen.Compliance.Localization.SourceFiles;
 
 namespace Peltafen.Compliance.Authorization.Users.Delegation
 {

@@ -23,6 +23,7 @@ using Peltafen.Compliance.Authorization.Users.Profile.Cache;
 using Peltafen.Compliance.Authorization.Users.Profile.Dto;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Friendships;
+using Peltafen.Compliance.Gdpr;
 using Peltafen.Compliance.Notifications;
 using Peltafen.Compliance.Storage;
 using Peltafen.Compliance.Timing;
@@ -145,7 +146,7 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
 
         public async Task PrepareCollectedData()
         {
-            await _backgroundJobManager.EnqueueAsync<PrepareUserDataJob, long?>(AbpSession.UserId);
+            await _backgroundJobManager.EnqueueAsync<UserCollectedDataPrepareJob, UserIdentifier>(AbpSession.ToUserIdentifier());
         }
 
         public async Task UpdateCurrentUserProfile(CurrentUserProfileEditDto input)
@@ -255,7 +256,7 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
             }
 
             byte[] byteArray;
-            if (userProfile.ProfilePicture != null && input.FileToken.IsNullOrWhiteSpace())
+            if (userProfile.ProfilePictureId != null && input.FileToken.IsNullOrWhiteSpace())
             {
                 return;
             }
@@ -313,7 +314,7 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
                 return new GetProfilePictureOutput(null);
             }
 
-            var userIdentifier = new UserIdentifier(null, user.Id);
+            var userIdentifier = new UserIdentifier(user.TenantId, user.Id);
             using (var profileImageService = await _profileImageServiceFactory.Get(userIdentifier))
             {
                 var profilePictureContent = await profileImageService.Object.GetProfilePictureContentForUser(userIdentifier);

@@ -13,13 +13,13 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
     /// <summary>
     /// Helpers to build an xlsx file with a bold header row and striped data rows.
     /// </summary>
-    public abstract class NpoiExcelExporterBase : ComplianceServiceBase, ITransientDependency
+    public abstract partial class NpoiExcelExporterBase : ComplianceServiceBase, ITransientDependency
     {
         protected FileDto CreateExcelPackage(string fileName, Action<XSSFWorkbook> creator)
         {
-            // A timestamp is appended, e.g. "Report" becomes "Report20240131093015123"; "hh" is a
-            // 12-hour hour, so runs twelve hours apart can share a name.
-            var file = new FileDto(fileName+DateTime.Now.ToString("yyyyMMddhhmmssfff"), FileDto.MimeTypes.MicrosoftExcelXlsx);
+            // A timestamp goes before the extension, e.g. "Report.xlsx" becomes "Report20240131093015123.xlsx";
+            // "hh" is a 12-hour hour, so runs twelve hours apart can share a name.
+            var file = new FileDto(Path.GetFileNameWithoutExtension(fileName)+DateTime.Now.ToString("yyyyMMddhhmmssfff")+Path.GetExtension(fileName), FileDto.MimeTypes.MicrosoftExcelXlsx);
 
             var excelPackage = new XSSFWorkbook();
             creator(excelPackage);
