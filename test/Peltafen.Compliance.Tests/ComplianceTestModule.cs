@@ -1,3 +1,6 @@
+using Abp.BackgroundJobs;
+using Abp.Configuration.Startup;
+using Abp.Dependency;
 using Abp.Modules;
 using Abp.TestBase;
 using Castle.Windsor.MsDependencyInjection;
@@ -6,13 +9,15 @@ using Peltafen.Compliance.Identity;
 
 namespace Peltafen.Compliance.Tests
 {
-    [DependsOn(typeof(ComplianceApplicationModule), typeof(AbpTestBaseModule))]
+    [DependsOn(typeof(ComplianceApplicationModule), typeof(ComplianceStandInsModule), typeof(AbpTestBaseModule))]
     public class ComplianceTestModule : AbpModule
     {
         public override void PreInitialize()
         {
             Configuration.DefaultNameOrConnectionString = TestDatabase.Current;
             Configuration.BackgroundJobs.IsJobExecutionEnabled = false;
+            // Jobs are kept, not run, so that a test can see what was enqueued and run it itself.
+            Configuration.ReplaceService<IBackgroundJobStore, InMemoryBackgroundJobStore>(DependencyLifeStyle.Singleton);
         }
 
         public override void Initialize()

@@ -18,6 +18,12 @@ namespace Peltafen.Compliance.Tests
         private const string TemplateName = "compliance_test_template";
         private static readonly Lazy<bool> Template = new(CreateTemplate);
 
+        static TestDatabase()
+        {
+            // Npgsql reads this once, at its first use, which here comes before the core module sets it.
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+        }
+
         public static IConfiguration Configuration { get; } = new ConfigurationBuilder()
             .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))
             .AddEnvironmentVariables()

@@ -120,6 +120,40 @@ namespace Peltafen.Compliance.Tests.Web
         }
 
         [Fact]
+        public async Task Files_go_through_the_host_upload_download_and_user_import()
+        {
+            var token = (await PostLoginAsync(_host.DefaultTenantId, TestDatabase.AdminPassword)).GetProperty("result").GetProperty("accessToken").GetString();
+            async Task<JsonElement> SendAsync(HttpMethod method, string url, HttpContent content = null)
+            {
+                var request = new HttpRequestMessage(method, url) { Content = content };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                var response = await _host.Client.SendAsync(request);
+                return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("result");
+            }
+
+            var upload = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 9, 8, 7 }), "file", "me.png" } };
+            var uploaded = await SendAsync(HttpMethod.Post, "api/File/UploadTempFile", upload);
+            await SendAsync(HttpMethod.Put, "api/services/app/Profile/UpdateProfilePicture", JsonContent.Create(new { fileToken = uploaded.GetProperty("fileToken").GetString() }));
+            var picture = await SendAsync(HttpMethod.Get, "api/services/app/Profile/GetProfilePicture");
+
+            var example = await SendAsync(HttpMethod.Get, "api/Users/ExportExample");
+            var download = new HttpRequestMessage(HttpMethod.Get, $"api/File/DownloadTempFile?FileToken={example.GetProperty("fileToken")}&FileName=UsersExampleList.xlsx&FileType={Uri.EscapeDataString(example.GetProperty("fileType").GetString())}");
+            download.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var sheet = await (await _host.Client.SendAsync(download)).Content.ReadAsByteArrayAsync();
+            await SendAsync(HttpMethod.Post, "api/Users/ImportFromExcel", new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "users.xlsx" } });
+
+            Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), picture.GetProperty("profilePicture").GetString());
+            Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(sheet, 0, 2));
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (!TestDatabase.UsingDbContext(_host.ConnectionString, context => context.Users.Any(u => u.UserName == "user_pepper")) && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(500);
+            }
+
+            Assert.True(TestDatabase.UsingDbContext(_host.ConnectionString, context => context.Users.Any(u => u.UserName == "user_sweet" && u.TenantId == _host.DefaultTenantId)));
+        }
+
+        [Fact]
         public async Task A_wrong_password_is_refused_with_the_login_failure_message()
         {
             var error = (await PostLoginAsync(_host.DefaultTenantId, "wrong")).GetProperty("error");

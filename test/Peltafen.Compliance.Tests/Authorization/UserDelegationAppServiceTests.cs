@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Abp.Application.Services.Dto;
+using Abp.Runtime.Session;
+using Peltafen.Compliance.Authorization.Delegation;
+using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Authorization.Users.Delegation;
+using Peltafen.Compliance.Authorization.Users.Delegation.Dto;
+using Xunit;
+
+namespace Peltafen.Compliance.Tests.Authorization
+{
+    public class UserDelegationAppServiceTests : ComplianceTestBase
+    {
+        [Fact]
+        public async Task Delegations_are_listed_the_active_ones_apart_and_removed()
+        {
+            var tenantId = AbpSession.GetTenantId();
+            var targetId = UsingDbContext(context =>
+            {
+                var user = context.Users.Add(new User { TenantId = tenantId, UserName = "target", Name = "T", Surname = "T", EmailAddress = "t@t.local" }).Entity;
+                context.SaveChanges();
+                return user.Id;
+            });
+            var service = Resolve<IUserDelegationAppService>();
+
+            await service.DelegateNewUser(new CreateUserDelegationDto { TargetUserId = targetId, TenantId = tenantId, StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1) });
+            await service.DelegateNewUser(new CreateUserDelegationDto { TargetUserId = targetId, TenantId = tenantId, StartTime = DateTime.Now.AddDays(-3), EndTime = DateTime.Now.AddDays(-2) });
+
+            var all = await service.GetDelegatedUsers(new GetUserDelegationsInput());
+            var active = Assert.Single(await service.GetActiveUserDelegations());
+            await service.RemoveDelegation(new EntityDto<long>(active.Id));
+
+            Assert.Equal(2, all.TotalCount);
+            Assert.All(all.Items, d => Assert.Equal("target", d.Username));
+            Assert.Empty(await service.GetActiveUserDelegations());
+            Assert.Equal(1, (await service.GetDelegatedUsers(new GetUserDelegationsInput())).TotalCount);
+            Assert.Empty((await service.GetDelegatedUsers(new GetUserDelegationsInput { State = UserDelegationState.Active })).Items);
+        }
+    }
+}
