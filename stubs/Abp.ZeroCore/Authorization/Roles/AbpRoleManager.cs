@@ -1,7 +1,11 @@
 // Stand-in for Abp.ZeroCore's role manager: ASP.NET Core Identity's RoleManager as an ABP domain service.
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Abp.Authorization.Users;
+using Abp.Domain.Entities;
+using Abp.Domain.Repositories;
 using Abp.Domain.Services;
+using Abp.Organizations;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 
@@ -19,6 +23,24 @@ namespace Abp.Authorization.Roles
             ILogger<RoleManager<TRole>> logger)
             : base(store, roleValidators, keyNormalizer, errors, logger)
         {
+        }
+
+        public IRepository<OrganizationUnitRole, long> OrganizationUnitRoleRepository { get; set; }
+
+        public virtual async Task AddToOrganizationUnitAsync(int roleId, long ouId)
+        {
+            var role = await FindByIdAsync(roleId.ToString()) ?? throw new EntityNotFoundException(typeof(TRole), roleId);
+            if (await OrganizationUnitRoleRepository.CountAsync(our => our.RoleId == roleId && our.OrganizationUnitId == ouId) > 0)
+            {
+                return;
+            }
+
+            await OrganizationUnitRoleRepository.InsertAsync(new OrganizationUnitRole(role.TenantId, roleId, ouId));
+        }
+
+        public virtual Task RemoveFromOrganizationUnitAsync(int roleId, long ouId)
+        {
+            return OrganizationUnitRoleRepository.DeleteAsync(our => our.RoleId == roleId && our.OrganizationUnitId == ouId);
         }
     }
 }

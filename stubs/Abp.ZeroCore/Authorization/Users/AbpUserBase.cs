@@ -32,6 +32,8 @@ namespace Abp.Authorization.Users
 
         public virtual ICollection<UserRole> Roles { get; set; } = new List<UserRole>();
 
+        public virtual string FullName { get; protected set; }
+
         public virtual void SetNormalizedNames()
         {
             NormalizedUserName = UserName?.ToUpperInvariant();

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Abp.Authorization.Roles;
+using Abp.Domain.Entities;
+using Abp.Domain.Repositories;
 using Abp.Domain.Services;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
@@ -31,6 +33,24 @@ namespace Abp.Authorization.Users
         public virtual async Task<TUser> FindByNameOrEmailAsync(string userNameOrEmailAddress)
         {
             return await FindByNameAsync(userNameOrEmailAddress) ?? await FindByEmailAsync(userNameOrEmailAddress);
+        }
+
+        public IRepository<UserOrganizationUnit, long> UserOrganizationUnitRepository { get; set; }
+
+        public virtual async Task AddToOrganizationUnitAsync(long userId, long ouId)
+        {
+            var user = await FindByIdAsync(userId.ToString()) ?? throw new EntityNotFoundException(typeof(TUser), userId);
+            if (await UserOrganizationUnitRepository.CountAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId) > 0)
+            {
+                return;
+            }
+
+            await UserOrganizationUnitRepository.InsertAsync(new UserOrganizationUnit(user.TenantId, userId, ouId));
+        }
+
+        public virtual Task RemoveFromOrganizationUnitAsync(long userId, long ouId)
+        {
+            return UserOrganizationUnitRepository.DeleteAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId);
         }
     }
 }
