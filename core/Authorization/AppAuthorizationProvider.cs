@@ -9,6 +9,11 @@ namespace Peltafen.Compliance.Authorization
         public override void SetPermissions(IPermissionDefinitionContext context)
         {
             context.CreatePermission("Pages.Administration.Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
+
+            var organizationUnits = context.CreatePermission(AppPermissions.Pages_Administration_OrganizationUnits, L("OrganizationUnits"));
+            organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree, L("ManagingOrganizationTree"));
+            organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageMembers, L("ManagingMembers"));
+            organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageRoles, L("ManagingRoles"));
         }
 
         private static ILocalizableString L(string name)

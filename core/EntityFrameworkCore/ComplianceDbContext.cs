@@ -2,12 +2,15 @@ using Abp.Application.Editions;
 using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
+using Abp.Organizations;
 using Abp.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
+using Peltafen.Compliance.OrganizationUnitEx;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -35,6 +38,24 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<SubscriptionPayment> SubscriptionPayments { get; set; }
 
+        public virtual DbSet<OrganizationUnit> OrganizationUnits { get; set; }
+
+        public virtual DbSet<UserOrganizationUnit> UserOrganizationUnits { get; set; }
+
+        public virtual DbSet<OrganizationUnitRole> OrganizationUnitRoles { get; set; }
+
+        public virtual DbSet<OrganizationUnitDetails> OrganizationUnitDetails { get; set; }
+
+        public virtual DbSet<OrganizationUnitUserPosition> OrganizationUnitUserPositions { get; set; }
+
+        public virtual DbSet<UserPosition> UserPositions { get; set; }
+
+        public virtual DbSet<Level> Levels { get; set; }
+
+        public virtual DbSet<Empresa> Empresas { get; set; }
+
+        public virtual DbSet<Sucursal> Sucursales { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -46,6 +67,10 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<Edition>().ToTable("AbpEditions");
             modelBuilder.Entity<Setting>().ToTable("AbpSettings");
             modelBuilder.Entity<SubscriptionPayment>().ToTable("AbpSubscriptionPayments");
+            modelBuilder.Entity<User>().Property(u => u.FullName).HasComputedColumnSql("\"Name\" || ' ' || \"Surname\"", stored: true);
+            modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
+            modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
+            modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
 
             base.OnModelCreating(modelBuilder);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Abp.Authorization.Users;
 using Abp.Threading;
 using Microsoft.AspNetCore.Identity;
@@ -28,6 +29,11 @@ namespace Peltafen.Compliance.Authorization.Users
         public virtual User FindById(string userId)
         {
             return AsyncHelper.RunSync(() => FindByIdAsync(userId));
+        }
+
+        public virtual IQueryable<User> GetUsers()
+        {
+            return Users;
         }
     }
 }

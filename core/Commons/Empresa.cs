@@ -1,0 +1,8 @@
+using Abp.Domain.Entities;
+
+namespace Peltafen.Compliance.Commons
+{
+    public class Empresa : Entity
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Abp.Domain.Entities;
+
+namespace Peltafen.Compliance.OrganizationUnitEx
+{
+    public class UserPosition : Entity<long>, IMayHaveTenant
+    {
+        public virtual int? TenantId { get; set; }
+
+        public virtual string Code { get; set; }
+
+        public virtual string Name { get; set; }
+    }
+}

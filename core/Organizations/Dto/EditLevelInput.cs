@@ -1,0 +1,17 @@
+using Abp.AutoMapper;
+using Peltafen.Compliance.OrganizationUnitEx;
+
+namespace Peltafen.Compliance.Organizations.Dto
+{
+    [AutoMapTo(typeof(Level))]
+    public class EditLevelInput
+    {
+        public long? Id { get; set; }
+
+        public string Name { get; set; }
+
+        public long? ParentId { get; set; }
+
+        public int Level { get; set; }
+    }
+}

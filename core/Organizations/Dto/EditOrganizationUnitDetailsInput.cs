@@ -1,0 +1,9 @@
+using Abp.AutoMapper;
+
+namespace Peltafen.Compliance.Organizations.Dto
+{
+    [AutoMapFrom(typeof(OrganizationUnitDetailsDto))]
+    public class EditOrganizationUnitDetailsInput : OrganizationUnitDetailsDto
+    {
+    }
+}
