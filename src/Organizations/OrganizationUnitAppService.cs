@@ -20,7 +20,6 @@ using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Organizations.Dto;
 using Peltafen.Compliance.OrganizationUnitEx;
 using Peltafen.Compliance.Commons;
-using Peltafen.Compliance.Commons.Dto;
 
 namespace Peltafen.Compliance.Organizations
 {
@@ -73,19 +72,13 @@ namespace Peltafen.Compliance.Organizations
         {
             var organizationUnits = await _organizationUnitRepository.GetAllListAsync();
 
-            // Users are grouped by the whole sequence of their unit ids, and the key is the first
-            // id in that sequence. A user in units 5 and 9 is counted only under unit 5.
-            var organizationUnitMemberCounts = await UserManager.Users
-                .Where(u => u.OrganizationUnits != null)
-                .GroupBy(u => u.OrganizationUnits.Select(o => o.OrganizationUnitId))
-                .ToDictionaryAsync(p => p.Key.FirstOrDefault(), p => p.Count());
+            var organizationUnitMemberCounts = await _userOrganizationUnitRepository.GetAll()
+                .GroupBy(uou => uou.OrganizationUnitId)
+                .ToDictionaryAsync(p => p.Key, p => p.Count());
 
-            // Roles are counted the same way, under the first unit id of each role's unit sequence
-            // only.
-            var organizationUnitRoleCounts = await _roleManager.Roles
-                .Where(r => r.OrganizationUnitRoles != null)
-                .GroupBy(r => r.OrganizationUnitRoles.Select(o => o.OrganizationUnitId))
-                .ToDictionaryAsync(p => p.Key.FirstOrDefault(), p => p.Count());
+            var organizationUnitRoleCounts = await _organizationUnitRoleRepository.GetAll()
+                .GroupBy(our => our.OrganizationUnitId)
+                .ToDictionaryAsync(p => p.Key, p => p.Count());
 
             return new ListResultDto<OrganizationUnitDto>(
                 organizationUnits.OrderBy(ou => ou.DisplayName)
@@ -167,9 +160,10 @@ namespace Peltafen.Compliance.Organizations
             // unit.
             await _organizationUnitManager.CreateAsync(organizationUnit);
 
-            // Changes are saved at this point so the new unit has a database Id. The details
-            // lookup below filters on that Id.
+            // Changes are saved at this point so the new unit has a database Id, under which its
+            // details row is added. The details lookup below filters on that Id.
             await CurrentUnitOfWork.SaveChangesAsync();
+            await _organizationUnitDetailsRepository.InsertAndGetIdAsync(new OrganizationUnitDetails { OrganizationUnitId = organizationUnit.Id });
 
             var ouDetailInputId = new OrganizationUnitDetailsDto
             {
@@ -177,12 +171,11 @@ namespace Peltafen.Compliance.Organizations
             };
             var ouDetail = await GetOrganizationUnitDetails(new GetOrganizationUnitDetailsInput(ouDetailInputId));
 
-            // The cast to long throws when ParentId is null, so this path only works for units
-            // created under a parent.
+            // A unit created at the root has no parent row and starts from the root path "/".
             var parentDetail = await GetOrganizationUnitDetails(new GetOrganizationUnitDetailsInput()
             {
-                OrganizationUnitId = (long)organizationUnit.ParentId
-            });
+                OrganizationUnitId = organizationUnit.ParentId ?? 0
+            }) ?? new OrganizationUnitDetailsDto { Parents = "/" };
 
             // The ancestor path is the parent's path with the parent's id appended. For a parent
             // at "/3/" with id 7, the result is "/3/7/". A parent at "/" gives "/7/".
@@ -195,7 +188,7 @@ namespace Peltafen.Compliance.Organizations
             parents += organizationUnit.ParentId + "/";
 
             ouDetail.Parents = parents;
-            ouDetail.ParentId = parentDetail.Id;
+            ouDetail.ParentId = parentDetail.OrganizationUnitId;
             ouDetail.IsInmediateChildren = false;
             ouDetail.IsInmediateParent = false;
 
@@ -586,16 +579,13 @@ namespace Peltafen.Compliance.Organizations
                 // ParentId when it walks the chain.
                 await CurrentUnitOfWork.SaveChangesAsync();
 
-                var ouDetailsDto = ObjectMapper.Map<OrganizationUnitDetailsDto>(organizationUnitDetails);
-
                 organizationUnitDetails.Parents = await GetOrganizationUnitParentsAsync(input.OrganizationUnitId);
                 await _organizationUnitDetailsRepository.UpdateAsync(organizationUnitDetails);
 
+                var ouDetailsDto = ObjectMapper.Map<OrganizationUnitDetailsDto>(organizationUnitDetails);
+
                 long? oldLevelIdChilds = null;
-                // This compares the entity with the dto mapped from it a few lines earlier. Both
-                // hold the same LevelId, so the children's update depends on the two values
-                // differing.
-                if (organizationUnitDetails.LevelId != ouDetailsDto.LevelId)
+                if (oldLevelId != null)
                 {
                     oldLevelIdChilds = organizationUnitDetails.LevelId;
                     organizationUnitDetails.LevelId = (long)ouDetailsDto.LevelId;
@@ -640,8 +630,8 @@ namespace Peltafen.Compliance.Organizations
 
                 if (oldParentId != null)
                 {
-                    // Moving to the root clears the level and both flags, and sets ParentId to 0
-                    // on both the unit and its details row.
+                    // Moving to the root clears the level, both flags and the unit's parent, and
+                    // sets ParentId to 0 on its details row.
                     if (input.ParentId == 0) // Root level
                     {
                         /// Master node
@@ -653,7 +643,7 @@ namespace Peltafen.Compliance.Organizations
 
 
                         var ou = await _organizationUnitManager.FindByIdAsync(input.OrganizationUnitId);
-                        ou.ParentId = 0;
+                        ou.ParentId = null;
                         await _organizationUnitRepository.UpdateAsync(ou);
                     }
                     else
@@ -677,7 +667,7 @@ namespace Peltafen.Compliance.Organizations
                         input.IsInmediateChildren = ouDetailsParent.IsInmediateChildren;
                         input.LevelId = newLevel.Id;
                         input.ParentId = ouDetailsParent.OrganizationUnitId;
-                        input.Parents = "/" + ouDetailsParent.OrganizationUnitId + "/";
+                        input.Parents = await GetOrganizationUnitParentsAsync(input.OrganizationUnitId);
                     }
                 }
                 else
@@ -700,12 +690,10 @@ namespace Peltafen.Compliance.Organizations
                 var ouDetailsDto = ObjectMapper.Map<OrganizationUnitDetailsDto>(organizationUnitDetails);
 
                 long? oldLevelIdChilds = null;
-                if (organizationUnitDetails.LevelId != ouDetailsDto.LevelId)
+                if (oldParentId != null)
                 {
                     oldLevelIdChilds = organizationUnitDetails.LevelId;
-                    // The cast throws when LevelId is null, which happens on the root and
-                    // unchanged-parent paths if the two values ever differ.
-                    organizationUnitDetails.LevelId = (long)ouDetailsDto.LevelId;
+                    organizationUnitDetails.LevelId = ouDetailsDto.LevelId;
                 }
 
                 if (oldLevelIdChilds != null) // Cambio de level
@@ -1013,20 +1001,19 @@ namespace Peltafen.Compliance.Organizations
             }
 
             var parents = "/";
-            var ou = await GetOrganizationUnit(organizationUnitId: organizationUnitId);
+            var ou = await _organizationUnitManager.FindByIdAsync(organizationUnitId);
 
             if (ou.ParentId == 0)
             {
                 return await Task.FromResult(parents);
             }
 
-            // The chain is walked upward and ids are appended nearest parent first. A unit under
-            // 7, where 7 is under 3, gives "/7/3/", the reverse of the order that
-            // CreateOrganizationUnit builds.
-            while (ou.ParentId != 0)
+            // The chain is walked upward and each id is put in front, so a unit under 7, where 7
+            // is under 3, gives "/3/7/", the order that CreateOrganizationUnit builds.
+            while ((ou.ParentId ?? 0) != 0)
             {
 
-                parents += ou.ParentId + "/";
+                parents = "/" + ou.ParentId + parents;
                 ou = await _organizationUnitManager.FindByIdAsync((long)ou.ParentId);
 
                 // The walk stops when an ancestor is missing, so a broken chain gives a partial
