@@ -2,6 +2,7 @@ using Abp.Application.Editions;
 using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
+using Abp.Organizations;
 using Abp.EntityFrameworkCore;
 using Abp.Notifications;
 using Microsoft.EntityFrameworkCore;
@@ -13,6 +14,10 @@ using Peltafen.Compliance.Friendships;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.Storage;
+using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.MultiTenancy;
+using Peltafen.Compliance.MultiTenancy.Payments;
+using Peltafen.Compliance.OrganizationUnitEx;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -55,6 +60,23 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<UserNotificationInfo> UserNotifications { get; set; }
 
         public virtual DbSet<NotificationSubscriptionInfo> NotificationSubscriptions { get; set; }
+        public virtual DbSet<OrganizationUnit> OrganizationUnits { get; set; }
+
+        public virtual DbSet<UserOrganizationUnit> UserOrganizationUnits { get; set; }
+
+        public virtual DbSet<OrganizationUnitRole> OrganizationUnitRoles { get; set; }
+
+        public virtual DbSet<OrganizationUnitDetails> OrganizationUnitDetails { get; set; }
+
+        public virtual DbSet<OrganizationUnitUserPosition> OrganizationUnitUserPositions { get; set; }
+
+        public virtual DbSet<UserPosition> UserPositions { get; set; }
+
+        public virtual DbSet<Level> Levels { get; set; }
+
+        public virtual DbSet<Empresa> Empresas { get; set; }
+
+        public virtual DbSet<Sucursal> Sucursales { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -75,6 +97,10 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<TenantNotificationInfo>().ToTable("AbpTenantNotifications");
             modelBuilder.Entity<UserNotificationInfo>().ToTable("AbpUserNotifications").Ignore(n => n.TargetNotifiersList);
             modelBuilder.Entity<NotificationSubscriptionInfo>().ToTable("AbpNotificationSubscriptions");
+            modelBuilder.Entity<User>().Property(u => u.FullName).HasComputedColumnSql("\"Name\" || ' ' || \"Surname\"", stored: true);
+            modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
+            modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
+            modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
 
             base.OnModelCreating(modelBuilder);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Abp.Authorization.Users;
 using Abp.Domain.Repositories;
@@ -37,6 +38,11 @@ namespace Peltafen.Compliance.Authorization.Users
         public virtual Task<Role> FindRoleByDisplayNameAsync(string displayName)
         {
             return RoleRepository.FirstOrDefaultAsync(r => r.DisplayName == displayName);
+        }
+
+        public virtual IQueryable<User> GetUsers()
+        {
+            return Users;
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Abp.Authorization.Roles;
 using Abp.Configuration;
+using Abp.Domain.Entities;
+using Abp.Domain.Repositories;
 using Abp.Domain.Services;
 using Abp.Domain.Uow;
 using Abp.Zero.Configuration;
@@ -84,6 +86,24 @@ namespace Abp.Authorization.Users
             return tenantId.HasValue
                 ? SettingManager.GetSettingValueForTenantAsync<T>(name, tenantId.Value)
                 : SettingManager.GetSettingValueForApplicationAsync<T>(name);
+        }
+
+        public IRepository<UserOrganizationUnit, long> UserOrganizationUnitRepository { get; set; }
+
+        public virtual async Task AddToOrganizationUnitAsync(long userId, long ouId)
+        {
+            var user = await FindByIdAsync(userId.ToString()) ?? throw new EntityNotFoundException(typeof(TUser), userId);
+            if (await UserOrganizationUnitRepository.CountAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId) > 0)
+            {
+                return;
+            }
+
+            await UserOrganizationUnitRepository.InsertAsync(new UserOrganizationUnit(user.TenantId, userId, ouId));
+        }
+
+        public virtual Task RemoveFromOrganizationUnitAsync(long userId, long ouId)
+        {
+            return UserOrganizationUnitRepository.DeleteAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId);
         }
     }
 }
