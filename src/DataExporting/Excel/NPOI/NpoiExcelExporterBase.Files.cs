@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using Peltafen.Compliance.Dto;
@@ -20,6 +21,14 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
             creator(excelPackage);
             Save(excelPackage, file);
             return file;
+        }
+
+        /// <summary>
+        /// As AddObjects from a start row, from the row after the header.
+        /// </summary>
+        protected void AddObjects<T>(ISheet sheet, IList<T> items, params Func<T, object>[] propertySelectors)
+        {
+            AddObjects(sheet, 1, items, propertySelectors);
         }
 
         /// <summary>
