@@ -1,5 +1,6 @@
 // Stand-in for Abp.EntityFrameworkCore's AbpDbContext: soft-delete and tenant query filters that
-// follow the current unit of work, and tenant and audit fields filled on save.
+// follow the current unit of work, tenant and audit fields filled on save, and the entity history of
+// each save recorded.
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -9,6 +10,7 @@ using System.Threading.Tasks;
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
 using Abp.Domain.Uow;
+using Abp.EntityHistory;
 using Abp.Runtime.Session;
 using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +31,8 @@ namespace Abp.EntityFrameworkCore
         public IAbpSession AbpSession { get; set; }
 
         public ICurrentUnitOfWorkProvider CurrentUnitOfWorkProvider { get; set; }
+
+        public EntityHistoryHelper EntityHistoryHelper { get; set; }
 
         protected virtual int? CurrentTenantId => CurrentUnitOfWorkProvider?.Current != null
             ? CurrentUnitOfWorkProvider.Current.GetTenantId()
@@ -94,13 +98,27 @@ namespace Abp.EntityFrameworkCore
         public override int SaveChanges(bool acceptAllChangesOnSuccess)
         {
             ApplyAbpConcepts();
-            return base.SaveChanges(acceptAllChangesOnSuccess);
+            var changeSet = EntityHistoryHelper?.CreateEntityChangeSet(ChangeTracker.Entries().ToList(), CurrentTenantId);
+            var result = base.SaveChanges(acceptAllChangesOnSuccess);
+            if (changeSet != null)
+            {
+                EntityHistoryHelper.Save(changeSet);
+            }
+
+            return result;
         }
 
-        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
         {
             ApplyAbpConcepts();
-            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+            var changeSet = EntityHistoryHelper?.CreateEntityChangeSet(ChangeTracker.Entries().ToList(), CurrentTenantId);
+            var result = await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+            if (changeSet != null)
+            {
+                await EntityHistoryHelper.SaveAsync(changeSet);
+            }
+
+            return result;
         }
 
         protected virtual void ApplyAbpConcepts()

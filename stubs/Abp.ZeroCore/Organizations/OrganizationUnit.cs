@@ -1,10 +1,13 @@
 // Stand-in for Abp.Zero.Common's organization unit entity: a tree node with a dotted code that
-// orders it among its siblings ("00001.00002" is the second child of the first root).
+// orders it among its siblings ("00001.00002" is the second child of the first root). It carries
+// [RemoteService], the mark by which the audit log browser lists entity history types.
+using Abp.Application.Services;
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
 
 namespace Abp.Organizations
 {
+    [RemoteService]
     public class OrganizationUnit : FullAuditedEntity<long>, IMayHaveTenant
     {
         public OrganizationUnit()
