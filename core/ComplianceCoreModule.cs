@@ -1,4 +1,6 @@
 using System;
+using Abp;
+using Abp.Application.Services;
 using Abp.AutoMapper;
 using Abp.EntityFrameworkCore;
 using Abp.Modules;
@@ -28,6 +30,8 @@ namespace Peltafen.Compliance
             ComplianceLocalizationConfigurer.Configure(Configuration.Localization);
             Configuration.Authorization.Providers.Add<AppAuthorizationProvider>();
             Configuration.Settings.Providers.Add<AppSettingProvider>();
+            // Entity history is kept for the types that the audit log browser lists as history types.
+            Configuration.EntityHistory.Selectors.Add(new NamedTypeSelector("Compliance.EntityHistoryTypes", type => type.IsDefined(typeof(RemoteServiceAttribute), true)));
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

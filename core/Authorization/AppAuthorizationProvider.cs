@@ -9,6 +9,7 @@ namespace Peltafen.Compliance.Authorization
         public override void SetPermissions(IPermissionDefinitionContext context)
         {
             context.CreatePermission("Pages.Administration.Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
+            context.CreatePermission("Pages.Administration.AuditLogs", L("AuditLogs"));
 
             var organizationUnits = context.CreatePermission(AppPermissions.Pages_Administration_OrganizationUnits, L("OrganizationUnits"));
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree, L("ManagingOrganizationTree"));

@@ -1,9 +1,11 @@
 using Abp.Application.Editions;
+using Abp.Auditing;
 using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
 using Abp.Organizations;
 using Abp.EntityFrameworkCore;
+using Abp.EntityHistory;
 using Abp.Notifications;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
@@ -78,6 +80,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<Sucursal> Sucursales { get; set; }
 
+        public virtual DbSet<AuditLog> AuditLogs { get; set; }
+
+        public virtual DbSet<EntityChangeSet> EntityChangeSets { get; set; }
+
+        public virtual DbSet<EntityChange> EntityChanges { get; set; }
+
+        public virtual DbSet<EntityPropertyChange> EntityPropertyChanges { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -101,6 +111,10 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
             modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
             modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
+            modelBuilder.Entity<AuditLog>().ToTable("AbpAuditLogs");
+            modelBuilder.Entity<EntityChangeSet>().ToTable("AbpEntityChangeSets");
+            modelBuilder.Entity<EntityChange>().ToTable("AbpEntityChanges").Ignore(c => c.EntityEntry);
+            modelBuilder.Entity<EntityPropertyChange>().ToTable("AbpEntityPropertyChanges");
 
             base.OnModelCreating(modelBuilder);
         }

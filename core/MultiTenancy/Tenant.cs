@@ -1,3 +1,4 @@
+using System;
 using Abp.MultiTenancy;
 using Peltafen.Compliance.Authorization.Users;
 
@@ -14,5 +15,7 @@ namespace Peltafen.Compliance.MultiTenancy
         public Tenant(string tenancyName, string name) : base(tenancyName, name)
         {
         }
+
+        public virtual DateTime? LastDataModified { get; set; }
     }
 }

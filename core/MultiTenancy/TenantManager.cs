@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Abp.Domain.Repositories;
 using Abp.MultiTenancy;
 using Peltafen.Compliance.Authorization.Users;
@@ -8,6 +9,11 @@ namespace Peltafen.Compliance.MultiTenancy
     {
         public TenantManager(IRepository<Tenant> tenantRepository) : base(tenantRepository)
         {
+        }
+
+        public IEnumerable<Tenant> GetAllActiveList()
+        {
+            return TenantRepository.GetAllList(t => t.IsActive);
         }
     }
 }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Peltafen.Compliance.Auditing.Dto
+{
+    public class AuditingHubDto
+    {
+        public List<AuditingStatsServiceInfo> AuditingStatsServices { get; set; }
+    }
+}

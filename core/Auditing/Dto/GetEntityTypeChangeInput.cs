@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Auditing.Dto
+{
+    public class GetEntityTypeChangeInput : GetEntityChangeInput
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Authorization.Accounts.Dto
+{
+    public class IsTenantAvailableInput
+    {
+    }
+}
