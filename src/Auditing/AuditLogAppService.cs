@@ -269,6 +269,13 @@ namespace Peltafen.Compliance.Auditing
                    where (input.HasException == true && auditLog.Exception != null && auditLog.Exception != "")
                        || (input.HasException == false && (auditLog.Exception == null || auditLog.Exception == ""))
                        || input.HasException == null
+                   where (input.StartDate == null || auditLog.ExecutionTime >= input.StartDate)
+                       && (input.EndDate == null || auditLog.ExecutionTime <= input.EndDate)
+                       && (input.UserName == null || joinedUser.UserName.Contains(input.UserName))
+                       && (input.ServiceName == null || auditLog.ServiceName.Contains(input.ServiceName))
+                       && (input.MethodName == null || auditLog.MethodName.Contains(input.MethodName))
+                       && (input.MinExecutionDuration == null || auditLog.ExecutionDuration >= input.MinExecutionDuration)
+                       && (input.MaxExecutionDuration == null || auditLog.ExecutionDuration <= input.MaxExecutionDuration)
                    select new AuditLogAndUser { AuditLog = auditLog, User = joinedUser };
         }
 
@@ -375,12 +382,12 @@ namespace Peltafen.Compliance.Auditing
             {
                 // Blocks on .Result once for each row, and throws if the impersonator tenant or
                 // user can no longer be found.
-                auditLogListDto.ImpersonatorTenancyName = _tenantManager.FindByIdAsync((int)input.ImpersonatorTenantId).Result.TenancyName;
+                auditLogListDto.ImpersonatorTenancyName = TenantManager.FindByIdAsync((int)input.ImpersonatorTenantId).Result.TenancyName;
             }
 
             if (input.ImpersonatorUserId != null)
             {
-                auditLogListDto.ImpersonatorUserName = _userManager.GetUserByIdAsync((long)input.ImpersonatorUserId).Result.UserName;
+                auditLogListDto.ImpersonatorUserName = UserManager.GetUserByIdAsync((long)input.ImpersonatorUserId).Result.UserName;
             }
 
             if (input.UserId != null)

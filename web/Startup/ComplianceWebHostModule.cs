@@ -2,7 +2,9 @@ using Abp.AspNetCore;
 using Abp.AspNetCore.Configuration;
 using Abp.Modules;
 using Abp.Reflection.Extensions;
+using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
+using Peltafen.Compliance.Auditing;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Web.Startup
@@ -32,6 +34,7 @@ namespace Peltafen.Compliance.Web.Startup
         public override void PostInitialize()
         {
             SeedHelper.SeedDb(IocManager, Configuration.DefaultNameOrConnectionString, _configuration["App:DefaultAdminPassword"]);
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ExpiredAuditLogDeleterWorker>());
         }
     }
 }
