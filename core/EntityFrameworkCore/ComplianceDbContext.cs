@@ -5,6 +5,7 @@ using Abp.Configuration;
 using Abp.Organizations;
 using Abp.EntityFrameworkCore;
 using Abp.Notifications;
+using Abp.DynamicEntityProperties;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Roles;
@@ -78,6 +79,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<Sucursal> Sucursales { get; set; }
 
+        public virtual DbSet<DynamicProperty> DynamicProperties { get; set; }
+
+        public virtual DbSet<DynamicPropertyValue> DynamicPropertyValues { get; set; }
+
+        public virtual DbSet<DynamicEntityProperty> DynamicEntityProperties { get; set; }
+
+        public virtual DbSet<DynamicEntityPropertyValue> DynamicEntityPropertyValues { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -101,6 +110,10 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
             modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
             modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
+            modelBuilder.Entity<DynamicProperty>().ToTable("AbpDynamicProperties");
+            modelBuilder.Entity<DynamicPropertyValue>().ToTable("AbpDynamicPropertyValues");
+            modelBuilder.Entity<DynamicEntityProperty>().ToTable("AbpDynamicEntityProperties");
+            modelBuilder.Entity<DynamicEntityPropertyValue>().ToTable("AbpDynamicEntityPropertyValues");
 
             base.OnModelCreating(modelBuilder);
         }
