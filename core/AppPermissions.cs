@@ -6,5 +6,12 @@ namespace Peltafen.Compliance
         public const string Pages_Administration_OrganizationUnits_ManageOrganizationTree = "Pages.Administration.OrganizationUnits.ManageOrganizationTree";
         public const string Pages_Administration_OrganizationUnits_ManageMembers = "Pages.Administration.OrganizationUnits.ManageMembers";
         public const string Pages_Administration_OrganizationUnits_ManageRoles = "Pages.Administration.OrganizationUnits.ManageRoles";
+
+        public const string Pages_DemoUiComponents = "Pages.DemoUiComponents";
+        public const string Pages_Administration_DynamicProperties = "Pages.Administration.DynamicProperties";
+        public const string Pages_Administration_DynamicPropertyValue = "Pages.Administration.DynamicPropertyValue";
+        public const string Pages_Administration_DynamicPropertyValue_Create = "Pages.Administration.DynamicPropertyValue.Create";
+        public const string Pages_Administration_DynamicPropertyValue_Edit = "Pages.Administration.DynamicPropertyValue.Edit";
+        public const string Pages_Administration_DynamicPropertyValue_Delete = "Pages.Administration.DynamicPropertyValue.Delete";
     }
 }

@@ -11,6 +11,7 @@ using Peltafen.Compliance.Authorization;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
+using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Localization;
 
@@ -28,6 +29,7 @@ namespace Peltafen.Compliance
             ComplianceLocalizationConfigurer.Configure(Configuration.Localization);
             Configuration.Authorization.Providers.Add<AppAuthorizationProvider>();
             Configuration.Settings.Providers.Add<AppSettingProvider>();
+            Configuration.DynamicEntityProperties.Providers.Add<AppDynamicEntityPropertyDefinitionProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

@@ -14,6 +14,22 @@ namespace Peltafen.Compliance.Authorization
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree, L("ManagingOrganizationTree"));
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageMembers, L("ManagingMembers"));
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageRoles, L("ManagingRoles"));
+
+            context.CreatePermission(AppPermissions.Pages_DemoUiComponents, L("DemoUiComponents"));
+
+            var dynamicProperties = context.CreatePermission(AppPermissions.Pages_Administration_DynamicProperties, L("DynamicProperties"));
+            var dynamicPropertyValues = dynamicProperties.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue, L("DynamicPropertyValues"));
+            dynamicPropertyValues.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue_Create, L("Create"));
+            dynamicPropertyValues.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue_Edit, L("Edit"));
+            dynamicPropertyValues.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue_Delete, L("Delete"));
+            var dynamicEntityProperties = dynamicProperties.CreateChildPermission("Pages.Administration.DynamicEntityProperties", L("DynamicEntityProperties"));
+            dynamicEntityProperties.CreateChildPermission("Pages.Administration.DynamicEntityProperties.Create", L("Create"));
+            dynamicEntityProperties.CreateChildPermission("Pages.Administration.DynamicEntityProperties.Edit", L("Edit"));
+            dynamicEntityProperties.CreateChildPermission("Pages.Administration.DynamicEntityProperties.Delete", L("Delete"));
+            var dynamicEntityPropertyValues = dynamicProperties.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue", L("DynamicEntityPropertyValues"));
+            dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Create", L("Create"));
+            dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Edit", L("Edit"));
+            dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Delete", L("Delete"));
         }
 
         private static ILocalizableString L(string name)

@@ -12,6 +12,7 @@ using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Friendships;
+using Peltafen.Compliance.Grids;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.Storage;
@@ -87,6 +88,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<DynamicEntityPropertyValue> DynamicEntityPropertyValues { get; set; }
 
+        public virtual DbSet<GridConfig> GridConfigs { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -114,6 +117,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<DynamicPropertyValue>().ToTable("AbpDynamicPropertyValues");
             modelBuilder.Entity<DynamicEntityProperty>().ToTable("AbpDynamicEntityProperties");
             modelBuilder.Entity<DynamicEntityPropertyValue>().ToTable("AbpDynamicEntityPropertyValues");
+            modelBuilder.Entity<GridConfig>().ToTable("AppGridConfigs");
 
             base.OnModelCreating(modelBuilder);
         }

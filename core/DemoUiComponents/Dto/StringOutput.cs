@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.DemoUiComponents.Dto
+{
+    public class StringOutput
+    {
+        public string Value { get; set; }
+    }
+}
