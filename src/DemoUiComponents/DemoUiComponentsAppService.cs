@@ -23,7 +23,7 @@ namespace Peltafen.Compliance.DemoUiComponents
         {
             // The "T" here is a standard format specifier, giving the long time, for example
             // "2024-01-05 3:04:05 PM".
-            return new DateToStringOutput { Value = date.HasValue ? date.Value.ToString("yyyy-MM-dd T") : "Empty" };
+            return new DateToStringOutput { Value = date.HasValue ? date.Value.ToString("yyyy-MM-dd ") + date.Value.ToString("T") : "Empty" };
         }
 
         public DateToStringOutput SendAndGetDateRange(DateTime? startDate, DateTime? endDate)

@@ -160,7 +160,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
             {
                 // Existing values are removed before the new ones are added, so the call replaces
                 // rather than merges; an empty Values list leaves the property with no values.
-                await _dynamicEntityPropertyValueManager.CleanValues(item.DynamicPropertyId, item.EntityId);
+                await _dynamicEntityPropertyValueManager.CleanValuesAsync(item.DynamicPropertyId, item.EntityId);
 
                 // Duplicate entries in Values are each stored as a separate row.
                 foreach (var newValue in item.Values)
@@ -180,7 +180,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
         {
             // Removes every value of the given property for one record; the same id rule as
             // InsertOrUpdateAllValues applies.
-            await _dynamicEntityPropertyValueManager.CleanValues(input.DynamicPropertyId, input.EntityId);
+            await _dynamicEntityPropertyValueManager.CleanValuesAsync(input.DynamicPropertyId, input.EntityId);
         }
     }
 }

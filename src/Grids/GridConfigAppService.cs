@@ -10,7 +10,6 @@ using Abp.Domain.Repositories;
 using Abp.Runtime.Session;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Dto;
-using Peltafen.Compliance.Extensions;
 using Peltafen.Compliance.Grids.Dto;
 using Peltafen.Compliance.Grids.Exporting;
 using Microsoft.AspNetCore.Mvc;
