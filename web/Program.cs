@@ -1,8 +1,10 @@
+using System;
+using System.IO;
 using System.Text;
 using Abp.AspNetCore;
 using Abp.AspNetCore.Dependency;
+using Abp.Castle.Logging.Log4Net;
 using Abp.Dependency;
-using Castle.Core.Logging;
 using Castle.Facilities.Logging;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
@@ -36,7 +38,7 @@ namespace Peltafen.Compliance.Web
                     };
                 });
             builder.Services.AddAbpWithoutCreatingServiceProvider<ComplianceWebHostModule>(options =>
-                options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing(new ConsoleFactory(LoggerLevel.Warn))));
+                options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing(new Log4NetLoggerFactory(Path.Combine(AppContext.BaseDirectory, "log4net.config")))));
 
             var app = builder.Build();
             app.UseAbp(options => options.UseAbpRequestLocalization = false);
