@@ -13,6 +13,7 @@ using Peltafen.Compliance.Authorization;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
+using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Localization;
 
@@ -32,6 +33,7 @@ namespace Peltafen.Compliance
             Configuration.Settings.Providers.Add<AppSettingProvider>();
             // Entity history is kept for the types that the audit log browser lists as history types.
             Configuration.EntityHistory.Selectors.Add(new NamedTypeSelector("Compliance.EntityHistoryTypes", type => type.IsDefined(typeof(RemoteServiceAttribute), true)));
+            Configuration.DynamicEntityProperties.Providers.Add<AppDynamicEntityPropertyDefinitionProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

@@ -7,12 +7,14 @@ using Abp.Organizations;
 using Abp.EntityFrameworkCore;
 using Abp.EntityHistory;
 using Abp.Notifications;
+using Abp.DynamicEntityProperties;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Friendships;
+using Peltafen.Compliance.Grids;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.Storage;
@@ -87,6 +89,15 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<EntityChange> EntityChanges { get; set; }
 
         public virtual DbSet<EntityPropertyChange> EntityPropertyChanges { get; set; }
+        public virtual DbSet<DynamicProperty> DynamicProperties { get; set; }
+
+        public virtual DbSet<DynamicPropertyValue> DynamicPropertyValues { get; set; }
+
+        public virtual DbSet<DynamicEntityProperty> DynamicEntityProperties { get; set; }
+
+        public virtual DbSet<DynamicEntityPropertyValue> DynamicEntityPropertyValues { get; set; }
+
+        public virtual DbSet<GridConfig> GridConfigs { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -115,6 +126,11 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<EntityChangeSet>().ToTable("AbpEntityChangeSets");
             modelBuilder.Entity<EntityChange>().ToTable("AbpEntityChanges").Ignore(c => c.EntityEntry);
             modelBuilder.Entity<EntityPropertyChange>().ToTable("AbpEntityPropertyChanges");
+            modelBuilder.Entity<DynamicProperty>().ToTable("AbpDynamicProperties");
+            modelBuilder.Entity<DynamicPropertyValue>().ToTable("AbpDynamicPropertyValues");
+            modelBuilder.Entity<DynamicEntityProperty>().ToTable("AbpDynamicEntityProperties");
+            modelBuilder.Entity<DynamicEntityPropertyValue>().ToTable("AbpDynamicEntityPropertyValues");
+            modelBuilder.Entity<GridConfig>().ToTable("AppGridConfigs");
 
             base.OnModelCreating(modelBuilder);
         }
