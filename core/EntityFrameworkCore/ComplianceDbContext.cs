@@ -5,6 +5,7 @@ using Abp.Configuration;
 using Abp.Organizations;
 using Abp.EntityFrameworkCore;
 using Abp.Notifications;
+using Abp.Webhooks;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Roles;
@@ -60,6 +61,13 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<UserNotificationInfo> UserNotifications { get; set; }
 
         public virtual DbSet<NotificationSubscriptionInfo> NotificationSubscriptions { get; set; }
+
+        public virtual DbSet<WebhookEvent> WebhookEvents { get; set; }
+
+        public virtual DbSet<WebhookSendAttempt> WebhookSendAttempts { get; set; }
+
+        public virtual DbSet<WebhookSubscriptionInfo> WebhookSubscriptions { get; set; }
+
         public virtual DbSet<OrganizationUnit> OrganizationUnits { get; set; }
 
         public virtual DbSet<UserOrganizationUnit> UserOrganizationUnits { get; set; }
@@ -101,6 +109,9 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
             modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
             modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
+            modelBuilder.Entity<WebhookEvent>().ToTable("AbpWebhookEvents");
+            modelBuilder.Entity<WebhookSendAttempt>().ToTable("AbpWebhookSendAttempts");
+            modelBuilder.Entity<WebhookSubscriptionInfo>().ToTable("AbpWebhookSubscriptions");
 
             base.OnModelCreating(modelBuilder);
         }
