@@ -2,6 +2,7 @@ using System;
 using Abp.AutoMapper;
 using Abp.EntityFrameworkCore;
 using Abp.Modules;
+using Abp.RealTime;
 using Abp.Reflection.Extensions;
 using Abp.Zero;
 using Castle.MicroKernel.Registration;
@@ -10,9 +11,11 @@ using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Localization;
+using Peltafen.Compliance.Notifications;
 
 namespace Peltafen.Compliance
 {
@@ -28,6 +31,8 @@ namespace Peltafen.Compliance
             ComplianceLocalizationConfigurer.Configure(Configuration.Localization);
             Configuration.Authorization.Providers.Add<AppAuthorizationProvider>();
             Configuration.Settings.Providers.Add<AppSettingProvider>();
+            Configuration.Notifications.Providers.Add<AppNotificationProvider>();
+            Configuration.Features.Providers.Add<ChatFeatureProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {
@@ -48,6 +53,9 @@ namespace Peltafen.Compliance
             IocManager.IocContainer.Register(
                 Component.For<IUserStore<User>>().ImplementedBy<UserStore>().Named("IdentityUserStore").LifestyleTransient(),
                 Component.For<IRoleStore<Role>>().ImplementedBy<RoleStore>().Named("IdentityRoleStore").LifestyleTransient());
+            // Convention registers the chat client manager as its base class is, but not for the generic interface.
+            IocManager.IocContainer.Register(
+                Component.For<IOnlineClientManager<ChatChannel>>().ImplementedBy<ChatOnlineClientManager>().Named("ChatOnlineClientManager").LifestyleSingleton());
         }
     }
 }

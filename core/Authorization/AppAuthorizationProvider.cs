@@ -14,6 +14,10 @@ namespace Peltafen.Compliance.Authorization
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree, L("ManagingOrganizationTree"));
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageMembers, L("ManagingMembers"));
             organizationUnits.CreateChildPermission(AppPermissions.Pages_Administration_OrganizationUnits_ManageRoles, L("ManagingRoles"));
+
+            var webhooks = context.CreatePermission(AppPermissions.Pages_Administration_WebhookSubscription, L("WebhookSubscriptions"));
+            webhooks.CreateChildPermission(AppPermissions.Pages_Administration_Webhook_ListSendAttempts, L("ListSendAttempts"));
+            webhooks.CreateChildPermission(AppPermissions.Pages_Administration_Webhook_ResendWebhook, L("ResendWebhook"));
         }
 
         private static ILocalizableString L(string name)

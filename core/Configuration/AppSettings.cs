@@ -1,3 +1,5 @@
+using Abp.Notifications;
+
 namespace Peltafen.Compliance.Configuration
 {
     public static class AppSettings
@@ -10,6 +12,11 @@ namespace Peltafen.Compliance.Configuration
         public static class UserManagement
         {
             public const string EnableGoogleAuthenticator = "App.UserManagement.EnableGoogleAuthenticator";
+
+            public static class Notification
+            {
+                public const string ReceiveNotifications = NotificationSettingNames.ReceiveNotifications;
+            }
         }
 
         public static class Gdpr

@@ -21,7 +21,7 @@ namespace Peltafen.Compliance.Notifications
         {
             var data = new LocalizableMessageNotificationData(new LocalizableString("GdprDataPreparedNotificationMessage", ComplianceConsts.LocalizationSourceName));
             data["binaryObjectId"] = binaryObjectId;
-            return _notificationPublisher.PublishAsync("App.GdprDataPrepared", data, userIds: new[] { user });
+            return _notificationPublisher.PublishAsync(AppNotificationNames.GdprDataPrepared, data, userIds: new[] { user });
         }
 
         public Task SomeUsersCouldntBeImported(UserIdentifier user, FileDto file)
@@ -30,7 +30,7 @@ namespace Peltafen.Compliance.Notifications
             data["fileToken"] = file.FileToken;
             data["fileType"] = file.FileType;
             data["fileName"] = file.FileName;
-            return _notificationPublisher.PublishAsync("App.DownloadInvalidImportUsers", data, userIds: new[] { user }, severity: NotificationSeverity.Warn);
+            return _notificationPublisher.PublishAsync(AppNotificationNames.DownloadInvalidImportUsers, data, userIds: new[] { user }, severity: NotificationSeverity.Warn);
         }
     }
 }

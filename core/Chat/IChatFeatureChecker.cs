@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Chat
+{
+    public interface IChatFeatureChecker
+    {
+        void CheckChatFeatures(int? sourceTenantId, int? targetTenantId);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Peltafen.Compliance.Notifications
+{
+    public static class AppNotificationNames
+    {
+        public const string GdprDataPrepared = "App.GdprDataPrepared";
+
+        public const string DownloadInvalidImportUsers = "App.DownloadInvalidImportUsers";
+
+        public const string WorkerNotification = "App.WorkerNotification";
+    }
+}
