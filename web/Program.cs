@@ -1,6 +1,8 @@
 using System.Text;
+using System.Threading.Tasks;
 using Abp.AspNetCore;
 using Abp.AspNetCore.Dependency;
+using Abp.AspNetCore.SignalR.Hubs;
 using Abp.Dependency;
 using Castle.Core.Logging;
 using Castle.Facilities.Logging;
@@ -9,6 +11,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Peltafen.Compliance.Identity;
+using Peltafen.Compliance.Web.Chat;
 using Peltafen.Compliance.Web.Startup;
 
 namespace Peltafen.Compliance.Web
@@ -22,6 +25,7 @@ namespace Peltafen.Compliance.Web
 
             var jwt = builder.Configuration.GetSection("Authentication:JwtBearer");
             builder.Services.AddControllers();
+            builder.Services.AddSignalR();
             IdentityRegistrar.Register(builder.Services);
             builder.Services
                 .AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
@@ -34,6 +38,19 @@ namespace Peltafen.Compliance.Web
                         ValidIssuer = jwt["Issuer"],
                         ValidAudience = jwt["Audience"]
                     };
+                    // Browsers cannot set a header on a WebSocket, so the hubs take the token from the query string.
+                    options.Events = new JwtBearerEvents
+                    {
+                        OnMessageReceived = context =>
+                        {
+                            if (context.HttpContext.Request.Path.Value?.StartsWith("/signalr") == true)
+                            {
+                                context.Token = context.Request.Query["access_token"];
+                            }
+
+                            return Task.CompletedTask;
+                        }
+                    };
                 });
             builder.Services.AddAbpWithoutCreatingServiceProvider<ComplianceWebHostModule>(options =>
                 options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing(new ConsoleFactory(LoggerLevel.Warn))));
@@ -44,6 +61,8 @@ namespace Peltafen.Compliance.Web
             app.UseAuthentication();
             app.UseAuthorization();
             app.MapControllers();
+            app.MapHub<AbpCommonHub>("/signalr");
+            app.MapHub<ChatHub>("/signalr-chat");
             app.Run();
         }
     }

@@ -12,10 +12,12 @@ using Abp.Domain.Uow;
 using Abp.Linq.Extensions;
 using Abp.RealTime;
 using Abp.Runtime.Session;
+using Abp.Threading;
 using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Chat.Dto;
 using Peltafen.Compliance.Friendships.Cache;
+using Peltafen.Compliance.Friendships.Dto;
 
 namespace Peltafen.Compliance.Chat
 {
@@ -42,19 +44,40 @@ namespace Peltafen.Compliance.Chat
         [DisableAuditing]
         public GetUserChatFriendsWithSettingsOutput GetUserChatFriendsWithSettings()
         {
-            // Always returns null.
-            return default;
+            var userIdentifier = AbpSession.ToUserIdentifier();
+            var friends = ObjectMapper.Map<List<FriendDto>>(UserFriendsCache.GetFriends(userIdentifier));
+
+            using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.MayHaveTenant))
+            {
+                var unreadCounts = ChatMessageRepository.GetAll()
+                    .Where(cm => cm.TargetUserId == userIdentifier.UserId && cm.TargetTenantId == userIdentifier.TenantId &&
+                                 cm.ReceiverReadState == ChatMessageReadState.Unread)
+                    .GroupBy(cm => new { cm.UserId, cm.TenantId })
+                    .Select(g => new { g.Key.UserId, g.Key.TenantId, Count = g.Count() })
+                    .ToList();
+
+                foreach (var friend in friends)
+                {
+                    friend.UnreadMessageCount = unreadCounts
+                        .Where(c => c.UserId == friend.FriendUserId && c.TenantId == friend.FriendTenantId)
+                        .Sum(c => c.Count);
+                    friend.IsOnline = AsyncHelper.RunSync(() =>
+                        OnlineClientManager.IsOnlineAsync(new UserIdentifier(friend.FriendTenantId, friend.FriendUserId)));
+                }
+            }
+
+            return new GetUserChatFriendsWithSettingsOutput { Friends = friends };
         }
 
         [DisableAuditing]
         public async Task<ListResultDto<ChatMessageDto>> GetUserChatMessages(GetUserChatMessagesInput input)
         {
             // Tenant filter is off so messages between users of different tenants are found.
-            using (UnitOfWorkManager.Current.SetTenantId(null))
+            using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.MayHaveTenant))
             {
                 // A MinMessageId of 0 yields null rather than a list; a null MinMessageId means no
                 // upper bound.
-                if(input.MinMessageId.Equals(0)) { return default; }
+                if(input.MinMessageId == 0) { return default; }
 
                 // Newest first, capped at 1000 messages.
                 var messages = await ChatMessageRepository
@@ -84,7 +107,7 @@ namespace Peltafen.Compliance.Chat
         /// </summary>
         public async Task MarkAllUnreadMessagesOfUserAsRead(MarkAllUnreadMessagesOfUserAsReadInput input)
         {
-            using (UnitOfWorkManager.Current.SetTenantId(null))
+            using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.MayHaveTenant))
             {
                 var userId = default(long?);
                 var tenantId = input.TenantId;
@@ -101,7 +124,7 @@ namespace Peltafen.Compliance.Chat
                 foreach (var entry in data)
                 {
                     // Ids go in chunks of 1000 to bound the size of the IN list.
-                    foreach (var messageIds in entry.Split(1000))
+                    foreach (var messageIds in entry.Chunk(1000))
                     {
                         tenantId = entry.Key;
                         using (UnitOfWorkManager.Current.SetTenantId(tenantId))
@@ -132,7 +155,7 @@ namespace Peltafen.Compliance.Chat
                 {
                     await ChatCommunicator.SendReadStateChangeToUser(
                         new UserIdentifier(tenantId, userId.Value),
-                        new UserIdentifier(tenantId, userId.Value),
+                        userIdentifier,
                         Clock.Now);
                 }
             }

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Peltafen.Compliance.Controllers;
 using Peltafen.Compliance.Errors;
 using Peltafen.Compliance.Notifications.Dto;
-using Peltafen.Compliance.Users;
 using Peltafen.Compliance.Users.Notifications;
 using static Peltafen.Compliance.Authorization.Roles.StaticRoleNames;
 

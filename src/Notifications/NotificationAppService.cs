@@ -62,7 +62,7 @@ namespace Peltafen.Compliance.Notifications
 
         public async Task SetNotificationAsRead(EntityDto<Guid> input)
         {
-            var userNotification = await _userNotificationManager.GetUserNotificationAsync(AbpSession.ToUserIdentifier(), input.Id);
+            var userNotification = await _userNotificationManager.GetUserNotificationAsync(AbpSession.TenantId, input.Id);
             if (userNotification == null)
             {
                 throw new UserFriendlyException(L("CouldNotFindNotificationMessage"));
@@ -105,13 +105,13 @@ namespace Peltafen.Compliance.Notifications
 
         public async Task DeleteNotification(EntityDto<Guid> input)
         {
-            var userNotification = await _userNotificationManager.GetUserNotificationAsync(AbpSession.ToUserIdentifier(), input.Id);
+            var userNotification = await _userNotificationManager.GetUserNotificationAsync(AbpSession.TenantId, input.Id);
             if (userNotification == null)
             {
                 throw new UserFriendlyException(L("CouldNotFindNotificationMessage"));
             }
 
-            await _userNotificationManager.DeleteUserNotificationAsync(AbpSession.ToUserIdentifier(), input.Id);
+            await _userNotificationManager.DeleteUserNotificationAsync(AbpSession.TenantId, input.Id);
         }
 
         public async Task DeleteAllUserNotifications(DeleteAllUserNotificationsInput input)

@@ -8,7 +8,6 @@ using Abp.Webhooks;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization;
 using Peltafen.Compliance.Webhooks.Dto;
-using Peltafen.Compliance.Webhooks.Jobs;
 
 namespace Peltafen.Compliance.WebHooks
 {
@@ -27,7 +26,7 @@ namespace Peltafen.Compliance.WebHooks
         /// </summary>
         public async Task<WebhookEvent> Get(string id)
         {
-            var webHookEvent = await _webhookEventStore.GetAsync(Guid.Parse(id));
+            var webHookEvent = await _webhookEventStore.GetAsync(AbpSession.TenantId, Guid.Parse(id));
             return webHookEvent;
         }
     }

@@ -7,10 +7,9 @@ using Abp.Authorization;
 using Abp.BackgroundJobs;
 using Abp.Domain.Repositories;
 using Abp.Webhooks;
+using Abp.Webhooks.BackgroundWorker;
 using Peltafen.Compliance.Authorization;
-using Peltafen.Compliance.WebHooks.Dto;
 using Peltafen.Compliance.Webhooks.Dto;
-using Peltafen.Compliance.Webhooks.Jobs;
 
 namespace Peltafen.Compliance.WebHooks
 {
@@ -38,7 +37,7 @@ namespace Peltafen.Compliance.WebHooks
 
         public async Task<PagedResultDto<GetAllSendAttemptsOutput>> GetAllSendAttempts(GetAllSendAttemptsInput input)
         {
-            var webhookSendAttemptFiltered = await _webhookSendAttemptStore.GetAllSendAttemptsBy(input);
+            var webhookSendAttemptFiltered = await _webhookSendAttemptStore.GetAllSendAttemptsBySubscriptionAsPagedListAsync(AbpSession.TenantId, Guid.Parse(input.SubscriptionId), input.MaxResultCount, input.SkipCount);
 
             // A null result from the store is replaced by an empty page, so the mapper never
             // receives null.
@@ -57,7 +56,7 @@ namespace Peltafen.Compliance.WebHooks
 
         public async Task<ListResultDto<GetAllSendAttemptsOfWebhookEventOutput>> GetAllSendAttemptsOfWebhookEvent(GetAllSendAttemptsOfWebhookEventInput input)
         {
-            var webhookSendAttempts = await _webhookSendAttemptStore.GetAllSendAttemptsOfWebhookEventAsync(input.WebhookEventId);
+            var webhookSendAttempts = await _webhookSendAttemptStore.GetAllSendAttemptsByWebhookEventIdAsync(AbpSession.TenantId, input.WebhookEventId);
 
             return new ListResultDto<GetAllSendAttemptsOfWebhookEventOutput>(
                 webhookSendAttempts.Select(e => new GetAllSendAttemptsOfWebhookEventOutput(
@@ -76,7 +75,7 @@ namespace Peltafen.Compliance.WebHooks
         [AbpAuthorize(AppPermissions.Pages_Administration_Webhook_ResendWebhook)]
         public async Task Resend(string sendAttemptId)
         {
-            var sendAttempt = await _webhookSendAttemptStore.GetAsync(Guid.Parse(sendAttemptId));
+            var sendAttempt = await _webhookSendAttemptStore.GetAsync(AbpSession.TenantId, Guid.Parse(sendAttemptId));
             var webhookEvent = await _webhookEventAppService.Get(sendAttempt.WebhookEventId.ToString());
             var subscription = await _webhookSubscriptionAppService.GetSubscription(sendAttempt.WebhookSubscriptionId);
             var headerInfos = await _subscriptionRepository.GetAsync(subscription.Id);
@@ -87,10 +86,10 @@ namespace Peltafen.Compliance.WebHooks
                 WebhookEventId = webhookEvent.Id,
                 Data = webhookEvent.Data,
                 WebhookName = webhookEvent.WebhookName,
-                WebhookSendAttemptId = sendAttempt.Id,
+                WebhookSubscriptionId = sendAttempt.WebhookSubscriptionId,
                 WebhookUri = subscription.WebhookUri,
                 Secret = subscription.Secret,
-                Headers = headerInfos.Headers
+                Headers = headerInfos.GetWebhookHeaders()
             };
 
             await _backgroundJobManager.EnqueueAsync<WebhookSenderJob, WebhookSenderArgs>(jobArgs);

@@ -1,5 +1,6 @@
 using Abp.AspNetCore;
 using Abp.AspNetCore.Configuration;
+using Abp.AspNetCore.SignalR;
 using Abp.Modules;
 using Abp.Reflection.Extensions;
 using Microsoft.Extensions.Configuration;
@@ -7,7 +8,7 @@ using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Web.Startup
 {
-    [DependsOn(typeof(ComplianceApplicationModule), typeof(ComplianceStandInsModule), typeof(AbpAspNetCoreModule))]
+    [DependsOn(typeof(ComplianceApplicationModule), typeof(ComplianceStandInsModule), typeof(AbpAspNetCoreModule), typeof(AbpAspNetCoreSignalRModule))]
     public class ComplianceWebHostModule : AbpModule
     {
         private readonly IConfiguration _configuration;
@@ -20,6 +21,7 @@ namespace Peltafen.Compliance.Web.Startup
         public override void PreInitialize()
         {
             Configuration.DefaultNameOrConnectionString = _configuration.GetConnectionString("Default");
+            Compliance.Configuration.Startup._appConfiguration = _configuration;
             Configuration.MultiTenancy.TenantIdResolveKey = "Abp.TenantId";
             Configuration.Modules.AbpAspNetCore().CreateControllersForAppServices(typeof(ComplianceApplicationModule).GetAssembly());
         }
