@@ -36,6 +36,16 @@ namespace Peltafen.Compliance.Tests
             AbpSession.UserId = UsingDbContext(context => context.Users.Single(u => u.TenantId == tenantId && u.UserName == User.AdminUserName).Id);
         }
 
+        protected long CreateUser(string userName)
+        {
+            return UsingDbContext(context =>
+            {
+                var user = context.Users.Add(new User { TenantId = AbpSession.TenantId, UserName = userName, NormalizedUserName = userName.ToUpperInvariant(), Name = userName, Surname = "T", EmailAddress = userName + "@t.local" }).Entity;
+                context.SaveChanges();
+                return user.Id;
+            });
+        }
+
         protected T UsingDbContext<T>(System.Func<ComplianceDbContext, T> func)
         {
             return TestDatabase.UsingDbContext(_connectionString, func);

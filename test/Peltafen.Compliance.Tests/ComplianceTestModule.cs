@@ -5,7 +5,9 @@ using Abp.Modules;
 using Abp.TestBase;
 using Castle.Windsor.MsDependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
+using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Identity;
+using Peltafen.Compliance.Tests.Chat;
 
 namespace Peltafen.Compliance.Tests
 {
@@ -25,6 +27,8 @@ namespace Peltafen.Compliance.Tests
             var services = new ServiceCollection();
             IdentityRegistrar.Register(services);
             WindsorRegistrationHelper.CreateServiceProvider(IocManager.IocContainer, services);
+            // The web host's SignalR communicator is not loaded here; this one keeps what it was told.
+            IocManager.Register<IChatCommunicator, RecordingChatCommunicator>();
         }
     }
 }

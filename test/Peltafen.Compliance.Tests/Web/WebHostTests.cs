@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -9,7 +10,11 @@ using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
+using Peltafen.Compliance.HttpErrorHandler;
 using Peltafen.Compliance.MultiTenancy;
+using Peltafen.Compliance.Notifications;
+using Peltafen.Compliance.Notifications.Dto;
 using Xunit;
 
 namespace Peltafen.Compliance.Tests.Web
@@ -151,6 +156,22 @@ namespace Peltafen.Compliance.Tests.Web
             }
 
             Assert.True(TestDatabase.UsingDbContext(_host.ConnectionString, context => context.Users.Any(u => u.UserName == "user_sweet" && u.TenantId == _host.DefaultTenantId)));
+        }
+
+        [Fact]
+        public async Task The_internal_notification_client_posts_worker_notifications_to_the_host()
+        {
+            Compliance.Configuration.Startup._appConfiguration = new ConfigurationBuilder()
+                .AddInMemoryCollection(new Dictionary<string, string> { ["NotificationConfiguration:BaseUrl"] = _host.Client.BaseAddress.ToString() })
+                .Build();
+            var adminId = TestDatabase.UsingDbContext(_host.ConnectionString, context => context.Users.Single(u => u.TenantId == _host.DefaultTenantId).Id);
+            var client = new InternalNotificationClient();
+
+            await client.SendNotificationAsync(new WorkerNotificationData { User = adminId.ToString(), Subject = "Import", Message = "Done" });
+            var unknown = await Assert.ThrowsAsync<FailedWebRequestException>(() => client.SendNotificationAsync(new WorkerNotificationData { User = "999999" }));
+
+            Assert.Equal(404, unknown.StatusCode);
+            Assert.Equal(1, TestDatabase.UsingDbContext(_host.ConnectionString, context => context.UserNotifications.Count(n => n.UserId == adminId)));
         }
 
         [Fact]
