@@ -4,6 +4,7 @@ using Abp.Application.Services;
 using Abp.AutoMapper;
 using Abp.EntityFrameworkCore;
 using Abp.Modules;
+using Abp.RealTime;
 using Abp.Reflection.Extensions;
 using Abp.Zero;
 using Castle.MicroKernel.Registration;
@@ -12,10 +13,12 @@ using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Localization;
+using Peltafen.Compliance.Notifications;
 
 namespace Peltafen.Compliance
 {
@@ -34,6 +37,8 @@ namespace Peltafen.Compliance
             // Entity history is kept for the types that the audit log browser lists as history types.
             Configuration.EntityHistory.Selectors.Add(new NamedTypeSelector("Compliance.EntityHistoryTypes", type => type.IsDefined(typeof(RemoteServiceAttribute), true)));
             Configuration.DynamicEntityProperties.Providers.Add<AppDynamicEntityPropertyDefinitionProvider>();
+            Configuration.Notifications.Providers.Add<AppNotificationProvider>();
+            Configuration.Features.Providers.Add<ChatFeatureProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {
@@ -54,6 +59,9 @@ namespace Peltafen.Compliance
             IocManager.IocContainer.Register(
                 Component.For<IUserStore<User>>().ImplementedBy<UserStore>().Named("IdentityUserStore").LifestyleTransient(),
                 Component.For<IRoleStore<Role>>().ImplementedBy<RoleStore>().Named("IdentityRoleStore").LifestyleTransient());
+            // Convention registers the chat client manager as its base class is, but not for the generic interface.
+            IocManager.IocContainer.Register(
+                Component.For<IOnlineClientManager<ChatChannel>>().ImplementedBy<ChatOnlineClientManager>().Named("ChatOnlineClientManager").LifestyleSingleton());
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Abp.AspNetCore;
 using Abp.AspNetCore.Dependency;
 using Abp.Castle.Logging.Log4Net;
+using Abp.AspNetCore.SignalR.Hubs;
 using Abp.Dependency;
 using Castle.Facilities.Logging;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -11,6 +13,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Peltafen.Compliance.Identity;
+using Peltafen.Compliance.Web.Chat;
 using Peltafen.Compliance.Web.Startup;
 
 namespace Peltafen.Compliance.Web
@@ -24,6 +27,7 @@ namespace Peltafen.Compliance.Web
 
             var jwt = builder.Configuration.GetSection("Authentication:JwtBearer");
             builder.Services.AddControllers();
+            builder.Services.AddSignalR();
             IdentityRegistrar.Register(builder.Services);
             builder.Services
                 .AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
@@ -36,6 +40,19 @@ namespace Peltafen.Compliance.Web
                         ValidIssuer = jwt["Issuer"],
                         ValidAudience = jwt["Audience"]
                     };
+                    // Browsers cannot set a header on a WebSocket, so the hubs take the token from the query string.
+                    options.Events = new JwtBearerEvents
+                    {
+                        OnMessageReceived = context =>
+                        {
+                            if (context.HttpContext.Request.Path.Value?.StartsWith("/signalr") == true)
+                            {
+                                context.Token = context.Request.Query["access_token"];
+                            }
+
+                            return Task.CompletedTask;
+                        }
+                    };
                 });
             builder.Services.AddAbpWithoutCreatingServiceProvider<ComplianceWebHostModule>(options =>
                 options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing(new Log4NetLoggerFactory(Path.Combine(AppContext.BaseDirectory, "log4net.config")))));
@@ -46,6 +63,8 @@ namespace Peltafen.Compliance.Web
             app.UseAuthentication();
             app.UseAuthorization();
             app.MapControllers();
+            app.MapHub<AbpCommonHub>("/signalr");
+            app.MapHub<ChatHub>("/signalr-chat");
             app.Run();
         }
     }

@@ -31,6 +31,9 @@ namespace Peltafen.Compliance.Authorization
             dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Create", L("Create"));
             dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Edit", L("Edit"));
             dynamicEntityPropertyValues.CreateChildPermission("Pages.Administration.DynamicEntityPropertyValue.Delete", L("Delete"));
+            var webhooks = context.CreatePermission(AppPermissions.Pages_Administration_WebhookSubscription, L("WebhookSubscriptions"));
+            webhooks.CreateChildPermission(AppPermissions.Pages_Administration_Webhook_ListSendAttempts, L("ListSendAttempts"));
+            webhooks.CreateChildPermission(AppPermissions.Pages_Administration_Webhook_ResendWebhook, L("ResendWebhook"));
         }
 
         private static ILocalizableString L(string name)

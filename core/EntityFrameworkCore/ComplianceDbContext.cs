@@ -8,6 +8,7 @@ using Abp.EntityFrameworkCore;
 using Abp.EntityHistory;
 using Abp.Notifications;
 using Abp.DynamicEntityProperties;
+using Abp.Webhooks;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Delegation;
 using Peltafen.Compliance.Authorization.Roles;
@@ -64,6 +65,13 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<UserNotificationInfo> UserNotifications { get; set; }
 
         public virtual DbSet<NotificationSubscriptionInfo> NotificationSubscriptions { get; set; }
+
+        public virtual DbSet<WebhookEvent> WebhookEvents { get; set; }
+
+        public virtual DbSet<WebhookSendAttempt> WebhookSendAttempts { get; set; }
+
+        public virtual DbSet<WebhookSubscriptionInfo> WebhookSubscriptions { get; set; }
+
         public virtual DbSet<OrganizationUnit> OrganizationUnits { get; set; }
 
         public virtual DbSet<UserOrganizationUnit> UserOrganizationUnits { get; set; }
@@ -131,6 +139,9 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<DynamicEntityProperty>().ToTable("AbpDynamicEntityProperties");
             modelBuilder.Entity<DynamicEntityPropertyValue>().ToTable("AbpDynamicEntityPropertyValues");
             modelBuilder.Entity<GridConfig>().ToTable("AppGridConfigs");
+            modelBuilder.Entity<WebhookEvent>().ToTable("AbpWebhookEvents");
+            modelBuilder.Entity<WebhookSendAttempt>().ToTable("AbpWebhookSendAttempts");
+            modelBuilder.Entity<WebhookSubscriptionInfo>().ToTable("AbpWebhookSubscriptions");
 
             base.OnModelCreating(modelBuilder);
         }
