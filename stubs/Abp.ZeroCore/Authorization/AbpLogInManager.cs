@@ -1,6 +1,9 @@
-// Stand-in for Abp.ZeroCore's login manager: checks tenant, user name or e-mail, password and
-// activity, and builds the claims of a successful login.
+// Stand-in for Abp.ZeroCore's login manager: checks tenant, user name or e-mail, lockout, password
+// and activity, and builds the claims of a successful login. Failed passwords lock the user out for
+// a while when the lockout settings say so.
+using System;
 using System.Security.Claims;
+using System.Transactions;
 using System.Threading.Tasks;
 using Abp.Authorization.Roles;
 using Abp.Authorization.Users;
@@ -9,6 +12,7 @@ using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Abp.MultiTenancy;
 using Abp.Runtime.Security;
+using Abp.Zero.Configuration;
 
 namespace Abp.Authorization
 {
@@ -30,7 +34,8 @@ namespace Abp.Authorization
 
         public virtual async Task<AbpLoginResult<TTenant, TUser>> LoginAsync(string userNameOrEmailAddress, string plainPassword, string tenancyName = null)
         {
-            using var uow = _unitOfWorkManager.Begin();
+            // A unit of work of its own, so that a failed attempt is counted even when the request fails.
+            using var uow = _unitOfWorkManager.Begin(TransactionScopeOption.RequiresNew);
             var result = await LoginInternalAsync(userNameOrEmailAddress, plainPassword, tenancyName);
             await uow.CompleteAsync();
             return result;
@@ -61,10 +66,24 @@ namespace Abp.Authorization
                     return new AbpLoginResult<TTenant, TUser>(AbpLoginResultType.InvalidUserNameOrEmailAddress, tenant);
                 }
 
+                var lockOutEnabled = await _userManager.GetSettingValueAsync<bool>(AbpZeroSettingNames.UserManagement.UserLockOut.IsEnabled, user.TenantId);
+                if (lockOutEnabled && user.LockoutEndDateUtc > DateTime.UtcNow)
+                {
+                    return new AbpLoginResult<TTenant, TUser>(AbpLoginResultType.LockedOut, tenant, user);
+                }
+
                 if (!await _userManager.CheckPasswordAsync(user, plainPassword))
                 {
+                    if (lockOutEnabled && ++user.AccessFailedCount >= await _userManager.GetSettingValueAsync<int>(AbpZeroSettingNames.UserManagement.UserLockOut.MaxFailedAccessAttemptsBeforeLockout, user.TenantId))
+                    {
+                        user.AccessFailedCount = 0;
+                        user.LockoutEndDateUtc = DateTime.UtcNow.AddSeconds(await _userManager.GetSettingValueAsync<int>(AbpZeroSettingNames.UserManagement.UserLockOut.DefaultAccountLockoutSeconds, user.TenantId));
+                    }
+
                     return new AbpLoginResult<TTenant, TUser>(AbpLoginResultType.InvalidPassword, tenant, user);
                 }
+
+                user.AccessFailedCount = 0;
 
                 if (!user.IsActive)
                 {

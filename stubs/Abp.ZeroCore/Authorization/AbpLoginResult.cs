@@ -12,7 +12,8 @@ namespace Abp.Authorization
         InvalidPassword,
         UserIsNotActive,
         InvalidTenancyName,
-        TenantIsNotActive
+        TenantIsNotActive,
+        LockedOut
     }
 
     public class AbpLoginResult<TTenant, TUser>

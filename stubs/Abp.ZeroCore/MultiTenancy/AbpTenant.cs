@@ -24,6 +24,11 @@ namespace Abp.MultiTenancy
 
         public virtual int? EditionId { get; set; }
 
+        /// <summary>
+        /// The tenant's own database, stored encrypted; null when it shares the host's.
+        /// </summary>
+        public virtual string ConnectionString { get; set; }
+
         public virtual bool IsActive { get; set; }
     }
 }

@@ -1,9 +1,13 @@
-// Stand-in for Abp.ZeroCore's tenant manager: tenant lookups over the tenant repository.
+// Stand-in for Abp.ZeroCore's tenant manager: tenants over the tenant repository (a tenancy name is
+// taken once) and the feature values set for a tenant.
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp.Application.Features;
 using Abp.Authorization.Users;
 using Abp.Domain.Repositories;
 using Abp.Domain.Services;
+using Abp.UI;
 
 namespace Abp.MultiTenancy
 {
@@ -17,6 +21,12 @@ namespace Abp.MultiTenancy
         }
 
         protected IRepository<TTenant> TenantRepository { get; }
+
+        public IRepository<TenantFeatureSetting, long> TenantFeatureRepository { get; set; }
+
+        public IFeatureManager FeatureManager { get; set; }
+
+        public FeatureValueStore FeatureValueStore { get; set; }
 
         public virtual IQueryable<TTenant> Tenants => TenantRepository.GetAll();
 
@@ -38,6 +48,71 @@ namespace Abp.MultiTenancy
         public virtual Task<TTenant> FindByTenancyNameAsync(string tenancyName)
         {
             return TenantRepository.FirstOrDefaultAsync(t => t.TenancyName == tenancyName);
+        }
+
+        public virtual async Task CreateAsync(TTenant tenant)
+        {
+            await ValidateTenancyNameAsync(tenant);
+            await TenantRepository.InsertAsync(tenant);
+        }
+
+        public virtual async Task UpdateAsync(TTenant tenant)
+        {
+            await ValidateTenancyNameAsync(tenant);
+            await TenantRepository.UpdateAsync(tenant);
+        }
+
+        public virtual Task DeleteAsync(TTenant tenant)
+        {
+            return TenantRepository.DeleteAsync(tenant);
+        }
+
+        protected virtual async Task ValidateTenancyNameAsync(TTenant tenant)
+        {
+            if (await TenantRepository.CountAsync(t => t.TenancyName == tenant.TenancyName && t.Id != tenant.Id) > 0)
+            {
+                throw new UserFriendlyException($"Tenancy name {tenant.TenancyName} is already taken.");
+            }
+        }
+
+        /// <summary>
+        /// The value of every feature for the tenant: its own, else its edition's, else the feature's default.
+        /// </summary>
+        public virtual async Task<IReadOnlyList<NameValue>> GetFeatureValuesAsync(int tenantId)
+        {
+            var values = new List<NameValue>();
+            foreach (var feature in FeatureManager.GetAll())
+            {
+                values.Add(new NameValue(feature.Name, await FeatureValueStore.GetValueOrNullAsync(tenantId, feature) ?? feature.DefaultValue));
+            }
+
+            return values;
+        }
+
+        /// <summary>
+        /// Keeps a tenant's own value only where it differs from what the tenant would have without it.
+        /// </summary>
+        public virtual async Task SetFeatureValuesAsync(int tenantId, params NameValue[] values)
+        {
+            var tenant = await GetByIdAsync(tenantId);
+            foreach (var value in values)
+            {
+                var feature = FeatureManager.Get(value.Name);
+                await TenantFeatureRepository.DeleteAsync(f => f.TenantId == tenantId && f.Name == feature.Name);
+
+                var inherited = tenant.EditionId.HasValue
+                    ? await FeatureValueStore.GetEditionValueOrNullAsync(tenant.EditionId.Value, feature.Name)
+                    : null;
+                if (value.Value != (inherited ?? feature.DefaultValue))
+                {
+                    await TenantFeatureRepository.InsertAsync(new TenantFeatureSetting(tenantId, feature.Name, value.Value));
+                }
+            }
+        }
+
+        public virtual Task ResetAllFeaturesAsync(int tenantId)
+        {
+            return TenantFeatureRepository.DeleteAsync(f => f.TenantId == tenantId);
         }
     }
 }

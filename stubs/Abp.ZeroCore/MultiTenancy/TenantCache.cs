@@ -12,6 +12,8 @@ namespace Abp.MultiTenancy
         public int Id { get; set; }
 
         public string TenancyName { get; set; }
+
+        public int? EditionId { get; set; }
     }
 
     public interface ITenantCache
@@ -52,7 +54,8 @@ namespace Abp.MultiTenancy
                 return tenant == null ? null : new TenantCacheItem
                 {
                     Id = tenant.Id,
-                    TenancyName = tenant.TenancyName
+                    TenancyName = tenant.TenancyName,
+                    EditionId = tenant.EditionId
                 };
             });
         }

@@ -1,5 +1,6 @@
 // Stand-in for Abp.Zero.Common's organization unit entity: a tree node with a dotted code that
 // orders it among its siblings ("00001.00002" is the second child of the first root).
+using System.Collections.Generic;
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
 
@@ -25,5 +26,7 @@ namespace Abp.Organizations
         public virtual string Code { get; set; }
 
         public virtual string DisplayName { get; set; }
+
+        public virtual ICollection<OrganizationUnit> Children { get; set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Abp.ZeroCore's module: registers the permission checker, setting store and tenant
-// store, notification store in place of ABP's null defaults, and the Zero setting definitions.
+// store, notification store and feature value store in place of ABP's null defaults, and the Zero setting definitions.
 using Abp.Modules;
 using Abp.Reflection.Extensions;
 

@@ -18,5 +18,10 @@ namespace Abp.Application.Editions
         public virtual string Name { get; set; }
 
         public virtual string DisplayName { get; set; }
+
+        /// <summary>
+        /// An edition knows no price, so it is not free; editions that carry prices say otherwise.
+        /// </summary>
+        public virtual bool IsFree => false;
     }
 }

@@ -1,10 +1,13 @@
-// Stand-in for Abp.ZeroCore's role manager: ASP.NET Core Identity's RoleManager as an ABP domain service.
+// Stand-in for Abp.ZeroCore's role manager: ASP.NET Core Identity's RoleManager as an ABP domain
+// service, with role names unique within a tenant.
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Abp.Authorization.Users;
 using Abp.Domain.Entities;
 using Abp.Domain.Repositories;
 using Abp.Domain.Services;
+using Abp.Linq;
 using Abp.Organizations;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
@@ -26,6 +29,24 @@ namespace Abp.Authorization.Roles
         }
 
         public IRepository<OrganizationUnitRole, long> OrganizationUnitRoleRepository { get; set; }
+
+        public IAsyncQueryableExecuter AsyncQueryableExecuter { get; set; }
+
+        /// <summary>
+        /// Role names are unique within a tenant (or the host), not across all of them.
+        /// </summary>
+        protected override async Task<IdentityResult> ValidateRoleAsync(TRole role)
+        {
+            if (string.IsNullOrWhiteSpace(role.Name))
+            {
+                return IdentityResult.Failed(ErrorDescriber.InvalidRoleName(role.Name));
+            }
+
+            var normalizedName = NormalizeKey(role.Name);
+            return await AsyncQueryableExecuter.AnyAsync(Roles.Where(r => r.TenantId == role.TenantId && r.NormalizedName == normalizedName && r.Id != role.Id))
+                ? IdentityResult.Failed(ErrorDescriber.DuplicateRoleName(role.Name))
+                : IdentityResult.Success;
+        }
 
         public virtual async Task AddToOrganizationUnitAsync(int roleId, long ouId)
         {

@@ -36,6 +36,12 @@ namespace Abp.Authorization.Users
 
         public virtual bool IsActive { get; set; }
 
+        public virtual bool ShouldChangePasswordOnNextLogin { get; set; }
+
+        public virtual int AccessFailedCount { get; set; }
+
+        public virtual DateTime? LockoutEndDateUtc { get; set; }
+
         public virtual ICollection<UserRole> Roles { get; set; } = new List<UserRole>();
 
         public virtual string FullName { get; protected set; }
@@ -44,6 +50,12 @@ namespace Abp.Authorization.Users
         {
             NormalizedUserName = UserName?.ToUpperInvariant();
             NormalizedEmailAddress = EmailAddress?.ToUpperInvariant();
+        }
+
+        public virtual void Unlock()
+        {
+            AccessFailedCount = 0;
+            LockoutEndDateUtc = null;
         }
 
         public virtual UserIdentifier ToUserIdentifier()

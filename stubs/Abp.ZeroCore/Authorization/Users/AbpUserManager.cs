@@ -81,7 +81,7 @@ namespace Abp.Authorization.Users
             Options.Password.RequiredLength = await GetSettingValueAsync<int>(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequiredLength, tenantId);
         }
 
-        private Task<T> GetSettingValueAsync<T>(string name, int? tenantId) where T : struct
+        internal Task<T> GetSettingValueAsync<T>(string name, int? tenantId) where T : struct
         {
             return tenantId.HasValue
                 ? SettingManager.GetSettingValueForTenantAsync<T>(name, tenantId.Value)

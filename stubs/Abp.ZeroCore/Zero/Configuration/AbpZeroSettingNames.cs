@@ -13,6 +13,13 @@ namespace Abp.Zero.Configuration
                 public const string RequireUppercase = "Abp.Zero.UserManagement.PasswordComplexity.RequireUppercase";
                 public const string RequireDigit = "Abp.Zero.UserManagement.PasswordComplexity.RequireDigit";
             }
+
+            public static class UserLockOut
+            {
+                public const string IsEnabled = "Abp.Zero.UserManagement.UserLockOut.IsEnabled";
+                public const string MaxFailedAccessAttemptsBeforeLockout = "Abp.Zero.UserManagement.UserLockOut.MaxFailedAccessAttemptsBeforeLockout";
+                public const string DefaultAccountLockoutSeconds = "Abp.Zero.UserManagement.UserLockOut.DefaultAccountLockoutSeconds";
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Abp.Zero's setting definitions: the password complexity settings the project reads.
+// Stand-in for Abp.Zero's setting definitions: the password complexity and lockout settings the project reads.
 using System.Collections.Generic;
 using Abp.Configuration;
 
@@ -15,7 +15,10 @@ namespace Abp.Zero.Configuration
                 new SettingDefinition(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequireNonAlphanumeric, "false", scopes: scopes, isVisibleToClients: true),
                 new SettingDefinition(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequireLowercase, "false", scopes: scopes, isVisibleToClients: true),
                 new SettingDefinition(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequireUppercase, "false", scopes: scopes, isVisibleToClients: true),
-                new SettingDefinition(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequireDigit, "false", scopes: scopes, isVisibleToClients: true)
+                new SettingDefinition(AbpZeroSettingNames.UserManagement.PasswordComplexity.RequireDigit, "false", scopes: scopes, isVisibleToClients: true),
+                new SettingDefinition(AbpZeroSettingNames.UserManagement.UserLockOut.IsEnabled, "true", scopes: scopes, isVisibleToClients: true),
+                new SettingDefinition(AbpZeroSettingNames.UserManagement.UserLockOut.MaxFailedAccessAttemptsBeforeLockout, "5", scopes: scopes),
+                new SettingDefinition(AbpZeroSettingNames.UserManagement.UserLockOut.DefaultAccountLockoutSeconds, "300", scopes: scopes)
             };
         }
     }
