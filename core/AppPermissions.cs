@@ -6,5 +6,15 @@ namespace Peltafen.Compliance
         public const string Pages_Administration_OrganizationUnits_ManageOrganizationTree = "Pages.Administration.OrganizationUnits.ManageOrganizationTree";
         public const string Pages_Administration_OrganizationUnits_ManageMembers = "Pages.Administration.OrganizationUnits.ManageMembers";
         public const string Pages_Administration_OrganizationUnits_ManageRoles = "Pages.Administration.OrganizationUnits.ManageRoles";
+
+        public const string Pages_Tenants = "Pages.Tenants";
+        public const string Pages_Tenants_Create = "Pages.Tenants.Create";
+        public const string Pages_Tenants_Edit = "Pages.Tenants.Edit";
+        public const string Pages_Tenants_Delete = "Pages.Tenants.Delete";
+        public const string Pages_Tenants_ChangeFeatures = "Pages.Tenants.ChangeFeatures";
+        public const string Pages_Administration_Host_Dashboard = "Pages.Administration.Host.Dashboard";
+        public const string Pages_Administration_Host_Settings = "Pages.Administration.Host.Settings";
+        public const string Pages_Tenant_Dashboard = "Pages.Tenant.Dashboard";
+        public const string Pages_Administration_Tenant_Settings = "Pages.Administration.Tenant.Settings";
     }
 }

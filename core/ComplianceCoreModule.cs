@@ -12,6 +12,7 @@ using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.Features;
 using Peltafen.Compliance.Localization;
 
 namespace Peltafen.Compliance
@@ -28,6 +29,8 @@ namespace Peltafen.Compliance
             ComplianceLocalizationConfigurer.Configure(Configuration.Localization);
             Configuration.Authorization.Providers.Add<AppAuthorizationProvider>();
             Configuration.Settings.Providers.Add<AppSettingProvider>();
+            Configuration.Settings.Providers.Add<TenancySettingProvider>();
+            Configuration.Features.Providers.Add<AppFeatureProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

@@ -1,4 +1,5 @@
 using Abp.Application.Editions;
+using Abp.Application.Features;
 using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
@@ -18,6 +19,10 @@ using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.OrganizationUnitEx;
+using Peltafen.Compliance.Documents;
+using Peltafen.Compliance.Editions;
+using Peltafen.Compliance.MultiTenancy.Accounting;
+using Peltafen.Compliance.Pyc.Core;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -78,6 +83,32 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<Sucursal> Sucursales { get; set; }
 
+        public virtual DbSet<SubscribableEdition> SubscribableEditions { get; set; }
+
+        public virtual DbSet<TenantFeatureSetting> TenantFeatureSettings { get; set; }
+
+        public virtual DbSet<EditionFeatureSetting> EditionFeatureSettings { get; set; }
+
+        public virtual DbSet<Invoice> Invoices { get; set; }
+
+        public virtual DbSet<IdentificationType> IdentificationType { get; set; }
+
+        public virtual DbSet<PycGroup> PycGroups { get; set; }
+
+        public virtual DbSet<PycChapter> PycChapters { get; set; }
+
+        public virtual DbSet<DocumentType> DocumentTypes { get; set; }
+
+        public virtual DbSet<DocumentDefinition> DocumentDefinitions { get; set; }
+
+        public virtual DbSet<DocumentTestQuestionDefinition> DocumentTestQuestionDefinitions { get; set; }
+
+        public virtual DbSet<DocumentDistributionLevel> DocumentDistributionLevels { get; set; }
+
+        public virtual DbSet<DocumentDistributionOu> DocumentDistributionOus { get; set; }
+
+        public virtual DbSet<UserDocumentType> UserDocumentTypes { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -101,6 +132,11 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<OrganizationUnit>().ToTable("AbpOrganizationUnits");
             modelBuilder.Entity<UserOrganizationUnit>().ToTable("AbpUserOrganizationUnits");
             modelBuilder.Entity<OrganizationUnitRole>().ToTable("AbpOrganizationUnitRoles");
+            modelBuilder.Entity<OrganizationUnitDetails>().HasKey(d => d.Id);
+            modelBuilder.Entity<OrganizationUnit>().HasMany(o => o.Children).WithOne().HasForeignKey(o => o.ParentId).OnDelete(DeleteBehavior.ClientNoAction);
+            modelBuilder.Entity<TenantFeatureSetting>().ToTable("AbpTenantFeatures");
+            modelBuilder.Entity<EditionFeatureSetting>().ToTable("AbpEditionFeatures");
+            modelBuilder.Entity<Invoice>().ToTable("AppInvoices");
 
             base.OnModelCreating(modelBuilder);
         }

@@ -1,3 +1,4 @@
+using System;
 using Abp.MultiTenancy;
 using Peltafen.Compliance.Authorization.Users;
 
@@ -7,6 +8,10 @@ namespace Peltafen.Compliance.MultiTenancy
     {
         public const string DefaultTenantName = "Default";
 
+        public const string TemplateServices = "Template";
+
+        public const string MasterServices = "Master";
+
         public Tenant()
         {
         }
@@ -14,5 +19,14 @@ namespace Peltafen.Compliance.MultiTenancy
         public Tenant(string tenancyName, string name) : base(tenancyName, name)
         {
         }
+
+        public virtual DateTime? SubscriptionEndDateUtc { get; set; }
+
+        public virtual bool IsInTrialPeriod { get; set; }
+
+        /// <summary>
+        /// "Template" for the tenants new ones are copied from, "Master" for the others.
+        /// </summary>
+        public virtual string Services { get; set; }
     }
 }

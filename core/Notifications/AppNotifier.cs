@@ -4,6 +4,7 @@ using Abp;
 using Abp.Dependency;
 using Abp.Localization;
 using Abp.Notifications;
+using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Dto;
 
 namespace Peltafen.Compliance.Notifications
@@ -31,6 +32,12 @@ namespace Peltafen.Compliance.Notifications
             data["fileType"] = file.FileType;
             data["fileName"] = file.FileName;
             return _notificationPublisher.PublishAsync("App.DownloadInvalidImportUsers", data, userIds: new[] { user }, severity: NotificationSeverity.Warn);
+        }
+
+        public Task WelcomeToTheApplicationAsync(User user)
+        {
+            var data = new LocalizableMessageNotificationData(new LocalizableString("WelcomeToTheApplicationNotificationMessage", ComplianceConsts.LocalizationSourceName));
+            return _notificationPublisher.PublishAsync("App.WelcomeToTheApplication", data, userIds: new[] { user.ToUserIdentifier() }, severity: NotificationSeverity.Success);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Abp;
+using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Dto;
 
 namespace Peltafen.Compliance.Notifications
@@ -10,5 +11,7 @@ namespace Peltafen.Compliance.Notifications
         Task GdprDataPrepared(UserIdentifier user, Guid binaryObjectId);
 
         Task SomeUsersCouldntBeImported(UserIdentifier user, FileDto file);
+
+        Task WelcomeToTheApplicationAsync(User user);
     }
 }

@@ -28,5 +28,57 @@ namespace Peltafen.Compliance.OrganizationUnitEx
         public virtual string AvatarThumbPath { get; set; }
 
         public virtual string UnitAddress { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string CommercialName { get; set; }
+
+        public virtual string OuType { get; set; }
+
+        public virtual string ID { get; set; }
+
+        public virtual string IdentificationType { get; set; }
+
+        public virtual string IdAdditional { get; set; }
+
+        public virtual string RFC { get; set; }
+
+        public virtual string COFEPRIS { get; set; }
+
+        public virtual string CEO { get; set; }
+
+        public virtual string Address { get; set; }
+
+        public virtual string Location { get; set; }
+
+        public virtual string PhoneNumber { get; set; }
+
+        public virtual string MobilePhone { get; set; }
+
+        public virtual string FaxNumber { get; set; }
+
+        public virtual string Social { get; set; }
+
+        public virtual string Color { get; set; }
+
+        public virtual string ImageURL { get; set; }
+
+        public virtual string File { get; set; }
+
+        public virtual string Fine { get; set; }
+
+        public virtual string MailSubject { get; set; }
+
+        public virtual string MailBody { get; set; }
+
+        public virtual bool IsDefaultOu { get; set; }
+
+        public virtual bool IsDone { get; set; }
+
+        public virtual int GPredefinedConfigType { get; set; }
+
+        public virtual int GPredefinedConfigTypeFrom { get; set; }
+
+        public virtual bool AplicaParaNPMigrado { get; set; }
     }
 }

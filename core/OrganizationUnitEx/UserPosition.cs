@@ -9,5 +9,13 @@ namespace Peltafen.Compliance.OrganizationUnitEx
         public virtual string Code { get; set; }
 
         public virtual string Name { get; set; }
+
+        public virtual int Order { get; set; }
+
+        public virtual long? LevelId { get; set; }
+
+        public virtual long? OuId { get; set; }
+
+        public virtual int? RoleId { get; set; }
     }
 }

@@ -11,5 +11,7 @@ namespace Peltafen.Compliance.Security
         public bool RequireUppercase { get; set; }
 
         public int RequiredLength { get; set; }
+
+        public int PasswordExpireDayCount { get; set; }
     }
 }

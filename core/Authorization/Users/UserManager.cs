@@ -44,5 +44,18 @@ namespace Peltafen.Compliance.Authorization.Users
         {
             return Users;
         }
+
+        /// <summary>
+        /// The admin user of the current tenant (or of the host).
+        /// </summary>
+        public virtual Task<User> GetAdminAsync()
+        {
+            return FindByNameAsync(User.AdminUserName);
+        }
+
+        public virtual async Task<List<User>> GetTenantAdminsAsync()
+        {
+            return (await GetUsersInRoleAsync(StaticRoleNames.Tenants.Admin)).ToList();
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                 var edition = _context.Editions.FirstOrDefault(e => e.Name == EditionManager.DefaultEditionName);
                 if (edition == null)
                 {
-                    edition = _context.Editions.Add(new Edition(EditionManager.DefaultEditionName)).Entity;
+                    edition = _context.Editions.Add(new SubscribableEdition { Name = EditionManager.DefaultEditionName, DisplayName = EditionManager.DefaultEditionName }).Entity;
                     _context.SaveChanges();
                 }
 

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Authentication
+{
+    public interface IExternalLoginOptionsCacheManager
+    {
+        void ClearCache();
+    }
+}

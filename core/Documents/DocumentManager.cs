@@ -1,0 +1,8 @@
+using Abp.Domain.Services;
+
+namespace Peltafen.Compliance.Documents
+{
+    public class DocumentManager : DomainService, IDocumentManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Peltafen.Compliance.MultiTenancy.Accounting
+{
+    public interface IInvoiceNumberGenerator
+    {
+        Task<string> GetNewInvoiceNumber(string tableName);
+    }
+}

@@ -1,0 +1,41 @@
+namespace Peltafen.Compliance.MultiTenancy.Payments
+{
+    public enum SubscriptionPaymentStatus
+    {
+        NotPaid = 0,
+        Paid = 1,
+        Completed = 2
+    }
+
+    public enum SubscriptionPaymentGatewayType
+    {
+        PayPal = 1,
+        Stripe = 2,
+        Iyzico = 3
+    }
+
+    /// <summary>
+    /// The months a payment pays for.
+    /// </summary>
+    public enum SubscriptionPaymentPeriodType
+    {
+        Monthly = 1,
+        Annual = 12
+    }
+
+    /// <summary>
+    /// The name a payment period shows with, for the same numbers.
+    /// </summary>
+    public enum PaymentPeriodType
+    {
+        Monthly = 1,
+        Annual = 12
+    }
+
+    public enum SubscriptionStartType
+    {
+        Free = 0,
+        Trial = 1,
+        Paid = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Peltafen.Compliance.Settings
+{
+    public enum FirstDaysOfWeek
+    {
+        Sunday = 0,
+        Monday = 1
+    }
+}
