@@ -9,6 +9,7 @@ using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Authorization.Users.Dto;
 using Peltafen.Compliance.Data.Capture;
 using Peltafen.Compliance.Editions;
+using Peltafen.Compliance.Security.Recaptcha;
 using Peltafen.Compliance.Sessions.Dto;
 
 namespace Peltafen.Compliance
@@ -31,6 +32,7 @@ namespace Peltafen.Compliance
             // Registers this assembly's services by ABP convention so app services and resolvers
             // can be injected.
             IocManager.RegisterAssemblyByConvention(thisAssembly);
+            IocManager.Register<IRecaptchaValidator, NullRecaptchaValidator>(DependencyLifeStyle.Transient);
 
             // AddMaps scans this assembly for AutoMapper profiles, so new profiles need no
             // registration here.

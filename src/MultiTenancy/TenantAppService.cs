@@ -28,15 +28,12 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
-using Peltafen.Compliance.Core;
 using Peltafen.Compliance.Editions.Dto;
 using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.MultiTenancy.Export;
 using Peltafen.Compliance.OrganizationUnitEx;
 using Peltafen.Compliance.Pyc.Core;
 using Peltafen.Compliance.Storage;
-using Peltafen.Compliance.People;
-using Peltafen.Compliance.People.Dto;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Url;
@@ -217,7 +214,7 @@ namespace Peltafen.Compliance.MultiTenancy
 
             var tenantListDtos = ObjectMapper.Map<List<TenantListDto>>(tenants);
 
-            var fileDto = _tenantListExcelExporter.ExportTenantsToFile(tenantListDtos);
+            var fileDto = _tenantListExcelExporter.ExportToFile(tenantListDtos);
 
             return fileDto;
         }
@@ -254,6 +251,7 @@ namespace Peltafen.Compliance.MultiTenancy
                 // write the new tenant's rows, since every query and insert below sets TenantId
                 // explicitly.
                 using (_unitOfWorkManager.Current.SetTenantId(null))
+                using (_unitOfWorkManager.Current.DisableFilter(AbpDataFilters.MayHaveTenant))
                 {
                     //recupereamos roles
                     var roles = await _roleManager.Roles.Where(r => r.TenantId == input.TemplateId.Value).ToListAsync();
@@ -314,7 +312,7 @@ namespace Peltafen.Compliance.MultiTenancy
                         {
                             TenantId= newTenantId,
                             Name = level.Name,
-                            OrderLevel = level.OrderLevel
+                            Level = level.Level
                         };
 
                         await _levelRepository.InsertAndGetIdAsync(newLevel);
@@ -589,7 +587,7 @@ namespace Peltafen.Compliance.MultiTenancy
                     var initializers = IocManager.Instance.ResolveAll<ITenantInitializer>();
                     foreach (var creator in initializers.OrderBy(x => x.Order))
                     {
-                        await creator.InitializeAsync();
+                        await creator.InitializeTenantAsync(input.TemplateId.Value, newTenantId);
                     }
                 }
 
@@ -659,7 +657,6 @@ namespace Peltafen.Compliance.MultiTenancy
         }
 
         [AbpAuthorize(AppPermissions.Pages_Tenants_Create)]
-        [UnitOfWork(IsDisabled = true)]
         public async Task UpdateTenantTemplate(string name, int templateId)
         {
             // Only the display name changes; the tenancy name stays as it was.
@@ -713,19 +710,19 @@ namespace Peltafen.Compliance.MultiTenancy
         private async Task CopyOuDetailsAsync(long oldOuId, IList<OrganizationUnitDetails> ousDetails, int tenantId, long newOuId, IList<MappingLevelId> mappingLevelIds)
         {
             // Only the first details row for the OU is copied; an OU with none gets no details.
-            OrganizationUnitDetails existOuDetail = ousDetails.FirstOrDefault(x => x.OuId == oldOuId);
+            OrganizationUnitDetails existOuDetail = ousDetails.FirstOrDefault(x => x.OrganizationUnitId == oldOuId);
             if (existOuDetail == null)
             {
                 return;
             }
 
-            // The details' level must have been copied with the levels; if it has no mapping,
-            // levelMapping is null and reading newLevelId throws.
+            // The details' level is the copy of the template's; details without a level (a root
+            // unit's) keep none.
             var levelMapping = mappingLevelIds.FirstOrDefault(x => x.oldLevelId == existOuDetail.LevelId);
 
             OrganizationUnitDetails details = new()
             {
-                OuId = newOuId,
+                OrganizationUnitId = newOuId,
                 TenantId = tenantId,
                 Name = existOuDetail.Name,
                 CEO = existOuDetail.CEO,
@@ -748,7 +745,7 @@ namespace Peltafen.Compliance.MultiTenancy
                 IdentificationType = existOuDetail.IdentificationType,
                 IsDefaultOu = existOuDetail.IsDefaultOu,
                 IsDone = existOuDetail.IsDone,
-                LevelId = levelMapping.newLevelId,
+                LevelId = levelMapping?.newLevelId,
                 MailBody = existOuDetail.MailBody,
                 MailSubject = existOuDetail.MailSubject,
                 GPredefinedConfigType = existOuDetail.GPredefinedConfigType,

@@ -25,7 +25,7 @@ using Peltafen.Compliance.Url;
 
 namespace Peltafen.Compliance.MultiTenancy
 {
-    public class TenantRegistrationAppService : ComplianceAppServiceBase, ITenantRegistrationAppService
+    public partial class TenantRegistrationAppService : ComplianceAppServiceBase, ITenantRegistrationAppService
     {
         public IAppUrlService AppUrlService { get; set; }
 

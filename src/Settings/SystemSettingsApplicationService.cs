@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 using Abp.Authorization;
 using Abp.ObjectMapping;
 using Peltafen.Compliance.Authorization;
+using Peltafen.Compliance.Configuration;
 
 namespace Peltafen.Compliance.Settings
 {
