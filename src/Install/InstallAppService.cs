@@ -1,12 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Abp;
-using Abp.Configuration;
 using Abp.Configuration.Startup;
 using Abp.Dependency;
 using Abp.EntityFrameworkCore;
 using Abp.Localization;
-using Abp.Net.Mail;
 using Abp.UI;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -20,8 +18,7 @@ namespace Peltafen.Compliance.Install
 {
     /// <summary>
     /// Sets up the configured database once: creates and seeds it with the given host admin password,
-    /// then stores the default language and the mail settings. A database that is set up already is
-    /// left alone.
+    /// then stores the default language. A database that is set up already is left alone.
     /// </summary>
     public class InstallAppService : ComplianceAppServiceBase, IInstallAppService
     {
@@ -53,27 +50,9 @@ namespace Peltafen.Compliance.Install
 
             SeedHelper.SeedDb(_iocResolver, _startupConfiguration.DefaultNameOrConnectionString, input.AdminPassword);
 
-            using (var uow = UnitOfWorkManager.Begin())
+            if (!string.IsNullOrEmpty(input.DefaultLanguage))
             {
-                if (!string.IsNullOrEmpty(input.DefaultLanguage))
-                {
-                    await SettingManager.ChangeSettingForApplicationAsync(LocalizationSettingNames.DefaultLanguage, input.DefaultLanguage);
-                }
-
-                if (input.SmtpSettings != null)
-                {
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.DefaultFromAddress, input.SmtpSettings.DefaultFromAddress);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.DefaultFromDisplayName, input.SmtpSettings.DefaultFromDisplayName);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.Host, input.SmtpSettings.Smtp?.Host);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.Port, input.SmtpSettings.Smtp?.Port.ToString());
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.UserName, input.SmtpSettings.Smtp?.UserName);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.Password, input.SmtpSettings.Smtp?.Password);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.Domain, input.SmtpSettings.Smtp?.Domain);
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.EnableSsl, (input.SmtpSettings.Smtp?.EnableSsl ?? false).ToString().ToLower());
-                    await SettingManager.ChangeSettingForApplicationAsync(EmailSettingNames.Smtp.UseDefaultCredentials, (input.SmtpSettings.Smtp?.UseDefaultCredentials ?? false).ToString().ToLower());
-                }
-
-                await uow.CompleteAsync();
+                await SettingManager.ChangeSettingForApplicationAsync(LocalizationSettingNames.DefaultLanguage, input.DefaultLanguage);
             }
         }
 

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Peltafen.Compliance.Configuration.Dto;
 
 namespace Peltafen.Compliance.Install.Dto
 {
@@ -9,7 +8,5 @@ namespace Peltafen.Compliance.Install.Dto
         public string AdminPassword { get; set; }
 
         public string DefaultLanguage { get; set; }
-
-        public EmailSettingsEditDto SmtpSettings { get; set; }
     }
 }
