@@ -16,5 +16,14 @@ namespace Peltafen.Compliance
         public const string Pages_Administration_WebhookSubscription = "Pages.Administration.WebhookSubscription";
         public const string Pages_Administration_Webhook_ListSendAttempts = "Pages.Administration.Webhook.ListSendAttempts";
         public const string Pages_Administration_Webhook_ResendWebhook = "Pages.Administration.Webhook.ResendWebhook";
+        public const string Pages_Tenants = "Pages.Tenants";
+        public const string Pages_Tenants_Create = "Pages.Tenants.Create";
+        public const string Pages_Tenants_Edit = "Pages.Tenants.Edit";
+        public const string Pages_Tenants_Delete = "Pages.Tenants.Delete";
+        public const string Pages_Tenants_ChangeFeatures = "Pages.Tenants.ChangeFeatures";
+        public const string Pages_Administration_Host_Dashboard = "Pages.Administration.Host.Dashboard";
+        public const string Pages_Administration_Host_Settings = "Pages.Administration.Host.Settings";
+        public const string Pages_Tenant_Dashboard = "Pages.Tenant.Dashboard";
+        public const string Pages_Administration_Tenant_Settings = "Pages.Administration.Tenant.Settings";
     }
 }

@@ -17,6 +17,7 @@ using Peltafen.Compliance.Chat;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.Features;
 using Peltafen.Compliance.Localization;
 using Peltafen.Compliance.Notifications;
 
@@ -39,6 +40,8 @@ namespace Peltafen.Compliance
             Configuration.DynamicEntityProperties.Providers.Add<AppDynamicEntityPropertyDefinitionProvider>();
             Configuration.Notifications.Providers.Add<AppNotificationProvider>();
             Configuration.Features.Providers.Add<ChatFeatureProvider>();
+            Configuration.Settings.Providers.Add<TenancySettingProvider>();
+            Configuration.Features.Providers.Add<AppFeatureProvider>();
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

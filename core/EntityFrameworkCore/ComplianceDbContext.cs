@@ -1,5 +1,6 @@
 using Abp.Application.Editions;
 using Abp.Auditing;
+using Abp.Application.Features;
 using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Configuration;
@@ -23,6 +24,10 @@ using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.OrganizationUnitEx;
+using Peltafen.Compliance.Documents;
+using Peltafen.Compliance.Editions;
+using Peltafen.Compliance.MultiTenancy.Accounting;
+using Peltafen.Compliance.Pyc.Core;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -106,6 +111,31 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<DynamicEntityPropertyValue> DynamicEntityPropertyValues { get; set; }
 
         public virtual DbSet<GridConfig> GridConfigs { get; set; }
+        public virtual DbSet<SubscribableEdition> SubscribableEditions { get; set; }
+
+        public virtual DbSet<TenantFeatureSetting> TenantFeatureSettings { get; set; }
+
+        public virtual DbSet<EditionFeatureSetting> EditionFeatureSettings { get; set; }
+
+        public virtual DbSet<Invoice> Invoices { get; set; }
+
+        public virtual DbSet<IdentificationType> IdentificationType { get; set; }
+
+        public virtual DbSet<PycGroup> PycGroups { get; set; }
+
+        public virtual DbSet<PycChapter> PycChapters { get; set; }
+
+        public virtual DbSet<DocumentType> DocumentTypes { get; set; }
+
+        public virtual DbSet<DocumentDefinition> DocumentDefinitions { get; set; }
+
+        public virtual DbSet<DocumentTestQuestionDefinition> DocumentTestQuestionDefinitions { get; set; }
+
+        public virtual DbSet<DocumentDistributionLevel> DocumentDistributionLevels { get; set; }
+
+        public virtual DbSet<DocumentDistributionOu> DocumentDistributionOus { get; set; }
+
+        public virtual DbSet<UserDocumentType> UserDocumentTypes { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -142,6 +172,11 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<WebhookEvent>().ToTable("AbpWebhookEvents");
             modelBuilder.Entity<WebhookSendAttempt>().ToTable("AbpWebhookSendAttempts");
             modelBuilder.Entity<WebhookSubscriptionInfo>().ToTable("AbpWebhookSubscriptions");
+            modelBuilder.Entity<OrganizationUnitDetails>().HasKey(d => d.Id);
+            modelBuilder.Entity<OrganizationUnit>().HasMany(o => o.Children).WithOne().HasForeignKey(o => o.ParentId).OnDelete(DeleteBehavior.ClientNoAction);
+            modelBuilder.Entity<TenantFeatureSetting>().ToTable("AbpTenantFeatures");
+            modelBuilder.Entity<EditionFeatureSetting>().ToTable("AbpEditionFeatures");
+            modelBuilder.Entity<Invoice>().ToTable("AppInvoices");
 
             base.OnModelCreating(modelBuilder);
         }

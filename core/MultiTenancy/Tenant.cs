@@ -8,6 +8,10 @@ namespace Peltafen.Compliance.MultiTenancy
     {
         public const string DefaultTenantName = "Default";
 
+        public const string TemplateServices = "Template";
+
+        public const string MasterServices = "Master";
+
         public Tenant()
         {
         }
@@ -17,5 +21,13 @@ namespace Peltafen.Compliance.MultiTenancy
         }
 
         public virtual DateTime? LastDataModified { get; set; }
+        public virtual DateTime? SubscriptionEndDateUtc { get; set; }
+
+        public virtual bool IsInTrialPeriod { get; set; }
+
+        /// <summary>
+        /// "Template" for the tenants new ones are copied from, "Master" for the others.
+        /// </summary>
+        public virtual string Services { get; set; }
     }
 }

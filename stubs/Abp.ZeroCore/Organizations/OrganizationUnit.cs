@@ -1,6 +1,7 @@
 // Stand-in for Abp.Zero.Common's organization unit entity: a tree node with a dotted code that
 // orders it among its siblings ("00001.00002" is the second child of the first root). It carries
 // [RemoteService], the mark by which the audit log browser lists entity history types.
+using System.Collections.Generic;
 using Abp.Application.Services;
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
@@ -28,5 +29,7 @@ namespace Abp.Organizations
         public virtual string Code { get; set; }
 
         public virtual string DisplayName { get; set; }
+
+        public virtual ICollection<OrganizationUnit> Children { get; set; }
     }
 }
