@@ -25,5 +25,6 @@ namespace Peltafen.Compliance
         public const string Pages_Administration_Host_Settings = "Pages.Administration.Host.Settings";
         public const string Pages_Tenant_Dashboard = "Pages.Tenant.Dashboard";
         public const string Pages_Administration_Tenant_Settings = "Pages.Administration.Tenant.Settings";
+        public const string Pages_Administration_Tenant_SubscriptionManagement = "Pages.Administration.Tenant.SubscriptionManagement";
     }
 }

@@ -9,6 +9,11 @@ namespace Peltafen.Compliance.Editions
     {
         public virtual decimal? MonthlyPrice { get; set; }
 
+        /// <summary>
+        /// Days a tenant keeps the edition after its subscription ends.
+        /// </summary>
+        public virtual int? WaitingDayAfterExpire { get; set; }
+
         public override bool IsFree => !MonthlyPrice.HasValue;
     }
 }

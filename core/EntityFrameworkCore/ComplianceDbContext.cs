@@ -55,6 +55,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<SubscriptionPayment> SubscriptionPayments { get; set; }
 
+        public virtual DbSet<SubscriptionPaymentExtensionData> SubscriptionPaymentExtensionDatas { get; set; }
+
         public virtual DbSet<BinaryObject> BinaryObjects { get; set; }
 
         public virtual DbSet<UserDelegation> UserDelegations { get; set; }
@@ -148,6 +150,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<Edition>().ToTable("AbpEditions");
             modelBuilder.Entity<Setting>().ToTable("AbpSettings");
             modelBuilder.Entity<SubscriptionPayment>().ToTable("AbpSubscriptionPayments");
+            modelBuilder.Entity<SubscriptionPaymentExtensionData>().ToTable("AppSubscriptionPaymentExtensionDatas");
             modelBuilder.Entity<BinaryObject>().ToTable("AppBinaryObjects");
             modelBuilder.Entity<UserDelegation>().ToTable("AppUserDelegations");
             modelBuilder.Entity<Friendship>().ToTable("AppFriendships");

@@ -3,7 +3,8 @@ namespace Peltafen.Compliance.MultiTenancy
     public enum SubscriptionPaymentType
     {
         NotPaid = 1,
-        Paid = 2
+        Paid = 2,
+        RecurringAutomatic = 3
     }
 
     public enum SubscribableEditionTimeType

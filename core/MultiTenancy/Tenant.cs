@@ -1,6 +1,7 @@
 using System;
 using Abp.MultiTenancy;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.MultiTenancy.Payments;
 
 namespace Peltafen.Compliance.MultiTenancy
 {
@@ -29,5 +30,9 @@ namespace Peltafen.Compliance.MultiTenancy
         /// "Template" for the tenants new ones are copied from, "Master" for the others.
         /// </summary>
         public virtual string Services { get; set; }
+
+        public virtual SubscriptionPaymentPeriodType? SubscriptionPeriodType { get; set; }
+
+        public virtual bool IsUpgradePaymentWaiting { get; set; }
     }
 }

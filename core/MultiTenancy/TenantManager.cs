@@ -10,6 +10,7 @@ using Abp.MultiTenancy;
 using Microsoft.AspNetCore.Identity;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.MultiTenancy.Payments;
 
 namespace Peltafen.Compliance.MultiTenancy
 {
@@ -114,6 +115,34 @@ namespace Peltafen.Compliance.MultiTenancy
                 : tenant.SubscriptionEndDateUtc ?? DateTime.UtcNow;
 
             return Task.FromResult(IdentityResult.Success);
+        }
+
+        /// <summary>
+        /// Sets the tenant's subscription as a payment leaves it; a null edition keeps the tenant's edition.
+        /// </summary>
+        public virtual async Task UpdateTenantAsync(int tenantId, bool isActive, bool isInTrialPeriod, SubscriptionPaymentPeriodType paymentPeriodType, DateTime subscriptionEndDateUtc, int? editionId)
+        {
+            var tenant = await GetByIdAsync(tenantId);
+            tenant.IsActive = isActive;
+            tenant.IsInTrialPeriod = isInTrialPeriod;
+            tenant.SubscriptionPeriodType = paymentPeriodType;
+            tenant.SubscriptionEndDateUtc = subscriptionEndDateUtc;
+            tenant.EditionId = editionId ?? tenant.EditionId;
+            await UpdateAsync(tenant);
+        }
+
+        /// <summary>
+        /// Takes the edition and subscription of newValues into the tenant; its names and the rest stay as they are.
+        /// </summary>
+        public virtual async Task UpdateTenantAsync(int tenantId, bool isInTrialPeriod, Tenant newValues)
+        {
+            var tenant = await GetByIdAsync(tenantId);
+            tenant.IsInTrialPeriod = isInTrialPeriod;
+            tenant.EditionId = newValues.EditionId;
+            tenant.SubscriptionEndDateUtc = newValues.SubscriptionEndDateUtc;
+            tenant.SubscriptionPeriodType = newValues.SubscriptionPeriodType;
+            tenant.IsUpgradePaymentWaiting = newValues.IsUpgradePaymentWaiting;
+            await UpdateAsync(tenant);
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
+using Peltafen.Compliance.Editions;
 
 namespace Peltafen.Compliance.MultiTenancy.Payments
 {
@@ -7,9 +9,25 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
     {
         public virtual int TenantId { get; set; }
 
+        public virtual Tenant Tenant { get; set; }
+
         public virtual int EditionId { get; set; }
 
+        public virtual SubscribableEdition Edition { get; set; }
+
+        /// <summary>
+        /// The price of this payment; an earlier payment set off against an upgrade keeps its price in OrgAmount and owes 0.
+        /// </summary>
         public virtual decimal Amount { get; set; }
+
+        public virtual decimal? OrgAmount { get; set; }
+
+        /// <summary>
+        /// What a gateway has confirmed as received for this payment.
+        /// </summary>
+        public virtual decimal AmountPaid { get; set; }
+
+        public decimal TotalAmountDue => Amount;
 
         public virtual SubscriptionPaymentStatus Status { get; set; }
 
@@ -17,9 +35,15 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
 
         public virtual SubscriptionPaymentPeriodType? PaymentPeriodType { get; set; }
 
+        public virtual EditionPaymentType EditionPaymentType { get; set; }
+
         public virtual bool IsRecurring { get; set; }
 
         public virtual int UserCount { get; set; }
+
+        public virtual string ExternalPaymentId { get; set; }
+
+        public virtual DateTime? PaymentDate { get; set; }
 
         public virtual string InvoiceNo { get; set; }
 
@@ -27,5 +51,20 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
         /// The buyer's company, address and tax number as JSON.
         /// </summary>
         public virtual string BuyerInfo { get; set; }
+
+        public void SetAsCommiting()
+        {
+            Status = SubscriptionPaymentStatus.Commiting;
+        }
+
+        public void SetAsWaitingForApproval()
+        {
+            Status = SubscriptionPaymentStatus.WaitingForApproval;
+        }
+
+        public void SetAsFailed()
+        {
+            Status = SubscriptionPaymentStatus.Failed;
+        }
     }
 }

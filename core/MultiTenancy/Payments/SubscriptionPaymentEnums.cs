@@ -4,7 +4,10 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
     {
         NotPaid = 0,
         Paid = 1,
-        Completed = 2
+        Completed = 2,
+        Failed = 3,
+        WaitingForApproval = 4,
+        Commiting = 5
     }
 
     public enum SubscriptionPaymentGatewayType
@@ -37,5 +40,13 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
         Free = 0,
         Trial = 1,
         Paid = 2
+    }
+
+    public enum EditionPaymentType
+    {
+        NewRegistration = 0,
+        BuyNow = 1,
+        Upgrade = 2,
+        Extend = 3
     }
 }

@@ -1,0 +1,15 @@
+namespace Peltafen.Compliance.MultiTenancy.Payments.Dto
+{
+    public class CreatePaymentDto
+    {
+        public int UpgradeEditionId { get; set; }
+
+        public int DirectorsCount { get; set; }
+
+        public SubscriptionPaymentPeriodType PeriodType { get; set; }
+
+        public EditionPaymentType EditionPaymentType { get; set; }
+
+        public SubscriptionPaymentGatewayType Gateway { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Abp.Application.Services.Dto;
+
+namespace Peltafen.Compliance.MultiTenancy.Payments.Dto
+{
+    public class GetPaymentHistoryInput : PagedResultRequestDto
+    {
+    }
+}
