@@ -2,9 +2,9 @@ using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.UI;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Peltafen.Compliance.Authorization;
-using Peltafen.Compliance.MultiTenancy.Payments.Paypal;
 using Abp.Linq.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy.Payments.Dto;
@@ -48,7 +48,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
 
             var apiResponse = await client.RetrieveOrder(paypalOrderId);
 
-            if (apiResponse?.Result?.GrossAmount?.MonetaryValue != subscriptionPayment.TotalAmountDue.ToString() ||
+            if (!decimal.TryParse(apiResponse?.Result?.GrossAmount?.MonetaryValue, NumberStyles.Number, CultureInfo.InvariantCulture, out var grossAmount) || grossAmount != subscriptionPayment.TotalAmountDue ||
                 apiResponse?.Result?.GrossAmount?.CurrencyCode?.ToLower() != _payPalPaymentGatewayConfiguration.ConfiguredCurrency.ToLower())
             {
                 throw new UserFriendlyException("Cannot be paid with this amount");

@@ -1,6 +1,7 @@
 using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.Runtime.Session;
+using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -138,7 +139,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
             var subscriptionPayment =
                 await _subscriptionPaymentRepository.GetAsync(paymentId);
 
-            if (subscriptionPayment.Amount + subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
+            if (subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
             {
                 await _tenantManager.UpdateTenantAsync(subscriptionPayment.TenantId, true, true, subscriptionPayment.PaymentPeriodType.ToEnum<SubscriptionPaymentPeriodType>(), DateTime.UtcNow.AddMonths((int?)subscriptionPayment.PaymentPeriodType ?? 0), null);
                 subscriptionPayment.SetAsCommiting();
@@ -162,7 +163,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
         {
             var subscriptionPayment =
                 await _subscriptionPaymentRepository.GetAsync(paymentId);
-            if (subscriptionPayment.Amount + subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
+            if (subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
             {
                 TimeSpan timeSpan = DateTime.UtcNow.AddMonths((int)subscriptionPayment.PaymentPeriodType) - DateTime.UtcNow;
 
@@ -172,7 +173,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
                     return;
                 }
 
-                var hangresliPayment = await _subscriptionPaymentRepository.GetAll().Where(x => x.No < paymentId && !x.OrgAmount.HasValue).OrderByDescending(x => x.No).FirstOrDefaultAsync();
+                var hangresliPayment = await _subscriptionPaymentRepository.GetAll().Where(x => x.Id < paymentId && !x.OrgAmount.HasValue).OrderByDescending(x => x.Id).FirstOrDefaultAsync();
                 if (hangresliPayment != null)
                 {
                     hangresliPayment.OrgAmount = hangresliPayment.Amount;
@@ -200,7 +201,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
         {
             var subscriptionPayment =
                 await _subscriptionPaymentRepository.GetAsync(paymentId);
-            if (subscriptionPayment.Amount + subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
+            if (subscriptionPayment.AmountPaid >= subscriptionPayment.TotalAmountDue)
             {
                 await _tenantManager.UpdateTenantAsync(subscriptionPayment.TenantId, true, true, subscriptionPayment.PaymentPeriodType.ToEnum<SubscriptionPaymentPeriodType>(), DateTime.UtcNow.AddMonths((int?)subscriptionPayment.PaymentPeriodType ?? 0), null);
             }
@@ -295,7 +296,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
                 .Where(t => t.TenantId == tenant.Id)
                 .FirstOrDefaultAsync();
 
-            return lastPayment is { Gateway: GatewayType.PayPal or GatewayType.Stripe or GatewayType.Iyzico };
+            return lastPayment is { Gateway: SubscriptionPaymentGatewayType.PayPal or SubscriptionPaymentGatewayType.Stripe or SubscriptionPaymentGatewayType.Iyzico };
         }
 
         private async Task<decimal> GetPaymentAmountAsync(Tenant tenant, int additionalWorkUserCount, SubscribableEdition edition, SubscriptionPaymentPeriodType paymentPeriodType, EditionPaymentType editionPaymentType, int? directorsCount)

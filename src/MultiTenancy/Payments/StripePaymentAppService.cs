@@ -11,9 +11,7 @@ using Stripe.Checkout;
 using Peltafen.Compliance.Editions;
 using Peltafen.Compliance.Editions.Dto;
 using Abp.Runtime.Validation;
-using Peltafen.Compliance.MultiTenancy.Subscription.Dto;
 using Peltafen.Compliance.MultiTenancy.Payments.Dto;
-using Peltafen.Compliance.Features.Dto;
 using Abp.Application.Features;
 using System.Linq;
 using Peltafen.Compliance.Security.Recaptcha;
@@ -74,7 +72,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
             var subscriptionId = await HandleBySessionStatusAsync(session.PaymentStatus, subscriptionPayment);
 
             subscriptionPayment.Status = SubscriptionPaymentStatus.Completed;
-            subscriptionPayment.ExternalPaymentId = session.PaymentIntentId;
+            subscriptionPayment.ExternalPaymentId = session.Id;
             subscriptionPayment.PaymentDate = DateTime.UtcNow;
 
             // The target edition is worked out before anything is saved, so an unsupported payment
@@ -173,7 +171,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
             {
                 SubscriptionPaymentId = subscriptionPayment.Id,
                 Key = StripePaymentExtensionDataKeys.StripePaymentMethod,
-                Value = sessionCreateOptions.PaymentMethodTypes[0].ToString()
+                Value = sessionCreateOptions.AllowedPaymentMethodTypes[0].ToString()
             });
 
             return session.Id;
@@ -183,9 +181,8 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
         {
             await NormalizeAsync(input);
 
-            // This matches the payment by ExternalPaymentId against the session id. ConfirmPayment
-            // stores the payment intent id there, so this lookup can miss, and the redirect-uid
-            // path below is then the fallback.
+            // This matches the payment by ExternalPaymentId against the session id, which ConfirmPayment
+            // stores there. Without a match the redirect-uid path below is the fallback.
             var subscriptionPayment = await _subscriptionPaymentRepository.FirstOrDefaultAsync(x =>
               x.Gateway == SubscriptionPaymentGatewayType.Stripe &&
               x.ExternalPaymentId == input.SessionId
@@ -193,32 +190,30 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
 
             var output = new StripePaymentResultOutput();
 
-            // Output is only filled in the fallback branch. A match on the first lookup returns an
-            // empty result.
             if (subscriptionPayment == null)
             {
                 string redirectUid = await _cacheManager.GetRedirectUid(input.TenancyName);
                 var stripeData = (await GetStripeSessionIdForRedirectionUidAsync(redirectUid)).FirstOrDefault();
 
-                var newSubscriptionPayment = await _subscriptionPaymentRepository.FirstOrDefaultAsync(x =>
+                subscriptionPayment = await _subscriptionPaymentRepository.FirstOrDefaultAsync(x =>
                   x.Gateway == SubscriptionPaymentGatewayType.Stripe &&
                   x.ExternalPaymentId == stripeData.ExternalId
                 );
 
-                if (newSubscriptionPayment == null)
+                if (subscriptionPayment == null)
                 {
                     return output;
                 }
+            }
 
-                // Reads run under the payment's tenant so tenant-filtered data such as extension
-                // rows is visible from the host context.
-                using (CurrentUnitOfWork.SetTenantId(newSubscriptionPayment.TenantId))
-                {
-                    var tenant = await TenantManager.GetByIdAsync(newSubscriptionPayment.TenantId);
-                    output.SubscriptionExpireDate = tenant.SubscriptionEndDateUtc;
+            // Reads run under the payment's tenant so tenant-filtered data such as extension
+            // rows is visible from the host context.
+            using (CurrentUnitOfWork.SetTenantId(subscriptionPayment.TenantId))
+            {
+                var tenant = await TenantManager.GetByIdAsync(subscriptionPayment.TenantId);
+                output.SubscriptionExpireDate = tenant.SubscriptionEndDateUtc;
 
-                    output.AdditionalData = await GetExtensionDataAsObject(newSubscriptionPayment.Id);
-                }
+                output.AdditionalData = await GetExtensionDataAsObject(subscriptionPayment.Id);
             }
 
             return output;
