@@ -1,6 +1,7 @@
 using System.Linq;
 using Abp.TestBase;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Editions;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy;
 using Xunit;
@@ -43,6 +44,16 @@ namespace Peltafen.Compliance.Tests
                 var user = context.Users.Add(new User { TenantId = AbpSession.TenantId, UserName = userName, NormalizedUserName = userName.ToUpperInvariant(), Name = userName, Surname = "T", EmailAddress = userName + "@t.local" }).Entity;
                 context.SaveChanges();
                 return user.Id;
+            });
+        }
+
+        protected int AddEdition(string name, decimal? monthlyPrice)
+        {
+            return UsingDbContext(context =>
+            {
+                var edition = context.SubscribableEditions.Add(new SubscribableEdition { Name = name, DisplayName = name, MonthlyPrice = monthlyPrice }).Entity;
+                context.SaveChanges();
+                return edition.Id;
             });
         }
 
