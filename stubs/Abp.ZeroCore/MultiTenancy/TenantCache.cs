@@ -14,6 +14,8 @@ namespace Abp.MultiTenancy
         public string TenancyName { get; set; }
 
         public int? EditionId { get; set; }
+
+        public string ConnectionString { get; set; }
     }
 
     public interface ITenantCache
@@ -55,7 +57,8 @@ namespace Abp.MultiTenancy
                 {
                     Id = tenant.Id,
                     TenancyName = tenant.TenancyName,
-                    EditionId = tenant.EditionId
+                    EditionId = tenant.EditionId,
+                    ConnectionString = tenant.ConnectionString
                 };
             });
         }

@@ -1,0 +1,16 @@
+// Stand-in for Abp.EntityFrameworkCore's unit of work extensions: the DbContext of an active EF unit of work.
+using Abp.Domain.Uow;
+using Abp.MultiTenancy;
+using Microsoft.EntityFrameworkCore;
+
+namespace Abp.EntityFrameworkCore.Uow
+{
+    public static class UnitOfWorkExtensions
+    {
+        public static TDbContext GetDbContext<TDbContext>(this IActiveUnitOfWork unitOfWork, MultiTenancySides? multiTenancySide = null)
+            where TDbContext : DbContext
+        {
+            return ((EfCoreUnitOfWork)unitOfWork).GetOrCreateDbContext<TDbContext>(multiTenancySide);
+        }
+    }
+}
