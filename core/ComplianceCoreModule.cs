@@ -19,6 +19,7 @@ using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Features;
 using Peltafen.Compliance.Localization;
+using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.Notifications;
 
 namespace Peltafen.Compliance
@@ -42,6 +43,7 @@ namespace Peltafen.Compliance
             Configuration.Features.Providers.Add<ChatFeatureProvider>();
             Configuration.Settings.Providers.Add<TenancySettingProvider>();
             Configuration.Features.Providers.Add<AppFeatureProvider>();
+            IocManager.AddConventionalRegistrar(new HostDataSyncronizationRegistrar());
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

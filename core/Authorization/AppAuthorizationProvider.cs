@@ -43,6 +43,12 @@ namespace Peltafen.Compliance.Authorization
             context.CreatePermission(AppPermissions.Pages_Administration_Host_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Host);
             context.CreatePermission(AppPermissions.Pages_Tenant_Dashboard, L("Dashboard"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission(AppPermissions.Pages_Administration_Tenant_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Tenant);
+            context.CreatePermission("Pages.Administration.Parametrization", L("Parametrization"));
+            var commons = context.CreatePermission(AuthorizationCommons.Parametrization, L("Parametrization"), multiTenancySides: MultiTenancySides.Tenant);
+            foreach (var name in AuthorizationCommons.Permissions.All)
+            {
+                commons.CreateChildPermission(name, L(name), multiTenancySides: MultiTenancySides.Tenant);
+            }
         }
 
         private static ILocalizableString L(string name)

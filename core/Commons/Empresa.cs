@@ -1,8 +1,9 @@
 using Abp.Domain.Entities;
+using Abp.Domain.Entities.Auditing;
 
 namespace Peltafen.Compliance.Commons
 {
-    public class Empresa : Entity, IMayHaveTenant
+    public class Empresa : FullAuditedEntity, IMayHaveTenant
     {
         public virtual int? TenantId { get; set; }
 
@@ -17,5 +18,17 @@ namespace Peltafen.Compliance.Commons
         public virtual string BackgroundGraphicCard { get; set; }
 
         public virtual string BackgroundGraphicCertificate { get; set; }
+
+        public virtual string TradeName { get; set; }
+
+        public virtual string BussinesName { get; set; }
+
+        public virtual string TaxId { get; set; }
+
+        public virtual string Code { get; set; }
+
+        public virtual bool IsActive { get; set; }
+
+        public virtual long? DescriptiveId { get; set; }
     }
 }

@@ -28,6 +28,9 @@ using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.Editions;
 using Peltafen.Compliance.MultiTenancy.Accounting;
 using Peltafen.Compliance.Pyc.Core;
+using Peltafen.Compliance.Data.Query;
+using Peltafen.Compliance.Parameterization;
+using Peltafen.Compliance.Parameterization.Geo;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
@@ -137,6 +140,26 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<UserDocumentType> UserDocumentTypes { get; set; }
 
+        public virtual DbSet<Descriptive> Descriptives { get; set; }
+
+        public virtual DbSet<Pais> Paises { get; set; }
+
+        public virtual DbSet<Provincia> Provincias { get; set; }
+
+        public virtual DbSet<Country> Countries { get; set; }
+
+        public virtual DbSet<State> States { get; set; }
+
+        public virtual DbSet<City> Cities { get; set; }
+
+        public virtual DbSet<Currency> Currencies { get; set; }
+
+        public virtual DbSet<IvaCondition> IvaConditions { get; set; }
+
+        public virtual DbSet<RegulationParameter> RegulationParameters { get; set; }
+
+        public virtual DbSet<RegulationType> RegulationTypes { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");
@@ -177,6 +200,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<TenantFeatureSetting>().ToTable("AbpTenantFeatures");
             modelBuilder.Entity<EditionFeatureSetting>().ToTable("AbpEditionFeatures");
             modelBuilder.Entity<Invoice>().ToTable("AppInvoices");
+            modelBuilder.Entity<RegulationParameter>().HasOne(p => p.RegulationType).WithMany().HasForeignKey(p => p.RegulationTypeId).OnDelete(DeleteBehavior.Restrict);
+            modelBuilder.Entity<Numerator>().ToTable("Numerators").HasKey(n => new { n.TenantId, n.NumeratorId });
 
             base.OnModelCreating(modelBuilder);
         }

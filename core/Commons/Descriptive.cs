@@ -1,0 +1,21 @@
+using Abp.Domain.Entities;
+using Abp.Domain.Entities.Auditing;
+
+namespace Peltafen.Compliance.Commons
+{
+    /// <summary>
+    /// One entry of a descriptive table; the entries of one table share a PartitionKey.
+    /// </summary>
+    public class Descriptive : FullAuditedEntity<long>, IMustHaveTenant
+    {
+        public virtual int TenantId { get; set; }
+
+        public virtual string PartitionKey { get; set; }
+
+        public virtual string Code { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual bool IsActive { get; set; }
+    }
+}

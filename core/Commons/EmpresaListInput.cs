@@ -1,0 +1,8 @@
+using Peltafen.Compliance.Dto;
+
+namespace Peltafen.Compliance.Commons
+{
+    public class EmpresaListInput : PagedAndFilteredInputDto
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Peltafen.Compliance.Data
+{
+    public interface IDataServices : IDisposable
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Data
+{
+    public class RepositoryColumnOptions
+    {
+        public string ColumnName { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Abp.Application.Features;
+using Peltafen.Compliance.Features;
+
+namespace Peltafen.Compliance.Data
+{
+    /// <summary>
+    /// Hands out the data repositories of one area under a caption.
+    /// </summary>
+    public abstract class RepositoryProvider
+    {
+        public IFeatureChecker FeatureChecker { get; set; }
+
+        public abstract string Caption { get; }
+
+        public abstract Task<Repository> GetRepositoryAsync(int? tenantId, string name);
+
+        public abstract Task<IEnumerable<Repository>> GetRepositoriesAsync(int? tenantId);
+
+        protected Task<bool> IsEnabledAsync(int? tenantId, string featureName)
+        {
+            return FeatureChecker.IsEnabledAsync(tenantId, featureName);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Dto
+{
+    public class NamePagedSortedAndFilteredWithShowDeletedItemsInputDto : PagedAndFilteredInputDto
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Abp.Domain.Entities;
+
+namespace Peltafen.Compliance.Parameterization
+{
+    public class IvaCondition : Entity<long>
+    {
+        public virtual string Code { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string Symbol { get; set; }
+    }
+}
