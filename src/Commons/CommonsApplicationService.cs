@@ -430,7 +430,7 @@ namespace Peltafen.Compliance.Commons
             return new ListResultDto<CityDto>(
                 ObjectMapper.Map<CityDto[]>(
                     await _cityRepository.GetAll().Where(m => m.StateId == stateId && m.IsActive)
-                    .OrderBy(c => c.CityName).ToListAsync()
+                    .OrderBy(c => c.Name).ToListAsync()
                     ));
         }
 
@@ -522,6 +522,7 @@ namespace Peltafen.Compliance.Commons
 
                 sucursalDto.Country = countriesDto[0];
                 sucursalDto.State = statesDto[0];
+                sucursalDto.Cities = citiesDto;
                 // PhoneCountryCode and Countries both receive the same descriptive DTO instance.
                 sucursalDto.PhoneCountryCode = sucursalDto.Countries = countryCodeDto;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using Dapper;
 using Abp.Linq.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Data.Query;
@@ -24,7 +25,7 @@ namespace Peltafen.Compliance.Commons
             using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                sqlhc.Execute(numerator.ToMergeSqlString().Result);
+                sqlhc.Execute(numerator.ToMergeSqlString().Result, numerator);
             }
         }
 
@@ -41,7 +42,7 @@ namespace Peltafen.Compliance.Commons
             using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result).FirstOrDefault();
+                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result, new { TenantId = tenantId, NumeratorId = numeratorId }).FirstOrDefault();
             }
             return result;
         }

@@ -57,11 +57,11 @@ namespace Peltafen.Compliance.Commons
                 await CountryRepository.InsertAndGetIdAsync(paises);
 
                 foreach (var provincias in await StateRepository.GetAllListAsync(m => m.TenantId.HasValue &&
-                                                        m.TenantId.Value.Equals(fromTenantId) && m.Country_State.Equals(countryId)))
+                                                        m.TenantId.Value.Equals(fromTenantId) && m.CountryId.Equals(countryId)))
                 {
                     provincias.Id = 0L;
                     provincias.TenantId = toTenantId;
-                    provincias.Country_State = paises.Id;
+                    provincias.CountryId = paises.Id;
 
                     await StateRepository.InsertAsync(provincias);
                 }
@@ -93,11 +93,11 @@ namespace Peltafen.Compliance.Commons
                 await BusinessRepository.InsertAndGetIdAsync(empresa);
 
                 foreach (var sucursal in await BranchRepository.GetAllListAsync(m => m.TenantId.HasValue &&
-                                          m.TenantId.Value.Equals(fromTenantId) && m.BusinessFK.Equals(businessId)))
+                                          m.TenantId.Value.Equals(fromTenantId) && m.EmpresaId.Equals(businessId)))
                 {
                     sucursal.Id = 0;
                     sucursal.TenantId = toTenantId;
-                    sucursal.BusinessFK = empresa.Id;
+                    sucursal.EmpresaId = empresa.Id;
 
                     // Missing branch codes use the date, the new business id and a counter
                     // starting at 1, then S, e.g. 20240315 with id 42 gives 20240315421S.

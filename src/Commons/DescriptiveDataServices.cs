@@ -13,5 +13,9 @@ namespace Peltafen.Compliance.Commons
         public DescriptiveDataServices()
         {
         }
+
+        public override void Upsert(int? tenantId, long? userId, IDataModel model, string executionId, string data)
+        {
+        }
     }
 }

@@ -7,7 +7,6 @@ using Abp.MultiTenancy;
 using Castle.Core.Logging;
 using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.Data.Query;
-using Peltafen.Compliance.Data.Query.SqlServer;
 using System;
 
 namespace Peltafen.Compliance.Data

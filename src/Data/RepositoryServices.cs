@@ -12,7 +12,7 @@ namespace Peltafen.Compliance.Data
     /// <summary>
     /// Base for repository services; subclasses must set LocalizationSourceName before calling L.
     /// </summary>
-    public abstract class RepositoryServices : IRepositoryServices
+    public abstract partial class RepositoryServices : IRepositoryServices
     {
         public IDynamicFormHelpers DynamicFormHelpers { get; set; }
 
@@ -22,7 +22,7 @@ namespace Peltafen.Compliance.Data
 
         public ISettingManager SettingManager { get; set; }
 
-        public abstract Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName);
+        public virtual Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName) => Task.FromResult(HoldsRepository(repositoryName));
 
         public abstract Task<IEnumerable<RepositoryColumnOptions>> GetColumnsOptionsAsync(int? tenantId, string repositoryName);
 

@@ -28,6 +28,13 @@ namespace Peltafen.Compliance.Parameterization
             IRepository<RegulationType, long> regulationTypeRepository
         )
         {
+            _countryRepository = countryRepository;
+            _stateRepository = stateRepository;
+            _cityRepository = cityRepository;
+            _currencyRepository = currencyRepository;
+            _ivaRepository = ivaRepository;
+            _regulationParameterRepository = regulationParameterRepository;
+            _regulationTypeRepository = regulationTypeRepository;
         }
 
         //----------------- GEO -----------------
@@ -187,7 +194,7 @@ namespace Peltafen.Compliance.Parameterization
         [AbpAuthorize("Pages.Administration.Parametrization")]
         public async Task CreateState(CreateStateInput input)
         {
-            var newState = new State {Name = input.Name, Code = input.Code, SubCode = input.SubCode, CountryID = input.CountryID};
+            var newState = new State {Name = input.Name, Code = input.Code, SubCode = input.SubCode, CountryId = input.CountryID};
 
             var state = await _stateRepository.InsertAsync(newState);
             if (state == null)
@@ -202,7 +209,7 @@ namespace Peltafen.Compliance.Parameterization
             var state
                 = await _stateRepository
                       .UpdateAsync(new State
-                                   {Id = input.Id.Value, Name = input.Name, Code = input.Code, SubCode = input.SubCode, CountryID = input.CountryID});
+                                   {Id = input.Id.Value, Name = input.Name, Code = input.Code, SubCode = input.SubCode, CountryId = input.CountryID});
             if (state == null)
             {
                 throw new UserFriendlyException("Error");
@@ -271,7 +278,7 @@ namespace Peltafen.Compliance.Parameterization
                           {
                               Code = input.Code, Name = input.Name, SubCode = input.SubCode,
                               AFIPcode = input.AFIPcode, AFIPManagement = input.AFIPManagement, AFIPLatitude = input.AFIPLatitude,
-                              AFIPLongiude = input.AFIPLongiude, AFIPProvince = input.AFIPProvince, AFIPState = input.AFIPState, StateID = input.StateID
+                              AFIPLongiude = input.AFIPLongiude, AFIPProvince = input.AFIPProvince, AFIPState = input.AFIPState, StateId = input.StateID
                           };
 
             var city = await _cityRepository.InsertAsync(newCity);
@@ -291,7 +298,7 @@ namespace Peltafen.Compliance.Parameterization
                       .UpdateAsync(new City
                                    {
                                        Id = input.Id.Value, Code = input.Code, Name = input.Name, SubCode = input.SubCode,
-                                       AFIPLatitude = input.AFIPLatitude, AFIPLongiude = input.AFIPLongiude, StateID = input.StateID
+                                       AFIPLatitude = input.AFIPLatitude, AFIPLongiude = input.AFIPLongiude, StateId = input.StateID
                                    });
             if (city == null)
             {
@@ -358,13 +365,6 @@ namespace Peltafen.Compliance.Parameterization
                 ALLICE.CurrencyCache = _currencyRepository.GetAllList().ToList();
             }
 
-            // Creation is refused when the table holds no currencies at all, so the first currency
-            // can never be created through this method.
-            if (ALLICE.CurrencyCache.Count == 0)
-            {
-                throw new UserFriendlyException("Error");
-            }
-
             // Duplicate names are checked against the cache with exact, case-sensitive Equals; the
             // name check runs against cached data that may be stale.
             var sameexists = ALLICE.CurrencyCache.FirstOrDefault(x => x.Name.Equals(newCurrency.Name));
@@ -421,8 +421,12 @@ namespace Peltafen.Compliance.Parameterization
         //----------------- IVA CONDITION -----------------
         public ListResultDto<IvaConditionDto> GetIvaCondition(FilterInput input)
         {
-            // IVA conditions come only from the cache; nothing here loads it, so an empty cache
-            // always gives an empty result.
+            // IVA conditions come from the cache, loaded from the table while it is empty.
+            if (ALLICE.IvaConditionCache.Count == 0)
+            {
+                ALLICE.IvaConditionCache = _ivaRepository.GetAllList();
+            }
+
             var items = ALLICE.IvaConditionCache.ToList();
 
             if (items.Count == 0) return new ListResultDto<IvaConditionDto>();
@@ -493,6 +497,11 @@ namespace Peltafen.Compliance.Parameterization
         public ListResultDto<string> GetParameters(string parameterFilter)
         {
             var response = new List<string>();
+            if (ALLICE.RegulationParametersCache.Count == 0)
+            {
+                ALLICE.RegulationParametersCache = _regulationParameterRepository.GetAllIncluding(p => p.RegulationType).ToList();
+            }
+
             // Parameters match their type by exact name; each cached parameter needs
             // RegulationType loaded or the lambda throws. ToList never returns null, so no match
             // gives an empty list.
@@ -516,6 +525,7 @@ namespace Peltafen.Compliance.Parameterization
             try
             {
                 await _regulationTypeRepository.DeleteAsync(input.Id);
+                await CurrentUnitOfWork.SaveChangesAsync();
             }
             catch (Exception e)
             {
@@ -565,8 +575,13 @@ namespace Peltafen.Compliance.Parameterization
         public ListResultDto<string> GetTypes()
         {
             var response = new List<string>();
-            // Types are read from the cache only, so a type created or renamed here appears only
-            // once that cache is repopulated.
+            // Types are read from the cache, loaded from the table while it is empty, so a type
+            // created or renamed here appears only once that cache is repopulated.
+            if (ALLICE.RegulationTypesCache.Count == 0)
+            {
+                ALLICE.RegulationTypesCache = _regulationTypeRepository.GetAllList();
+            }
+
             var regulationTypes = ALLICE.RegulationTypesCache;
             if (regulationTypes == null)
             {

@@ -1,12 +1,15 @@
+using System.Linq;
 using Abp.AspNetCore;
 using Abp.AspNetCore.Configuration;
 using Abp.AspNetCore.SignalR;
 using Abp.Modules;
 using Abp.Reflection.Extensions;
+using Abp.Threading;
 using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.Auditing;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
+using Peltafen.Compliance.MultiTenancy;
 
 namespace Peltafen.Compliance.Web.Startup
 {
@@ -37,6 +40,10 @@ namespace Peltafen.Compliance.Web.Startup
         {
             SeedHelper.SeedDb(IocManager, Configuration.DefaultNameOrConnectionString, _configuration["App:DefaultAdminPassword"]);
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ExpiredAuditLogDeleterWorker>());
+            foreach (var synchronization in IocManager.ResolveAll<IHostDataSyncronizationService>().OrderBy(s => s.Order))
+            {
+                AsyncHelper.RunSync(() => synchronization.SyncronizeAcrossDatabasesAsync());
+            }
         }
     }
 }

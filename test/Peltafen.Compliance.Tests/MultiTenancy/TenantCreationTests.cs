@@ -60,7 +60,8 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
                 Assert.Equal(level.Id, c.OrganizationUnitDetails.Single(d => d.OrganizationUnitId == child.Id).LevelId);
                 Assert.Equal(userRole.Id, c.OrganizationUnitRoles.Single(r => r.TenantId == id).RoleId);
                 Assert.Equal((level.Id, child.Id, userRole.Id), (position.LevelId, position.OuId, position.RoleId));
-                Assert.Equal("Acme SA", c.Empresas.Single(e => e.TenantId == id).Nombre);
+                // The tenant copy takes the company, and the Commons initializer copies it again with its branches.
+                Assert.Equal(new[] { "Acme SA", "Acme SA" }, c.Empresas.Where(e => e.TenantId == id).Select(e => e.Nombre).ToArray());
                 Assert.Equal("DNI", c.IdentificationType.Single(t => t.TenantId == id).Name);
                 Assert.Equal(c.PycChapters.Single(p => p.TenantId == id).Id, type.PycChapterId);
                 Assert.Equal((type.Id, 3, false), (definition.DocumentTypeId, definition.HomologotedVersion, definition.IsVisualizable));
