@@ -20,9 +20,7 @@ namespace Peltafen.Compliance.Commons
         /// </summary>
         public static void CreateOrUpdateNumerator(this Numerator numerator, SqlServerApi dbapi)
         {
-            // Disposing here also disposes the connection owned by the DbContext, so a later use
-            // of that context must open it again.
-            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
                 sqlhc.Execute(numerator.ToMergeSqlString().Result, numerator);
@@ -39,7 +37,7 @@ namespace Peltafen.Compliance.Commons
         public static Numerator GetNextNumerator(this SqlServerApi dbapi, int tenantId, string numeratorId)
         {
             Numerator result = default(Numerator);
-            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
                 result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result, new { TenantId = tenantId, NumeratorId = numeratorId }).FirstOrDefault();
