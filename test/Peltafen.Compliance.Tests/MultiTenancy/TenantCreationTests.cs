@@ -10,6 +10,7 @@ using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Dto;
 using Peltafen.Compliance.OrganizationUnitEx;
+using Peltafen.Compliance.Parameterization.Geo;
 using Peltafen.Compliance.Pyc.Core;
 using Peltafen.Compliance.Storage;
 using Xunit;
@@ -62,6 +63,12 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
                 Assert.Equal((level.Id, child.Id, userRole.Id), (position.LevelId, position.OuId, position.RoleId));
                 // The tenant copy takes the company, and the Commons initializer copies it again with its branches.
                 Assert.Equal(new[] { "Acme SA", "Acme SA" }, c.Empresas.Where(e => e.TenantId == id).Select(e => e.Nombre).ToArray());
+                var country = c.Countries.Single(x => x.TenantId == id);
+                var business = c.Empresas.Single(e => e.TenantId == id && e.Code != null);
+                var branch = c.Sucursales.Single(b => b.TenantId == id);
+                Assert.Equal(("Uruguay", country.Id), (country.Name, c.States.Single(x => x.TenantId == id).CountryId));
+                Assert.Equal((DateTime.Now.ToString("yyyyMM") + "0", business.Id), (business.Code, branch.EmpresaId));
+                Assert.Equal(DateTime.Now.ToString("yyyyMMdd") + business.Id + "1S", branch.Code);
                 Assert.Equal("DNI", c.IdentificationType.Single(t => t.TenantId == id).Name);
                 Assert.Equal(c.PycChapters.Single(p => p.TenantId == id).Id, type.PycChapterId);
                 Assert.Equal((type.Id, 3, false), (definition.DocumentTypeId, definition.HomologotedVersion, definition.IsVisualizable));
@@ -89,10 +96,13 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             c.OrganizationUnitDetails.Add(new OrganizationUnitDetails { TenantId = templateId, OrganizationUnitId = child.Id, LevelId = level.Id, CEO = "Ana" });
             c.OrganizationUnitRoles.Add(new OrganizationUnitRole(templateId, userRole.Id, child.Id));
             c.UserPositions.Add(new UserPosition { TenantId = templateId, Name = "Gerente", LevelId = level.Id, OuId = child.Id, RoleId = userRole.Id });
-            c.Empresas.Add(new Empresa { TenantId = templateId, Nombre = "Acme SA" });
+            var empresa = c.Empresas.Add(new Empresa { TenantId = templateId, Nombre = "Acme SA" }).Entity;
+            var country = c.Countries.Add(new Country { TenantId = templateId, Name = "Uruguay" }).Entity;
             c.IdentificationType.Add(new IdentificationType { TenantId = templateId, Name = "DNI" });
             var group = c.PycGroups.Add(new PycGroup { TenantId = templateId, Name = "Calidad" }).Entity;
             c.SaveChanges();
+            c.States.Add(new State { TenantId = templateId, CountryId = country.Id, Name = "Montevideo" });
+            c.Sucursales.Add(new Sucursal { TenantId = templateId, EmpresaId = empresa.Id, BranchOfficeName = "Centro" });
             var chapter = c.PycChapters.Add(new PycChapter { TenantId = templateId, PycGroupId = group.Id, Name = "Procesos" }).Entity;
             c.SaveChanges();
             var type = c.DocumentTypes.Add(new DocumentType { TenantId = templateId, PycChapterId = chapter.Id, Name = "Politicas" }).Entity;

@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Abp.Application.Services.Dto;
+using Abp.Domain.Uow;
+using Abp.UI;
+using Peltafen.Compliance.MultiTenancy;
+using Peltafen.Compliance.Parameterization;
+using Peltafen.Compliance.Parameterization.Dto;
+using Peltafen.Compliance.Parameterization.Dto.Geo;
+using Peltafen.Compliance.Parameterization.Geo;
+using Xunit;
+
+namespace Peltafen.Compliance.Tests.Parameterization
+{
+    public class ParametrizationAppServiceTests : ComplianceTestBase
+    {
+        private readonly IParametrizationAppService _service;
+
+        public ParametrizationAppServiceTests()
+        {
+            LoginAsHostAdmin();
+            _service = Resolve<IParametrizationAppService>();
+            ALLICE.CurrencyCache = new List<Currency>();
+            ALLICE.IvaConditionCache = new List<IvaCondition>();
+            ALLICE.RegulationParametersCache = new List<RegulationParameter>();
+            ALLICE.RegulationTypesCache = new List<RegulationType>();
+        }
+
+        [Fact]
+        public async Task Countries_states_and_cities_are_created_filtered_found_by_zip_and_deleted()
+        {
+            await _service.CreateCountry(new CreateCountryInput { Code = "AR", Name = "Argentina", SubCode = "ARG", IvaRegion = 1 });
+            var country = Assert.Single(_service.GetCountries(new FilterInput { Filter = "País" }).Items);
+            await _service.UpdateCountry(new UpdateCountryInput { Id = country.Id, Code = "AR", Name = "Argentina", SubCode = "RA" });
+            await _service.CreateState(new CreateStateInput { Name = "Salta", Code = "A", CountryID = country.Id });
+            var state = Assert.Single(_service.GetStates(new FilterInput { Filter = "Provincia" }, country.Id).Items);
+            await _service.CreateCity(new CreateCityInput { Code = "4400", Name = "Salta", AFIPcode = 70, StateID = state.Id });
+
+            Assert.True(country.IvaCondition);
+            Assert.Equal("RA", Assert.Single(_service.GetCountries(new FilterInput { Filter = "RA" }).Items).SubCode);
+            Assert.Equal(country.Id, state.CountryId);
+            Assert.Equal(state.Id, _service.GetCityWithZip("440").StateId);
+            Assert.Equal("Salta", _service.GetCity("AFIP::70").Name);
+            Assert.Equal("Código postal incorrecto", (await Assert.ThrowsAsync<UserFriendlyException>(() => Task.FromResult(_service.GetCityWithZip("9999")))).Message);
+            await _service.DeleteCountry(new EntityDto<long>(country.Id));
+            Assert.Empty(_service.GetCountries(new FilterInput { Filter = "País" }).Items);
+        }
+
+        [Fact]
+        public async Task A_currency_name_in_use_is_refused_on_create_and_on_update()
+        {
+            await _service.CreateCurrency(new CreateCurrencyInput { Code = "ARS", Name = "Peso", Symbol = "$", IsBase = true });
+            var peso = Assert.Single(_service.GetCurrencies(new FilterInput { Filter = "Moneda" }).Items);
+            await _service.CreateCurrency(new CreateCurrencyInput { Code = "USD", Name = "Dolar", Symbol = "U$S" });
+            var dolar = UsingDbContext(c => c.Currencies.Single(x => x.Code == "USD"));
+
+            Assert.Equal("La moneda ya existe", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.CreateCurrency(new CreateCurrencyInput { Code = "X", Name = "Peso" }))).Message);
+            Assert.Equal("La moneda ya existe", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.UpdateCurrency(new UpdateCurrencyInput { Id = dolar.Id, Code = "USD", Name = "Peso" }))).Message);
+            Assert.Equal("Dolar", UsingDbContext(c => c.Currencies.Single(x => x.Id == dolar.Id).Name));
+            Assert.True(peso.IsBase);
+        }
+
+        [Fact]
+        public async Task A_regulation_type_with_parameters_cannot_be_deleted_until_they_are()
+        {
+            UsingDbContext(c => c.IvaConditions.Add(new IvaCondition { Code = "RI", Name = "Responsable inscripto", Symbol = "RI" }).Context.SaveChanges());
+            await _service.CreateType(new ParameterCreatorInput { Name = "BCRA" });
+            var typeId = UsingDbContext(c => c.RegulationTypes.Single().Id);
+            await _service.CreateParameter(new ParameterCreatorInput { Name = "Tope", RegulationTypeId = typeId });
+            var parameterId = UsingDbContext(c => c.RegulationParameters.Single().Id);
+
+            Assert.Equal("RI", Assert.Single(_service.GetIvaCondition(new FilterInput { Filter = "---" }).Items).Code);
+            Assert.Equal(new[] { "BCRA" }, _service.GetTypes().Items);
+            Assert.Equal(new[] { "Tope" }, _service.GetParameters("BCRA").Items);
+            await Assert.ThrowsAnyAsync<System.Exception>(() => _service.DeleteType(new EntityDto<long>(typeId)));
+            Assert.True(UsingDbContext(c => c.RegulationTypes.Any()));
+            await _service.DeleteParameter(new EntityDto<long>(parameterId));
+            await _service.DeleteType(new EntityDto<long>(typeId));
+            Assert.False(UsingDbContext(c => c.RegulationTypes.Any()));
+        }
+
+        [Fact]
+        public async Task The_geo_synchronization_copies_the_host_rows_onto_a_tenant_database_with_the_same_ids()
+        {
+            var tenantDb = TestDatabase.Create();
+            try
+            {
+                var (country, state) = UsingDbContext(c =>
+                {
+                    var chile = c.Countries.Add(new Country { Code = "CL", Name = "Chile" }).Entity;
+                    c.SaveChanges();
+                    var santiago = c.States.Add(new State { CountryId = chile.Id, Name = "Santiago" }).Entity;
+                    c.Tenants.Single(t => t.Id == 1).ConnectionString = tenantDb;
+                    c.SaveChanges();
+                    return (chile.Id, santiago.Id);
+                });
+                TestDatabase.UsingDbContext(tenantDb, c =>
+                {
+                    c.Countries.Add(new Country { Id = country, TenantId = 1, Name = "Chile (old)" });
+                    c.States.Add(new State { Id = state, TenantId = 1, CountryId = country, Name = "Santiago (old)" });
+                    return c.SaveChanges();
+                });
+                StaticContainer.Forward<IUnitOfWorkManager>(LocalIocManager);
+
+                await Assert.Single(LocalIocManager.ResolveAll<IHostDataSyncronizationService>()).SyncronizeAcrossDatabasesAsync();
+
+                Assert.Equal(("Chile", "Santiago"), TestDatabase.UsingDbContext(tenantDb, c =>
+                    (c.Countries.Single(x => x.Id == country).Name, c.States.Single(x => x.Id == state).Name)));
+            }
+            finally
+            {
+                TestDatabase.Drop(tenantDb);
+            }
+        }
+    }
+}
