@@ -19,6 +19,7 @@ using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Features;
 using Peltafen.Compliance.Localization;
+using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.Notifications;
 
@@ -44,6 +45,7 @@ namespace Peltafen.Compliance
             Configuration.Settings.Providers.Add<TenancySettingProvider>();
             Configuration.Features.Providers.Add<AppFeatureProvider>();
             Configuration.Settings.Providers.Add<PaymentSettingProvider>();
+            IocManager.AddConventionalRegistrar(new HostDataSyncronizationRegistrar());
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>
             {

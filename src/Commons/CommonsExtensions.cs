@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using Dapper;
 using Abp.Linq.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Data.Query;
@@ -19,12 +20,10 @@ namespace Peltafen.Compliance.Commons
         /// </summary>
         public static void CreateOrUpdateNumerator(this Numerator numerator, SqlServerApi dbapi)
         {
-            // Disposing here also disposes the connection owned by the DbContext, so a later use
-            // of that context must open it again.
-            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                sqlhc.Execute(numerator.ToMergeSqlString().Result);
+                sqlhc.Execute(numerator.ToMergeSqlString().Result, numerator);
             }
         }
 
@@ -38,10 +37,10 @@ namespace Peltafen.Compliance.Commons
         public static Numerator GetNextNumerator(this SqlServerApi dbapi, int tenantId, string numeratorId)
         {
             Numerator result = default(Numerator);
-            using (var sqlhc = dbapi.DbContext.Database.GetDbConnection())
+            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
             {
                 if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result).FirstOrDefault();
+                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result, new { TenantId = tenantId, NumeratorId = numeratorId }).FirstOrDefault();
             }
             return result;
         }
