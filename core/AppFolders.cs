@@ -4,5 +4,6 @@ namespace Peltafen.Compliance
 {
     public class AppFolders : IAppFolders, ISingletonDependency
     {
+        public const string TransactionFiles = "TransactionFiles";
     }
 }

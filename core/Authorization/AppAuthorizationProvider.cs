@@ -43,6 +43,10 @@ namespace Peltafen.Compliance.Authorization
             context.CreatePermission(AppPermissions.Pages_Administration_Host_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Host);
             context.CreatePermission(AppPermissions.Pages_Tenant_Dashboard, L("Dashboard"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission(AppPermissions.Pages_Administration_Tenant_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Tenant);
+            var agent = context.CreatePermission("Agent.Permissions", L("Agent"), multiTenancySides: MultiTenancySides.Tenant);
+            agent.CreateChildPermission("Agent.Permissions.TaskLog.Viewer", L("TaskLog"), multiTenancySides: MultiTenancySides.Tenant);
+            var maintenance = context.CreatePermission("Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
+            maintenance.CreateChildPermission("Host.Maintenance.DangerZone", L("DangerZone"), multiTenancySides: MultiTenancySides.Host);
         }
 
         private static ILocalizableString L(string name)

@@ -31,7 +31,7 @@ using Peltafen.Compliance.Pyc.Core;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
-    public class ComplianceDbContext : AbpDbContext
+    public partial class ComplianceDbContext : AbpDbContext
     {
         public ComplianceDbContext(DbContextOptions<ComplianceDbContext> options) : base(options)
         {

@@ -29,5 +29,10 @@ namespace Peltafen.Compliance.MultiTenancy
         /// "Template" for the tenants new ones are copied from, "Master" for the others.
         /// </summary>
         public virtual string Services { get; set; }
+
+        /// <summary>
+        /// The folder the agent takes this tenant's import files from.
+        /// </summary>
+        public virtual string ImportFilesDirectory { get; set; }
     }
 }

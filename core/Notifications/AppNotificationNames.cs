@@ -7,5 +7,9 @@ namespace Peltafen.Compliance.Notifications
         public const string DownloadInvalidImportUsers = "App.DownloadInvalidImportUsers";
 
         public const string WorkerNotification = "App.WorkerNotification";
+
+        public const string AgentOperationFinished = "App.AgentOperationFinished";
+
+        public const string AgentOperationFaulted = "App.AgentOperationFaulted";
     }
 }

@@ -1,0 +1,11 @@
+using Abp;
+
+namespace Peltafen.Compliance.Agent.Notifications
+{
+    public class AgentOperationFinishedNotificationData
+    {
+        public UserIdentifier NotificationForUser { get; set; }
+
+        public string SuccessMessageForUser { get; set; }
+    }
+}

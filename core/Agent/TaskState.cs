@@ -1,0 +1,11 @@
+namespace Peltafen.Compliance.Agent
+{
+    public enum TaskState
+    {
+        Enqueued,
+        Executing,
+        Finished,
+        Faulted,
+        Aborted
+    }
+}

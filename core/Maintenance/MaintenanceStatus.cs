@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Maintenance
+{
+    public enum MaintenanceStatus
+    {
+        InProgress
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Url
+{
+    public interface IWebUrlService
+    {
+    }
+}
