@@ -23,6 +23,7 @@ namespace Peltafen.Compliance
     {
         public override void PreInitialize()
         {
+            Agent.AgentJobInterceptor.Register(IocManager);
         }
 
         public override void Initialize()

@@ -63,14 +63,14 @@ namespace Peltafen.Compliance.Agent
 
             string text = notification.Message;
 
-            await EMailSender.SendAsync(userIdentifier.UserId.ToString(), notification.Subject, text);
+            await EMailSender.SendAsync((await UserManager.GetUserAsync(userIdentifier)).EmailAddress, notification.Subject, text);
         }
 
         public virtual Tenant GetTenant(int id)
         {
             TenantManager manager = IocManager.Instance.Resolve<TenantManager>();
 
-            return manager.Get(id);
+            return manager.GetById(id);
         }
 
         /// <summary>

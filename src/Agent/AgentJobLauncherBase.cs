@@ -12,13 +12,10 @@ using Abp.Notifications;
 using System;
 using System.Threading.Tasks;
 using Peltafen.Compliance.Authorization.Users;
-using Peltafen.Compliance.Helpers;
 using Peltafen.Compliance.MultiTenancy;
-using Peltafen.Compliance.Resources;
 using Peltafen.Compliance.Storage;
 using Castle.Core.Logging;
 using Abp.Authorization.Users;
-using Peltafen.Compliance.Rules.Imports;
 
 namespace Peltafen.Compliance.Agent
 {
@@ -26,7 +23,7 @@ namespace Peltafen.Compliance.Agent
     /// Base for services that enqueue agent jobs, resolve tenant import folders and publish
     /// notifications; dependencies arrive by property injection.
     /// </summary>
-    public abstract class AgentJobLauncherBase
+    public abstract partial class AgentJobLauncherBase
     {
         public IBackgroundJobManager BackgroundJobManager { get; set; }
         public IEmailSender EMailSender { get; set; }

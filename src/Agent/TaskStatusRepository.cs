@@ -13,7 +13,7 @@ using System.Data.Common;
 
 namespace Peltafen.Compliance.Agent
 {
-    public class TaskStatusRepository : ComplianceRepositoryBase<TaskStatus, string>
+    public partial class TaskStatusRepository : ComplianceRepositoryBase<TaskStatus, string>
     {
         /// <summary>
         /// Any exception, including a null in the first column, yields an empty array instead of

@@ -53,6 +53,7 @@ namespace Peltafen.Compliance.Agent
                 Total = 0,
                 User = userId,
             };
+            InsertExecution(ue);
 
             return ue.Id.ToString();
         }

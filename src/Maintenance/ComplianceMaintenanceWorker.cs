@@ -10,7 +10,7 @@ namespace Peltafen.Compliance.Maintenance
     /// <summary>
     /// Instead of changing hard-coded maintenance background job structure, you can extend it.
     /// </summary>
-    public class ComplianceMaintenanceWorker<TTenant, TUser> : PeriodicBackgroundWorkerBase
+    public partial class ComplianceMaintenanceWorker<TTenant, TUser> : PeriodicBackgroundWorkerBase
         where TTenant : AbpTenant<TUser>
         where TUser : AbpUserBase
     {
@@ -22,6 +22,7 @@ namespace Peltafen.Compliance.Maintenance
         {
             try
             {
+                using (UseHostAdmin())
                 using (var maintenanceAppService = LocalIocManager.ResolveAsDisposable<IMaintenanceApplicationService>())
                 {
                     // Same tenant selection as the host list, with default paging and sorting.

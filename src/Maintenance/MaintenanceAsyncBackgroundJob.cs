@@ -79,7 +79,7 @@ namespace Peltafen.Compliance.Maintenance
                     using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
                     // CompleteAsync is reached only after the procedure call and save succeed; on
                     // an exception the reserved unit of work is disposed without completing.
-                    using var uow = uowManager.Object.Reserve();
+                    using var uow = uowManager.Object.Begin();
                     // The connection is resolved with empty resolve args; the target tenant
                     // reaches the procedure only as its first argument.
                     var sqlServer = new SqlServerApi(await _connectionStringResolver.GetNameOrConnectionStringAsync(new ConnectionStringResolveArgs()));
@@ -111,7 +111,7 @@ namespace Peltafen.Compliance.Maintenance
                 // This operation should be made by system user
                 Logger.LogInformation($"STARTED TEMPORARY FILE CLEAN UP BACKGROUND JOB: {MaintenanceProcessingHelper.CreateCleanupDescription(args.AdditionalArgs)}. History id = {args.HistoryId}");
                 using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
-                using var uow = uowManager.Object.Reserve();
+                using var uow = uowManager.Object.Begin();
                 var sqlServer = new SqlServerApi(await _connectionStringResolver.GetNameOrConnectionStringAsync(new ConnectionStringResolveArgs()));
                 await sqlServer.ExecuteNonQueryAsync($"tempFileCleanup '{args.TargetTenantId}', '{(args.DbCleanUpSelectionCommand.IsCleanUpHistoricEntries ? 1 : 0)}', '{(args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy == DbCleanUpHistoryYearStrategyTypes.AskedYearsBefore ? args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearsNumber : (int)args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy)}', '0'");
                 await this.ConditionalSaveChangesAsync(uowManager.Object);
@@ -134,7 +134,7 @@ namespace Peltafen.Compliance.Maintenance
                 // This operation should be made by system user
                 Logger.LogInformation($"STARTED DATABASE BACKUP FILE CLEAN UP BACKGROUND JOB: {MaintenanceProcessingHelper.CreateCleanupDescription(args.AdditionalArgs)}. History id = {args.HistoryId}");
                 using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
-                using var uow = uowManager.Object.Reserve();
+                using var uow = uowManager.Object.Begin();
                 var sqlServer = new SqlServerApi(await _connectionStringResolver.GetNameOrConnectionStringAsync(new ConnectionStringResolveArgs()));
                 await sqlServer.ExecuteNonQueryAsync($"backupFileCleanup '{args.TargetTenantId}', '{(args.DbCleanUpSelectionCommand.IsCleanUpHistoricEntries ? 1 : 0)}', '{(args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy == DbCleanUpHistoryYearStrategyTypes.AskedYearsBefore ? args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearsNumber : (int)args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy)}', '0'");
                 await this.ConditionalSaveChangesAsync(uowManager.Object);
@@ -158,7 +158,7 @@ namespace Peltafen.Compliance.Maintenance
                 // This operation should be made by system user
                 Logger.LogInformation($"STARTED ATTACHMENT CLEAN UP BACKGROUND JOB: {MaintenanceProcessingHelper.CreateCleanupDescription(args.AdditionalArgs)}. History id = {args.HistoryId}");
                 using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
-                using var uow = uowManager.Object.Reserve();
+                using var uow = uowManager.Object.Begin();
                 using var context = IocResolver.ResolveAsDisposable<ComplianceDbContext>(new { tenantId = args.TargetTenantId, isMaintenanceContext = true });
                 // The SQL condition excludes rows where kwcName is 'ACP' and ssn is null; the
                 // anonymous object gives null for KwcName, Ssn, Location, City and Plz. The
@@ -200,7 +200,7 @@ namespace Peltafen.Compliance.Maintenance
                 // This operation should be made by system user
                 Logger.LogInformation($"STARTED DATABASE TABLE CLEAN UP BACKGROUND JOB: {MaintenanceProcessingHelper.CreateCleanupDescription(args.AdditionalArgs)}. History id = {args.HistoryId}");
                 using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
-                using var uow = uowManager.Object.Reserve();
+                using var uow = uowManager.Object.Begin();
                 var sqlServer = new SqlServerApi(await _connectionStringResolver.GetNameOrConnectionStringAsync(new ConnectionStringResolveArgs()));
                 int aktDeleteCount;
                 do
@@ -227,7 +227,7 @@ namespace Peltafen.Compliance.Maintenance
                 // This operation should be made by system user
                 Logger.LogInformation($"STARTED CYCLE CLEAN UP BACKGROUND JOB: {MaintenanceProcessingHelper.CreateCleanupDescription(args.AdditionalArgs)}. History id = {args.HistoryId}");
                 using var uowManager = IocResolver.ResolveAsDisposable<IUnitOfWorkManager>();
-                using var uow = uowManager.Object.Reserve();
+                using var uow = uowManager.Object.Begin();
                 var sqlServer = new SqlServerApi(await _connectionStringResolver.GetNameOrConnectionStringAsync(new ConnectionStringResolveArgs()));                
                 // Called once, unlike the attachment and table cleanups.
                 await sqlServer.ExecuteNonQueryAsync($"cycleCleanup '{args.TargetTenantId}', '{(args.DbCleanUpSelectionCommand.IsCleanUpHistoricEntries ? 1 : 0)}', '{(args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy == DbCleanUpHistoryYearStrategyTypes.AskedYearsBefore ? args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearsNumber : (int)args.DbCleanUpSelectionCommand.DbCleanUpHistoryYearStrategy)}', '0'");

@@ -6,6 +6,9 @@ using Abp.Reflection.Extensions;
 using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.Auditing;
+using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Maintenance;
+using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Web.Startup
@@ -37,6 +40,8 @@ namespace Peltafen.Compliance.Web.Startup
         {
             SeedHelper.SeedDb(IocManager, Configuration.DefaultNameOrConnectionString, _configuration["App:DefaultAdminPassword"]);
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ExpiredAuditLogDeleterWorker>());
+            IocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ComplianceMaintenanceWorker<Tenant, User>>());
         }
     }
 }
