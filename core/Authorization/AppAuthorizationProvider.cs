@@ -50,6 +50,10 @@ namespace Peltafen.Compliance.Authorization
             {
                 commons.CreateChildPermission(name, L(name), multiTenancySides: MultiTenancySides.Tenant);
             }
+            var agent = context.CreatePermission("Agent.Permissions", L("Agent"), multiTenancySides: MultiTenancySides.Tenant);
+            agent.CreateChildPermission("Agent.Permissions.TaskLog.Viewer", L("TaskLog"), multiTenancySides: MultiTenancySides.Tenant);
+            var maintenance = context.CreatePermission("Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
+            maintenance.CreateChildPermission("Host.Maintenance.DangerZone", L("DangerZone"), multiTenancySides: MultiTenancySides.Host);
         }
 
         private static ILocalizableString L(string name)

@@ -34,7 +34,7 @@ using Peltafen.Compliance.Parameterization.Geo;
 
 namespace Peltafen.Compliance.EntityFrameworkCore
 {
-    public class ComplianceDbContext : AbpDbContext
+    public partial class ComplianceDbContext : AbpDbContext
     {
         public ComplianceDbContext(DbContextOptions<ComplianceDbContext> options) : base(options)
         {

@@ -34,5 +34,9 @@ namespace Peltafen.Compliance.MultiTenancy
         public virtual SubscriptionPaymentPeriodType? SubscriptionPeriodType { get; set; }
 
         public virtual bool IsUpgradePaymentWaiting { get; set; }
+        /// <summary>
+        /// The folder the agent takes this tenant's import files from.
+        /// </summary>
+        public virtual string ImportFilesDirectory { get; set; }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Abp.Dependency;
 using Castle.MicroKernel.Registration;
 
@@ -10,16 +12,21 @@ namespace Peltafen.Compliance.Tests
     /// </summary>
     public static class StaticContainer
     {
-        private static readonly HashSet<System.Type> Forwarded = new();
+        private static readonly HashSet<Type> Forwarded = new();
         private static IIocManager _current;
 
         public static void Forward<T>(IIocManager current) where T : class
         {
+            Forward(current, typeof(T));
+        }
+
+        public static void Forward(IIocManager current, params Type[] services)
+        {
             _current = current;
-            if (Forwarded.Add(typeof(T)))
+            foreach (var service in services.Where(Forwarded.Add))
             {
-                IocManager.Instance.IocContainer.Register(Component.For<T>().UsingFactoryMethod(() => _current.Resolve<T>())
-                    .Named("Forwarded." + typeof(T).FullName).LifestyleTransient());
+                IocManager.Instance.IocContainer.Register(Component.For(service).UsingFactoryMethod(() => _current.Resolve(service))
+                    .Named("Forwarded." + service.FullName).LifestyleTransient());
             }
         }
     }

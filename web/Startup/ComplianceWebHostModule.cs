@@ -8,6 +8,9 @@ using Abp.Threading;
 using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.Auditing;
+using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Maintenance;
+using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
 using Peltafen.Compliance.MultiTenancy;
 
@@ -44,6 +47,8 @@ namespace Peltafen.Compliance.Web.Startup
             {
                 AsyncHelper.RunSync(() => synchronization.SyncronizeAcrossDatabasesAsync());
             }
+            IocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ComplianceMaintenanceWorker<Tenant, User>>());
         }
     }
 }

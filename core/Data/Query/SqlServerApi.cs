@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore;
 
@@ -17,11 +19,40 @@ namespace Peltafen.Compliance.Data.Query
             _dbContextFactory = dbContextFactory;
         }
 
+        public SqlServerApi(string connectionString)
+            : this(() => new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(connectionString).Options))
+        {
+        }
+
         public ComplianceDbContext DbContext => _dbContext ??= _dbContextFactory();
 
         public static SqlServerApi GetSqlServerApi(string connectionString)
         {
-            return new SqlServerApi(() => new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(connectionString).Options));
+            return new SqlServerApi(connectionString);
+        }
+
+        public async Task<int> ExecuteNonQueryAsync(string sql)
+        {
+            var connection = DbContext.Database.GetDbConnection();
+            var opened = connection.State != ConnectionState.Open;
+            if (opened)
+            {
+                await connection.OpenAsync();
+            }
+
+            try
+            {
+                using var command = connection.CreateCommand();
+                command.CommandText = sql;
+                return await command.ExecuteNonQueryAsync();
+            }
+            finally
+            {
+                if (opened)
+                {
+                    await connection.CloseAsync();
+                }
+            }
         }
     }
 }
