@@ -25,5 +25,15 @@ namespace Peltafen.Compliance
         public const string Pages_Administration_Host_Settings = "Pages.Administration.Host.Settings";
         public const string Pages_Tenant_Dashboard = "Pages.Tenant.Dashboard";
         public const string Pages_Administration_Tenant_Settings = "Pages.Administration.Tenant.Settings";
+
+        public const string TFTModule = "TFTModule";
+        public const string TFTModule_Administrator = "TFTModule.Administrator";
+        public const string TFTModule_DocumentEditor = "TFTModule.DocumentEditor";
+        public const string TFTModule_DocumentValidator = "TFTModule.DocumentValidator";
+        public const string TFTModule_DocumentPublisher = "TFTModule.DocumentPublisher";
+        public const string TFTModule_Reader = "TFTModule.Reader";
+        public const string PycModule = "PycModule";
+        public const string PycModule_Administrator = "PycModule.Administrator";
+        public const string PycModule_Reader = "PycModule.Reader";
     }
 }

@@ -43,6 +43,16 @@ namespace Peltafen.Compliance.Authorization
             context.CreatePermission(AppPermissions.Pages_Administration_Host_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Host);
             context.CreatePermission(AppPermissions.Pages_Tenant_Dashboard, L("Dashboard"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission(AppPermissions.Pages_Administration_Tenant_Settings, L("Settings"), multiTenancySides: MultiTenancySides.Tenant);
+
+            var tftModule = context.CreatePermission(AppPermissions.TFTModule, L("TFTModule"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentEditor, L("DocumentEditor"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentValidator, L("DocumentValidator"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentPublisher, L("DocumentPublisher"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
+            var pycModule = context.CreatePermission(AppPermissions.PycModule, L("PycModule"), multiTenancySides: MultiTenancySides.Tenant);
+            pycModule.CreateChildPermission(AppPermissions.PycModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
+            pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

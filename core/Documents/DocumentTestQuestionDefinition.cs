@@ -17,5 +17,13 @@ namespace Peltafen.Compliance.Documents
         public virtual int Order { get; set; }
 
         public virtual decimal Ponderation { get; set; }
+
+        public virtual int QuestionOrder { get; set; }
+
+        public virtual string QuestionText { get; set; }
+
+        public virtual int QuestionType { get; set; }
+
+        public virtual decimal Points { get; set; }
     }
 }

@@ -92,5 +92,18 @@ namespace Peltafen.Compliance.Documents
         public virtual string IdentificationPDF { get; set; }
 
         public virtual string CertificatePDF { get; set; }
+
+        public virtual string DocumentName { get; set; }
+
+        public virtual string DocumentAlias { get; set; }
+
+        public virtual string DocumentDescription { get; set; }
+
+        public virtual bool? IsGlobal { get; set; }
+
+        /// <summary>
+        /// The user who created the type.
+        /// </summary>
+        public virtual long? UserId { get; set; }
     }
 }

@@ -137,6 +137,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore
 
         public virtual DbSet<UserDocumentType> UserDocumentTypes { get; set; }
 
+        public virtual DbSet<Document> Documents { get; set; }
+
+        public virtual DbSet<DocumentTestAnswerDefinition> DocumentTestAnswerDefinitions { get; set; }
+
+        public virtual DbSet<UserTest> UserTests { get; set; }
+
+        public virtual DbSet<UserTestAnswerSelected> UserTestAnswersSelected { get; set; }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<User>().ToTable("Users");

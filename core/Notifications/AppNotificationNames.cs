@@ -7,5 +7,7 @@ namespace Peltafen.Compliance.Notifications
         public const string DownloadInvalidImportUsers = "App.DownloadInvalidImportUsers";
 
         public const string WorkerNotification = "App.WorkerNotification";
+
+        public const string Reader = "App.Documents.Reader";
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Abp;
 using Abp.Dependency;
@@ -6,16 +7,19 @@ using Abp.Localization;
 using Abp.Notifications;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Dto;
+using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.Notifications
 {
     public class AppNotifier : IAppNotifier, ITransientDependency
     {
         private readonly INotificationPublisher _notificationPublisher;
+        private readonly ITempFileCacheManager _tempFileCacheManager;
 
-        public AppNotifier(INotificationPublisher notificationPublisher)
+        public AppNotifier(INotificationPublisher notificationPublisher, ITempFileCacheManager tempFileCacheManager)
         {
             _notificationPublisher = notificationPublisher;
+            _tempFileCacheManager = tempFileCacheManager;
         }
 
         public Task GdprDataPrepared(UserIdentifier user, Guid binaryObjectId)
@@ -38,6 +42,22 @@ namespace Peltafen.Compliance.Notifications
         {
             var data = new LocalizableMessageNotificationData(new LocalizableString("WelcomeToTheApplicationNotificationMessage", ComplianceConsts.LocalizationSourceName));
             return _notificationPublisher.PublishAsync("App.WelcomeToTheApplication", data, userIds: new[] { user.ToUserIdentifier() }, severity: NotificationSeverity.Success);
+        }
+
+        /// <summary>
+        /// Tells the user of something the given users did; the files go into the temp file cache, to be downloaded by their tokens.
+        /// </summary>
+        public Task NotifyOf(UserIdentifier[] from, string notificationName, UserIdentifier user, string message, FileDto[] files)
+        {
+            var data = new MessageNotificationData(message);
+            data["from"] = from.Select(f => f.ToUserIdentifierString()).ToArray();
+            data["files"] = files.Select(file =>
+            {
+                var fileToken = file.FileToken ?? Guid.NewGuid().ToString("N");
+                _tempFileCacheManager.SetFile(fileToken, file.FileContent);
+                return new { fileName = file.FileName, fileType = file.FileType, fileToken };
+            }).ToArray();
+            return _notificationPublisher.PublishAsync(notificationName, data, userIds: new[] { user });
         }
     }
 }

@@ -13,5 +13,7 @@ namespace Peltafen.Compliance.Notifications
         Task SomeUsersCouldntBeImported(UserIdentifier user, FileDto file);
 
         Task WelcomeToTheApplicationAsync(User user);
+
+        Task NotifyOf(UserIdentifier[] from, string notificationName, UserIdentifier user, string message, FileDto[] files);
     }
 }

@@ -13,5 +13,11 @@ namespace Peltafen.Compliance.OrganizationUnitEx
         public virtual string Name { get; set; }
 
         public virtual long? ParentId { get; set; }
+
+        public virtual string Valor { get; set; }
+
+        public virtual string ValorDesCta { get; set; }
+
+        public virtual string ValorDescLg { get; set; }
     }
 }

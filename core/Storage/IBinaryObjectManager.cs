@@ -8,5 +8,9 @@ namespace Peltafen.Compliance.Storage
         Task<BinaryObject> GetOrNullAsync(Guid id);
 
         Task SaveAsync(BinaryObject file);
+
+        Task<Guid> SaveOrOverrideAsync(string name, byte[] bytes);
+
+        void Delete(BinaryObject file);
     }
 }

@@ -59,6 +59,10 @@ namespace Peltafen.Compliance.Authorization.Users
 
         public virtual string UtilityBillFileRejectReason { get; set; }
 
+        public virtual string JobTitle { get; set; }
+
+        public virtual long OrganizationUnitId { get; set; }
+
         public void SetSignInToken()
         {
             SignInToken = Guid.NewGuid().ToString("N");

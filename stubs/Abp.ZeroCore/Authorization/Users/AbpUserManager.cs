@@ -56,6 +56,14 @@ namespace Abp.Authorization.Users
             }
         }
 
+        public virtual async Task<TUser> GetUserOrNullAsync(UserIdentifier userIdentifier)
+        {
+            using (UnitOfWorkManager.Current.SetTenantId(userIdentifier.TenantId))
+            {
+                return await FindByIdAsync(userIdentifier.UserId.ToString());
+            }
+        }
+
         public virtual async Task<IdentityResult> ChangePasswordAsync(TUser user, string newPassword)
         {
             var result = await UpdatePasswordHash(user, newPassword, validatePassword: true);
