@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
+using Abp;
 using Abp.Application.Features;
 using Abp.Application.Services;
 using Abp.Application.Services.Dto;
 using Abp.Authorization;
+using Abp.Authorization.Users;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Abp.Extensions;
@@ -26,7 +29,6 @@ using Peltafen.Compliance.Features;
 using Peltafen.Compliance.OrganizationUnitEx;
 using Peltafen.Compliance.Organizations;
 using Peltafen.Compliance.Organizations.Dto;
-using Peltafen.Compliance.Pyc.Core.Organizations;
 using Peltafen.Compliance.Storage;
 using static Peltafen.Compliance.Documents.DocumentConsts;
 using static Peltafen.Compliance.Shared.DocumentConsts;
@@ -49,6 +51,8 @@ namespace Peltafen.Compliance.Documents
         private readonly IRepository<UserDocumentType, long> _userDocumentTypeRepository;
         private readonly IBinaryObjectManager _binaryObjectManager;
         private readonly IRepository<OrganizationUnit, long> _organizationUnitRepository;
+        private readonly IRepository<OrganizationUnitDetails, long> _organizationUnitDetailsRepository;
+        private readonly IRepository<UserOrganizationUnit, long> _userOrganizationRepository;
         private readonly IRepository<Level, long> _organizationUnitLevelRepository;
         private readonly IRepository<Document, long> _documentRepository;
         private readonly IRepository<UserTest, long> _userTestRepository;
@@ -68,6 +72,8 @@ namespace Peltafen.Compliance.Documents
             IRepository<UserDocumentType, long> userDocumentTypeRepository,
             IBinaryObjectManager binaryObjectManager,
             IRepository<OrganizationUnit, long> organizationUnitRepository,
+            IRepository<OrganizationUnitDetails, long> organizationUnitDetailsRepository,
+            IRepository<UserOrganizationUnit, long> userOrganizationRepository,
             IRepository<Level, long> organizationUnitLevelRepository,
             IRepository<Document, long> documentRepository,
             IRepository<UserTest, long> userTestRepository,
@@ -86,6 +92,8 @@ namespace Peltafen.Compliance.Documents
             _userDocumentTypeRepository = userDocumentTypeRepository;
             _binaryObjectManager = binaryObjectManager;
             _organizationUnitRepository = organizationUnitRepository;
+            _organizationUnitDetailsRepository = organizationUnitDetailsRepository;
+            _userOrganizationRepository = userOrganizationRepository;
             _organizationUnitLevelRepository = organizationUnitLevelRepository;
             _documentRepository = documentRepository;
             _userTestRepository = userTestRepository;
@@ -99,7 +107,7 @@ namespace Peltafen.Compliance.Documents
             var docDef = await _documentDefinitionRepository.GetAsync(documentId);
             var docDefVersion = await _documentDefinitionRepository.GetAllListAsync(v => v.DocumentId == docDef.DocumentId);
 
-            var deletedQuestions = from q in _testRepository.GetAll() where q.DocumentDefinitionId == docDefVersion.Max(v=> v.Id) && !(from i in input where i.Id > 0 select i.Id).Contains(q.Id) select q;
+            var deletedQuestions = from q in _testRepository.GetAll().ToList() where q.DocumentDefinitionId == docDefVersion.Max(v=> v.Id) && !(from i in input where i.Id > 0 select i.Id).Contains(q.Id) select q;
 
             foreach (var deletedQuestion in deletedQuestions)
             {
@@ -168,7 +176,7 @@ namespace Peltafen.Compliance.Documents
                     Id = a.Id,
                     AnswerVale = a.AnswerVale,
                     CorrectAnswer = a.CorrectAnswer,
-                    DocumentTestQuestionId = a.DocumentTestQuestionDefinitionId
+                    DocumentTestQuestionId = a.DocumentTestQuestionId
                 }).ToList()
             }).ToList();
 
@@ -259,7 +267,7 @@ namespace Peltafen.Compliance.Documents
 
             var documentListDtos = documents.Select(u => ObjectMapper.Map<DocumentDefinitionDto>(u)).ToList();
 
-            return _documentListExcelExporter.ExportToFile(documentListDtos);
+            return _documentListExcelExporter.ExportDefinitionsToFile(documentListDtos);
         }
 
         [AbpAuthorize(AppPermissions.TFTModule_Administrator, AppPermissions.TFTModule_DocumentEditor, AppPermissions.PycModule_Administrator)]
@@ -353,7 +361,7 @@ namespace Peltafen.Compliance.Documents
 
             if (input.DocumentType.HasValue)
             {
-                var filteredByDocType = from dd in query where dd.DocumentType == input.DocumentType.Value select dd;
+                var filteredByDocType = from dd in query where dd.DocumentTypeId == input.DocumentType.Value select dd;
                 query = filteredByDocType;
             }
 
@@ -381,7 +389,7 @@ namespace Peltafen.Compliance.Documents
 
             if (input.DocumentType.HasValue)
             {
-                var filteredByDocType = from dd in query where dd.DocumentType == input.DocumentType.Value select dd;
+                var filteredByDocType = from dd in query where dd.DocumentTypeId == input.DocumentType.Value select dd;
                 query = filteredByDocType;
             }
 
@@ -422,7 +430,7 @@ namespace Peltafen.Compliance.Documents
             Document document = await _documentRepository.FirstOrDefaultAsync(d => d.DocumentDefinitionId == documentId && d.UserId == AbpSession.UserId);
             document.DocumentState = DocumentState.ASSESS;
 
-            var query = from ut in _userTestRepository.GetAll() select ut;
+            var query = from ut in _userTestRepository.GetAllIncluding(t => t.Test).Where(t => t.UserId == AbpSession.UserId).ToList() select ut;
 
             ICollection<long> querIds = query.Select(utq=> utq.Test.Id).ToList();
 
@@ -526,9 +534,9 @@ namespace Peltafen.Compliance.Documents
                            from user in UserManager.Users
                            join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                            from uo in joinedUO.DefaultIfEmpty()
-                           join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                           join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                            from ou in joinedOU.DefaultIfEmpty()
-                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                            from l in joinedL.DefaultIfEmpty()
                            group l by user into usergroup
                            select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
@@ -559,11 +567,11 @@ namespace Peltafen.Compliance.Documents
                                         from user in UserManager.Users
                                         join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                         from uo in joinedUO.DefaultIfEmpty()
-                                        join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                        join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                         from ou in joinedOU.DefaultIfEmpty()
-                                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                         from l in joinedL.DefaultIfEmpty()
-                                        group user by user into usergroup
+                                        group l by user into usergroup
                                         select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
                                     )
                                  where
@@ -601,7 +609,7 @@ namespace Peltafen.Compliance.Documents
             {
                 if (input.DocumentTypeDefinition.Id == 0)
                 {
-                    await _documentManager.CreateDocumentType(input.DocumentTypeDefinition.DocumentName, input.DocumentTypeDefinition.DocumentAlias, input.DocumentTypeDefinition.DocumentDescription, null, input.DocumentTypeDefinition.IsGlobal);
+                    input.DocumentTypeDefinition.Id = (await _documentManager.CreateDocumentType(input.DocumentTypeDefinition.DocumentName, input.DocumentTypeDefinition.DocumentAlias, input.DocumentTypeDefinition.DocumentDescription, null, input.DocumentTypeDefinition.IsGlobal)).Id;
 
 
                     var queryDU =
@@ -610,9 +618,9 @@ namespace Peltafen.Compliance.Documents
                                            from user in UserManager.Users
                                            join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                            from uo in joinedUO.DefaultIfEmpty()
-                                           join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                           join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                            from ou in joinedOU.DefaultIfEmpty()
-                                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                            from l in joinedL.DefaultIfEmpty()
                                            group l by user into usergroup
                                            select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
@@ -644,11 +652,11 @@ namespace Peltafen.Compliance.Documents
                                                 from user in UserManager.Users
                                                 join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                                 from uo in joinedUO.DefaultIfEmpty()
-                                                join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                                join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                                 from ou in joinedOU.DefaultIfEmpty()
-                                                join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                                join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                                 from l in joinedL.DefaultIfEmpty()
-                                                group user by user into usergroup
+                                                group l by user into usergroup
                                                 select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
                                             )
                                      where
@@ -671,8 +679,6 @@ namespace Peltafen.Compliance.Documents
                         OrganizationGroup = null,
                         OrganizationUnit = documentType.Id
                     };
-
-                    GetUsersFiltered(usersInputDto, false);
 
                     if (input.IsGlobal == false)
                     {
@@ -708,9 +714,9 @@ namespace Peltafen.Compliance.Documents
                                            from user in UserManager.Users
                                            join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                            from uo in joinedUO.DefaultIfEmpty()
-                                           join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                           join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                            from ou in joinedOU.DefaultIfEmpty()
-                                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                           join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                            from l in joinedL.DefaultIfEmpty()
                                            group l by user into usergroup
                                            select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
@@ -742,11 +748,11 @@ namespace Peltafen.Compliance.Documents
                                                 from user in UserManager.Users
                                                 join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                                 from uo in joinedUO.DefaultIfEmpty()
-                                                join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                                join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                                 from ou in joinedOU.DefaultIfEmpty()
-                                                join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                                join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                                 from l in joinedL.DefaultIfEmpty()
-                                                group user by user into usergroup
+                                                group l by user into usergroup
                                                 select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
                                             )
                                      where
@@ -768,8 +774,6 @@ namespace Peltafen.Compliance.Documents
                         OrganizationUnit = documentType.Id
                     };
 
-                    GetUsersFiltered(usersInputDto, false);
-                    
                     if (input.IsGlobal == false)
                     {
                         List<long> currentUsers = input.Users.Select(u => u).ToList();
@@ -858,9 +862,9 @@ namespace Peltafen.Compliance.Documents
                         from user in UserManager.Users
                         join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                         from uo in joinedUO.DefaultIfEmpty()
-                        join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                        join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                         from ou in joinedOU.DefaultIfEmpty()
-                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                         from l in joinedL.DefaultIfEmpty()
                         group l by user into usergroup
                         select new { User=usergroup.Key, Name=usergroup.FirstOrDefault().Name}
@@ -875,7 +879,7 @@ namespace Peltafen.Compliance.Documents
                                    join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                    from uo in joinedUO.DefaultIfEmpty()
                                    group uo by user into usergroup
-                                   select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Id }
+                                   select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().OrganizationUnitId }
                                )
                            join us in query on user.User.Id equals us.UserId
                            where (
@@ -893,11 +897,11 @@ namespace Peltafen.Compliance.Documents
                                         from user in UserManager.Users
                                         join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                         from uo in joinedUO.DefaultIfEmpty()
-                                        join ou in _organizationUnitRepository.GetAll() on uo.OrganizationUnitId equals ou.Id into joinedOU
+                                        join ou in _organizationUnitDetailsRepository.GetAll() on uo.OrganizationUnitId equals ou.OrganizationUnitId into joinedOU
                                         from ou in joinedOU.DefaultIfEmpty()
-                                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals l.Id into joinedL
+                                        join l in _organizationUnitLevelRepository.GetAll() on ou.LevelId equals (long?)l.Id into joinedL
                                         from l in joinedL.DefaultIfEmpty()
-                                        group user by user into usergroup
+                                        group l by user into usergroup
                                         select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Name }
                                     )
                                 where
@@ -915,7 +919,7 @@ namespace Peltafen.Compliance.Documents
                                    join uo in _userOrganizationRepository.GetAll() on user.Id equals uo.UserId into joinedUO
                                    from uo in joinedUO.DefaultIfEmpty()
                                    group uo by user into usergroup
-                                   select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().Id }
+                                   select new { User = usergroup.Key, Name = usergroup.FirstOrDefault().OrganizationUnitId }
                                )
                            join us in query on user.User.Id equals us.UserId
                            where (
@@ -1000,6 +1004,9 @@ namespace Peltafen.Compliance.Documents
         }
         #endregion
 
-
+        private static string GetRandomName()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
     }
 }

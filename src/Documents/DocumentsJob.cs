@@ -5,6 +5,7 @@ using Abp.Notifications;
 using Abp.Threading.BackgroundWorkers;
 using Castle.Core.Logging;
 using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Notifications;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,9 +34,9 @@ namespace Peltafen.Compliance.Documents
                     });
             // Alerts go out one document at a time, each with the file attached.
             foreach (var item in notifiers)
-                await notificationScript.NotifyOf(item.publishers, NotificationNames.Reader, item.reader,
+                await notificationScript.NotifyOf(item.publishers, AppNotificationNames.Reader, item.reader,
                     NotificationText.New_Document_by(item.item.Created, item.item.Edited),
-                    new Dto.FileDto[] { new Dto.FileDto(item.item.FileName, item.item.FileContent) });
+                    new Compliance.Dto.FileDto[] { new Compliance.Dto.FileDto(item.item.FileName, item.item.FileContent) });
         }
     }
 }

@@ -6,6 +6,7 @@ using Abp.Reflection.Extensions;
 using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.Auditing;
+using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
 
 namespace Peltafen.Compliance.Web.Startup
@@ -37,6 +38,7 @@ namespace Peltafen.Compliance.Web.Startup
         {
             SeedHelper.SeedDb(IocManager, Configuration.DefaultNameOrConnectionString, _configuration["App:DefaultAdminPassword"]);
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ExpiredAuditLogDeleterWorker>());
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<DocumentsJob>());
         }
     }
 }

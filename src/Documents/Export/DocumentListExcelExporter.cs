@@ -81,8 +81,7 @@ namespace Peltafen.Compliance.Documents.Export
                         L("DocumentTypeSuggestion")
                     );
 
-                    // RuleSetType and ReferenceFolder are written as text; a null ReferenceFolder
-                    // throws here.
+                    // RuleSetType and ReferenceFolder are written as text.
                     AddObjects(
                         sheet, 2, documentListDto,
                         _ => _.Code,
@@ -95,7 +94,7 @@ namespace Peltafen.Compliance.Documents.Export
                         _ => _.IsReverse,
                         _ => _.IsDuplicated,
                         _ => _.RuleSetType.ToString(),
-                        _ => _.ReferenceFolder.ToString(),
+                        _ => _.ReferenceFolder?.ToString(),
                         _ => _.DocumentTypeSuggestion
                     );
                     // Columns 1 to 12 are auto-sized, though 13 are written and column 0 is
