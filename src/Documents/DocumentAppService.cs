@@ -778,7 +778,7 @@ namespace Peltafen.Compliance.Documents
                     {
                         List<long> currentUsers = input.Users.Select(u => u).ToList();
 
-                        List<long> prevUsers = (await _userDocumentTypeRepository.GetAllListAsync(dt => dt.DocumentType.Id == input.DocumentTypeDefinition.Id)).Select(u => u.User.Id).ToList();
+                        List<long> prevUsers = (await _userDocumentTypeRepository.GetAllListAsync(dt => dt.DocumentType.Id == input.DocumentTypeDefinition.Id)).Select(u => u.UserId).ToList();
 
                         foreach(long user in currentUsers)
                         {
@@ -812,7 +812,7 @@ namespace Peltafen.Compliance.Documents
                     }
                     else
                     {
-                        List<long> prevUsers = (await _userDocumentTypeRepository.GetAllListAsync(dt => dt.DocumentType.Id == input.DocumentTypeDefinition.Id)).Select(u => u.User.Id).ToList();
+                        List<long> prevUsers = (await _userDocumentTypeRepository.GetAllListAsync(dt => dt.DocumentType.Id == input.DocumentTypeDefinition.Id)).Select(u => u.UserId).ToList();
 
                         foreach (long user in prevUsers)
                         {
