@@ -54,6 +54,16 @@ namespace Peltafen.Compliance.Authorization
             agent.CreateChildPermission("Agent.Permissions.TaskLog.Viewer", L("TaskLog"), multiTenancySides: MultiTenancySides.Tenant);
             var maintenance = context.CreatePermission("Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
             maintenance.CreateChildPermission("Host.Maintenance.DangerZone", L("DangerZone"), multiTenancySides: MultiTenancySides.Host);
+
+            var tftModule = context.CreatePermission(AppPermissions.TFTModule, L("TFTModule"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentEditor, L("DocumentEditor"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentValidator, L("DocumentValidator"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentPublisher, L("DocumentPublisher"), multiTenancySides: MultiTenancySides.Tenant);
+            tftModule.CreateChildPermission(AppPermissions.TFTModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
+            var pycModule = context.CreatePermission(AppPermissions.PycModule, L("PycModule"), multiTenancySides: MultiTenancySides.Tenant);
+            pycModule.CreateChildPermission(AppPermissions.PycModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
+            pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

@@ -161,6 +161,13 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<RegulationParameter> RegulationParameters { get; set; }
 
         public virtual DbSet<RegulationType> RegulationTypes { get; set; }
+        public virtual DbSet<Document> Documents { get; set; }
+
+        public virtual DbSet<DocumentTestAnswerDefinition> DocumentTestAnswerDefinitions { get; set; }
+
+        public virtual DbSet<UserTest> UserTests { get; set; }
+
+        public virtual DbSet<UserTestAnswerSelected> UserTestAnswersSelected { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {

@@ -11,5 +11,7 @@ namespace Peltafen.Compliance.Notifications
         public const string AgentOperationFinished = "App.AgentOperationFinished";
 
         public const string AgentOperationFaulted = "App.AgentOperationFaulted";
+
+        public const string Reader = "App.Documents.Reader";
     }
 }

@@ -9,6 +9,7 @@ using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.Auditing;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.Maintenance;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
@@ -49,6 +50,7 @@ namespace Peltafen.Compliance.Web.Startup
             }
             IocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ComplianceMaintenanceWorker<Tenant, User>>());
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<DocumentsJob>());
         }
     }
 }
