@@ -69,6 +69,10 @@ namespace Peltafen.Compliance
             // Convention registers the chat client manager as its base class is, but not for the generic interface.
             IocManager.IocContainer.Register(
                 Component.For<IOnlineClientManager<ChatChannel>>().ImplementedBy<ChatOnlineClientManager>().Named("ChatOnlineClientManager").LifestyleSingleton());
+            // A context resolved directly (not through a unit of work) works on the current tenant's database.
+            IocManager.IocContainer.Register(
+                Component.For<DbContextOptions<ComplianceDbContext>>().UsingFactoryMethod(kernel => (DbContextOptions<ComplianceDbContext>)kernel.Resolve<AbpEfCoreConfiguration>()
+                    .BuildOptions(typeof(ComplianceDbContext), kernel.Resolve<Abp.Domain.Uow.IConnectionStringResolver>().GetNameOrConnectionString(new Abp.Domain.Uow.ConnectionStringResolveArgs()), null)).LifestyleTransient());
         }
     }
 }

@@ -61,6 +61,9 @@ namespace Peltafen.Compliance.Authorization
             tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentValidator, L("DocumentValidator"), multiTenancySides: MultiTenancySides.Tenant);
             tftModule.CreateChildPermission(AppPermissions.TFTModule_DocumentPublisher, L("DocumentPublisher"), multiTenancySides: MultiTenancySides.Tenant);
             tftModule.CreateChildPermission(AppPermissions.TFTModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
+            var data = context.GetPermissionOrNull("Data") ?? context.CreatePermission("Data", L("Data"), multiTenancySides: MultiTenancySides.Tenant);
+            var dataCapture = data.CreateChildPermission("Data.Capture", L("DataCapture"), multiTenancySides: MultiTenancySides.Tenant);
+            dataCapture.CreateChildPermission("Data.Capture.Import", L("DataCaptureImport"), multiTenancySides: MultiTenancySides.Tenant);
             var pycModule = context.CreatePermission(AppPermissions.PycModule, L("PycModule"), multiTenancySides: MultiTenancySides.Tenant);
             pycModule.CreateChildPermission(AppPermissions.PycModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
             pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);

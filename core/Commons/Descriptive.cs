@@ -1,12 +1,13 @@
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
+using Peltafen.Compliance.Data;
 
 namespace Peltafen.Compliance.Commons
 {
     /// <summary>
     /// One entry of a descriptive table; the entries of one table share a PartitionKey.
     /// </summary>
-    public class Descriptive : FullAuditedEntity<long>, IMustHaveTenant
+    public class Descriptive : FullAuditedEntity<long>, IMustHaveTenant, IDataModel
     {
         public virtual int TenantId { get; set; }
 

@@ -1,7 +1,23 @@
+using System.Collections.Generic;
+
 namespace Peltafen.Compliance.Data
 {
     public class RepositoryColumnOptions
     {
         public string ColumnName { get; set; }
+
+        public string Description { get; set; }
+
+        public OptionMapping[] OptionMappings { get; set; }
+
+        public RepositoryColumnTypes Type { get; set; }
+
+        public List<RepositoryColumnOption> Options { get; set; } = new List<RepositoryColumnOption>();
+
+        public string RepositoryColumnsId { get; set; }
+
+        public string RepositoryColumnsName { get; set; }
+
+        public bool RepositoryColumnsIsMandatory { get; set; }
     }
 }

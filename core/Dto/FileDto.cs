@@ -22,6 +22,15 @@ namespace Peltafen.Compliance.Dto
             FileContent = fileContent;
         }
 
+        public FileDto(string name, string fileName, string fileType, byte[] fileContent)
+            : this(fileName, fileType)
+        {
+            Name = name;
+            FileContent = fileContent;
+        }
+
+        public string Name { get; set; }
+
         public string FileName { get; set; }
 
         public string FileType { get; set; }
@@ -34,6 +43,10 @@ namespace Peltafen.Compliance.Dto
         public static class MimeTypes
         {
             public const string MicrosoftExcelXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+
+            public const string ApplicationPdf = "application/pdf";
+
+            public const string ApplicationJson = "application/json";
         }
     }
 }

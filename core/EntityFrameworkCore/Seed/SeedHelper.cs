@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Abp.Application.Editions;
 using Abp.Authorization;
@@ -73,6 +74,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                     tenant = _context.Tenants.Add(new Tenant(Tenant.DefaultTenantName, Tenant.DefaultTenantName) { EditionId = edition.Id }).Entity;
                     _context.SaveChanges();
                 }
+
+                if (tenant.ImportFilesDirectory == null)
+                {
+                    tenant.ImportFilesDirectory = Path.Combine(AppContext.BaseDirectory, "ImportFiles", tenant.TenancyName);
+                    _context.SaveChanges();
+                }
+
+                new RepositoryCatalogueBuilder(_context).Create();
 
                 var tenantAdminRole = GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.Admin, false);
                 GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.User, true);

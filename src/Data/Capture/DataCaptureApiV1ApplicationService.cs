@@ -15,11 +15,8 @@ using Microsoft.AspNetCore.Mvc;
 using Peltafen.Compliance.Authorization.Roles;
 using Abp.Runtime.Caching;
 using Peltafen.Compliance.Caching;
-using Peltafen.Compliance.Core;
-using Peltafen.Compliance.Web;
 using Peltafen.Compliance.Timing;
 using Peltafen.Compliance.Authorization.Users;
-using Peltafen.Compliance.Data.InfoServices;
 using Peltafen.Compliance.Data.Query;
 using System.IO;
 using NPOI.XSSF.UserModel;
@@ -45,7 +42,6 @@ namespace Peltafen.Compliance.Data.Capture
             IRepository<ImportConfigurationApi, long> importConfigurationApiRepository)
         {
             _importConfigurationApiRepository = importConfigurationApiRepository;
-            EventBus = DependencyResolver.Resolve<Abp.Events.Bus.IEventBus>();
         }
 
         public Abp.Events.Bus.IEventBus EventBus { get; set; }
@@ -60,7 +56,7 @@ namespace Peltafen.Compliance.Data.Capture
         public async Task<IActionResult> ImportAsync()
         {
             // The body is read as UTF-8 text once and the same string is passed on to the import.
-            string json = await getRequestDataAsync(Request, Encoding.UTF8);
+            string json = await getRequestDataAsync(HttpContextAccessor.HttpContext.Request, Encoding.UTF8);
             var data = System.Text.Json.JsonDocument.Parse(json);
             Guid configId;
 
@@ -77,11 +73,10 @@ namespace Peltafen.Compliance.Data.Capture
             Repository repository = new RepositoryContext().Fetch(configurationApiContainer.RepositoryID);
             ApiImportConfiguration configuration = System.Text.Json.JsonSerializer.Deserialize<ApiImportConfiguration>(configurationApiContainer.Configuration);
 
-            // The import runs for the current session's tenant and uses the event bus resolved in
-            // the constructor.
+            // The import runs for the current session's tenant with the injected event bus.
             await configuration.ImportAsync(repository, json, AbpSession.TenantId, EventBus);
 
-            return Ok(new { status = "ok" });
+            return new OkObjectResult(new { status = "ok" });
         }
 
         private async Task<string> getRequestDataAsync(HttpRequest request, Encoding encoding)

@@ -30,12 +30,8 @@ namespace Peltafen.Compliance.Data.Capture
     /// </summary>
     [MultiTenancySide(Abp.MultiTenancy.MultiTenancySides.Tenant)]
     [AbpAuthorize("Data", "Data.Capture", RequireAllPermissions = true)]
-    public class DataCaptureApplicationService : ComplianceAppServiceBase, IDataCaptureApplicationService
+    public partial class DataCaptureApplicationService : ComplianceAppServiceBase, IDataCaptureApplicationService
     {
-        /// <summary>
-        /// The injected services are not stored here; the members used below (repositories,
-        /// AbpSession, Logger) come from ComplianceAppServiceBase.
-        /// </summary>
         public DataCaptureApplicationService(
             IWebHostEnvironment hostingEnvironment,
             IHttpContextAccessor contextAccessor,
@@ -44,6 +40,10 @@ namespace Peltafen.Compliance.Data.Capture
             IRepository<ImportConfigurationApi, long> importConfigurationApiRepository,
             IRepository<RepositoryColumnOptionsMappings, long> columnOptionsMappingsRepository)
         {
+            TempFileCacheManager = tempFileCacheManager;
+            ImportConfigurationRepository = importConfigurationRepository;
+            ImportConfigurationApiRepository = importConfigurationApiRepository;
+            RepositoryColumnOptionsMappings = columnOptionsMappingsRepository;
         }
 
         /// <summary>
@@ -158,6 +158,7 @@ namespace Peltafen.Compliance.Data.Capture
                     TenantId = tenantId,
                     RepositoryName = input.RepositoryName,
                     ImportType = ImportType.PlainText,
+                    IsRecurrent = input.IsRecurrent,
                     Configuration = JsonSerializer.Serialize(new ImportConfigurationModel
                     {
                         Repository = input.RepositoryName,
@@ -175,6 +176,9 @@ namespace Peltafen.Compliance.Data.Capture
                         {
                             ColumnName = cm.ColumnName,
                             Index = cm.Index,
+                            StartIndex = cm.StartIndex,
+                            Length = cm.Length,
+                            DefaultValue = cm.DefaultValue,
                             HasOptions = cm.HasOptions,
                             OptionMappings = cm.OptionMappings
                                 .Select(om => new OptionMappingModel
@@ -188,6 +192,7 @@ namespace Peltafen.Compliance.Data.Capture
                 };
 
                 importConfig.Id = await ImportConfigurationRepository.InsertAndGetIdAsync(importConfig);
+                ImportServiceJobLauncher.ScheduleJob(tenantId, AbpSession.GetUserId(), importConfig);
                 Logger.Info($"New ImportConfiguration inserted with ID {importConfig.Id}");
             }
             else
@@ -236,6 +241,9 @@ namespace Peltafen.Compliance.Data.Capture
                             await SetColumnOptions(mapping, input.ColumnNameOptions.FirstOrDefault(x => x.ColumnName == mapping.ColumnName)?.OptionMappings);
 
                             m.ColumnName = mapping.ColumnName;
+                            m.StartIndex = mapping.StartIndex;
+                            m.Length = mapping.Length;
+                            m.DefaultValue = mapping.DefaultValue;
                             m.HasOptions = mapping.HasOptions;
                             m.OptionMappings = mapping.OptionMappings
                                 .Select(x => new OptionMappingModel
@@ -251,6 +259,9 @@ namespace Peltafen.Compliance.Data.Capture
                     // The whole model is serialized again, which also saves the columns removed
                     // above.
                     importConfig.Configuration = JsonSerializer.Serialize(model);
+                    ImportServiceJobLauncher.UnscheduleJob(tenantId, importConfig);
+                    importConfig.IsRecurrent = input.IsRecurrent;
+                    ImportServiceJobLauncher.ScheduleJob(tenantId, AbpSession.GetUserId(), importConfig);
                     await ImportConfigurationRepository.UpdateAsync(importConfig);
                 }
             }
@@ -350,6 +361,7 @@ namespace Peltafen.Compliance.Data.Capture
                 {
                     TenantId = tenantId,
                     RepositoryName = input.RepositoryName,
+                    RepositoryID = repo.ID,
                     BaseUrl = input.ImportApiConfiguration.BaseUrl,
                     AuthenticationJson = input.ImportApiConfiguration.AuthenticationJson,
                     ContentType = input.ImportApiConfiguration.ContentType,
@@ -361,6 +373,7 @@ namespace Peltafen.Compliance.Data.Capture
                     {
                         ColumnName = cm.ColumnName,
                         Path = cm.Path,
+                        Index = cm.Index,
                         HasOptions = cm.HasOptions,
                         OptionMappings = cm.OptionMappings.Select(om => new OptionMappingModel
                         {
@@ -440,17 +453,18 @@ namespace Peltafen.Compliance.Data.Capture
                 apiConfig.FlattenDelimiter = input.ImportApiConfiguration.FlattenDelimiter;
                 // The stored column list is rebuilt from the cleaned model, so removed columns
                 // disappear and option changes are kept.
-                apiConfig.ColumnMappings = model.ColumnMappings.Select(mm => new ColumnMapping
+                apiConfig.ColumnMappings = model.ColumnMappings.Select(mm => new ColumnMappingModel
                 {
                     ColumnName = mm.ColumnName,
                     Path = mm.Path,
+                    Index = mm.Index,
                     HasOptions = mm.HasOptions,
-                    OptionMappings = mm.OptionMappings.Select(m => new OptionInputPair
+                    OptionMappings = mm.OptionMappings.Select(m => new OptionMappingModel
                     {
                         InputValue = m.InputValue,
                         OutputValue = m.OutputValue,
-                    }).ToArray()
-                }).ToArray();
+                    }).ToList()
+                }).ToList();
 
                 Logger.Info($"Updating existing ImportConfigurationApi with ID {apiConfig.Id}");
                 await ImportConfigurationApiRepository.UpdateAsync(apiConfig);
@@ -468,8 +482,8 @@ namespace Peltafen.Compliance.Data.Capture
             var query = ImportConfigurationApiRepository.GetAll().Where(c => c.TenantId == tenantId);
 
             // filter (if applicable)
-            if (!input.Keyword.IsNullOrWhiteSpace())
-                query = query.Where(c => c.RepositoryName.Contains(input.Keyword));
+            if (!input.Filter.IsNullOrWhiteSpace())
+                query = query.Where(c => c.RepositoryName.Contains(input.Filter));
 
             var count = await AsyncQueryableExecuter.CountAsync(query);
             System.Collections.Generic.List<ImportConfigurationApiDto> resultList = new();
@@ -583,15 +597,17 @@ namespace Peltafen.Compliance.Data.Capture
                     Description = columns.First(x => x.ColumnName == mapping.ColumnName).Description,
                     OptionMappings = columns.First(x => x.ColumnName == mapping.ColumnName).OptionMappings.Select(cm => new ImportConfigurationApiDocumentaionBuilderModel.ColumnModel.OptionMappingModel
                     {
-                        OutputValue = mapping.OptionMappings.First(x => x.InputValue == cm.InputValue).OutputValue,
-                        InputValue = cm.InputValue,
+                        OutputValue = mapping.OptionMappings.First(x => x.InputValue == cm.DefaultInputValue).OutputValue,
+                        InputValue = cm.DefaultInputValue,
                         Description = cm.Description
                     }).ToList()
                 }).ToArray()
             };
 
             var file = new DocumentationBuilder().BuildDocumentation(builderModel);
-            return new FileDto($"{query.RepositoryName} - API Import Mapping Requirements", $"{query.RepositoryName} - API Import Mapping Requirements.pdf", MimeTypes.ApplicationPdf, file);
+            var fileDto = new FileDto($"{query.RepositoryName} - API Import Mapping Requirements", $"{query.RepositoryName} - API Import Mapping Requirements.pdf", FileDto.MimeTypes.ApplicationPdf, file);
+            TempFileCacheManager.SetFile(fileDto.FileToken, file);
+            return fileDto;
         }
 
         [HttpGet]
@@ -632,7 +648,9 @@ namespace Peltafen.Compliance.Data.Capture
             };
 
             var file = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(result));
-            return new FileDto($"{query.RepositoryName} - API Import Mapping Requirements", $"{query.RepositoryName} - API Import Mapping Requirements.json", MimeTypes.ApplicationJson, file);
+            var fileDto = new FileDto($"{query.RepositoryName} - API Import Mapping Requirements", $"{query.RepositoryName} - API Import Mapping Requirements.json", FileDto.MimeTypes.ApplicationJson, file);
+            TempFileCacheManager.SetFile(fileDto.FileToken, file);
+            return fileDto;
         }
 
         [HttpPost]
@@ -640,6 +658,7 @@ namespace Peltafen.Compliance.Data.Capture
         {
             var tenantId = AbpSession.TenantId.Value;
             var importConfig = await ImportConfigurationRepository.FirstOrDefaultAsync(x => x.TenantId == tenantId && x.Id == input.Id);
+            ImportServiceJobLauncher.UnscheduleJob(tenantId, importConfig);
             // When nothing matches, null is passed to DeleteAsync.
             await ImportConfigurationRepository.DeleteAsync(importConfig);
         }
@@ -664,6 +683,11 @@ namespace Peltafen.Compliance.Data.Capture
             var deserial = new ImportConfigurationDeserializer(repo);
             var models = importConfigs.Select(x => deserial.Deserialize(x.Configuration));
             var configs = ObjectMapper.Map<PlainTextImportConfigurationEditInput[]>(models);
+            for (var i = 0; i < configs.Length; i++)
+            {
+                configs[i].Id = importConfigs[i].Id;
+                configs[i].IsRecurrent = importConfigs[i].IsRecurrent;
+            }
 
             return configs;
         }

@@ -10,8 +10,28 @@ namespace Peltafen.Compliance.Data.Capture
     {
         public string Host { get; set; }
         public ImportConfigurationApi Configuration { get; set; }
-        public Repository Repository { get; set; }
+        public string Repository { get; set; }
         public IEnumerable<RepositoryColumnOptions> RepositoryColumnsOptions { get; set; }
         public string Json { get; set; }
+        public long ModelId { get; set; }
+        public string RepositoryFriendlyName { get; set; }
+        public ImportApiConfiguration ImportApiConfiguration { get; set; }
+        public ColumnModel[] Columns { get; set; }
+
+        public class ColumnModel
+        {
+            public string ColumnName { get; set; }
+            public string Path { get; set; }
+            public bool HasOptions { get; set; }
+            public string Description { get; set; }
+            public List<OptionMappingModel> OptionMappings { get; set; }
+
+            public class OptionMappingModel
+            {
+                public string InputValue { get; set; }
+                public string OutputValue { get; set; }
+                public string Description { get; set; }
+            }
+        }
     }
 }

@@ -12,7 +12,6 @@ using System.Transactions;
 using Peltafen.Compliance.Agent;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Errors;
-using Peltafen.Compliance.Run;
 using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.Data.Capture
@@ -66,8 +65,8 @@ namespace Peltafen.Compliance.Data.Capture
                         {
                             var jobLauncher = LocalIocManager.Resolve<ImportServiceJobLauncher>();                            
 
-                            jobLauncher.LaunchImportProcess(args.TenantId, args.UserIdentifier.UserId, 
-                                args.ImportConfigurationId, args.ExecutionId);
+                            foreach (var inputFileException in jobLauncher.ImportFile(args))
+                                await sw2.WriteLineAsync($"{localJobDataQualityProblem} {inputFileException.Message}");
 
                             await sw2.WriteLineAsync($"{localJobExecutionSucess} at: [{DateTime.Now.ToString("G")}]");
                         }

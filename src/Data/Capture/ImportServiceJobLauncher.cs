@@ -29,7 +29,7 @@ namespace Peltafen.Compliance.Data.Capture
     /// Stages import files and queues import jobs for a tenant.
     /// </summary>
     [MultiTenancySide(Abp.MultiTenancy.MultiTenancySides.Tenant)]
-    public class ImportServiceJobLauncher : AgentJobLauncherBase, ITransientDependency
+    public partial class ImportServiceJobLauncher : AgentJobLauncherBase, ITransientDependency
     {
         public ImportServiceJobLauncher(IBinaryObjectManager binaryObjectManager) : base(binaryObjectManager)
         {
@@ -94,7 +94,7 @@ namespace Peltafen.Compliance.Data.Capture
                         TenancyName = tenancyName,
                         UserIdentifier = new UserIdentifier(tenantId, userId),
 
-                        FileName = importConfiguration.Repository.Name,
+                        FileName = fileName,
                         ImportConfigurationId = importConfiguration.Id,
 
                         ExecutionId = string.Empty,

@@ -8,6 +8,10 @@ namespace Peltafen.Compliance.Data.Capture
     /// </summary>
     public class InputFileException : PeltafenComplianceException
     {
+        public InputFileException(string message) : base(message)
+        {
+        }
+
         public long Line { get; }
     }
 

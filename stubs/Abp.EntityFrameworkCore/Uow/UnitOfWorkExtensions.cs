@@ -1,4 +1,5 @@
-// Stand-in for Abp.EntityFrameworkCore's unit of work extensions: the DbContext of an active EF unit of work.
+// Stand-in for Abp.EntityFrameworkCore's unit of work extensions: the DbContexts of an active EF unit of work.
+using System.Collections.Generic;
 using Abp.Domain.Uow;
 using Abp.MultiTenancy;
 using Microsoft.EntityFrameworkCore;
@@ -11,6 +12,11 @@ namespace Abp.EntityFrameworkCore.Uow
             where TDbContext : DbContext
         {
             return ((EfCoreUnitOfWork)unitOfWork).GetOrCreateDbContext<TDbContext>(multiTenancySide);
+        }
+
+        public static IReadOnlyList<DbContext> GetAllActiveDbContexts(this IActiveUnitOfWork unitOfWork)
+        {
+            return ((EfCoreUnitOfWork)unitOfWork).GetAllActiveDbContexts();
         }
     }
 }

@@ -13,6 +13,11 @@ namespace iText.Layout
             _pdfDocument = pdfDocument;
         }
 
+        public void Close()
+        {
+            _pdfDocument.Document.Close();
+        }
+
         public Document Add(IBlockElement element)
         {
             _pdfDocument.Document.Add(((IPdfElement)element).ToPdfElement());

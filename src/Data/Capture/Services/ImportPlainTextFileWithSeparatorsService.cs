@@ -50,11 +50,6 @@ namespace Peltafen.Compliance.Data.Capture.Services
 
                 src = Encoding.ASCII.GetString(ms.ToArray());
             }
-            // Computed from the fixed detail line length even for delimited files, and used only
-            // by the debug assertion.
-            long total = src.Length / Configuration.DetailsLineLength;
-
-            Debug.Assert(total > 0);
 
             var maxInputFileErrorCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
@@ -73,13 +68,15 @@ namespace Peltafen.Compliance.Data.Capture.Services
 
                         foreach (var col in this.Repository.RepositoryColumns.Where(c => c.IsActive))
                         {
-                            // Whole-line value for each column; CaptureColumnData handles empty,
-                            // default and enum mapping.
-                            var chunck = item.chunck.NullIfEmpty() ?? item.chunck;
-
                             // Single throws for an active column with no or several mappings,
                             // failing the whole row.
-                            var value = CaptureColumnData(col, this.Configuration.ColumnMappings.Single(x => x.RepositoryColumnId == col.Id), item.line, chunck);
+                            var map = this.Configuration.ColumnMappings.Single(x => x.RepositoryColumnId == col.Id);
+
+                            // The line's field at the column's ordinal index; CaptureColumnData
+                            // handles empty, default and enum mapping.
+                            var chunck = map.OrdinalIndex == null ? null : item.chunck.Split(Configuration.Delimiter)[map.OrdinalIndex.Value];
+
+                            var value = CaptureColumnData(col, map, item.line, chunck);
 
                             repoData.GetType().GetProperty(col.DatabaseColumn)
                             ?.SetValue(repoData, value);

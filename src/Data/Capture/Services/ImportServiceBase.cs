@@ -20,7 +20,7 @@ using System.Collections.Generic;
 using Abp.MultiTenancy;
 using Abp.Timing;
 using Peltafen.Compliance.Agent;
-using Peltafen.Compliance.Data.Repositories;
+using Peltafen.Compliance.Data.Repos;
 
 namespace Peltafen.Compliance.Data.Capture.Services
 {
@@ -103,17 +103,12 @@ namespace Peltafen.Compliance.Data.Capture.Services
         }
 
         /// <summary>
-        /// Finds the entry-assembly type whose DataServices attribute names this repository; null
-        /// if none, and SingleOrDefault throws if several match.
+        /// The data service type that the repository services holding the repository name for it.
         /// </summary>
         protected Type GetDataServiceType(Repository repository)
         {
-            var asm = Assembly.GetEntryAssembly();
-
-            // Matches on the Repository property, not on the repository parameter.
-            var dataServiceType = asm.GetTypes().SingleOrDefault(tp =>
-                tp.IsDefined(typeof(DataServicesAttribute), false) &&
-                tp.GetCustomAttribute<DataServicesAttribute>().DataWindow == Repository.Name);
+            var dataServiceType = LocalIocManager.Resolve<RepositoryFactory>().GetRepositoryServices(repository.Name)
+                .GetRepositoryDataServiceType(repository.Name);
 
             return dataServiceType;
         }

@@ -9,8 +9,38 @@ namespace iText.Kernel.Geom
             Height = height;
         }
 
+        public Rectangle(float x, float y, float width, float height) : this(width, height)
+        {
+            X = x;
+            Y = y;
+        }
+
+        internal float X { get; }
+
+        internal float Y { get; }
+
         internal float Width { get; }
 
         internal float Height { get; }
+
+        public float GetLeft()
+        {
+            return X;
+        }
+
+        public float GetTop()
+        {
+            return Y + Height;
+        }
+
+        public float GetWidth()
+        {
+            return Width;
+        }
+
+        public float GetHeight()
+        {
+            return Height;
+        }
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, open for content, written
-// to the writer's stream.
+// to the writer's stream; the handlers added for a page's end are called as each page ends.
+using System.Collections.Generic;
+using iText.Kernel.Events;
 using iTextSharp.text;
 
 namespace iText.Kernel.Pdf
@@ -16,5 +18,40 @@ namespace iText.Kernel.Pdf
         internal Document Document { get; }
 
         internal iTextSharp.text.pdf.PdfWriter Writer { get; }
+
+        private readonly List<IEventHandler> _endPageHandlers = new List<IEventHandler>();
+
+        public void AddEventHandler(string type, IEventHandler handler)
+        {
+            if (type == PdfDocumentEvent.END_PAGE)
+            {
+                _endPageHandlers.Add(handler);
+                Writer.PageEvent ??= new PageEvents(this);
+            }
+        }
+
+        public int GetPageNumber(PdfPage page)
+        {
+            return page.Number;
+        }
+
+        private class PageEvents : iTextSharp.text.pdf.PdfPageEventHelper
+        {
+            private readonly PdfDocument _document;
+
+            public PageEvents(PdfDocument document)
+            {
+                _document = document;
+            }
+
+            public override void OnEndPage(iTextSharp.text.pdf.PdfWriter writer, Document document)
+            {
+                var page = new PdfPage(writer, writer.PageNumber);
+                foreach (var handler in _document._endPageHandlers)
+                {
+                    handler.HandleEvent(new PdfDocumentEvent(PdfDocumentEvent.END_PAGE, _document, page));
+                }
+            }
+        }
     }
 }

@@ -12,6 +12,8 @@ namespace iText.Kernel.Pdf
             _content = content;
         }
 
+        internal PdfContentByte Content => _content;
+
         public byte[] GetBytes()
         {
             return _content == null ? new byte[0] : _content.InternalBuffer.ToByteArray();

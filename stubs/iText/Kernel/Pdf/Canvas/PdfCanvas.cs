@@ -15,6 +15,14 @@ namespace iText.Kernel.Pdf.Canvas
             _content = xObject.GetTemplate(document);
         }
 
+        public PdfCanvas(PdfStream contentStream, PdfResources resources, PdfDocument document)
+        {
+            _document = document;
+            _content = contentStream.Content;
+        }
+
+        internal iTextSharp.text.pdf.PdfContentByte Content => _content;
+
         public PdfDocument GetDocument()
         {
             return _document;

@@ -1,0 +1,8 @@
+namespace Peltafen.Compliance.Data.Capture
+{
+    public enum ConfigurationType
+    {
+        PlainTextDelimiters,
+        PlainTextFixedLength
+    }
+}

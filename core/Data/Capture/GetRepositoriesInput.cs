@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Data.Capture
+{
+    public class GetRepositoriesInput
+    {
+        public string[] FilterRepositoryNames { get; set; }
+    }
+}

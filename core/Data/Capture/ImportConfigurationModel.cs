@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Data.Capture
+{
+    public class ImportConfigurationModel : ImportConfigurationBaseModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Data.Capture
+{
+    public enum OptionMappingType
+    {
+        Repository
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peltafen.Compliance.Data
+{
+    public enum ImportRequirement
+    {
+        None,
+        Required,
+        Optional
+    }
+}

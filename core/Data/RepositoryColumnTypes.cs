@@ -1,0 +1,11 @@
+namespace Peltafen.Compliance.Data
+{
+    public enum RepositoryColumnTypes
+    {
+        String,
+        Integer,
+        Decimal,
+        Boolean,
+        DateTime
+    }
+}
