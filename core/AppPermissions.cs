@@ -36,5 +36,6 @@ namespace Peltafen.Compliance
         public const string PycModule = "PycModule";
         public const string PycModule_Administrator = "PycModule.Administrator";
         public const string PycModule_Reader = "PycModule.Reader";
+        public const string Data_Configuration = "Data.Configuration";
     }
 }

@@ -64,6 +64,7 @@ namespace Peltafen.Compliance.Authorization
             var pycModule = context.CreatePermission(AppPermissions.PycModule, L("PycModule"), multiTenancySides: MultiTenancySides.Tenant);
             pycModule.CreateChildPermission(AppPermissions.PycModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
             pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
+            context.CreatePermission(AppPermissions.Data_Configuration, L("DataConfiguration"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

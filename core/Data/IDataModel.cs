@@ -2,5 +2,6 @@ namespace Peltafen.Compliance.Data
 {
     public interface IDataModel
     {
+        object GetValue(string propertyName);
     }
 }

@@ -25,5 +25,9 @@ namespace Peltafen.Compliance.Data
         public bool HasAutonumericIdentificator { get; set; }
 
         public bool IsNavigationEnabled { get; set; }
+
+        public string ID { get; set; }
+
+        public RepositoryColumns Columns { get; set; } = new RepositoryColumns();
     }
 }

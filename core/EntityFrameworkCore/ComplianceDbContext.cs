@@ -212,6 +212,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<Invoice>().ToTable("AppInvoices");
             modelBuilder.Entity<RegulationParameter>().HasOne(p => p.RegulationType).WithMany().HasForeignKey(p => p.RegulationTypeId).OnDelete(DeleteBehavior.Restrict);
             modelBuilder.Entity<Numerator>().ToTable("Numerators").HasKey(n => new { n.TenantId, n.NumeratorId });
+            ConfigureDynamicForms(modelBuilder);
 
             base.OnModelCreating(modelBuilder);
         }

@@ -4,6 +4,10 @@ namespace Peltafen.Compliance.Errors
 {
     public class ValidationException : Exception
     {
+        public ValidationException(string message) : base(message)
+        {
+        }
+
         public ValidationException(int statusCode, string message) : base(message)
         {
             StatusCode = statusCode;

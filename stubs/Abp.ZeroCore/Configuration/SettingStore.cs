@@ -54,6 +54,8 @@ namespace Abp.Configuration
                     Name = settingInfo.Name,
                     Value = settingInfo.Value
                 });
+                // Saved in the setting's tenant scope, so that an application setting written by a tenant keeps no tenant id.
+                await _unitOfWorkManager.Current.SaveChangesAsync();
             });
         }
 

@@ -1,0 +1,9 @@
+namespace Peltafen.Compliance.Data.DynamicForms
+{
+    public class DynFormDefaultValue
+    {
+        public DynFormDefaultValueType ValueTypeId { get; set; }
+
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Abp.Domain.Entities;
+
+namespace Peltafen.Compliance.Data.DynamicForms
+{
+    /// <summary>
+    /// One version of the form of an entity: its controls, kept as JSON; a version in use is not deleted.
+    /// </summary>
+    public class DynamicFormConfig : Entity<long>, IMustHaveTenant
+    {
+        public virtual int TenantId { get; set; }
+
+        public virtual string EntityName { get; set; }
+
+        public virtual int Version { get; set; }
+
+        public virtual bool InUse { get; set; }
+
+        public virtual bool IsActive { get; set; }
+
+        public virtual List<DynFormControl> Controls { get; set; } = new List<DynFormControl>();
+    }
+}

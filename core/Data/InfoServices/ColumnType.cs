@@ -1,0 +1,10 @@
+namespace Peltafen.Compliance.Data.InfoServices
+{
+    public enum ColumnType
+    {
+        String,
+        Number,
+        Date,
+        Boolean
+    }
+}

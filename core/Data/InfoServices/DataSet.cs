@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace Peltafen.Compliance.Data.InfoServices
+{
+    /// <summary>
+    /// A set of data the rules and matrices read: its columns, and the columns of its query.
+    /// </summary>
+    public class DataSet
+    {
+        public DataSet()
+        {
+        }
+
+        public DataSet(string name, DataSetColumn[] columns)
+        {
+            Name = name;
+            Columns = columns;
+        }
+
+        public string Name { get; set; }
+
+        public DataSetColumn[] Columns { get; set; } = new DataSetColumn[0];
+
+        public SelectClause SelectClause { get; set; } = new SelectClause();
+
+        public IDictionary<string, object> ExtendedProperties { get; set; } = new Dictionary<string, object>();
+    }
+}

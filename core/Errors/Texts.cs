@@ -1,0 +1,10 @@
+namespace Peltafen.Compliance.Errors
+{
+    public static partial class Texts
+    {
+        public static class Forms
+        {
+            public const string AccessInvalidFormMessage = "The form data does not belong to the form configuration";
+        }
+    }
+}
