@@ -4,6 +4,7 @@ using Abp.Dependency;
 using Abp.Modules;
 using Abp.Reflection.Extensions;
 using AutoMapper;
+using Castle.MicroKernel.Registration;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Authorization.Users.Dto;
@@ -34,6 +35,9 @@ namespace Peltafen.Compliance
             // can be injected.
             IocManager.RegisterAssemblyByConvention(thisAssembly);
             IocManager.Register<IRecaptchaValidator, NullRecaptchaValidator>(DependencyLifeStyle.Transient);
+            // Every data services class also serves as DataServices, the base that SegmentService resolves.
+            IocManager.IocContainer.Register(Classes.FromAssembly(thisAssembly).BasedOn<Data.DataServices>().WithServiceBase()
+                .Configure(c => c.Named(c.Implementation.FullName + "#DataServices")).LifestyleTransient());
 
             // AddMaps scans this assembly for AutoMapper profiles, so new profiles need no
             // registration here.

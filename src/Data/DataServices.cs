@@ -15,7 +15,7 @@ namespace Peltafen.Compliance.Data
     /// Base for data services; dependencies are set through properties, so all of them are null
     /// until injected.
     /// </summary>
-    public abstract class DataServices : IDataServices
+    public abstract partial class DataServices : IDataServices
     {
         public IDbPerTenantConnectionStringResolver ConnectionStringResolver { get; set; }
         public IDynamicFormHelpers DynamicFormHelpers { get; set; }

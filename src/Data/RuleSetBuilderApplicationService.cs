@@ -26,7 +26,7 @@ namespace Peltafen.Compliance.Data
         {
             // Services are matched by their class name, so renaming a class changes the value
             // callers must send.
-            var services = IocManager.Instance.Resolve<ISegmentedInfoService[]>();
+            var services = IocManager.Instance.ResolveAll<ISegmentedInfoService>();
             // Single throws if no service or more than one has that name.
             return await services.Single(x => x.GetType().Name == serviceName).GetOptionsAsync(dataSetName, dataSetColumnName, step, selectedValues);
         }
@@ -34,7 +34,7 @@ namespace Peltafen.Compliance.Data
         [HttpGet]
         public async Task<NameValue[]> GetDataSetColumnValueOptions(string serviceName, string dataSetName, string dataSetColumnName)
         {
-            var services = IocManager.Instance.Resolve<ISegmentedInfoService[]>();
+            var services = IocManager.Instance.ResolveAll<ISegmentedInfoService>();
             return await services.Single(x => x.GetType().Name == serviceName).GetOptionsAsync(dataSetName, dataSetColumnName);
         }
 
@@ -42,7 +42,7 @@ namespace Peltafen.Compliance.Data
         public async Task<DataSet[]> GetDataSets(GetDataSetsInput input)
         {
             List<DataSet> dataSets = new List<DataSet>();
-            var services = IocManager.Instance.Resolve<ISegmentedInfoService[]>();
+            var services = IocManager.Instance.ResolveAll<ISegmentedInfoService>();
             var names = input.services;
             // A null list of names selects every registered service.
             foreach (var service in services.Where(x => names == null || names.Contains(x.GetType().Name)))
@@ -54,7 +54,7 @@ namespace Peltafen.Compliance.Data
         [HttpGet]
         public async Task<NameValue[]> GetValueProviderOptions(string providerName)
         {
-            var providers = IocManager.Instance.Resolve<IValueProvider[]>();
+            var providers = IocManager.Instance.ResolveAll<IValueProvider>();
             // Providers are matched by class name; an unknown name throws.
             return await providers.Single(x => x.GetType().Name == providerName).GetOptionsAsync();
         }
@@ -63,7 +63,7 @@ namespace Peltafen.Compliance.Data
         public Task<NameValue[]> GetValueProviders()
         {
             var valueProviders = new List<NameValue>();
-            foreach (var provider in IocManager.Instance.Resolve<IValueProvider[]>())
+            foreach (var provider in IocManager.Instance.ResolveAll<IValueProvider>())
                 valueProviders.Add(new NameValue(provider.GetType().Name, provider.DisplayName));
             return Task.FromResult(valueProviders.OrderBy(x => x.Name).ToArray());
         }

@@ -7,7 +7,6 @@ using Abp;
 using Abp.Domain.Services;
 using Abp.MultiTenancy;
 using Abp.UI;
-using Abp.Web.Security.AntiForgery;
 using Abp.Zero.Configuration;
 using Newtonsoft.Json;
 using Peltafen.Compliance.Authorization.Users;
@@ -60,7 +59,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
             {
                 // Only configurations that are both in use and active are returned; an entity with
                 // none yields an empty array.
-                configs = await _dynamicFormConfigRepository.GetAllListAsync(x => x.EntityName == entityName && x.InUse && x.IsActive);
+                configs = (await _dynamicFormConfigRepository.GetAllListAsync(x => x.EntityName == entityName && x.InUse && x.IsActive)).ToArray();
             }
 
             return Mapper.Map<DynamicFormConfigDto[]>(configs);
@@ -71,7 +70,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
             DynamicFormConfig[] configs;
             using (CurrentUnitOfWork.SetTenantId(tenantId))
             {
-                configs = _dynamicFormConfigRepository.GetAllList(x => x.EntityName == entityName && x.InUse && x.IsActive);
+                configs = _dynamicFormConfigRepository.GetAllList(x => x.EntityName == entityName && x.InUse && x.IsActive).ToArray();
             }
 
             return Mapper.Map<DynamicFormConfigDto[]>(configs);
@@ -84,7 +83,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
             using (CurrentUnitOfWork.SetTenantId(tenantId))
             {
                 // Returns every configuration of the tenant, including inactive and unused ones.
-                configs = _dynamicFormConfigRepository.GetAllList();
+                configs = _dynamicFormConfigRepository.GetAllList().ToArray();
             }
 
             return Mapper.Map<DynamicFormConfigDto[]>(configs);
@@ -96,7 +95,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
 
             using (CurrentUnitOfWork.SetTenantId(tenantId))
             {
-                configs = await _dynamicFormConfigRepository.GetAllListAsync();
+                configs = (await _dynamicFormConfigRepository.GetAllListAsync()).ToArray();
             }
 
             return Mapper.Map<DynamicFormConfigDto[]>(configs);
@@ -517,13 +516,13 @@ namespace Peltafen.Compliance.Data.DynamicForms
                             cd.Options = controls.Select(x => x.CloneOwned()).ToList();
                             cd.Selected.ForEach(x =>
                             {
-                                if (!cd.Options.Any(o => o.Name == x.Name))
-                                    cd.Options.Add(x);
+                                if (!cd.Options.Any(o => o.ID == x))
+                                    cd.Options.Add(new DynFormControlOption { ID = x, Name = x });
                             });
                         }
                     }
                     else
-                        ((cd.ParentDynFormDataControlOption != null ? cd.ParentDynFormDataControlOption.Options : cd.ParentDynFormDataControl.Options) as ICollection<DynFormControlOption>).ForEach(optionCd =>
+                        control.Options.ForEach(optionCd =>
                         {
                             var o = cd.Options.Where(x => x.Name == optionCd.Name).FirstOrDefault();
                             if (o == null)
@@ -532,7 +531,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
                                 o = optionCd;
                             }
 
-                            foreach (var subControl in control.Options.SelectMany(x => x.Controls))
+                            foreach (var subControl in control.Options.SelectMany(x => x.SubControls))
                             {
                                 var subCd = new DynFormDataControl
                                 {

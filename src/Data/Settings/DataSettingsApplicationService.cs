@@ -3,6 +3,7 @@ using Abp.MultiTenancy;
 using Abp.UI;
 using Microsoft.AspNetCore.Mvc;
 using Peltafen.Compliance.Authorization;
+using Peltafen.Compliance.Configuration;
 using System.Threading.Tasks;
 
 namespace Peltafen.Compliance.Data.Settings
