@@ -18,5 +18,10 @@ namespace Peltafen.Compliance.Commons
         public virtual string Name { get; set; }
 
         public virtual bool IsActive { get; set; }
+
+        public object GetValue(string propertyName)
+        {
+            return GetType().GetProperty(propertyName)?.GetValue(this);
+        }
     }
 }

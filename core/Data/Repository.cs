@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.Json.Serialization;
 using Abp.Dependency;
 using Abp.Domain.Entities;
 using Abp.Domain.Repositories;
@@ -31,6 +32,7 @@ namespace Peltafen.Compliance.Data
         }
 
         [NotMapped]
+        [JsonIgnore]
         public string ID
         {
             get => Id;
@@ -49,9 +51,11 @@ namespace Peltafen.Compliance.Data
         public RepositoryColumns Columns { get; set; } = new RepositoryColumns();
 
         [NotMapped]
+        [JsonIgnore]
         public RepositoryColumns AllColumns => Columns;
 
         [NotMapped]
+        [JsonIgnore]
         public RepositoryColumns RepositoryColumns => Columns;
 
         [NotMapped]
@@ -95,7 +99,7 @@ namespace Peltafen.Compliance.Data
             using (var repositories = IocManager.Instance.ResolveAsDisposable<IRepository<Repository, string>>())
             using (var uow = unitOfWorkManager.Object.Begin(System.Transactions.TransactionScopeOption.RequiresNew))
             {
-                var stored = repositories.Object.FirstOrDefault(Id);
+                var stored = repositories.Object.FirstOrDefault(r => r.RepositoryName == RepositoryName);
                 if (stored != null)
                 {
                     propertyInfo.SetValue(stored, value);
@@ -115,9 +119,10 @@ namespace Peltafen.Compliance.Data
             builder.OwnsMany(r => r.Columns, column =>
             {
                 column.ToTable("RepositoryColumns");
-                column.WithOwner().HasForeignKey(c => c.RepositoryID);
-                column.HasKey(c => c.Id);
+                column.WithOwner().HasForeignKey(c => c.RepositoryId);
+                column.HasKey(c => c.ID);
                 column.Ignore(c => c.RepositoryColumnOptions);
+                column.Ignore(c => c.DynFormControl);
             });
         }
     }

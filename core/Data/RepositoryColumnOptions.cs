@@ -4,7 +4,19 @@ namespace Peltafen.Compliance.Data
 {
     public class RepositoryColumnOptions
     {
+        public RepositoryColumnOptions()
+        {
+        }
+
+        public RepositoryColumnOptions(string columnName, int capacity)
+        {
+            ColumnName = columnName;
+            EnumOptions = new List<string>(capacity);
+        }
+
         public string ColumnName { get; set; }
+
+        public List<string> EnumOptions { get; set; } = new List<string>();
 
         public string Description { get; set; }
 
@@ -19,5 +31,10 @@ namespace Peltafen.Compliance.Data
         public string RepositoryColumnsName { get; set; }
 
         public bool RepositoryColumnsIsMandatory { get; set; }
+
+        public void Add(string option)
+        {
+            EnumOptions.Add(option);
+        }
     }
 }

@@ -8,7 +8,8 @@ namespace Peltafen.Compliance.Data
         {
         }
 
-        public RepositoryColumns(IEnumerable<RepositoryColumn> columns) : base(columns)
+        public RepositoryColumns(IEnumerable<RepositoryColumn> columns)
+            : base(columns)
         {
         }
     }

@@ -15,7 +15,7 @@ namespace Peltafen.Compliance.Data
             using (var repositories = IocManager.Instance.ResolveAsDisposable<IRepository<Repository, string>>())
             using (var uow = unitOfWorkManager.Object.Begin())
             {
-                var repository = repositories.Object.FirstOrDefault(id);
+                var repository = repositories.Object.FirstOrDefault(r => r.Id == id);
                 uow.Complete();
                 return repository;
             }

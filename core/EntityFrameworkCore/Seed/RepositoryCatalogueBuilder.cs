@@ -37,6 +37,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
             {
                 repository.Columns.Add(new RepositoryColumn($"{repository.ID}.{columnName}", repository.ID, columnName)
                 {
+                    DatabaseColumn = columnName,
+                    IsActive = true,
                     Type = RepositoryColumnTypes.String,
                     IsMandatory = true,
                     ImportRequirement = ImportRequirement.Required

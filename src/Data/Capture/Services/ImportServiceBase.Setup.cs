@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -34,12 +33,16 @@ namespace Peltafen.Compliance.Data.Capture.Services
             agentDirectory = directory;
         }
 
+        /// <summary>
+        /// One row at a time: storing a row reads the tenant's connection string through the unit of work the rows
+        /// share, whose DbContext takes one operation at a time.
+        /// </summary>
         protected ParallelOptions GetParallelOptions(CancellationToken cancellationToken)
         {
             return new ParallelOptions
             {
                 CancellationToken = cancellationToken,
-                MaxDegreeOfParallelism = Environment.ProcessorCount
+                MaxDegreeOfParallelism = 1
             };
         }
     }
