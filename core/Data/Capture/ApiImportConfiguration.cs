@@ -12,7 +12,7 @@ namespace Peltafen.Compliance.Data.Capture
     /// <summary>
     /// Imports the rows of a JSON body into a repository: each mapped column takes the value at its path in the row
     /// (a nested value through FlattenDelimiter), an input value with an option mapping stores its output value, and
-    /// each row is stored through the repository's data services.
+    /// each row is stored for the tenant through the repository's data services.
     /// </summary>
     public class ApiImportConfiguration
     {
@@ -53,7 +53,7 @@ namespace Peltafen.Compliance.Data.Capture
                         data.GetType().GetProperty(column.DatabaseColumn)?.SetValue(data, value);
                     }
 
-                    dataServices.BulkMerge(data);
+                    dataServices.Upsert(tenantId, null, (IDataModel)data, null, json);
                 }
             }
             finally
