@@ -66,7 +66,7 @@ namespace Peltafen.Compliance.Data.Capture
 
         private JsonElement Find(JsonElement element, string path)
         {
-            foreach (var name in path.Split(string.IsNullOrEmpty(FlattenDelimiter) ? "." : FlattenDelimiter))
+            foreach (var name in Names(path))
             {
                 element = element.GetProperty(name);
             }
@@ -74,10 +74,15 @@ namespace Peltafen.Compliance.Data.Capture
             return element;
         }
 
+        private string[] Names(string path)
+        {
+            return path.Split(string.IsNullOrEmpty(FlattenDelimiter) ? "." : FlattenDelimiter);
+        }
+
         private string ReadText(JsonElement row, string path)
         {
             var element = row;
-            foreach (var name in path.Split(string.IsNullOrEmpty(FlattenDelimiter) ? "." : FlattenDelimiter))
+            foreach (var name in Names(path))
             {
                 if (element.ValueKind != JsonValueKind.Object || !element.TryGetProperty(name, out element))
                 {
