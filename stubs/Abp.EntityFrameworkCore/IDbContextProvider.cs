@@ -1,4 +1,5 @@
 // Stand-in for Abp.EntityFrameworkCore's IDbContextProvider: hands out the current unit of work's context.
+using System.Threading.Tasks;
 using Abp.Domain.Uow;
 using Abp.EntityFrameworkCore.Uow;
 using Abp.MultiTenancy;
@@ -11,6 +12,8 @@ namespace Abp.EntityFrameworkCore
         TDbContext GetDbContext();
 
         TDbContext GetDbContext(MultiTenancySides? multiTenancySide);
+
+        Task<TDbContext> GetDbContextAsync();
     }
 
     public class UnitOfWorkDbContextProvider<TDbContext> : IDbContextProvider<TDbContext> where TDbContext : DbContext
@@ -25,6 +28,11 @@ namespace Abp.EntityFrameworkCore
         public TDbContext GetDbContext()
         {
             return GetDbContext(null);
+        }
+
+        public Task<TDbContext> GetDbContextAsync()
+        {
+            return Task.FromResult(GetDbContext());
         }
 
         public TDbContext GetDbContext(MultiTenancySides? multiTenancySide)

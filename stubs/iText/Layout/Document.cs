@@ -1,10 +1,11 @@
 // Stand-in for iText 7's iText.Layout.Document: lays elements out on the pages of a PDF document.
+using System;
 using iText.Kernel.Pdf;
 using iText.Layout.Element;
 
 namespace iText.Layout
 {
-    public class Document
+    public class Document : IDisposable
     {
         private readonly PdfDocument _pdfDocument;
 
@@ -15,7 +16,12 @@ namespace iText.Layout
 
         public void Close()
         {
-            _pdfDocument.Document.Close();
+            _pdfDocument.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
 
         public Document Add(IBlockElement element)

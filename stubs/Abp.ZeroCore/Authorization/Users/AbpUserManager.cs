@@ -48,6 +48,11 @@ namespace Abp.Authorization.Users
             return await FindByIdAsync(userId.ToString()) ?? throw new AbpException("There is no user with id: " + userId);
         }
 
+        public virtual async Task<bool> IsInRoleAsync(long userId, string roleName)
+        {
+            return await IsInRoleAsync(await GetUserByIdAsync(userId), roleName);
+        }
+
         public virtual async Task<TUser> GetUserAsync(UserIdentifier userIdentifier)
         {
             using (UnitOfWorkManager.Current.SetTenantId(userIdentifier.TenantId))

@@ -1,12 +1,14 @@
 // Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, open for content, written
-// to the writer's stream; the handlers added for a page's end are called as each page ends.
+// to the writer's stream, the handlers added for a page's end called as each page ends; or a document read
+// by a reader.
+using System;
 using System.Collections.Generic;
 using iText.Kernel.Events;
 using iTextSharp.text;
 
 namespace iText.Kernel.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         public PdfDocument(PdfWriter writer)
         {
@@ -15,7 +17,14 @@ namespace iText.Kernel.Pdf
             Document.Open();
         }
 
+        public PdfDocument(PdfReader reader)
+        {
+            Reader = reader.Reader;
+        }
+
         internal Document Document { get; }
+
+        internal iTextSharp.text.pdf.PdfReader Reader { get; }
 
         internal iTextSharp.text.pdf.PdfWriter Writer { get; }
 
@@ -33,6 +42,31 @@ namespace iText.Kernel.Pdf
         public int GetPageNumber(PdfPage page)
         {
             return page.Number;
+        }
+
+        /// <summary>
+        /// The pages of a read document; of one being written, the pages so far.
+        /// </summary>
+        public int GetNumberOfPages()
+        {
+            return Reader?.NumberOfPages ?? Writer.PageNumber;
+        }
+
+        public void Close()
+        {
+            if (Reader != null)
+            {
+                Reader.Close();
+            }
+            else if (Document.IsOpen())
+            {
+                Document.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
 
         private class PageEvents : iTextSharp.text.pdf.PdfPageEventHelper

@@ -21,6 +21,20 @@ namespace iText.Kernel.Pdf
             return new PdfStream(_writer.DirectContentUnder);
         }
 
+        /// <summary>
+        /// The content drawn over the page's own content.
+        /// </summary>
+        public PdfStream NewContentStreamAfter()
+        {
+            return new PdfStream(_writer.DirectContent);
+        }
+
+        public Geom.Rectangle GetPageSize()
+        {
+            var size = _writer.PageSize;
+            return new Geom.Rectangle(size.Left, size.Bottom, size.Width, size.Height);
+        }
+
         public PdfResources GetResources()
         {
             return new PdfResources();

@@ -1,9 +1,11 @@
-// Stand-in for iText 7's iText.Kernel.Pdf.PdfWriter: the stream a PDF document is written to.
+// Stand-in for iText 7's iText.Kernel.Pdf.PdfWriter: the stream a PDF document is written to; closing it
+// closes the stream.
+using System;
 using System.IO;
 
 namespace iText.Kernel.Pdf
 {
-    public class PdfWriter
+    public class PdfWriter : IDisposable
     {
         public PdfWriter(Stream stream)
         {
@@ -11,5 +13,15 @@ namespace iText.Kernel.Pdf
         }
 
         internal Stream Stream { get; }
+
+        public void Close()
+        {
+            Stream.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for iText 7's iText.Kernel.Pdf.Canvas.PdfCanvas: path drawing on an iTextSharp content byte
-// stream.
+// Stand-in for iText 7's iText.Kernel.Pdf.Canvas.PdfCanvas: path and text drawing on an iTextSharp content
+// byte stream.
+using iText.Kernel.Font;
 using iText.Kernel.Pdf.Xobject;
 
 namespace iText.Kernel.Pdf.Canvas
@@ -44,6 +45,43 @@ namespace iText.Kernel.Pdf.Canvas
         {
             _content.Stroke();
             return this;
+        }
+
+        public PdfCanvas BeginText()
+        {
+            _content.BeginText();
+            return this;
+        }
+
+        public PdfCanvas SetFontAndSize(PdfFont font, float size)
+        {
+            _content.SetFontAndSize(font.BaseFont, size);
+            return this;
+        }
+
+        public PdfCanvas MoveText(double x, double y)
+        {
+            _content.MoveText((float)x, (float)y);
+            return this;
+        }
+
+        public PdfCanvas ShowText(string text)
+        {
+            _content.ShowText(text);
+            return this;
+        }
+
+        public PdfCanvas EndText()
+        {
+            _content.EndText();
+            return this;
+        }
+
+        /// <summary>
+        /// Done with the canvas; what it drew stays in the page's content.
+        /// </summary>
+        public void Release()
+        {
         }
     }
 }

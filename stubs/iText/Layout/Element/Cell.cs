@@ -1,0 +1,102 @@
+// Stand-in for iText 7's iText.Layout.Element.Cell: a table cell of paragraphs, an iTextSharp table cell.
+using System.Collections.Generic;
+using iText.Kernel.Colors;
+using iText.Layout.Borders;
+using iText.Layout.Properties;
+using iTextSharp.text.pdf;
+
+namespace iText.Layout.Element
+{
+    public class Cell : IPdfElement
+    {
+        private readonly List<Paragraph> _paragraphs = new List<Paragraph>();
+        private TextAlignment? _textAlignment;
+        private VerticalAlignment? _verticalAlignment;
+        private Color _backgroundColor;
+        private float? _height;
+        private Border _border = new SolidBorder(ColorConstants.BLACK, 0.5f);
+
+        public Cell Add(Paragraph paragraph)
+        {
+            _paragraphs.Add(paragraph);
+            return this;
+        }
+
+        public Cell SetTextAlignment(TextAlignment alignment)
+        {
+            _textAlignment = alignment;
+            return this;
+        }
+
+        public Cell SetVerticalAlignment(VerticalAlignment alignment)
+        {
+            _verticalAlignment = alignment;
+            return this;
+        }
+
+        public Cell SetBackgroundColor(Color color)
+        {
+            _backgroundColor = color;
+            return this;
+        }
+
+        public Cell SetHeight(float height)
+        {
+            _height = height;
+            return this;
+        }
+
+        public Cell SetBorder(Border border)
+        {
+            _border = border;
+            return this;
+        }
+
+        iTextSharp.text.IElement IPdfElement.ToPdfElement()
+        {
+            var cell = new PdfPCell();
+            foreach (var paragraph in _paragraphs)
+            {
+                if (!paragraph.TextAlignment.HasValue && _textAlignment.HasValue)
+                {
+                    paragraph.SetTextAlignment(_textAlignment.Value);
+                }
+
+                cell.AddElement(((IPdfElement)paragraph).ToPdfElement());
+            }
+
+            if (_verticalAlignment.HasValue)
+            {
+                cell.VerticalAlignment = _verticalAlignment.Value switch
+                {
+                    VerticalAlignment.MIDDLE => iTextSharp.text.Element.ALIGN_MIDDLE,
+                    VerticalAlignment.BOTTOM => iTextSharp.text.Element.ALIGN_BOTTOM,
+                    _ => iTextSharp.text.Element.ALIGN_TOP
+                };
+            }
+
+            if (_backgroundColor != null)
+            {
+                cell.BackgroundColor = _backgroundColor.BaseColor;
+            }
+
+            if (_height.HasValue)
+            {
+                cell.MinimumHeight = _height.Value;
+            }
+
+            if (_border is SolidBorder solid)
+            {
+                cell.Border = iTextSharp.text.Rectangle.BOX;
+                cell.BorderWidth = solid.Width;
+                cell.BorderColor = solid.Color.BaseColor;
+            }
+            else
+            {
+                cell.Border = iTextSharp.text.Rectangle.NO_BORDER;
+            }
+
+            return cell;
+        }
+    }
+}
