@@ -68,6 +68,7 @@ namespace Peltafen.Compliance.Authorization
             pycModule.CreateChildPermission(AppPermissions.PycModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);
             pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission(AppPermissions.Data_Configuration, L("DataConfiguration"), multiTenancySides: MultiTenancySides.Tenant);
+            context.CreatePermission("WorkflowsModule.Manage", L("WorkflowsModule"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

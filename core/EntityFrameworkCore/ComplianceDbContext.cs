@@ -38,6 +38,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
     {
         public ComplianceDbContext(DbContextOptions<ComplianceDbContext> options) : base(options)
         {
+            ChangeTracker.Tracking += SetTenantOfAddedRow;
         }
 
         public virtual DbSet<User> Users { get; set; }
@@ -213,6 +214,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<RegulationParameter>().HasOne(p => p.RegulationType).WithMany().HasForeignKey(p => p.RegulationTypeId).OnDelete(DeleteBehavior.Restrict);
             modelBuilder.Entity<Numerator>().ToTable("Numerators").HasKey(n => new { n.TenantId, n.NumeratorId });
             ConfigureDynamicForms(modelBuilder);
+            ConfigureWorkflows(modelBuilder);
 
             base.OnModelCreating(modelBuilder);
         }

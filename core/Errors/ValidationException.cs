@@ -1,14 +1,29 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Peltafen.Compliance.Errors
 {
+    /// <summary>
+    /// One or more validation errors; the message is the error's own, or the errors gathered.
+    /// </summary>
     public class ValidationException : Exception
     {
-        public ValidationException(string message) : base(message)
+        public ValidationException()
         {
         }
 
-        public ValidationException(int statusCode, string message) : base(message)
+        public ValidationException(string message) : base(message)
+        {
+            Errors.Add(new ValidationError(message));
+        }
+
+        public ValidationException(string message, string member) : base(message)
+        {
+            Errors.Add(new ValidationError(message, member));
+        }
+
+        public ValidationException(int statusCode, string message) : this(message)
         {
             StatusCode = statusCode;
         }
@@ -17,5 +32,16 @@ namespace Peltafen.Compliance.Errors
         /// The HTTP status an endpoint answers with for this error.
         /// </summary>
         public int StatusCode { get; }
+
+        public List<ValidationError> Errors { get; } = new List<ValidationError>();
+
+        public bool HasErrors => Errors.Count > 0;
+
+        public override string Message => Errors.Count > 0 ? string.Join(Environment.NewLine, Errors.Select(e => e.Message)) : base.Message;
+
+        public IEnumerable<ValidationError> GetValidationErrors()
+        {
+            return Errors;
+        }
     }
 }

@@ -92,6 +92,7 @@ namespace Peltafen.Compliance.MultiTenancy
                         var adminRole = new Role(tenant.Id, StaticRoleNames.Tenants.Admin, StaticRoleNames.Tenants.Admin) { IsStatic = true };
                         (await RoleManager.CreateAsync(adminRole)).CheckErrors(LocalizationManager);
                         (await RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.User, StaticRoleNames.Tenants.User) { IsStatic = true, IsDefault = true })).CheckErrors(LocalizationManager);
+                        (await RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.Leader, StaticRoleNames.Tenants.Leader) { IsStatic = true })).CheckErrors(LocalizationManager);
 
                         await RoleManager.GrantAllPermissionsAsync(adminRole);
                         await UserRoleRepository.InsertAsync(new UserRole(tenant.Id, adminUser.Id, adminRole.Id));

@@ -12,6 +12,8 @@ namespace Peltafen.Compliance.Authorization.Roles
             public const string Admin = "Admin";
 
             public const string User = "User";
+
+            public const string Leader = "Leader";
         }
     }
 }

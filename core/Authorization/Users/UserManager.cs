@@ -6,6 +6,7 @@ using Abp.Authorization.Users;
 using Abp.Domain.Repositories;
 using Abp.Threading;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Peltafen.Compliance.Authorization.Roles;
@@ -51,6 +52,14 @@ namespace Peltafen.Compliance.Authorization.Users
         public virtual Task<User> GetAdminAsync()
         {
             return FindByNameAsync(User.AdminUserName);
+        }
+
+        /// <summary>
+        /// Whether the user is a leader of the organization unit.
+        /// </summary>
+        public virtual Task<bool> IsLeaderOfAsync(long userId, long organizationUnitId)
+        {
+            return UserOrganizationUnitRepository.GetAll().AnyAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == organizationUnitId && uou.IsLeader);
         }
 
         public virtual async Task<List<User>> GetTenantAdminsAsync()

@@ -3,6 +3,8 @@ using System.Data;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore;
+using Peltafen.Compliance.Queues;
+using Peltafen.Compliance.Workflows;
 
 namespace Peltafen.Compliance.Data.Query
 {
@@ -24,7 +26,31 @@ namespace Peltafen.Compliance.Data.Query
         {
         }
 
+        public SqlServerApi(ComplianceDbContext dbContext)
+            : this(() => dbContext)
+        {
+        }
+
         public ComplianceDbContext DbContext => _dbContext ??= _dbContextFactory();
+
+        public DbSet<WorkflowInstance> WorkflowInstances => DbContext.WorkflowInstances;
+
+        public DbSet<FileAttachment> DtoAblyFileAttachments => DbContext.FileAttachments;
+
+        public DbSet<RequestedStepAttachment> RequestedStepAttachments => DbContext.RequestedStepAttachments;
+
+        public DbSet<JobRequestedAttachment> JobRequestedAttachments => DbContext.JobRequestedAttachments;
+
+        public DbSet<Job> Jobs => DbContext.Jobs;
+
+        public DbSet<WorkflowInboxInfo> WorkflowInboxes => DbContext.WorkflowInboxes;
+
+        public AppEventOutbox AppEvents => new AppEventOutbox(DbContext.AppEvents);
+
+        public int SaveChanges()
+        {
+            return DbContext.SaveChanges();
+        }
 
         public static SqlServerApi GetSqlServerApi(string connectionString)
         {

@@ -1,3 +1,4 @@
+using Abp.Dependency;
 using Abp.Domain.Entities;
 using Abp.EntityFrameworkCore;
 using Abp.EntityFrameworkCore.Repositories;
@@ -9,6 +10,23 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Repositories
     {
         protected ComplianceRepositoryBase(IDbContextProvider<ComplianceDbContext> dbContextProvider) : base(dbContextProvider)
         {
+        }
+
+        protected ComplianceRepositoryBase() : this(IocManager.Instance.Resolve<IDbContextProvider<ComplianceDbContext>>())
+        {
+        }
+
+        public ComplianceDbContext GetContext()
+        {
+            return Context;
+        }
+
+        /// <summary>
+        /// The tenant of the current unit of work.
+        /// </summary>
+        public int? GetCurrentTenantId()
+        {
+            return UnitOfWorkManager.Current.GetTenantId();
         }
     }
 }

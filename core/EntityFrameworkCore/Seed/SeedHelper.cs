@@ -85,6 +85,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
 
                 var tenantAdminRole = GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.Admin, false);
                 GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.User, true);
+                GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.Leader, false);
                 GrantAll(tenantAdminRole, MultiTenancySides.Tenant);
                 CreateAdminIfMissing(tenant.Id, tenantAdminRole, "admin@default.peltafen.local");
             }

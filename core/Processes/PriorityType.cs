@@ -1,0 +1,9 @@
+namespace Peltafen.Compliance.Processes
+{
+    public enum PriorityType
+    {
+        Normal,
+        High,
+        Urgent
+    }
+}

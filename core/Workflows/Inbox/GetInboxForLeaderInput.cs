@@ -1,0 +1,7 @@
+namespace Peltafen.Compliance.Workflows.Inbox
+{
+    public class GetInboxForLeaderInput : GetInboxInput
+    {
+        public long? UserId { get; set; }
+    }
+}

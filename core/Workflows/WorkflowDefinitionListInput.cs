@@ -1,0 +1,6 @@
+namespace Peltafen.Compliance.Workflows
+{
+    public class WorkflowDefinitionListInput
+    {
+    }
+}

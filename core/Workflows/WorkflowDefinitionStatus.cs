@@ -1,0 +1,8 @@
+namespace Peltafen.Compliance.Workflows
+{
+    public enum WorkflowDefinitionStatus
+    {
+        Draft,
+        Finalized
+    }
+}
