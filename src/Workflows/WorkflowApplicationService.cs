@@ -22,7 +22,7 @@ using Peltafen.Compliance.Extensions;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Pyc.Core;
 using Abp.Organizations;
-using Abp.Zero.Ldap.Configuration;
+using Abp.AutoMapper;
 using Abp.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.OrganizationUnitEx;
@@ -49,7 +49,7 @@ namespace Peltafen.Compliance.Workflows
         private readonly IRepository<Step, string> _stepRepository;
         private readonly IRepository<Choice, string> _choiceRepository;
         private readonly IRepository<ChoiceTarget, string> _choiceTargetRepository;
-        private readonly IRepository<Job, string> _jobRepository;
+        private readonly IRepository<Job, long> _jobRepository;
         private readonly WorkflowService _workflowService;
         private readonly WorkflowInstanceRepository _workflowInstanceRepository;
         private readonly IDbContextProvider<ComplianceDbContext> _dbContextProvider;
@@ -70,7 +70,7 @@ namespace Peltafen.Compliance.Workflows
             IRepository<Step, string> stepRepository,
             IRepository<Choice, string> choiceRepository,
             IRepository<ChoiceTarget, string> choiceTargetRepository,
-            IRepository<Job, string> jobRepository,
+            IRepository<Job, long> jobRepository,
             WorkflowService workflowService,
             WorkflowInstanceRepository workflowInstanceRepository
             )
@@ -115,7 +115,7 @@ namespace Peltafen.Compliance.Workflows
                 else
                 {
                     step = input.MapTo<Step>();
-                    if (!wflow.InitialStepId.HasValue)
+                    if (wflow.InitialStepId == null)
                     {
                         step.IsInitialStep = true;
                         wflow.InitialStepId = step.Id;
@@ -130,7 +130,7 @@ namespace Peltafen.Compliance.Workflows
                     c => c.WorkflowDefinitionOUs,
                     c => c.ChoiceTargets).FirstOrDefaultAsync(c => c.Id == input.WorkflowDefinitionId);
 
-                return wflow.Steps.FirstOrDefault(c => c.Id == step.Id);
+                return wflow.Steps.FirstOrDefault(c => c.Id == step.Id).MapTo<StepInfo>();
             }
         }
 
@@ -142,7 +142,7 @@ namespace Peltafen.Compliance.Workflows
             using (CurrentUnitOfWork.SetTenantId(tenantId))
             {
                 var step = await _stepRepository.GetAsync(input.StepId);
-                var choice = await _choiceRepository.FirstOrDefaultAsync(c => c.StepId == input.StepId &&
+                var choice = await _choiceRepository.GetAllIncluding(c => c.Targets).FirstOrDefaultAsync(c => c.OriginId == input.StepId &&
                                                                     c.WorkflowDefinitionId == input.WorkflowDefinitionId &&
                                                                     c.Id == input.Id);
                 if (choice is not null)
@@ -188,7 +188,7 @@ namespace Peltafen.Compliance.Workflows
             var tenantId = AbpSession.GetTenantId();
             using (CurrentUnitOfWork.SetTenantId(tenantId))
             {
-                var choice = await _choiceRepository.FirstOrDefaultAsync(c => c.StepId == input.StepId &&
+                var choice = await _choiceRepository.GetAllIncluding(c => c.Targets).FirstOrDefaultAsync(c => c.OriginId == input.StepId &&
                                                                     c.WorkflowDefinitionId == input.WorkflowDefinitionId &&
                                                                     c.Id == input.Id);
                 if (choice is not null)
@@ -386,11 +386,11 @@ namespace Peltafen.Compliance.Workflows
         [AbpAuthorize("WorkflowsModule.Manage")]
         public async Task<WorkflowDefinitionInfo> GetWorkflowForEdit(string id)
         {
-            return await _workflowDefinitionRepository
+            return (await _workflowDefinitionRepository
                                             .GetAllIncluding(c => c.WorkflowDefinitionOUs,
                                                              c => c.Steps,
                                                              c => c.ChoiceTargets)
-                                            .FirstOrDefaultAsync(c => c.Id == id);
+                                            .FirstOrDefaultAsync(c => c.Id == id)).MapTo<WorkflowDefinitionInfo>();
 
         }
 
@@ -471,11 +471,12 @@ namespace Peltafen.Compliance.Workflows
                     var instanceDto = instance.MapTo<WorkflowInstanceDto>();
 
                     var jobs = await this._dbContextProvider.GetDbContextAsync().Result.Set<Job>()
-                                     .Where(c => instance.Id == c.WorkflowInstanceId &&
+                                     .Where(c => instance.Id == c.WorkflowInstanceID &&
                                                  c.TenantId == tenantId)
                                      .OrderBy(c => c.CreationTime)
                                      .ToListAsync();
 
+                    unitOfWork.Complete();
                     return await this.ConvertWorkflowToPdfForUserJobAsync(instance, jobs);
                 }
             }
@@ -492,7 +493,7 @@ namespace Peltafen.Compliance.Workflows
                 var instance = await _workflowInstanceRepository.GetAllIncluding(c => c.Attachments).FirstOrDefaultAsync(c => c.Id == id && c.TenantId == tenantId);
                 var instanceDto = instance.MapTo<WorkflowInstanceDto>();
 
-                var jobs = await _dbContextProvider.GetDbContextAsync().Result.Set<Job>().Where(c => instance.Id == c.WorkflowInstanceId &&
+                var jobs = await _dbContextProvider.GetDbContextAsync().Result.Set<Job>().Where(c => instance.Id == c.WorkflowInstanceID &&
                                                                               c.TenantId == tenantId)
                                                                               .OrderBy(c => c.CreationTime)
                                                                               .ToListAsync();
@@ -515,7 +516,8 @@ namespace Peltafen.Compliance.Workflows
                 FilesExport.ReportAttachmentsSections(inputPdfs, instance);
 
                 byte[] output = FilesExport.MergePdf(inputPdfs.ToArray());
-                var file = new FileDto($"{instance.Reference}.pdf", "application/pdf") { Content = output };
+                var file = new FileDto($"{instance.WorkflowCode}.pdf", "application/pdf") { FileContent = output };
+                _tempFileCacheManager.SetFile(file.FileToken, output);
 
                 return file;
 
@@ -563,7 +565,7 @@ namespace Peltafen.Compliance.Workflows
         }
 
         [HttpGet]
-        public async Task<StepInfo> GetJobStepInfo(string jobId)
+        public async Task<StepInfo> GetJobStepInfo(long jobId)
         {
             using (CurrentUnitOfWork.SetTenantId(AbpSession.GetTenantId()))
             {
@@ -574,7 +576,7 @@ namespace Peltafen.Compliance.Workflows
                                         c => c.WorkflowDefinitionOUs,
                                         c => c.ChoiceTargets).FirstOrDefaultAsync(c => c.Id == job.WorkflowDefinitionId);
                 var currentStepDefinition = wflow.Steps.FirstOrDefault(c => c.OrganizationUnitId == job.OrganizationUnitId && c.Id == job.StepId);
-                return currentStepDefinition;
+                return currentStepDefinition.MapTo<StepInfo>();
             }
         }
 
@@ -589,7 +591,7 @@ namespace Peltafen.Compliance.Workflows
                 var treatedUntil = Clock.Now.Date.AddDays(-input.CountDaysBeforeDate);
                 IQueryable<InboxViewDto> query = dbContext.Set<Job>()
                             .Where(c => c.Status == JobStatus.Finalized &&
-                                        c.ReceivedDate >= treatedUntil &&
+                                        c.ReceptionDate >= treatedUntil &&
                                         c.OrganizationUnitId == input.OrganizationUnitId &&
                                         c.TenantId == AbpSession.GetTenantId())
                             .Select(x => new InboxViewDto
@@ -597,17 +599,17 @@ namespace Peltafen.Compliance.Workflows
                                 JobId = x.Id,
                                 OrganizationUnitId = x.OrganizationUnitId,
                                 OrganizationUnitName = ou.DisplayName,
-                                TenantWorkflowInstanceId = x.WorkflowInstanceId,
+                                TenantWorkflowInstanceId = x.WorkflowInstanceID,
                                 Priority = x.Priority,
                                 CreationTime = x.CreationTime,
-                                WorkflowInstanceReference = x.WorkflowInstance.Reference,
+                                WorkflowInstanceReference = x.WorkflowInstance.WorkflowCode,
                                 WorkflowInstanceCode = x.WorkflowInstance.WorkflowCode,
                                 WorkflowInstanceDescription = x.WorkflowInstance.Description,
                                 StepCode = x.Step.Code,
                                 StepDescription = x.Step.Description,
                                 Status = x.Status,
-                                ReceivedDate = x.ReceivedDate,
-                                FinalizedDate = x.FinalizedDate,
+                                ReceivedDate = x.ReceptionDate,
+                                FinalizedDate = x.CompletedAt,
                                 FromOrganizationUnitId = x.FromOrganizationUnitId,
                                 FromOrganizationUnitName = x.FromOrganizationUnitName,
                                 FromStepDescription = x.FromStepDescription,
@@ -617,12 +619,13 @@ namespace Peltafen.Compliance.Workflows
                            .OrderByDescending(c => c.Priority)
                            .ThenByDescending(c => c.CreationTime);
                 var inboxViewDtoList = await query.ToListAsync();
+                unitOfWork.Complete();
                 return inboxViewDtoList.ToArray();
             }
         }
 
         [HttpGet]
-        public async Task<JobNavigation> GetJobNavigation(string jobId)
+        public async Task<JobNavigation> GetJobNavigation(long jobId)
         {
             using (CurrentUnitOfWork.SetTenantId(AbpSession.GetTenantId()))
             {
@@ -630,7 +633,7 @@ namespace Peltafen.Compliance.Workflows
                 var ou = await this._organizationUnitRepository.GetAll().FirstOrDefaultAsync(c => c.Id == job.OrganizationUnitId);
                 if (job.Status.HasFlag(JobStatus.Received))
                 {
-                    var details = await _organizationUnitDetailsRepository.GetAll().FirstOrDefaultAsync(c => c.Id == ou.Id);
+                    var details = await _organizationUnitDetailsRepository.GetAll().FirstOrDefaultAsync(c => c.OrganizationUnitId == ou.Id);
                     if (details is not null)
                     {
                         job.Status = job.Status.Remove(JobStatus.Received).Add(JobStatus.Open);
@@ -643,11 +646,11 @@ namespace Peltafen.Compliance.Workflows
                                         c => c.WorkflowDefinitionOUs,
                                         c => c.ChoiceTargets).FirstOrDefaultAsync(c => c.Id == job.WorkflowDefinitionId);
                 var currentStepDefinition = wflow.Steps.FirstOrDefault(c => c.OrganizationUnitId == job.OrganizationUnitId && c.Id == job.StepId);
-                List<ChoiceInfo> choices = currentStepDefinition.Choices.ToList();
+                List<ChoiceInfo> choices = currentStepDefinition.Choices.MapTo<List<ChoiceInfo>>();
 
-                var instance = await _workflowInstanceRepository.GetAllIncluding(c => c.Jobs).FirstOrDefaultAsync(c => c.Id == job.WorkflowInstanceId);
+                var instance = await _workflowInstanceRepository.GetAllIncluding(c => c.Jobs).FirstOrDefaultAsync(c => c.Id == job.WorkflowInstanceID);
 
-                List<StepInfo> targetSteps = new List<StepInfo>();
+                List<Step> targetSteps = new List<Step>();
 
                 foreach (var choice in choices)
                 {
@@ -686,7 +689,7 @@ namespace Peltafen.Compliance.Workflows
         }
 
         [HttpPost]
-        public async Task TryTakeJob(EntityDto<string> input)
+        public async Task TryTakeJob(EntityDto<long> input)
         {
             var job = await _jobRepository.FirstOrDefaultAsync(c => c.Id == input.Id);
             if (AbpSession.UserId != null && job.AssignedTo != AbpSession.UserId)
@@ -769,14 +772,14 @@ namespace Peltafen.Compliance.Workflows
                         JobId = x.Id,
                         OrganizationUnitId = x.OrganizationUnitId,
                         OrganizationUnitName = ou.DisplayName,
-                        TenantWorkflowInstanceId = x.WorkflowInstanceId,
+                        TenantWorkflowInstanceId = x.WorkflowInstanceID,
                         Priority = x.Priority,
                         CreationTime = x.CreationTime,
                         WorkflowInstanceReference = x.WorkflowInstance.WorkflowCode,
                         StepCode = x.Step.Code,
                         StepDescription = x.Step.Description,
                         Status = x.Status,
-                        ReceivedDate = x.ReceivedDate,
+                        ReceivedDate = x.ReceptionDate,
                         AssignedTo = x.AssignedTo,
                         PostponedUntil = x.PostponedUntil,
                         WorkflowInstanceCode = x.WorkflowInstance.WorkflowCode,
@@ -790,6 +793,7 @@ namespace Peltafen.Compliance.Workflows
                     .OrderByDescending(c => c.CreationTime)
                     .ToListAsync();
 
+                unitOfWork.Complete();
                 return jobslist.MapTo<List<InboxViewDto>>().Select(c => new NameValue()
                 {
                     Name = L($"Inbox_Status_{c.Status}")
@@ -822,14 +826,14 @@ namespace Peltafen.Compliance.Workflows
                         JobId = x.Id,
                         OrganizationUnitId = x.OrganizationUnitId,
                         OrganizationUnitName = ou.DisplayName,
-                        TenantWorkflowInstanceId = x.WorkflowInstanceId,
+                        TenantWorkflowInstanceId = x.WorkflowInstanceID,
                         Priority = x.Priority,
                         CreationTime = x.CreationTime,
                         WorkflowInstanceReference = x.WorkflowInstance.WorkflowCode,
                         StepCode = x.Step.Code,
                         StepDescription = x.Step.Description,
                         Status = x.Status,
-                        ReceivedDate = x.ReceivedDate,
+                        ReceivedDate = x.ReceptionDate,
                         AssignedTo = x.AssignedTo,
                         PostponedUntil = x.PostponedUntil,
                         WorkflowInstanceCode = x.WorkflowInstance.WorkflowCode,
@@ -843,6 +847,7 @@ namespace Peltafen.Compliance.Workflows
                     .OrderByDescending(c => c.CreationTime)
                     .ToListAsync();
 
+                unitOfWork.Complete();
                 return jobslist.MapTo<List<InboxViewDto>>().Select(c => new NameValue()
                 {
                     Name = c.Status.ToStatusText(),
@@ -936,14 +941,14 @@ namespace Peltafen.Compliance.Workflows
                                     JobId = x.Id,
                                     OrganizationUnitId = x.OrganizationUnitId,
                                     OrganizationUnitName = ou.DisplayName,
-                                    TenantWorkflowInstanceId = x.WorkflowInstanceId,
+                                    TenantWorkflowInstanceId = x.WorkflowInstanceID,
                                     Priority = x.Priority,
                                     CreationTime = x.CreationTime,
                                     WorkflowInstanceReference = x.WorkflowInstance.WorkflowCode,
                                     StepCode = x.Step.Code,
                                     StepDescription = x.Step.Description,
                                     Status = x.Status,
-                                    ReceivedDate = x.ReceivedDate,
+                                    ReceivedDate = x.ReceptionDate,
                                     AssignedTo = x.AssignedTo,
                                     PostponedUntil = x.PostponedUntil,
                                     WorkflowInstanceCode = x.WorkflowInstance.WorkflowCode,
@@ -959,6 +964,7 @@ namespace Peltafen.Compliance.Workflows
                     totalCount = await query.CountAsync();
                     inboxViewDtoList = (await query.ToListAsync()).MapTo<List<InboxViewDto>>();
                 }
+                unitOfWork.Complete();
                 return new PagedResultDto<InboxViewDto>(totalCount, inboxViewDtoList);
             }
         }
@@ -987,14 +993,14 @@ namespace Peltafen.Compliance.Workflows
                                     JobId = x.Id,
                                     OrganizationUnitId = x.OrganizationUnitId,
                                     OrganizationUnitName = ou.DisplayName,
-                                    TenantWorkflowInstanceId = x.WorkflowInstanceId,
+                                    TenantWorkflowInstanceId = x.WorkflowInstanceID,
                                     Priority = x.Priority,
                                     CreationTime = x.CreationTime,
                                     WorkflowInstanceReference = x.WorkflowInstance.WorkflowCode,
                                     StepCode = x.Step.Code,
                                     StepDescription = x.Step.Description,
                                     Status = x.Status,
-                                    ReceivedDate = x.ReceivedDate,
+                                    ReceivedDate = x.ReceptionDate,
                                     AssignedTo = x.AssignedTo,
                                     PostponedUntil = x.PostponedUntil,
                                     WorkflowInstanceCode = x.WorkflowInstance.WorkflowCode,

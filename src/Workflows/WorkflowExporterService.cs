@@ -48,7 +48,7 @@ namespace Peltafen.Compliance.Workflows
                 var headerFontBold = PdfFontFactory.CreateFont(StandardFonts.TIMES_BOLD);
                 var fileCell = new Cell();
                 fileCell.Add(new Paragraph("Identificação do Expediente: ").SetFont(headerFontBold).SetFontSize(10));
-                fileCell.Add(new Paragraph(dto.File.Code).SetFont(headerFontNormal).SetFontSize(10).SetMarginBottom(20));
+                fileCell.Add(new Paragraph(dto.File.WorkflowCode).SetFont(headerFontNormal).SetFontSize(10).SetMarginBottom(20));
                 fileCell.Add(new Paragraph("Tipo de Expediente: ").SetFont(headerFontBold).SetFontSize(10));
                 fileCell.Add(new Paragraph(dto.File.WorkflowDefinition.Name).SetFont(headerFontNormal).SetFontSize(10));
                 fileCell.SetBorder(Border.NO_BORDER);

@@ -141,6 +141,7 @@ namespace Peltafen.Compliance.Workflows
                                    Id = w.Id,
                                    Name = w.Name,
                                    TenantId = w.TenantId,
+                                   InitialStepId = w.InitialStepId,
                                    FileTypeId = w.FileTypeId,
                                    FileType = w.FileType,
                                    EventType = w.EventType,
@@ -242,8 +243,8 @@ namespace Peltafen.Compliance.Workflows
                 instance = new WorkflowInstance
                 {
                     TenantId = tenantId,
-                    Code = startInfo.FileCode,
-                    WorkflowDefinition = definition,
+                    WorkflowCode = startInfo.FileCode,
+                    WorkflowDefinitionId = definition.Id,
                     Priority = startInfo.Priority,
                     Notes = startInfo.Notes,
                     ExpirationDate = startInfo.ExpirationDate,
@@ -262,12 +263,12 @@ namespace Peltafen.Compliance.Workflows
                     // Blocks on the async sequence call. The file code comes from a per-tenant,
                     // per-file-type counter that is bounded by the file type's MaxNumber.
                     var seq = AsyncHelper.RunSync(() => CreateGetFileTypeSequenceAsync(tenantId, definition.FileTypeId.Value, definition.FileType.MaxNumber));
-                    instance.Code = seq.Code.ToString();
+                    instance.WorkflowCode = seq.Code.ToString();
                 }
 
                 // This check runs after numbering, so a caller-supplied code is required only when
                 // GenerateFileNumber is false.
-                if (string.IsNullOrWhiteSpace(instance.Code))
+                if (string.IsNullOrWhiteSpace(instance.WorkflowCode))
                     throw new ValidationException($"File code cannot be empty");
 
                 if (startInfo.GenerateAttachmentNumber)
@@ -313,7 +314,7 @@ namespace Peltafen.Compliance.Workflows
                             Attachment = startInfo.Attachment,
                             AttachmentId = startInfo.Attachment?.Id,
                             OrganizationUnitId = startInfo.InitialOrganizationUnit,
-                            AssigneeID = firstStep.AssigneeID.Value,
+                            AssignedTo = firstStep.AssigneeID.Value,
                             ExpectedToBeCompletedOn = NextWorkingDay(
                                 DateUtils.GetCurrentBrazilTime().AddDays(firstStep.DaysNumberToExpire),
                                 1,
@@ -364,6 +365,8 @@ namespace Peltafen.Compliance.Workflows
 
                 // job is dereferenced here, so a step type other than User or Organization fails
                 // before the null check below.
+                job.StepId = firstStep.Id;
+                job.WorkflowDefinitionId = definition.Id;
                 job.CanRevert = firstStep.CanRevert;
                 job.CanForward = firstStep.CanForward;
                 job.CanPoponed = firstStep.CanPoponed;
@@ -396,7 +399,7 @@ namespace Peltafen.Compliance.Workflows
                 TenantId = tenantId,
                 WorkflowDefinitionId = startInfo.WorkflowDefinitionId,
                 InstanceId = instance.Id,
-                Code = instance.Code
+                Code = instance.WorkflowCode
             };
 
             dbapi.AppEvents.Add(appEvt);
@@ -416,7 +419,7 @@ namespace Peltafen.Compliance.Workflows
             if (instance == null)
                 throw new ValidationException($"No workflow instance with ID {forceClosureInfo.InstanceId} found.", nameof(forceClosureInfo.InstanceId));
             // Any open job blocks closure. The error message lists their codes.
-            var jobErrors = cntx.Jobs.Where(j => j.WorkflowInstanceID == instance.Id && j.WorkflowStatus == WorkflowStatus.Open).Select(j => j.Code).ToArray();
+            var jobErrors = cntx.Jobs.Where(j => j.WorkflowInstanceID == instance.Id && j.Status == JobStatus.Open).Select(j => j.Code).ToArray();
             if (jobErrors != null && jobErrors.Length > 0)
                 throw new ValidationException($"The workflow has the following jobs in status open and cannot have its status updated: {string.Join(", ", jobErrors)}");
 
@@ -432,7 +435,7 @@ namespace Peltafen.Compliance.Workflows
             if (forceClosureInfo.CloseTreatedBundles)
             {
                 // Only bundles without a parent (BundleId null or 0) are recorded.
-                var openBundles = await cntx.Jobs.OfType<JobBundle>().Where(jb => jb.WorkflowInstanceID == instance.Id && jb.WorkflowStatus == WorkflowStatus.Open && (jb.BundleId == null || jb.BundleId == 0)).ToListAsync();
+                var openBundles = await cntx.Jobs.OfType<JobBundle>().Where(jb => jb.WorkflowInstanceID == instance.Id && jb.Status == JobStatus.Open && (jb.BundleId == null || jb.BundleId == 0)).ToListAsync();
                 foreach (var b in openBundles)
                 {
                     b.PersistRecorded(batchId);
@@ -461,7 +464,7 @@ namespace Peltafen.Compliance.Workflows
 
             if (fromJob == null)
                 throw new ValidationException($"Job {forwardInfo.FromJobId} not found for workflow instance {forwardInfo.InstanceId}");
-            if (fromJob.WorkflowStatus != WorkflowStatus.Completed)
+            if (fromJob.Status != JobStatus.Finalized)
                 throw new ValidationException($"Cannot forward job {forwardInfo.FromJobId} because it is not in a completed state.");
             if (!fromJob.CanForward)
                 throw new ValidationException($"Job {forwardInfo.FromJobId} cannot be forwarded");
@@ -470,10 +473,10 @@ namespace Peltafen.Compliance.Workflows
             var def = await LoadWorkflowDefinitionByIdAsync(definition.TenantId, definition.Id);
 
             StepInfo step = null;
-            // The target step is the one whose code equals the source job's UsesCode when such a
-            // step exists. Only otherwise is ChoiceId matched against step ids.
-            if (def.Steps.Any(s => s.Code == fromJob.UsesCode))
-                step = def.Steps.Where(s => s.Code == fromJob.UsesCode).FirstOrDefault();
+            // The target step is the one whose code equals ChoiceId when such a step exists. Only
+            // otherwise is ChoiceId matched against step ids.
+            if (def.Steps.Any(s => s.Code == forwardInfo.ChoiceId))
+                step = def.Steps.Where(s => s.Code == forwardInfo.ChoiceId).FirstOrDefault();
             else
                 step = def.Steps.Where(s => s.Id == forwardInfo.ChoiceId).FirstOrDefault();
             if (step == null)
@@ -482,8 +485,8 @@ namespace Peltafen.Compliance.Workflows
             ChoiceInfo choice = null;
             // When choices originate from the job's code, the chosen one must also target the
             // step. Otherwise any choice that targets the step is used.
-            if (def.Choices.Any(c => c.OriginId == fromJob.UsesCode))
-                choice = def.Choices.Where(c => c.OriginId == fromJob.UsesCode).Where(c => c.Targets.Select(t => t.ReferenceId).Contains(step.Code)).FirstOrDefault();
+            if (def.Choices.Any(c => c.Origin.Code == fromJob.UsesCode))
+                choice = def.Choices.Where(c => c.Origin.Code == fromJob.UsesCode).Where(c => c.Targets.Select(t => t.ReferenceId).Contains(step.Code)).FirstOrDefault();
             else
                 choice = def.Choices.Where(c => c.Targets.Select(t => t.ReferenceId).Contains(step.Code)).FirstOrDefault();
             if (choice == null)
@@ -516,7 +519,7 @@ namespace Peltafen.Compliance.Workflows
                             OrganizationUnitId = forwardInfo.OrganizationUnitId,
                             Attachment = fromJob.Attachment,
                             AttachmentId = fromJob.AttachmentId,
-                            AssigneeID = forwardInfo.TargetUserId.Value,
+                            AssignedTo = forwardInfo.TargetUserId.Value,
                             ExpectedToBeCompletedOn = NextWorkingDay(
                                 DateUtils.GetCurrentBrazilTime().AddDays(step.DaysNumberToExpire),
                                 1,
@@ -551,6 +554,8 @@ namespace Peltafen.Compliance.Workflows
 
                 // Revert and postpone permissions are inherited from the source job, while forward
                 // permission comes from the target step.
+                job.StepId = step.Id;
+                job.WorkflowDefinitionId = def.Id;
                 job.CanRevert = fromJob.CanRevert;
                 job.CanForward = step.CanForward;
                 job.CanPoponed = fromJob.CanPoponed;
@@ -583,7 +588,7 @@ namespace Peltafen.Compliance.Workflows
                         // user cannot assign the job to themselves.
                         if (!forwardInfo.ForDistribution && origin.Type.HasValue && origin.Type.Value == StepType.User)
                         {
-                            if (assignment.TargetUserId == fromJob.AssigneeID)
+                            if (assignment.TargetUserId == fromJob.AssignedTo)
                                 validationErrors.Errors.Add(new ValidationError($"One targetted assignment has the same user that forwarded it"));
                         }
 
@@ -678,7 +683,7 @@ namespace Peltafen.Compliance.Workflows
                             WorkflowInstance = instance,
                             Attachment = fromJob.Attachment,
                             AttachmentId = fromJob.AttachmentId,
-                            AssigneeID = backInfo.TargetUserId.Value,
+                            AssignedTo = backInfo.TargetUserId.Value,
                             OrganizationUnitId = backOu.Id,
                             ExpectedToBeCompletedOn = NextWorkingDay(
                                 DateUtils.GetCurrentBrazilTime().AddDays(step.DaysNumberToExpire),
@@ -713,6 +718,8 @@ namespace Peltafen.Compliance.Workflows
                 if (!backInfo.ForDistribution)
                     job.ReceptionDate = DateUtils.GetCurrentBrazilTime();
 
+                job.StepId = step.Id;
+                job.WorkflowDefinitionId = wfInfo.Id;
                 job.CanRevert = fromJob.CanRevert;
                 job.CanForward = step.CanForward;
                 job.CanPoponed = fromJob.CanPoponed;
@@ -747,7 +754,7 @@ namespace Peltafen.Compliance.Workflows
             // The latest job with the same code, by highest Id, must be Completed before
             // postponing.
             var fromJob = await cntx.Jobs.Where(j => j.WorkflowInstanceID == workflowInstance.Id && j.Code == toJob.Code).OrderByDescending(j => j.Id).FirstOrDefaultAsync();
-            if (fromJob.WorkflowStatus != WorkflowStatus.Completed)
+            if (fromJob.Status != JobStatus.Finalized)
                 throw new ValidationException($"Cannot forward job {fromJob.Id} because it is not in a completed state.");
             Job job = null;
 
@@ -770,7 +777,7 @@ namespace Peltafen.Compliance.Workflows
                         Attachment = toJob.Attachment,
                         AttachmentId = toJob.AttachmentId,
                         OrganizationUnitId = (long)toJob.OrganizationUnitId,
-                        AssigneeID = (long)jobUser.AssigneeID,
+                        AssignedTo = (long)jobUser.AssignedTo,
                         ReceptionDate = null,
                         CanForward = toJob.CanForward,
                         CanPoponed = toJob.CanPoponed,
@@ -819,6 +826,8 @@ namespace Peltafen.Compliance.Workflows
 
             // These overrides replace the flags copied above: the postponed job can only be
             // forwarded, not reverted or postponed again.
+            job.StepId = toJob.StepId;
+            job.WorkflowDefinitionId = toJob.WorkflowDefinitionId;
             job.ReceptionDate = null;
             job.CanRevert = false;
             job.CanForward = true;
@@ -903,7 +912,7 @@ namespace Peltafen.Compliance.Workflows
                 if (retval)
                 {
                     var job = this.GetContext().Jobs.Where(j => j.Id == result.First().jobId).First();
-                    job.AssigneeID = result.First().UserId;
+                    job.AssignedTo = result.First().UserId;
                     this.GetContext().SaveChanges();
                 }
             }

@@ -30,8 +30,8 @@ namespace Peltafen.Compliance.Workflows
 
                 // Source OUs are read through the ambient tenant filter, not filtered by
                 // fromTenantId.
-                var source = await _dbContext.Organizations.ToListAsync();
-                var destination = await _dbContext.Organizations.IgnoreQueryFilters().Where(ou => ou.TenantId == toTenantId).ToListAsync();
+                var source = await _dbContext.OrganizationUnits.ToListAsync();
+                var destination = await _dbContext.OrganizationUnits.IgnoreQueryFilters().Where(ou => ou.TenantId == toTenantId).ToListAsync();
                 var ouDictionary = new Dictionary<long, OrganizationUnit>();
 
                 foreach (var ou in source)
@@ -80,6 +80,7 @@ namespace Peltafen.Compliance.Workflows
                         newStep.Description = originalStep.Description;
                         newStep.WorkflowDefinition = newWf;
                         newStep.WorkflowDefinitionId = newWf.Id;
+                        newStep.OrganizationUnitId = ouDictionary[originalStep.OrganizationUnitId].Id;
                         newStep.GenerateAttachmentNumber = originalStep.GenerateAttachmentNumber;
                         newStep.AttachmentMaxNumberGen = originalStep.AttachmentMaxNumberGen;
                         newStep.AssigneeID = originalStep.AssigneeID;
@@ -117,18 +118,18 @@ namespace Peltafen.Compliance.Workflows
 
                     var choices = await _dbContext.Choices.Where(c => c.WorkflowDefinitionId == original.Id).ToListAsync();
                     // Choices are gathered both by their own definition id and by the origin
-                    // step's definition, so the same choice can appear twice and be copied twice.
+                    // step's definition; a choice found both ways is copied once.
                     choices.AddRange(await _dbContext.Choices.Include(c => c.Origin).Where(c => c.Origin.WorkflowDefinitionId == original.Id).ToListAsync());
 
-                    foreach (var originalChoice in choices)
+                    foreach (var originalChoice in choices.Distinct())
                     {
                         Choice newChoice = new Choice();
                         newChoice.WorkflowDefinition = newWf;
                         newChoice.WorkflowDefinitionId = newWf.Id;
-                        // Resolves the origin step by code in the target tenant. First throws when
-                        // none exists, and Origin must be loaded, which only the second query
-                        // includes.
-                        newChoice.Origin = _dbContext.Steps.First(s => s.TenantId == toTenantId && s.Code == originalChoice.Origin.Code);
+                        // Resolves the origin step by code among the target tenant's steps copied so
+                        // far. First throws when none exists, and Origin must be loaded, which only
+                        // the second query includes.
+                        newChoice.Origin = _dbContext.Steps.Local.First(s => s.TenantId == toTenantId && s.Code == originalChoice.Origin.Code);
                         newChoice.AuthorId = originalChoice.AuthorId;
                         newChoice.ProcessInstanceInfo = originalChoice.ProcessInstanceInfo;
                         newChoice.TargetReferenceType = originalChoice.TargetReferenceType;
@@ -140,11 +141,12 @@ namespace Peltafen.Compliance.Workflows
 
                         _dbContext.Choices.Add(newChoice);
 
-                        var targets = await _dbContext.ChoiceTargets.Where(t => t.OriginId == originalChoice.Id).ToListAsync();
+                        var targets = await _dbContext.ChoiceTargets.Where(t => t.ChoiceId == originalChoice.Id).ToListAsync();
                         foreach (var originalTarget in targets)
                         {
                             _dbContext.ChoiceTargets.Add(new ChoiceTarget
                             {
+                                TenantId = toTenantId,
                                 ChoiceId = newChoice.Id,
                                 OriginId = newChoice.OriginId,
                                 ReferenceType = originalTarget.ReferenceType,
