@@ -29,5 +29,18 @@ namespace Peltafen.Compliance.Tests
                     .Named("Forwarded." + service.FullName).LifestyleTransient());
             }
         }
+
+        /// <summary>
+        /// Every implementation of T in the current test's container, for code that resolves them all.
+        /// </summary>
+        public static void ForwardAll<T>(IIocManager current) where T : class
+        {
+            _current = current;
+            foreach (var implementation in current.IocContainer.Kernel.GetHandlers(typeof(T)).Select(h => h.ComponentModel.Implementation).Where(Forwarded.Add))
+            {
+                IocManager.Instance.IocContainer.Register(Component.For<T>().UsingFactoryMethod(() => (T)_current.Resolve(implementation))
+                    .Named("Forwarded." + implementation.FullName).LifestyleTransient());
+            }
+        }
     }
 }

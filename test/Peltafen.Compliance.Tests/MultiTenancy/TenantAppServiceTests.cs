@@ -77,7 +77,7 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             await _service.UpdateTenantTemplate("Plantilla base", template.Id);
 
             Assert.Equal("Plantilla base", UsingDbContext(c => c.Tenants.Single(t => t.Id == template.Id).Name));
-            Assert.Equal(new[] { "Admin", "User" }, UsingDbContext(c => c.Roles.Where(r => r.TenantId == template.Id).Select(r => r.Name).OrderBy(n => n).ToArray()));
+            Assert.Equal(new[] { "Admin", "Leader", "User" }, UsingDbContext(c => c.Roles.Where(r => r.TenantId == template.Id).Select(r => r.Name).OrderBy(n => n).ToArray()));
             Assert.True(UsingDbContext(c => c.UserRoles.Any(ur => ur.TenantId == template.Id)));
         }
 

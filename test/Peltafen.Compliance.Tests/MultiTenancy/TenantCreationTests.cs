@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Abp.Dependency;
 using Abp.Organizations;
-using Castle.MicroKernel.Registration;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.EntityFrameworkCore;
@@ -13,6 +11,7 @@ using Peltafen.Compliance.OrganizationUnitEx;
 using Peltafen.Compliance.Parameterization.Geo;
 using Peltafen.Compliance.Pyc.Core;
 using Peltafen.Compliance.Storage;
+using Peltafen.Compliance.Workflows;
 using Xunit;
 
 namespace Peltafen.Compliance.Tests.MultiTenancy
@@ -23,12 +22,7 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
         {
             // The service finds its initializers in the static container, which in the host is the
             // application's; here it is handed the ones of this test's container.
-            foreach (var handler in LocalIocManager.IocContainer.Kernel.GetHandlers(typeof(ITenantInitializer)))
-            {
-                IocManager.Instance.IocContainer.Register(Component.For<ITenantInitializer>()
-                    .UsingFactoryMethod(() => (ITenantInitializer)LocalIocManager.Resolve(handler.ComponentModel.Implementation))
-                    .Named(Guid.NewGuid().ToString()).LifestyleTransient());
-            }
+            StaticContainer.ForwardAll<ITenantInitializer>(LocalIocManager);
         }
 
         [Fact]
@@ -80,6 +74,45 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
                 Assert.Equal((type.Id, child.Id), (userDocumentType.DocumentTypeId, userDocumentType.OuId));
                 Assert.Equal(adminRole.Id, c.UserRoles.Single(ur => ur.UserId == admin.Id).RoleId);
                 Assert.True(c.RolePermissions.Any(p => p.RoleId == adminRole.Id && p.Name == AppPermissions.Pages_Tenant_Dashboard));
+                return true;
+            });
+        }
+
+        [Fact]
+        public async Task A_tenant_made_from_a_template_gets_copies_of_its_workflow_definitions()
+        {
+            LoginAsHostAdmin();
+            var service = Resolve<ITenantAppService>();
+            await service.CreateTenantTemplate(new CreateTenantTemplateInput { TenancyName = "Plantilla", Name = "Plantilla", AdminPassword = "Tpl123qwe", AdminEmailAddress = "a@p.local", IsActive = true, EditionId = 1 });
+            var templateId = UsingDbContext(c => c.Tenants.Single(t => t.TenancyName == "Plantilla").Id);
+            UsingDbContext(c =>
+            {
+                var mesa = c.OrganizationUnits.Add(new OrganizationUnit(templateId, "Mesa") { Code = "00001" }).Entity;
+                c.SaveChanges();
+                var definition = new WorkflowDefinition { TenantId = templateId, Id = "REC", Name = "Reclamos" };
+                var step = new Step { TenantId = templateId, WorkflowDefinition = definition, OrganizationUnitId = mesa.Id, Code = "A", Type = StepType.User };
+                c.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU { WorkflowDefinition = definition, OrganizationUnitId = mesa.Id });
+                c.StepOrganizationUnits.Add(new StepOrganizationUnit { StepId = step.Id, OrganizationUnitId = mesa.Id });
+                var choice = c.Choices.Add(new Choice { WorkflowDefinition = definition, Origin = step, ChoiceLabel = "Volver" }).Entity;
+                c.ChoiceTargets.Add(new ChoiceTarget { TenantId = templateId, ChoiceId = choice.Id, ReferenceId = "A" });
+                return c.SaveChanges();
+            });
+
+            await service.CreateTenant(new CreateTenantInput { TenancyName = "Cliente", Name = "Cliente", AdminPassword = "Cli123qwe", AdminEmailAddress = "a@c.local", IsActive = true, EditionId = 1, TemplateId = templateId });
+
+            UsingDbContext(c =>
+            {
+                var id = c.Tenants.Single(t => t.TenancyName == "Cliente").Id;
+                var mesa = c.OrganizationUnits.Single(o => o.TenantId == id && o.DisplayName == "Mesa").Id;
+                var step = c.Steps.Single(s => s.TenantId == id);
+                var choice = c.Choices.Single(ch => ch.TenantId == id);
+                Assert.Equal("Reclamos", c.WorkflowDefinitions.Single(w => w.TenantId == id && w.Id == "REC").Name);
+                Assert.Equal(mesa, c.WorkflowDefinitionOUs.Single(o => o.TenantId == id).OrganizationUnitId);
+                Assert.Equal(("A", mesa), (step.Code, step.OrganizationUnitId));
+                Assert.Equal(mesa, c.StepOrganizationUnits.Single(o => o.StepId == step.Id).OrganizationUnitId);
+                Assert.Equal(("Volver", step.Id), (choice.ChoiceLabel, choice.OriginId));
+                var target = c.ChoiceTargets.Single(t => t.TenantId == id);
+                Assert.Equal(("A", choice.Id), (target.ReferenceId, target.ChoiceId));
                 return true;
             });
         }
