@@ -54,6 +54,11 @@ namespace Peltafen.Compliance.Authorization
             agent.CreateChildPermission("Agent.Permissions.TaskLog.Viewer", L("TaskLog"), multiTenancySides: MultiTenancySides.Tenant);
             var maintenance = context.CreatePermission("Host.Maintenance", L("Maintenance"), multiTenancySides: MultiTenancySides.Host);
             maintenance.CreateChildPermission("Host.Maintenance.DangerZone", L("DangerZone"), multiTenancySides: MultiTenancySides.Host);
+            var people = context.GetPermissionOrNull("People.Permissions") ?? context.CreatePermission("People.Permissions", L("People"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.CorporateStrucure.Edit", L("CorporateStructure"), multiTenancySides: MultiTenancySides.Tenant);
+            var suppliers = people.CreateChildPermission("People.Permissions.Suppliers", L("Suppliers"), multiTenancySides: MultiTenancySides.Tenant);
+            suppliers.CreateChildPermission("People.Permissions.Suppliers.Edit", L("Edit"), multiTenancySides: MultiTenancySides.Tenant);
+            suppliers.CreateChildPermission("People.Permissions.Suppliers.External", L("External"), multiTenancySides: MultiTenancySides.Tenant);
 
             var tftModule = context.CreatePermission(AppPermissions.TFTModule, L("TFTModule"), multiTenancySides: MultiTenancySides.Tenant);
             tftModule.CreateChildPermission(AppPermissions.TFTModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);

@@ -19,6 +19,8 @@ namespace Peltafen.Compliance.Commons
 
         public virtual bool IsActive { get; set; }
 
+        public virtual string Sign { get; set; }
+
         public object GetValue(string propertyName)
         {
             return GetType().GetProperty(propertyName)?.GetValue(this);

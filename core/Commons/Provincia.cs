@@ -11,6 +11,8 @@ namespace Peltafen.Compliance.Commons
 
         public virtual long PaisId { get; set; }
 
+        public virtual Pais Pais { get; set; }
+
         public virtual bool IsActive { get; set; }
     }
 }

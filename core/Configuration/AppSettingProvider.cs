@@ -13,7 +13,9 @@ namespace Peltafen.Compliance.Configuration
                     scopes: SettingScopes.Application | SettingScopes.Tenant | SettingScopes.User, isVisibleToClients: true),
                 new SettingDefinition(AppSettings.UserManagement.EnableGoogleAuthenticator, "false",
                     scopes: SettingScopes.Application | SettingScopes.Tenant, isVisibleToClients: true),
-                new SettingDefinition(AppSettings.Gdpr.CollectedDataFormat, "zip")
+                new SettingDefinition(AppSettings.Gdpr.CollectedDataFormat, "zip"),
+                new SettingDefinition(AppSettings.UiManagement.Logo, string.Empty, scopes: SettingScopes.Application | SettingScopes.Tenant),
+                new SettingDefinition(AppSettings.People.SharePeopleBetweenEmpresas, "false", scopes: SettingScopes.Application | SettingScopes.Tenant)
             };
         }
     }

@@ -8,6 +8,8 @@ namespace Peltafen.Compliance.Configuration
         public static class UiManagement
         {
             public const string Theme = "App.UiManagement.Theme";
+
+            public const string Logo = "App.UiManagement.Logo";
         }
 
         public static class UserManagement
@@ -74,6 +76,11 @@ namespace Peltafen.Compliance.Configuration
         }
 
         public const string SystemSettings = "App.SystemSettings";
+
+        public static class People
+        {
+            public const string SharePeopleBetweenEmpresas = "App.People.SharePeopleBetweenEmpresas";
+        }
 
         public static class TenantManagement
         {

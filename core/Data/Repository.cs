@@ -31,6 +31,18 @@ namespace Peltafen.Compliance.Data
             RepositoryName = name;
         }
 
+        /// <summary>
+        /// The repository of a form: a column for each of its controls.
+        /// </summary>
+        public Repository(string name, IEnumerable<DynamicForms.DynFormControl> fields)
+            : this(name)
+        {
+            foreach (var control in fields)
+            {
+                Columns.Add(new RepositoryColumn($"{ID}.{control.Name}", ID, control.Name) { DynFormControl = control, IsActive = true });
+            }
+        }
+
         [NotMapped]
         [JsonIgnore]
         public string ID
@@ -57,6 +69,10 @@ namespace Peltafen.Compliance.Data
         [NotMapped]
         [JsonIgnore]
         public RepositoryColumns RepositoryColumns => Columns;
+
+        [NotMapped]
+        [JsonIgnore]
+        public RepositoryColumns Fields => Columns;
 
         [NotMapped]
         public string DisplayName { get; set; }

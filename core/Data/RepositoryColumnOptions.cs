@@ -32,6 +32,14 @@ namespace Peltafen.Compliance.Data
 
         public bool RepositoryColumnsIsMandatory { get; set; }
 
+        public string ColumnNameDisplay { get; set; }
+
+        public ColumnType ColumnType { get; set; }
+
+        public List<string> EnumColors { get; set; } = new List<string>();
+
+        public List<NameIdDto<long>> EntityList { get; set; } = new List<NameIdDto<long>>();
+
         public void Add(string option)
         {
             EnumOptions.Add(option);

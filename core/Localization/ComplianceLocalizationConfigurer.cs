@@ -17,6 +17,12 @@ namespace Peltafen.Compliance.Localization
                     new XmlEmbeddedFileLocalizationDictionaryProvider(
                         typeof(ComplianceLocalizationConfigurer).GetAssembly(),
                         "Peltafen.Compliance.Localization.SourceFiles")));
+            localizationConfiguration.Sources.Add(
+                new DictionaryBasedLocalizationSource(
+                    ComplianceConsts.ApplicationName,
+                    new XmlEmbeddedFileLocalizationDictionaryProvider(
+                        typeof(ComplianceLocalizationConfigurer).GetAssembly(),
+                        "Peltafen.Compliance.Localization.SourceFiles")));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using Abp.Domain.Entities;
 
 namespace Peltafen.Compliance.Data.DynamicForms
@@ -19,5 +20,21 @@ namespace Peltafen.Compliance.Data.DynamicForms
         public virtual bool IsActive { get; set; }
 
         public virtual List<DynFormControl> Controls { get; set; } = new List<DynFormControl>();
+
+        /// <summary>
+        /// The tab of the entity's form this configuration shows (its name), where it goes and how.
+        /// </summary>
+        public virtual string Name { get; set; }
+
+        public virtual string TabName { get; set; }
+
+        public virtual string CssClass { get; set; }
+
+        public virtual int Order { get; set; }
+
+        public virtual IdentifierType IdentifierType { get; set; }
+
+        [NotMapped]
+        public List<DynFormControl> FormFields => Controls;
     }
 }

@@ -9,7 +9,7 @@ namespace Peltafen.Compliance.Data.Query
     /// <summary>
     /// Raw data access over the connection of a ComplianceDbContext, made when first used.
     /// </summary>
-    public class SqlServerApi
+    public partial class SqlServerApi
     {
         private readonly Func<ComplianceDbContext> _dbContextFactory;
         private ComplianceDbContext _dbContext;

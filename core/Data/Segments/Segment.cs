@@ -30,5 +30,7 @@ namespace Peltafen.Compliance.Data.Segments
         public int Order { get; set; }
 
         public DynamicFormConfig FormConfig { get; set; }
+
+        public RepositoryColumns Fields { get; set; }
     }
 }

@@ -208,7 +208,7 @@ namespace Peltafen.Compliance.Tests.Data
             var repositories = await _dataCapture.GetRepositories(new GetRepositoriesInput { FilterRepositoryNames = new[] { "Bank", "Client" } });
 
             Assert.Equal("Bank", Assert.Single(repositories).RepositoryName);
-            Assert.Equal(3, (await _dataCapture.GetRepositories(new GetRepositoriesInput())).Length);
+            Assert.Equal(9, (await _dataCapture.GetRepositories(new GetRepositoriesInput())).Length);
             await AddCountryAsync();
             Assert.Empty(await _dataCapture.GetRepositoryColumnsOptions("Bank"));
         }

@@ -64,7 +64,7 @@ namespace Peltafen.Compliance.Tests.Data
             Assert.Equal(_configId, data.FormID);
             Assert.Equal(new[] { "B1" }, bank.Selected);
             Assert.Equal("Banco Uno", Assert.Single(bank.Options).Name);
-            Assert.Equal(new[] { "Ana", "1234,5", "V", "B1", null }, view.Select(v => v.Value));
+            Assert.Equal(new[] { "Ana", "1234,5", "V", "B1", null }, view.Single().DynamicFormSectionViews.Single().DynamicFormFieldViews.Select(v => v.Value));
             Assert.Equal(new[] { "Rojo", "Verde" }, _helpers.GetOptions(_tenantId, "Person", "Color").Select(o => o.Name));
         }
 

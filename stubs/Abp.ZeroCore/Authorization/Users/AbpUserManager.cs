@@ -109,6 +109,11 @@ namespace Abp.Authorization.Users
             await UserOrganizationUnitRepository.InsertAsync(new UserOrganizationUnit(user.TenantId, userId, ouId));
         }
 
+        public virtual async Task<bool> IsInOrganizationUnitAsync(long userId, long ouId)
+        {
+            return await UserOrganizationUnitRepository.CountAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId) > 0;
+        }
+
         public virtual Task RemoveFromOrganizationUnitAsync(long userId, long ouId)
         {
             return UserOrganizationUnitRepository.DeleteAsync(uou => uou.UserId == userId && uou.OrganizationUnitId == ouId);

@@ -1,12 +1,13 @@
 // Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, open for content, written
-// to the writer's stream; the handlers added for a page's end are called as each page ends.
+// to the writer's stream; the handlers added for a page's end are called as each page ends. Disposing it closes it.
+using System;
 using System.Collections.Generic;
 using iText.Kernel.Events;
 using iTextSharp.text;
 
 namespace iText.Kernel.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         public PdfDocument(PdfWriter writer)
         {
@@ -27,6 +28,14 @@ namespace iText.Kernel.Pdf
             {
                 _endPageHandlers.Add(handler);
                 Writer.PageEvent ??= new PageEvents(this);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Document.IsOpen())
+            {
+                Document.Close();
             }
         }
 

@@ -1,0 +1,22 @@
+using System;
+using Abp.Configuration;
+using Abp.Dependency;
+using iText.IO.Image;
+using Peltafen.Compliance.Configuration;
+
+namespace Peltafen.Compliance.Pdf
+{
+    public static class TenantSettingsHelper
+    {
+        /// <summary>
+        /// The tenant's logo (its setting, an image in base64); without one, a blank image.
+        /// </summary>
+        public static ImageData GetLogo(int tenantId)
+        {
+            var logo = IocManager.Instance.Resolve<ISettingManager>().GetSettingValueForTenant(AppSettings.UiManagement.Logo, tenantId);
+            return string.IsNullOrWhiteSpace(logo)
+                ? ImageDataFactory.Create(1, 1, 3, 8, new byte[] { 255, 255, 255 }, null)
+                : ImageDataFactory.Create(Convert.FromBase64String(logo));
+        }
+    }
+}
