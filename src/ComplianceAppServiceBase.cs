@@ -25,7 +25,7 @@ namespace Peltafen.Compliance
     /// <summary>
     /// Derive your application services from this class.
     /// </summary>
-    public abstract class ComplianceAppServiceBase : ApplicationService
+    public abstract partial class ComplianceAppServiceBase : ApplicationService
     {
         public TenantManager TenantManager { get; set; }
 

@@ -12,7 +12,7 @@ namespace Peltafen.Compliance.Data
     /// <summary>
     /// Base for segment providers; LocalizationSourceName must be set before L is used.
     /// </summary>
-    public abstract class SegmentProvider : ISegmentProvider
+    public abstract partial class SegmentProvider : ISegmentProvider
     {
         public IFeatureChecker FeatureChecker { get; set; }
         public ILocalizationManager LocalizationManager { get; set; }

@@ -64,7 +64,7 @@ namespace Peltafen.Compliance.People
             {
                 var corporateStructure = (await corporateStructureRepository_.FirstOrDefaultAsync(input.Id));
 
-                var otherThirdPartyGender = (await descriptiveRepository_.GetAllListAsync(d=> d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Sexo && d.Sign == "OTHER")).FirstOrDefault();
+                var otherThirdPartyGender = (await descriptiveRepository_.GetAllListAsync(d=> d.PartitionKey == DescriptiveTypeNameKeys.Sexo && d.Sign == "OTHER")).FirstOrDefault();
 
                 if (otherThirdPartyGender == null)
                 {
@@ -80,13 +80,13 @@ namespace Peltafen.Compliance.People
 
                 var identificationTypes = await identificationTypeRepository_.GetAllListAsync(i => i.BlockSystem == 0  && i.Id != 6 || i.BlockSystem == 1 && i.Id == 6);
                 var empresas = await empresaRepository_.GetAllListAsync(e => e.TenantId == AbpSession.TenantId);
-                var genders = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Sexo);
+                var genders = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.Sexo);
 
-                var maritalStatuses = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.EstadoCivil);
-                var countries = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Pais);
-                var departments = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Departamentos);
-                var provinces = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Provincia);
-                var districts = await descriptiveRepository_.GetAllListAsync(d => d.DescriptiveType.DescriptiveName == DescriptiveTypeNameKeys.Distrito);
+                var maritalStatuses = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.EstadoCivil);
+                var countries = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.Pais);
+                var departments = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.Departamentos);
+                var provinces = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.Provincia);
+                var districts = await descriptiveRepository_.GetAllListAsync(d => d.PartitionKey == DescriptiveTypeNameKeys.Distrito);
 
                 result = new CorporateStructureEditDto()
                 {
@@ -104,7 +104,7 @@ namespace Peltafen.Compliance.People
 
                 if(null != corporateStructure)
                 {
-                    var editInput = new CorporateStructureEditInput();
+                    var editInput = ObjectMapper.Map<CorporateStructureEditInput>(corporateStructure);
 
                     result.CorporateStructureEditInput = editInput;
 
@@ -226,7 +226,7 @@ namespace Peltafen.Compliance.People
                     var p = await personRepository_.FirstOrDefaultAsync(p =>
                     p.TenantId == tenantId
                     && p.TipoDocumentoIdentidadId == input.IdentificationTypeId 
-                    && p.NumeroDocumento.Equals(identificationTypeIdentificationNumberFormated)
+                    && p.DocumentNumber.Equals(identificationTypeIdentificationNumberFormated)
                     );
                     if (null != p)
                     {
@@ -247,7 +247,7 @@ namespace Peltafen.Compliance.People
 
                                 PersonId = p.Id,
                                 TargetHasPermissions = await UserManager.IsInOrganizationUnitAsync(p.UserId.GetValueOrDefault(), p.OrganizationUnitId.GetValueOrDefault()),
-                                IsOldClient = p.EsCliente
+                                IsOldClient = p.IsCustomer
 
                             };
 

@@ -5,11 +5,9 @@ using Abp.EntityFrameworkCore.Uow;
 using Abp.Events.Bus.Handlers;
 using Abp.Localization;
 using Abp.ObjectMapping;
-using Peltafen.Compliance.Alerts;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Storage;
-using Peltafen.Compliance.Workflows;
 
 namespace Peltafen.Compliance.People
 {
@@ -23,12 +21,15 @@ namespace Peltafen.Compliance.People
         public void HandleEvent(CustomerOficialCuentaChangedEventData eventData)
         {
             // Acts only when the officer is new or actually changed and the staff value is earlier
-            // than the last known modification; the unit of work opened below does no work.
+            // than the last known modification; the change joins the caller's unit of work.
             if (eventData.OfficialNewOrActuallyModified && (eventData.NovedonOrActualStaff < eventData.LastKnownModification))
             {
                 using (var uow = UnitOfWorkManager.Begin())
-                using (var dbcontext = UnitOfWorkManager.Current.GetDbContext<ComplianceDbContext>())
                 {
+                    var dbcontext = UnitOfWorkManager.Current.GetDbContext<ComplianceDbContext>();
+                    var customer = dbcontext.Customers.Find(eventData.Input.Customer.Id.Value);
+                    customer.AssignedUserId = eventData.Input.OficialCuentaUserId;
+                    uow.Complete();
                 }
             }
         }

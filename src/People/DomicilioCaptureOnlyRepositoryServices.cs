@@ -31,6 +31,7 @@ namespace Peltafen.Compliance.People
             _empresaRepository = empresaRepository;
             _paisRepository = paisRepository;
             _provinciaRepository = provinciaRepository;
+            LocalizationSourceName = ComplianceConsts.ApplicationName;
         }
 
         /// <summary>
@@ -47,7 +48,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Domicilio.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
 
             result.Add(option);
@@ -57,7 +58,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsPaisId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Domicilio.CommonsPaisId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _paisRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _paisRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.PaisName }).ToList()
             };
 
             result.Add(option);
@@ -69,7 +70,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsProvinciaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Domicilio.CommonsProvinciaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _provinciaRepository.GetAllListAsync(x => x.Pais.Name == LocalizationConst.OwnCountryName)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _provinciaRepository.GetAllListAsync(x => x.Pais.PaisName == LocalizationConst.OwnCountryName)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.ProvinciaName }).ToList()
             };
 
             result.Add(option);
@@ -230,11 +231,11 @@ namespace Peltafen.Compliance.People
         }
 
         /// <summary>
-        /// Every repository name is accepted.
+        /// Only the address repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.Domicilio);
         }
 
         /// <summary>

@@ -25,7 +25,6 @@ using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.People.Structures;
 using Peltafen.Compliance.People.Suppliers;
 using Peltafen.Compliance.RiskMatrix.Parametrization;
-using Peltafen.Compliance.RiskMatrix;
 using Peltafen.Compliance.Storage;
 using Peltafen.Compliance.MultiTenancy.Dto;
 using Microsoft.AspNetCore.Http;
@@ -49,7 +48,6 @@ namespace Peltafen.Compliance.People
         private readonly IPasswordHasher<User> _passwordHasher;
         private readonly ITimeZoneService _timeZoneService;
         private readonly IBinaryObjectManager _binaryObjectManager;
-        private readonly RiskAssessmentJobLauncher _riskAssessmentJobLauncher;
         private readonly DynamicFormHelpers _dynamicFormHelpers;
         private readonly PermissionManager _permissionManager;
         private readonly IRepository<User, long> _userRepository;
@@ -73,7 +71,6 @@ namespace Peltafen.Compliance.People
             IPasswordHasher<User> passwordHasher,
             ITimeZoneService timeZoneService,
             IBinaryObjectManager binaryObjectManager,
-            RiskAssessmentJobLauncher riskAssessmentJobLauncher,
             DynamicFormHelpers dynamicFormHelpers,
             PermissionManager permissionManager,
             IRepository<User, long> userRepository,
@@ -98,7 +95,6 @@ namespace Peltafen.Compliance.People
             _passwordHasher = passwordHasher;
             _timeZoneService = timeZoneService;
             _binaryObjectManager = binaryObjectManager;
-            _riskAssessmentJobLauncher = riskAssessmentJobLauncher;
             _permissionManager = permissionManager;
             _userRepository = userRepository;
             _matrixConfigurationRepository = matrixConfigurationRepository;
@@ -134,9 +130,9 @@ namespace Peltafen.Compliance.People
                     State = DueDilligenceProcessState.Started
                 };
 
-                input.Observations = $"{input.Observations}\r\nProcesso (falha na busca do processo) criado em \r\n{process.StartTime.ToString("dd/MM/yyyy HH:mm:ss")} de id {process.Id}";
-
                 process.Id = await _ddpRepository.InsertAndGetIdAsync(process);
+
+                input.Observations = $"{input.Observations}\r\nProcesso (falha na busca do processo) criado em \r\n{process.StartTime.ToString("dd/MM/yyyy HH:mm:ss")} de id {process.Id}";
 
             }
 
@@ -155,7 +151,7 @@ namespace Peltafen.Compliance.People
                 Observations = input.Observations
             };
 
-            await _ddpStepReposiory.InsertAsync(ddStep);
+            ddStep.Id = await _ddpStepReposiory.InsertAndGetIdAsync(ddStep);
 
             if (input.Approved)
             {

@@ -44,7 +44,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "PersonActividad.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
 
             result.Add(option);
@@ -54,7 +54,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsDescriptiveId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "PersonActividad.CommonsDescriptiveId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _descriptiveRepository.GetAllListAsync(x=>x.Type==Commons.DescriptiveTypes.CanalesDistribucion)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _descriptiveRepository.GetAllListAsync(x=>x.PartitionKey==Commons.DescriptiveTypes.CanalesDistribucion)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
             };
 
             result.Add(option);
@@ -110,11 +110,11 @@ namespace Peltafen.Compliance.People
         }
 
         /// <summary>
-        /// Every repository name is accepted.
+        /// Only the person activity repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.PersonActividad);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "People.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
 
             result.Add(option);                
@@ -55,7 +55,7 @@ namespace Peltafen.Compliance.People
                 ColumnName = "CommonsSucursalId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "People.CommonsSucursalId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.BranchOfficeName }).ToList()
             };
 
             result.Add(option);
@@ -150,11 +150,11 @@ namespace Peltafen.Compliance.People
         }
 
         /// <summary>
-        /// Every repository name is accepted.
+        /// Only the person repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.Person);
         }
 
         /// <summary>

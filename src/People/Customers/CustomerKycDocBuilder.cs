@@ -310,11 +310,9 @@ namespace Peltafen.Compliance.People.Customers
 
                         #region Armado de Fecha
 
-                        // The fixed offsets here assume the tenant culture's long date text, with
-                        // " de " between the day and a full month name. A different format shifts
-                        // them or makes Substring throw.
-                        string tmpDateFull = DateTime.Now.ToTenantDateTime(model.Customer.TenantId).ToString();
-                        var tmpStr1 = tmpDateFull.Substring(9, 12).Replace(" de ", "-");
+                        // The day and the full month name in Spanish, with " de " between them.
+                        string tmpDateFull = DateTime.Now.ToTenantDateTime(model.Customer.TenantId).ToString("d 'de' MMMM", new System.Globalization.CultureInfo("es-ES"));
+                        var tmpStr1 = tmpDateFull.Replace(" de ", "-");
                         var tmpStr1Arr = tmpStr1.Split("-");
 
                         var tmpLine = "";
@@ -347,10 +345,10 @@ namespace Peltafen.Compliance.People.Customers
                                 res = "May" + res;
                                 break;
                             case "Junio":
-                                res = "June" + res;
+                                res = "Jun" + res;
                                 break;
                             case "Julio":
-                                res = "July" + res;
+                                res = "Jul" + res;
                                 break;
                             case "Agosto":
                                 res = "Ago" + res;
@@ -383,12 +381,11 @@ namespace Peltafen.Compliance.People.Customers
 
                         var tmpdt = DateTime.Now.ToTenantDateTime(model.Customer.TenantId);
 
-                        // The hour and minute are read from fixed positions of the same ToString
-                        // output, and the last two characters are taken as the am/pm marker.
-                        var tmpStr = tmpdt.ToString().Substring(15, 8);
+                        // The hour and minute on the 12-hour clock, then the am/pm marker.
+                        var tmpStr = tmpdt.ToString("hh:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                         var tmpStrArr = tmpStr.Split(":");
 
-                        tmpStr = tmpdt.ToString().Substring(tmpdt.ToString().Length - 2, 2);
+                        tmpStr = tmpdt.ToString("tt", System.Globalization.CultureInfo.InvariantCulture);
 
                         switch (tmpStr)
                         {

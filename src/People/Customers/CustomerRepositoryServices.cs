@@ -6,7 +6,6 @@ using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Parameterization.Geo;
-using Peltafen.Compliance.Pyc.Core.Parameterization.LavadoActivos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +43,7 @@ namespace Peltafen.Compliance.People.Customers
             _descriptiveRepository = descriptiveRepository;
             _identificationTypeRepository = identificationTypeRepository;
             _userRepository = userRepository;
+            LocalizationSourceName = ComplianceConsts.ApplicationName;
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace Peltafen.Compliance.People.Customers
                 ColumnName = "PaisId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Customer.PaisId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _paisRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _paisRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.PaisName }).ToList()
             };
             result.Add(option);
 
@@ -149,7 +149,7 @@ namespace Peltafen.Compliance.People.Customers
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Customer.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
             result.Add(option);
 
@@ -158,7 +158,7 @@ namespace Peltafen.Compliance.People.Customers
                 ColumnName = "CommonsSucursalId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Customer.CommonsSucursalId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.BranchOfficeName }).ToList()
             };
             result.Add(option);
 
@@ -167,7 +167,7 @@ namespace Peltafen.Compliance.People.Customers
                 ColumnName = "CommonsDescriptiveId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Customer.CommonsDescriptiveId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _descriptiveRepository.GetAllListAsync(x => x.Type == DescriptiveTypes.OrigenClientes)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _descriptiveRepository.GetAllListAsync(x => x.PartitionKey == DescriptiveTypes.OrigenClientes)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
             };
             result.Add(option);
 
@@ -387,11 +387,11 @@ namespace Peltafen.Compliance.People.Customers
         }
 
         /// <summary>
-        /// Every repository name is accepted.
+        /// Only the customer repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.Customer);
         }
 
         /// <summary>

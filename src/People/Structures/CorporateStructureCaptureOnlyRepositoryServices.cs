@@ -3,6 +3,7 @@ using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Localization;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Parameterization.Geo;
 using System;
@@ -46,7 +47,7 @@ namespace Peltafen.Compliance.People.Structures
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "CorporateStructure.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
             result.Add(option);
 
@@ -55,7 +56,7 @@ namespace Peltafen.Compliance.People.Structures
                 ColumnName = "CommonsDescriptiveId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "CorporateStructure.CommonsDescriptiveId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _commonsDescriptiveRepository.GetAllListAsync(x => x.Type == Commons.DescriptiveTypes.CapaciadadOJurisdiccion)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _commonsDescriptiveRepository.GetAllListAsync(x => x.PartitionKey == Commons.DescriptiveTypes.CapaciadadOJurisdiccion)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
             };
             result.Add(option);
 
@@ -91,11 +92,11 @@ namespace Peltafen.Compliance.People.Structures
         }
 
         /// <summary>
-        /// Every repository name is accepted.
+        /// Only the corporate structure repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.CorporateStructure);
         }
 
         /// <summary>

@@ -323,19 +323,18 @@ namespace Peltafen.Compliance.People.Suppliers
                         #endregion
 
                         #region End 
-                        // The footer slices fixed offsets out of the tenant-local date's ToString
-                        // result. It depends on that string containing the searched marker and
-                        // being long enough for both substrings.
+                        // The footer shows the tenant-local date, its month abbreviated in Spanish,
+                        // and the time.
                         var tmpdt = DateTime.Now.ToTenantDateTime(model.Supplier.TenantId);
-                        PageNumbering(pdf, doc, (page, pages) => "Â  Generado por: Compliance Web - BraroNia SA Fecha: "
-                                + tmpdt.ToString().Substring(tmpdt.ToString().IndexOf("â€”") + 2, 11)
+                        PageNumbering(pdf, doc, (page, pages) => "  Generado por: Compliance Web - BraroNia SA Fecha: "
+                                + tmpdt.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("es-ES"))
                                 .Replace("s", "S").Replace("e", "E")
                                 .Replace("p", "P").Replace("oct", "Oct")
                                 .Replace("nov", "Nov").Replace("dic", "Dic")
                                 .Replace("j", "J").Replace("m", "M")
                                 .Replace("a", "A").Replace("f", "F")
-                                + "  Hora: " + tmpdt.ToString().Substring(tmpdt.ToString().IndexOf("â€”") + 16, 5)
-                                + "                                   www.peltafen.example - OrganizaciÃ³n" + " PÃ¡gina " + page +
+                                + "  Hora: " + tmpdt.ToString("HH:mm")
+                                + "                                   www.peltafen.example - Organización" + " Página " + page +
                             (pages == -1 ? "" : $" de {pages}"));
                         #endregion
 

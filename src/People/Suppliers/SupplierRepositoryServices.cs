@@ -3,6 +3,7 @@ using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Extensions;
 using Abp.Localization;
+using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Structures;
@@ -36,14 +37,15 @@ namespace Peltafen.Compliance.People.Suppliers
             _sucursalRepository = sucursalRepository;
             _descriptiveRepository = descriptiveRepository;
             _identificationTypeRepository = identificationTypeRepository;
+            LocalizationSourceName = ComplianceConsts.ApplicationName;
         }
 
         /// <summary>
-        /// Every repository name is accepted; the name is not checked here.
+        /// Only the supplier repository is served here.
         /// </summary>
         public override Task<bool> DoesServiceRepositoryAsync(int? tenantId, string repositoryName)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(repositoryName == EntityNames.Supplier);
         }
 
         /// <summary>
@@ -124,7 +126,7 @@ namespace Peltafen.Compliance.People.Suppliers
                 ColumnName = "CommonsEmpresaId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Supplier.CommonsEmpresaId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _empresaRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Nombre }).ToList()
             };
             result.Add(option);
 
@@ -133,7 +135,7 @@ namespace Peltafen.Compliance.People.Suppliers
                 ColumnName = "CommonsSucursalId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Supplier.CommonsSucursalId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _sucursalRepository.GetAllListAsync()).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.BranchOfficeName }).ToList()
             };
             result.Add(option);
 
@@ -142,7 +144,7 @@ namespace Peltafen.Compliance.People.Suppliers
                 ColumnName = "CommonsDescriptiveId",
                 ColumnNameDisplay = LocalizationManager.GetString("Peltafen.Compliance", "Supplier.CommonsDescriptiveId"),
                 ColumnType = ColumnType.Reference,
-                EntityList = (await _descriptiveRepository.GetAllListAsync(x => x.Type == Commons.DescriptiveTypes.OrigenClientes)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
+                EntityList = (await _descriptiveRepository.GetAllListAsync(x => x.PartitionKey == Commons.DescriptiveTypes.OrigenClientes)).Select(x => new NameIdDto<long> { Id = x.Id, Name = x.Name }).ToList()
             };
             result.Add(option);
 
