@@ -114,6 +114,7 @@ namespace Peltafen.Compliance.Pdf
                 var page = pageEvent.GetPage();
                 var canvas = new PdfCanvas(page.NewContentStreamBefore(), page.GetResources(), pdf);
                 new Canvas(canvas, new Rectangle(0, 0, 595, 40))
+                    .SetFontSize(7)
                     .ShowTextAligned(_text(pdf.GetPageNumber(page), -1), 297, 20, TextAlignment.CENTER);
             }
         }

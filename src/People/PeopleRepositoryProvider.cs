@@ -20,7 +20,7 @@ namespace Peltafen.Compliance.People
                 return null;
 
             var config = configs.SingleOrDefault(x => x.IdentifierType == IdentifierType.Default) ?? configs.First();
-            return (await GetRepositoriesAsync(tenantId)).Single(x => x.Name == config.EntityName);
+            return (await GetRepositoriesAsync(tenantId)).First(x => x.Name == config.EntityName);
         }
 
         public override async Task<IEnumerable<Repository>> GetRepositoriesAsync(int? tenantId)

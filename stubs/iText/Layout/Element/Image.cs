@@ -1,4 +1,4 @@
-// Stand-in for iText 7's iText.Layout.Element.Image: an image laid out in the space it is given.
+// Stand-in for iText 7's iText.Layout.Element.Image: an image in its own size.
 using iText.IO.Image;
 
 namespace iText.Layout.Element
@@ -14,7 +14,9 @@ namespace iText.Layout.Element
 
         internal iTextSharp.text.Image ToPdfImage()
         {
-            return iTextSharp.text.Image.GetInstance(_imageData.Image);
+            var image = iTextSharp.text.Image.GetInstance(_imageData.Image);
+            image.WidthPercentage = 0;
+            return image;
         }
     }
 }
