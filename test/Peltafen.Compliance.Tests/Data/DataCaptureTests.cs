@@ -40,7 +40,7 @@ namespace Peltafen.Compliance.Tests.Data
             _dataCapture = Resolve<IDataCaptureApplicationService>();
         }
 
-        private class HostEnvironment : IWebHostEnvironment
+        internal class HostEnvironment : IWebHostEnvironment
         {
             public string WebRootPath { get; set; }
 

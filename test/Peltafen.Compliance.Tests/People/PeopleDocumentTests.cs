@@ -1,0 +1,67 @@
+using System.Linq;
+using System.Text;
+using Abp.Configuration;
+using Abp.Localization;
+using Peltafen.Compliance.Data.DynamicForms;
+using Peltafen.Compliance.People;
+using Peltafen.Compliance.People.Customers;
+using Peltafen.Compliance.People.DueDilligence;
+using Peltafen.Compliance.People.Structures;
+using Peltafen.Compliance.People.Suppliers;
+using Xunit;
+
+namespace Peltafen.Compliance.Tests.People
+{
+    public class PeopleDocumentTests : ComplianceTestBase
+    {
+        public PeopleDocumentTests()
+        {
+            StaticContainer.Forward(LocalIocManager, typeof(ISettingManager), typeof(ILocalizationManager));
+        }
+
+        /// <summary>
+        /// The text the pages draw.
+        /// </summary>
+        private static string ContentOf(byte[] pdf)
+        {
+            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            return string.Concat(Enumerable.Range(1, reader.NumberOfPages).Select(p => Encoding.Latin1.GetString(reader.GetPageContent(p))));
+        }
+
+        private static FormView View(string field, string value)
+        {
+            var section = new DynamicFormSectionView { DynamicFormSectionName = "Origen" };
+            section.DynamicFormFieldViews.Add(new FormViewControl { Config = new DynFormControl { ID = "f1", Name = field }, Value = value });
+            return new FormView { new DynamicFormView { DynamicFormName = "KYC", DynamicFormSectionViews = { section } } };
+        }
+
+        [Fact]
+        public void The_kyc_and_due_diligence_reports_are_pdfs_of_their_models()
+        {
+            var member = new CorporateStructureDto
+            {
+                TypeLevel1 = TypeLevels.Person, PersonIndividualId = 1, ParticipationPercentage = 40,
+                DocumentsLevel1 = { new CorporateStructureDocumentDto { IndividualId = 1, IdentificationType = "DNI", IdentificationNumber = "27", Name = "Luis", Surname = "Gomez" } }
+            };
+            var kyc = new CustomerKycDocBuilder().BuildDocument(new CustomerKycDocModel
+            {
+                Customer = new CustomerDto { TenantId = AbpSession.TenantId.Value, Surname = "Perez", Name = "Ana", IdentificationType = "DNI||RUC", IdentificationNumber = "30111||2030111" },
+                CustomerDynamicFormView = View("Fondos", "Ahorros"),
+                Comments = "<p>Cliente <b>verificado</b></p>",
+                CorporateStructure = { member }
+            });
+            var dueDilligence = new SupplierDueDilligenceDocBuilder().BuildDocument(new SupplierDueDilligenceDocModel
+            {
+                Supplier = new SupplierDto { TenantId = AbpSession.TenantId.Value, PersonTipo = PersonTipos.Juridica, BusinessName = "Acme SA", IdentificationType = "RUC", IdentificationNumber = "2030111" },
+                SupplierDynamicFormView = View("Rubro", "Servicios"),
+                DueDilligenceProcess = new DueDilligenceProcessDto { Description = "Sin observaciones" },
+                BankAccounts = { new SupplierBankAccountDto { BankName = "Banco Uno", Currency = "PEN", Number = "001-2" } }
+            });
+
+            var kycText = ContentOf(kyc);
+            Assert.All(new[] { "Perez, Ana", "RUC:", "2030111", "Ahorros", "Luis Gomez", "40 %", "verificado", "Pág. 1" }, t => Assert.Contains(t, kycText));
+            var dueDilligenceText = ContentOf(dueDilligence);
+            Assert.All(new[] { "Acme SA", "Servicios", "Banco Uno", "001-2", "Sin observaciones", "Página 1" }, t => Assert.Contains(t, dueDilligenceText));
+        }
+    }
+}
