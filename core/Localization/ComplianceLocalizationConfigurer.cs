@@ -20,9 +20,11 @@ namespace Peltafen.Compliance.Localization
             localizationConfiguration.Sources.Add(
                 new DictionaryBasedLocalizationSource(
                     ComplianceConsts.ApplicationName,
-                    new XmlEmbeddedFileLocalizationDictionaryProvider(
-                        typeof(ComplianceLocalizationConfigurer).GetAssembly(),
-                        "Peltafen.Compliance.Localization.SourceFiles")));
+                    new SharedLocalizationDictionaryProvider(
+                        new XmlEmbeddedFileLocalizationDictionaryProvider(
+                            typeof(ComplianceLocalizationConfigurer).GetAssembly(),
+                            "Peltafen.Compliance.Localization.SourceFiles"),
+                        ComplianceConsts.LocalizationSourceName)));
         }
     }
 }

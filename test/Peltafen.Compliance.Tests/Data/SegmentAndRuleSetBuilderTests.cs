@@ -2,9 +2,12 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Dependency;
+using Abp.Domain.Repositories;
+using Abp.Domain.Uow;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.Dtos;
+using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.Data.InfoServices;
 using Peltafen.Compliance.Data.Segments;
 using Peltafen.Compliance.Data.Settings;
@@ -25,7 +28,8 @@ namespace Peltafen.Compliance.Tests.Data
         public SegmentAndRuleSetBuilderTests()
         {
             LocalIocManager.Register<ISegmentProvider, DescriptiveSegmentProvider>(DependencyLifeStyle.Transient);
-            StaticContainer.Forward(LocalIocManager, typeof(DataServices));
+            // The people segment provider reads the person form tabs through the static container.
+            StaticContainer.Forward(LocalIocManager, typeof(DataServices), typeof(IUnitOfWorkManager), typeof(IRepository<DynamicFormConfig, long>));
         }
 
         [Fact]

@@ -76,13 +76,13 @@ namespace Peltafen.Compliance.Tests.People
             await ImportAsync(EntityNames.Person, "IdentificationTypeId;IdentificationNumber;Surname;Name;FechaNacimiento;CommonsEmpresaId;CommonsSucursalId;ExternalCustomerNo;Nationality;Email;Phone",
                 $"{typeId};30111;Perez;Ana;1990-05-01;;;;;;", $"{typeId};30111;Perez;Ana Maria;;;;;;;");
             var log = await ImportAsync(EntityNames.Customer, "IdentificationType;IdentificationNumber;BusinessName;Status;BusinessCommercialTradeName;Nationality;ClientType;CommonsEmpresaId;CommonsSucursalId;CondominioFiscal",
-                "DNI;30111;Acme;Active;;;;;;", "DNI;30222;Beta;Pending;;;;;;", "XYZ;1;Gamma;;;;;;;");
+                "DNI;30111;Acme;Active;;;Permanent;;;Yes", "DNI;30222;Beta;Pending;;;;;;", "XYZ;1;Gamma;;;;;;;");
 
             var persons = UsingDbContext(c => c.Persons.OrderBy(p => p.DocumentNumber).ToList());
             Assert.Equal(new[] { "30111", "30222" }, persons.Select(p => p.DocumentNumber));
             Assert.Equal(("Ana Maria", new DateTime(1990, 5, 1), true), (persons[0].FirstNames, persons[0].FechaNacimiento.Value, persons[0].IsCustomer));
             Assert.NotNull(persons[0].SystemLastModificationTime);
-            Assert.Equal(new[] { ("Acme", 1), ("Beta", 0) }, UsingDbContext(c => c.Customers.OrderBy(x => x.BusinessName).Select(x => new { x.BusinessName, x.Status }).ToList()).Select(x => (x.BusinessName, x.Status)));
+            Assert.Equal(new[] { ("Acme", 1, 1, true), ("Beta", 0, 0, false) }, UsingDbContext(c => c.Customers.OrderBy(x => x.BusinessName).ToList()).Select(x => (x.BusinessName, x.Status, x.ClientType, x.CondominioFiscal)));
             Assert.Contains("Unknown identification type XYZ", log);
         }
 
