@@ -17,6 +17,14 @@ namespace Peltafen.Compliance.Localization
                     new XmlEmbeddedFileLocalizationDictionaryProvider(
                         typeof(ComplianceLocalizationConfigurer).GetAssembly(),
                         "Peltafen.Compliance.Localization.SourceFiles")));
+            localizationConfiguration.Sources.Add(
+                new DictionaryBasedLocalizationSource(
+                    ComplianceConsts.ApplicationName,
+                    new SharedLocalizationDictionaryProvider(
+                        new XmlEmbeddedFileLocalizationDictionaryProvider(
+                            typeof(ComplianceLocalizationConfigurer).GetAssembly(),
+                            "Peltafen.Compliance.Localization.SourceFiles"),
+                        ComplianceConsts.LocalizationSourceName)));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for iText 7's iText.Kernel.Font.PdfFont: a font, an iTextSharp base font.
+// Stand-in for iText 7's iText.Kernel.Font.PdfFont: a font of a document, an iTextSharp base font.
 using iTextSharp.text.pdf;
 
 namespace iText.Kernel.Font

@@ -1,6 +1,6 @@
 // Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, open for content, written
 // to the writer's stream, the handlers added for a page's end called as each page ends; or a document read
-// by a reader.
+// by a reader. Disposing it closes it.
 using System;
 using System.Collections.Generic;
 using iText.Kernel.Events;

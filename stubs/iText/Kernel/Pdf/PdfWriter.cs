@@ -1,5 +1,5 @@
-// Stand-in for iText 7's iText.Kernel.Pdf.PdfWriter: the stream a PDF document is written to; closing it
-// closes the stream.
+// Stand-in for iText 7's iText.Kernel.Pdf.PdfWriter: the stream a PDF document is written to; closing or
+// disposing it closes the stream.
 using System;
 using System.IO;
 

@@ -1,4 +1,6 @@
-// Stand-in for iText 7's iText.Layout.Element.Cell: a table cell of paragraphs, an iTextSharp table cell.
+// Stand-in for iText 7's iText.Layout.Element.Cell: a table cell of blocks and images, an iTextSharp table cell
+// with its alignment, background, height and border (a thin black line unless set); its paragraphs are aligned as
+// it says where they say nothing themselves.
 using System.Collections.Generic;
 using iText.Kernel.Colors;
 using iText.Layout.Borders;
@@ -7,18 +9,24 @@ using iTextSharp.text.pdf;
 
 namespace iText.Layout.Element
 {
-    public class Cell : IPdfElement
+    public class Cell
     {
-        private readonly List<Paragraph> _paragraphs = new List<Paragraph>();
+        private readonly List<object> _content = new List<object>();
         private TextAlignment? _textAlignment;
         private VerticalAlignment? _verticalAlignment;
         private Color _backgroundColor;
         private float? _height;
         private Border _border = new SolidBorder(ColorConstants.BLACK, 0.5f);
 
-        public Cell Add(Paragraph paragraph)
+        public Cell Add(IBlockElement element)
         {
-            _paragraphs.Add(paragraph);
+            _content.Add(element);
+            return this;
+        }
+
+        public Cell Add(Image image)
+        {
+            _content.Add(image);
             return this;
         }
 
@@ -52,17 +60,23 @@ namespace iText.Layout.Element
             return this;
         }
 
-        iTextSharp.text.IElement IPdfElement.ToPdfElement()
+        internal PdfPCell ToPdfCell()
         {
-            var cell = new PdfPCell();
-            foreach (var paragraph in _paragraphs)
+            var cell = new PdfPCell { Padding = 3 };
+            foreach (var item in _content)
             {
-                if (!paragraph.TextAlignment.HasValue && _textAlignment.HasValue)
+                if (item is Image image)
                 {
-                    paragraph.SetTextAlignment(_textAlignment.Value);
+                    cell.AddElement(image.ToPdfImage());
+                    continue;
                 }
 
-                cell.AddElement(((IPdfElement)paragraph).ToPdfElement());
+                if (item is Paragraph paragraph && _textAlignment.HasValue)
+                {
+                    paragraph.SetDefaultAlignment(_textAlignment.Value);
+                }
+
+                cell.AddElement(((IPdfElement)item).ToPdfElement());
             }
 
             if (_verticalAlignment.HasValue)

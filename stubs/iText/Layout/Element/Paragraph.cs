@@ -12,13 +12,12 @@ namespace iText.Layout.Element
         private float _fontSize = 12;
         private float _marginBottom;
         private float _shiftDown;
+        private TextAlignment? _alignment;
 
         public Paragraph(string text)
         {
-            _text = text;
+            _text = text ?? string.Empty;
         }
-
-        internal TextAlignment? TextAlignment { get; private set; }
 
         public Paragraph SetFont(PdfFont font)
         {
@@ -50,33 +49,36 @@ namespace iText.Layout.Element
 
         public Paragraph SetTextAlignment(TextAlignment alignment)
         {
-            TextAlignment = alignment;
+            _alignment = alignment;
             return this;
+        }
+
+        /// <summary>
+        /// The alignment of the cell the paragraph is in, where the paragraph sets none of its own.
+        /// </summary>
+        internal void SetDefaultAlignment(TextAlignment alignment)
+        {
+            _alignment ??= alignment;
         }
 
         iTextSharp.text.IElement IPdfElement.ToPdfElement()
         {
             var font = _font == null ? new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, _fontSize) : new iTextSharp.text.Font(_font.BaseFont, _fontSize);
-            var paragraph = new iTextSharp.text.Paragraph(_text, font)
+            return new iTextSharp.text.Paragraph(_text, font)
             {
+                Alignment = ToElementAlignment(_alignment),
                 SpacingAfter = _marginBottom,
                 SpacingBefore = _shiftDown
             };
-            if (TextAlignment.HasValue)
-            {
-                paragraph.Alignment = ToElementAlignment(TextAlignment.Value);
-            }
-
-            return paragraph;
         }
 
-        internal static int ToElementAlignment(TextAlignment alignment)
+        private static int ToElementAlignment(TextAlignment? alignment)
         {
             return alignment switch
             {
-                Properties.TextAlignment.CENTER => iTextSharp.text.Element.ALIGN_CENTER,
-                Properties.TextAlignment.RIGHT => iTextSharp.text.Element.ALIGN_RIGHT,
-                Properties.TextAlignment.JUSTIFIED => iTextSharp.text.Element.ALIGN_JUSTIFIED,
+                TextAlignment.CENTER => iTextSharp.text.Element.ALIGN_CENTER,
+                TextAlignment.RIGHT => iTextSharp.text.Element.ALIGN_RIGHT,
+                TextAlignment.JUSTIFIED => iTextSharp.text.Element.ALIGN_JUSTIFIED,
                 _ => iTextSharp.text.Element.ALIGN_LEFT
             };
         }

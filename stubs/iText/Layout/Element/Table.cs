@@ -1,5 +1,6 @@
-// Stand-in for iText 7's iText.Layout.Element.Table: a table of cells with header cells repeated on each
-// page, an iTextSharp table (its own border drawn around it on each page).
+// Stand-in for iText 7's iText.Layout.Element.Table: a table of columns of equal or relative widths, an iTextSharp
+// table; its header cells come first, repeated on each page, a row left incomplete is completed with empty cells,
+// and its own border is drawn around it on each page.
 using System.Collections.Generic;
 using System.Linq;
 using iText.Layout.Borders;
@@ -10,20 +11,24 @@ namespace iText.Layout.Element
 {
     public class Table : IBlockElement, IPdfElement
     {
-        private readonly int _numColumns;
+        private readonly float[] _columnWidths;
         private readonly List<Cell> _headerCells = new List<Cell>();
         private readonly List<Cell> _cells = new List<Cell>();
-        private UnitValue _width;
+        private float _widthPercentage = 80;
         private Border _border;
 
-        public Table(int numColumns, bool largeTable)
+        public Table(UnitValue[] columnWidths)
         {
-            _numColumns = numColumns;
+            _columnWidths = columnWidths.Select(w => w.Value).ToArray();
+        }
+
+        public Table(int numColumns, bool largeTable) : this(UnitValue.CreatePercentArray(Enumerable.Repeat(1f, numColumns).ToArray()))
+        {
         }
 
         public Table SetWidth(UnitValue width)
         {
-            _width = width;
+            _widthPercentage = width.Value;
             return this;
         }
 
@@ -33,32 +38,39 @@ namespace iText.Layout.Element
             return this;
         }
 
-        public Table AddCell(Cell cell)
-        {
-            _cells.Add(cell);
-            return this;
-        }
-
         public Table AddHeaderCell(Cell cell)
         {
             _headerCells.Add(cell);
             return this;
         }
 
+        public Table AddCell(Cell cell)
+        {
+            _cells.Add(cell);
+            return this;
+        }
+
+        public Table AddCell(IBlockElement element)
+        {
+            return AddCell(new Cell().Add(element));
+        }
+
         iTextSharp.text.IElement IPdfElement.ToPdfElement()
         {
-            var table = new PdfPTable(_numColumns)
+            var table = new PdfPTable(_columnWidths) { WidthPercentage = _widthPercentage, SpacingAfter = 6 };
+            foreach (var cell in _headerCells)
             {
-                HeaderRows = (_headerCells.Count + _numColumns - 1) / _numColumns
-            };
-            foreach (var cell in _headerCells.Concat(_cells))
-            {
-                table.AddCell((PdfPCell)((IPdfElement)cell).ToPdfElement());
+                table.AddCell(cell.ToPdfCell());
             }
 
             table.CompleteRow();
-            var width = _width != null && _width.IsPercent ? _width.Value : 100;
-            table.WidthPercentage = width;
+            table.HeaderRows = (_headerCells.Count + _columnWidths.Length - 1) / _columnWidths.Length;
+            foreach (var cell in _cells)
+            {
+                table.AddCell(cell.ToPdfCell());
+            }
+
+            table.CompleteRow();
             if (_border is SolidBorder solid)
             {
                 table.TableEvent = new BorderEvent(solid);

@@ -1,21 +1,29 @@
-// Stand-in for iText 7's iText.Layout.Properties.UnitValue: a length in points or in percent.
+// Stand-in for iText 7's iText.Layout.Properties.UnitValue: a length in percent of the space a table takes.
+using System.Linq;
+
 namespace iText.Layout.Properties
 {
     public class UnitValue
     {
-        private UnitValue(bool isPercent, float value)
+        private UnitValue(float value)
         {
-            IsPercent = isPercent;
             Value = value;
         }
-
-        internal bool IsPercent { get; }
 
         internal float Value { get; }
 
         public static UnitValue CreatePercentValue(float value)
         {
-            return new UnitValue(true, value);
+            return new UnitValue(value);
+        }
+
+        /// <summary>
+        /// The widths of columns in percent, in the proportions given.
+        /// </summary>
+        public static UnitValue[] CreatePercentArray(float[] columnWidths)
+        {
+            var total = columnWidths.Sum();
+            return columnWidths.Select(w => new UnitValue(w * 100 / total)).ToArray();
         }
     }
 }
