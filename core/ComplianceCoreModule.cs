@@ -45,6 +45,7 @@ namespace Peltafen.Compliance
             Configuration.Settings.Providers.Add<TenancySettingProvider>();
             Configuration.Features.Providers.Add<AppFeatureProvider>();
             Configuration.Settings.Providers.Add<PaymentSettingProvider>();
+            Configuration.Settings.Providers.Add<People.Settings.PeopleSettingProvider>();
             IocManager.AddConventionalRegistrar(new HostDataSyncronizationRegistrar());
 
             Configuration.Modules.AbpEfCore().AddDbContext<ComplianceDbContext>(options =>

@@ -59,6 +59,16 @@ namespace Peltafen.Compliance.Authorization
             var suppliers = people.CreateChildPermission("People.Permissions.Suppliers", L("Suppliers"), multiTenancySides: MultiTenancySides.Tenant);
             suppliers.CreateChildPermission("People.Permissions.Suppliers.Edit", L("Edit"), multiTenancySides: MultiTenancySides.Tenant);
             suppliers.CreateChildPermission("People.Permissions.Suppliers.External", L("External"), multiTenancySides: MultiTenancySides.Tenant);
+            suppliers.CreateChildPermission("People.Permissions.Suppliers.BankAccounts.Edit", L("BankAccounts"), multiTenancySides: MultiTenancySides.Tenant);
+            suppliers.CreateChildPermission("People.Permissions.Suppliers.Documents.Edit", L("Documents"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.Edit", L("Edit"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.Customers.Edit", L("Customers"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.Customers.Documents.Edit", L("CustomerDocuments"), multiTenancySides: MultiTenancySides.Tenant);
+            var kyc = people.CreateChildPermission("People.Permissions.Customers.Kyc", L("Kyc"), multiTenancySides: MultiTenancySides.Tenant);
+            kyc.CreateChildPermission("People.Permissions.Customers.Kyc.Edit", L("Edit"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.Domicilios.Edit", L("Domicilios"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.ManageIdentificationType", L("ManageIdentificationType"), multiTenancySides: MultiTenancySides.Tenant);
+            people.CreateChildPermission("People.Permissions.PersonActividad.Edit", L("PersonActividad"), multiTenancySides: MultiTenancySides.Tenant);
 
             var tftModule = context.CreatePermission(AppPermissions.TFTModule, L("TFTModule"), multiTenancySides: MultiTenancySides.Tenant);
             tftModule.CreateChildPermission(AppPermissions.TFTModule_Administrator, L("Administrator"), multiTenancySides: MultiTenancySides.Tenant);

@@ -21,6 +21,11 @@ namespace Peltafen.Compliance.Commons
 
         public virtual string Sign { get; set; }
 
+        /// <summary>
+        /// The entry of another table this one falls under (the category of a defined document).
+        /// </summary>
+        public virtual long? ParentDescriptiveId { get; set; }
+
         public object GetValue(string propertyName)
         {
             return GetType().GetProperty(propertyName)?.GetValue(this);

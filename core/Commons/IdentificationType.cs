@@ -27,6 +27,10 @@ namespace Peltafen.Compliance.Commons
         public virtual string TipoDocumentoIdentidadSunat { get; set; }
 
         public virtual int BlockSystem { get; set; }
+
+        public virtual IdentificationDataType DataType { get; set; }
+
+        public virtual int Order { get; set; }
     }
 
     internal class IdentificationTypeConfiguration : IEntityTypeConfiguration<IdentificationType>

@@ -1,4 +1,6 @@
 using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Domain.Entities;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.DueDilligence;
@@ -35,5 +37,43 @@ namespace Peltafen.Compliance.EntityFrameworkCore
         public virtual DbSet<SupplierDueDilligenceProcess> SupplierDueDilligenceProcesses { get; set; }
 
         public virtual DbSet<MatrixConfiguration> MatrixConfigurations { get; set; }
+
+        public virtual DbSet<CustomerDocument> CustomerDocuments { get; set; }
+
+        public virtual DbSet<CustomerKyc> CustomerKycs { get; set; }
+
+        public virtual DbSet<CommentAndStatusCustomerKyc> CommentAndStatusCustomerKyc { get; set; }
+
+        public virtual DbSet<CustomerIpPerson> CustomerIpPeople { get; set; }
+
+        public virtual DbSet<CustomersSucursal> CustomersSucursales { get; set; }
+
+        public virtual DbSet<DefinedDocument> DefinedDocuments { get; set; }
+
+        public virtual DbSet<SuppliersSucursal> SuppliersSucursales { get; set; }
+
+        public virtual DbSet<SupplierInTradeHistory> SupplierInTradeHistories { get; set; }
+
+        public virtual DbSet<SupplierDueDilligenceDocument> SupplierDueDilligenceDocuments { get; set; }
+
+        public virtual DbSet<DueDilligenceProvider> DueDilligenceProviders { get; set; }
+
+        public virtual DbSet<NetworkHistory> NetworkHistories { get; set; }
+
+        public virtual DbSet<Company> Companys { get; set; }
+
+        public virtual DbSet<EntityIdTenantId> EntityIdTenantIds { get; set; }
+
+        public virtual DbSet<DMSDocumentType> DMSDocumentTypes { get; set; }
+
+        public virtual DbSet<MimeType> MimeTypes { get; set; }
+
+        public virtual DbSet<ExternalFileStorage> ExternalFileStorages { get; set; }
+
+        public virtual DbSet<SubjectNotas> SubjectNotas { get; set; }
+
+        public virtual DbSet<StatusChange> StatusChanges { get; set; }
+
+        public virtual DbSet<UserRequestHistory> UserRequestHistories { get; set; }
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using Newtonsoft.Json;
 using Abp.MultiTenancy;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.MultiTenancy.Payments;
 
 namespace Peltafen.Compliance.MultiTenancy
@@ -38,5 +41,17 @@ namespace Peltafen.Compliance.MultiTenancy
         /// The folder the agent takes this tenant's import files from.
         /// </summary>
         public virtual string ImportFilesDirectory { get; set; }
+
+        /// <summary>
+        /// The answers to the tenant's form, as JSON.
+        /// </summary>
+        public virtual string SerializedDynFormData { get; set; }
+
+        [NotMapped]
+        public DynFormData DynFormData
+        {
+            get => string.IsNullOrWhiteSpace(SerializedDynFormData) ? null : JsonConvert.DeserializeObject<DynFormData>(SerializedDynFormData);
+            set => SerializedDynFormData = value == null ? null : JsonConvert.SerializeObject(value);
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace Peltafen.Compliance.People
 
         public virtual int PersonTenantId { get; set; }
 
-        public virtual long? DomicilioTypeId { get; set; }
+        public virtual long DomicilioTypeId { get; set; }
 
         public virtual int? EmpresaId { get; set; }
 

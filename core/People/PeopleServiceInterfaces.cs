@@ -32,4 +32,8 @@ namespace Peltafen.Compliance.People
 
         Task<bool> ValidateEmailForExternalUserCreation(string email);
     }
+
+    public interface IPeopleAppService : IApplicationService
+    {
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using Abp.Domain.Entities;
+using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Peltafen.Compliance.Data.DynamicForms;
@@ -65,6 +66,14 @@ namespace Peltafen.Compliance.People
         public virtual string DemoLogin { get; set; }
 
         public virtual DateTime? SystemLastModificationTime { get; set; }
+
+        /// <summary>
+        /// Marks the person as changed now, as the register's readers see it.
+        /// </summary>
+        public void MarkModified()
+        {
+            SystemLastModificationTime = Clock.Now;
+        }
     }
 
     /// <summary>

@@ -23,5 +23,12 @@ namespace Peltafen.Compliance.Storage
         public virtual string Description { get; set; }
 
         public virtual byte[] Bytes { get; set; }
+
+        /// <summary>
+        /// The kind (ObjectName, as "User") and the id (ObjectId) of what the binary belongs to.
+        /// </summary>
+        public virtual string ObjectName { get; set; }
+
+        public virtual string ObjectId { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 namespace Peltafen.Compliance.Storage
 {
     public interface ITempFileCacheManager
@@ -5,5 +7,7 @@ namespace Peltafen.Compliance.Storage
         void SetFile(string token, byte[] content);
 
         byte[] GetFile(string token);
+
+        Task<byte[]> GetFileAsBytesOrNullAsync(string token);
     }
 }

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Abp.Dependency;
 using Abp.Runtime.Caching;
 
@@ -22,6 +23,11 @@ namespace Peltafen.Compliance.Storage
         public byte[] GetFile(string token)
         {
             return token == null ? null : _cacheManager.GetCache(TempFileCacheName).GetOrDefault(token) as byte[];
+        }
+
+        public Task<byte[]> GetFileAsBytesOrNullAsync(string token)
+        {
+            return Task.FromResult(GetFile(token));
         }
     }
 }

@@ -23,35 +23,23 @@ using Abp.AutoMapper;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.People.Externals;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundTasks;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Argument;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Arguments;
 using Peltafen.Compliance.People.Events;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Parameterization.Geo;
 using Peltafen.Compliance.Storage;
 using Peltafen.Compliance.Timing;
 using Peltafen.Compliance.Domain.Entities;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Arguments.Base;
-using Peltafen.Compliance.Core.AutoTasks;
-using Peltafen.Compliance.Domain.Entities.Work;
 using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.BackgroundWorks;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Suppliers;
 using Peltafen.Compliance.EntityFrameworkCore;
-using Peltafen.Compliance.Core.AutoTasks.Workers;
 using Peltafen.Compliance.RiskMatrix;
-using Peltafen.Compliance.Domain.Queries;
 using Peltafen.Compliance.RiskMatrix.Parametrization;
-using Peltafen.Compliance.RiskMatrix.Operational;
 using Peltafen.Compliance.People.Structures;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.People.DueDilligence;
 using Peltafen.Compliance.Helpers;
 using Peltafen.Compliance.Webhooks;
-using Peltafen.Compliance.People.Webhooks;
 using Peltafen.Compliance.People.Settings;
 using Peltafen.Compliance.Data.InfoServices;
 
@@ -91,7 +79,23 @@ namespace Peltafen.Compliance.People
 
             )
         {
-            
+            TimeZoneService = timeZoneService;
+            BinaryObjectManager = binaryObjectManager;
+            TempFileCacheManager = tempFileCacheManager;
+            DynamicFormHelpers = dynamicFormHelpers;
+            RiskAssessmentJobLauncher = riskAssessmentJobLauncher;
+            IdentificationTypeRepository = identificationTypeRepository;
+            PersonRepository = personRepository;
+            DomicilioRepository = domicilioRepository;
+            PersonActividadRepository = personActividadRepository;
+            CustomerRepository = customerRepository;
+            CustomerDocumentRepository = custmerDocumentRepository;
+            CustomerKycRepository = customerKycRepository;
+            SupplierRepository = supplierRepository;
+            SupplierBankAccountRepository = supplieBankAccountRepository;
+            SupplierDocumentRepository = supplierDocumentRepository;
+            MatrixConfigurationRepository = matrixConfigurationRepository;
+            UserRequestHistoryRepository = userRequestHistoryRepository;
         }
 
         #region Customer CRUD
@@ -154,7 +158,7 @@ namespace Peltafen.Compliance.People
                             long sucursalId = 0;
                             using (CurrentUnitOfWork.SetTenantId(tenantCompany.Id))
                             {
-                                var sucursal = await SucursalRepository.FirstOrDefaultAsync(x => x.Codigo == "001");
+                                var sucursal = await SucursalRepository.FirstOrDefaultAsync(x => x.Code == "001");
                                 if (sucursal != null)
                                 {
                                     sucursalId = sucursal.Id;
@@ -370,7 +374,7 @@ namespace Peltafen.Compliance.People
         {
             using (CurrentUnitOfWork.SetTenantId(input.TenantId))
             {
-                var customer = await CustomerRepository.FirstOrDefaultAsync(input.Customer.Id);
+                var customer = await CustomerRepository.FirstOrDefaultAsync(input.Customer.Id.Value);
                 // Event changed State
                 EventBus.Trigger<CustomerOficialCuentaChangedEventData>(
                     new CustomerOficialCuentaChangedEventData(input.TenantId, input)
@@ -478,7 +482,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<CustomerDocumentEditDto>(document);
                 result.DefinedDocumentCode = descriptive?.Code;
                 result.DefinedDocumentId = descriptive?.Id;
-                result.DefinedDocumentText = descriptive?.Description;
+                result.DefinedDocumentText = descriptive?.Name;
                 result.File = GetFileDtoFromCustomerDocument(document);
                 var customer = await CustomerRepository.FirstOrDefaultAsync(document.CustomerId);
                 var dynFormData = await DynamicFormHelpers.GetDynFormDataAsync(customer);
@@ -573,7 +577,7 @@ namespace Peltafen.Compliance.People
                     VersionType = x.doc.VersionType,
                     Types = defindedDocumentmap,
                     valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                    DocumentName = x.it == null ? "Generico" : x.it.Description,
+                    DocumentName = x.it == null ? "Generico" : x.it.Name,
                     ListValuesClient = descriptiveList
                 }).ToList();
 
@@ -667,7 +671,7 @@ namespace Peltafen.Compliance.People
                         VersionType = x.doc.VersionType,
                         Types = defindedDocumentmap,
                         valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                        DocumentName = x.it == null ? "Generico" : x.it.Description,
+                        DocumentName = x.it == null ? "Generico" : x.it.Name,
                         ListValuesClient = descriptiveList
                     }).ToList();
                     result.AddRange(linkDtos);
@@ -707,7 +711,10 @@ namespace Peltafen.Compliance.People
             }
             else
             {
-                await DomicilioRepository.UpdateAsync(tenantId, input.Domicilio);
+                domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
+                input.Domicilio.Id = domicilio.Id;
+                ObjectMapper.Map(input.Domicilio, domicilio);
+                await DomicilioRepository.UpdateAsync(tenantId, domicilio);
             }
 
 
@@ -776,7 +783,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<DomicilioEditDto>(domicilio);
                 result.DomicilyTypeCode = descriptive?.Code;
                 result.DomicilioTypeId = descriptive?.Id;
-                result.DomicilioTypeText = descriptive?.Description;
+                result.DomicilioTypeText = descriptive?.Name;
                 var dynamicFormData = domicilio.DynamicFormData;
                 result.LocationLat = double.Parse(dynamicFormData.GetStringValue("LocationLat", "0")) != 0 ? (Double?)double.Parse(dynamicFormData.GetStringValue("LocationLat", "0")) : null;
                 result.LocationLng = double.Parse(dynamicFormData.GetStringValue("LocationLng", "0")) != 0 ? (Double?)double.Parse(dynamicFormData.GetStringValue("LocationLng", "0")) : null;
@@ -1060,8 +1067,8 @@ namespace Peltafen.Compliance.People
                     .GetAll().OrderBy(x => x.Order)
                     .Where(x => x.TenantId == tenantId && x.DataType == IdentificationDataType.Person)
                     .ToListAsync();
-                var empresas = await CommonsAppService.GetEmpresas();
-                var sucursal = await db.Sucursals.Where(x => x.Id == person.SucursalId).FirstOrDefaultAsync();
+                var empresas = await CommonsAppService.GetEmpresasForSelect();
+                var sucursal = await db.Sucursales.Where(x => x.Id == person.SucursalId).FirstOrDefaultAsync();
                 var result = new PersonEditDto()
                 {
                     Person = ObjectMapper.Map<PersonDto2>(person),
@@ -1070,7 +1077,7 @@ namespace Peltafen.Compliance.People
                 };
                 if (person.SucursalId != null)
                 {
-                    result.Person.SucursalCode = sucursal.Codigo;
+                    result.Person.SucursalCode = sucursal.Code;
                 }
 
                 result.Person.CompanyCode = await db.Persons.Where(x => x.Id == input.Id).Select(x => x.CompanyId.ToString()).FirstOrDefaultAsync();
@@ -1396,7 +1403,7 @@ namespace Peltafen.Compliance.People
                     actividad = query_res.doc;
                     var result = ObjectMapper.Map<PersonActividadEditDto>(actividad);
                     result.DescriptiveId = query_res.doc.DescriptiveId;
-                    result.DescriptiveDescription = query_res.it == null ? null : query_res.it.Description;
+                    result.DescriptiveDescription = query_res.it == null ? null : query_res.it.Name;
                     return result;
                 }
                 actividad = await PersonActividadRepository.FirstOrDefaultAsync(actividadTenantId, input.Id);
@@ -1435,7 +1442,7 @@ namespace Peltafen.Compliance.People
                         if (x.it != null)
                         {
                             x.doc.DescriptiveId = x.it.Id;
-                            x.doc.DescriptiveDescription = x.it.Description;
+                            x.doc.DescriptiveDescription = x.it.Name;
                         }
                         return x.doc;
                     }
@@ -1521,7 +1528,7 @@ namespace Peltafen.Compliance.People
 
             // Setting DocumentNumber for Person
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
-            var table = _dynamicEntityPropertyRepository.GetAll().Where(x => x.DynamicProperty.PropertyName == "Code" && x.DynamicEntityProperties.PropertyName == "IdentificationType").FirstOrDefault().TableName;
+            var table = _dynamicEntityPropertyRepository.GetAll().Where(x => x.DynamicProperty.PropertyName == "Code" && x.EntityFullName == "IdentificationType").FirstOrDefault().EntityFullName;
             var cCNProvider = await DynamicFormHelpers.GetDynamicComboItemValueByTableAsync(table, input.RegisterPspId);
             var r = input.RegisterPspId;
             if (r != null && r.ToString() != "0")
@@ -1749,11 +1756,11 @@ namespace Peltafen.Compliance.People
                 var queryTrade = from dd in DueDilligenceProcessRepository.GetAll().Where(x => x.TenantId == tenantId)
                                  join sith in SupplierInTradeHistoryRepository
                                     .GetAll().Where(x => x.SupplierId == input.Id)
-                                    on dd.SubjectId
+                                    on dd.ProcessId
                                     equals sith.SupplierId
                                  let queryTradeResult = dd.Result == DueDilligenceProcessResult.Approved
-                                 let supplierId = dd.SubjectId
-                                 let supplierTenantId = dd.SubjectTenantId
+                                 let supplierId = dd.ProcessId
+                                 let supplierTenantId = dd.TenantId
 
                                  select new { sith, dd, queryTradeResult, supplierId, supplierTenantId };
 
@@ -1875,7 +1882,7 @@ namespace Peltafen.Compliance.People
                     CancelNotes = x.re.CancelNotes,
                     CreatorUserEmail = x.userEmailAddress,
                     CreatorUserProfilePictureId = x.userProfilePictureId,
-                    CustomerId = (long)x.re.SubjectId,
+                    CustomerId = (long)x.re.ProcessId,
                     CustomerLegalIdentityDate = x.sup != null ? x.sup.DynamicFormData.GetData<DateTime>("legalIdentityDate") : DateTime.MinValue,
                     CustomerLegalIdentityName = x.sup != null ? x.per.DynamicFormData.GetStringValue("LegalIdentityName") : null,
                     Id = x.re.Id,
@@ -1961,7 +1968,7 @@ namespace Peltafen.Compliance.People
             {
 
                 var query = from su in SupplierRepository.GetAll().Where(x => x.Id == supplierId)
-                            join dig in DueDilligenceProcessRepository.GetAll() on su.Id equals dig.SubjectId
+                            join dig in DueDilligenceProcessRepository.GetAll() on su.Id equals dig.ProcessId
                             select new { userEmail = su.CreatorUserId, StateSubject = su.State, SubjectId = su.Id,
                                 Id = dig.Id
                                 ,dig.State
@@ -1969,10 +1976,10 @@ namespace Peltafen.Compliance.People
                                 , provider = dig.Provider
                                 , requestDate = dig.RequestDate
                                 , dig.RecordProject
-                                , dig.SubjectType
+                                , dig.ProcessType
                                 , dig.RegisterSourceType
                                 , dig.Status
-                                , dig.SubjectTenantId
+                                , dig.TenantId
                             };
                 var result = query.FirstOrDefault();
 
@@ -1990,7 +1997,7 @@ namespace Peltafen.Compliance.People
                     var externalFileStorage = await ExternalFileStorageRepository.FirstOrDefaultAsync(
                                                             x => x.DynamicFormData.GetStringValue("ProviderId") == result.provider.ToString()
                                                               && x.DynamicFormData.GetStringValue("SubjectId") == result.SubjectId.ToString()
-                                                              && x.DynamicFormData.GetStringValue("SubjectType") == result.SubjectType
+                                                              && x.DynamicFormData.GetStringValue("SubjectType") == result.ProcessType.ToString()
                                                               && x.DynamicFormData.GetStringValue("EFTCode") == result.Id.ToString()
                                                               && x.DynamicFormData.GetStringValue("Type") == eft003Type
                                                      );
@@ -1999,7 +2006,7 @@ namespace Peltafen.Compliance.People
 
                 if (result != null)
                 {
-                    externalSupplierTenantId = (int)result.SubjectTenantId;
+                    externalSupplierTenantId = (int)result.TenantId;
                     using (CurrentUnitOfWork.SetTenantId(externalSupplierTenantId))
                     {
                         result = query.FirstOrDefault();
@@ -2010,7 +2017,7 @@ namespace Peltafen.Compliance.People
                 var descriptiveList = await DynamicFormHelpers.GetValuesForItemAsync(groupingValues: "DENEGATION_DOCTYPE", riskLevel: WsRiskLevel.Low);
 
 #pragma warning disable CA1307 // Specify StringComparison
-                if (suppplierUserPermission && (result?.StateSubject == 0 || result?.StateSubject == 1) && (result?.Status == (int)DueDilligenceProcessStatus.InProggess || result?.Status == (int)DueDilligenceProcessStatus.Suspend || result?.Status == (int)DueDilligenceProcessStatus.NotStarted) && result?.State == DueDilligenceProcessState.Requested && descriptiveList.Any(x => x.Description.Contains("EBank")))
+                if (suppplierUserPermission && (result?.StateSubject == 0 || result?.StateSubject == 1) && (result?.Status == (int)DueDilligenceProcessStatus.InProggess || result?.Status == (int)DueDilligenceProcessStatus.Suspend || result?.Status == (int)DueDilligenceProcessStatus.NotStarted) && result?.State == DueDilligenceProcessState.Requested && descriptiveList.Any(x => x.Name.Contains("EBank")))
                 {
                     return new SupplierExternalFormDto()
                     {
@@ -2085,7 +2092,7 @@ namespace Peltafen.Compliance.People
                         Account = ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccountDto>(account)
                     };
                     result.Account.BankId = query_res.doc.BankId;
-                    result.Account.BankIdDescription = query_res.it == null ? null : query_res.it.Description;
+                    result.Account.BankIdDescription = query_res.it == null ? null : query_res.it.Name;
                     return result;
                 }
                 account = await SupplierBankAccountRepository.FirstOrDefaultAsync(tenantId, input.Id);
@@ -2131,7 +2138,7 @@ namespace Peltafen.Compliance.People
                 {
                     SupplierId = x.doc.SupplierId,
                     BankId = x.doc.BankId,
-                    BankIdDescription = x.it == null ? null : x.it.Description,
+                    BankIdDescription = x.it == null ? null : x.it.Name,
                     BankCode = x.doc.BankCode,
                     BankName = x.doc.BankName,
                     SwiftCode = x.doc.SwiftCode,
@@ -2257,7 +2264,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierDocumentEditDto>(document);
                 result.DefinedDocumentCode = descriptive?.Code;
                 result.DefinedDocumentId = descriptive?.Id;
-                result.DefinedDocumentText = descriptive?.Description;
+                result.DefinedDocumentText = descriptive?.Name;
                 result.File = GetFileDtoFromSupplierDocument(document);
                 var supplier = await SupplierRepository.FirstOrDefaultAsync(document.SupplierId);
                 var dynFormData = await DynamicFormHelpers.GetDynFormDataAsync(supplier.Person);
@@ -2355,7 +2362,7 @@ namespace Peltafen.Compliance.People
                     VersionType = x.doc.VersionType,
                     Types = defindedDocumentmap,
                     valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                    DocumentName = x.it == null ? "Generico" : x.it.Description,
+                    DocumentName = x.it == null ? "Generico" : x.it.Name,
                     ListValuesClient = descriptiveList
                 }).ToList();
 
@@ -2441,7 +2448,7 @@ namespace Peltafen.Compliance.People
 
                         var memberfilecode = new MembersFileCodes()
                         {
-                            SucursalCode = sucursal.Codigo,
+                            SucursalCode = sucursal.Code,
                             ReferenceDateTnx = DateTime.UtcNow,
                             OriginDate = DateTime.UtcNow,
                             UploadDate = DateTime.UtcNow,
@@ -2496,7 +2503,7 @@ namespace Peltafen.Compliance.People
 
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
-                var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (long)x.SucursalId).FirstOrDefaultAsync();
+                var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (int)x.SucursalId).FirstOrDefaultAsync();
                 var customer = await db.Customers.FirstOrDefaultAsync(x => x.Id == input.CustomerId && x.TenantId == input.CustomerIdTenantId);
                 
                 var y = default(CustomerKycResultDto);

@@ -21,6 +21,8 @@ namespace Peltafen.Compliance.Authorization.Users
 
         public virtual string LastLoginLanguage { get; set; }
 
+        public virtual UserType UserType { get; set; }
+
         public virtual double? AddLat { get; set; }
 
         public virtual double? AddLong { get; set; }

@@ -57,5 +57,13 @@ namespace Peltafen.Compliance.Authorization.Users
         {
             return (await GetUsersInRoleAsync(StaticRoleNames.Tenants.Admin)).ToList();
         }
+
+        /// <summary>
+        /// The users of the current tenant who hold the role of that name.
+        /// </summary>
+        public virtual async Task<List<User>> GetUsersInOrganizationUnitByRoleStringAsync(string roleName)
+        {
+            return (await GetUsersInRoleAsync(roleName)).OrderBy(u => u.Id).ToList();
+        }
     }
 }

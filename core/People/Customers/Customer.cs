@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using Abp.Domain.Entities;
 using Peltafen.Compliance.Data.DynamicForms;
@@ -37,6 +38,10 @@ namespace Peltafen.Compliance.People.Customers
         public virtual string PersonType { get; set; }
 
         public virtual string PersonNumeroDocumentoFiscal { get; set; }
+
+        public virtual string Codigo { get; set; }
+
+        public virtual ICollection<CustomersSucursal> Sucursales { get; set; }
 
         public virtual long? MainDomicilioId { get; set; }
 

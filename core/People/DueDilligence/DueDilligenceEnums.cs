@@ -16,4 +16,29 @@ namespace Peltafen.Compliance.People.DueDilligence
         Waiting,
         Approved
     }
+
+    public enum DueDilligenceProcessResult
+    {
+        Pending,
+        Approved,
+        Rejected
+    }
+
+    public enum DueDilligenceProcessStatus
+    {
+        NotStarted,
+        InProggess,
+        Suspend,
+        Finished
+    }
+
+    /// <summary>
+    /// The copies of a due diligence's documents handed to the supplier.
+    /// </summary>
+    public enum DDPCopyType
+    {
+        NegationCopy,
+        RegistrationCopy,
+        AcceptanceCopy
+    }
 }

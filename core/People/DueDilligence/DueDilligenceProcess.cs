@@ -24,11 +24,13 @@ namespace Peltafen.Compliance.People.DueDilligence
 
         public virtual string Description { get; set; }
 
-        public virtual long? SubjectId { get; set; }
+        public virtual DueDilligenceProcessResult Result { get; set; }
 
-        public virtual int? SubjectTenantId { get; set; }
+        public virtual long? ProviderId { get; set; }
 
-        public virtual string SubjectType { get; set; }
+        public virtual DueDilligenceProvider Provider { get; set; }
+
+        public virtual int? RegisterSourceType { get; set; }
 
         public virtual int Status { get; set; }
 

@@ -38,6 +38,12 @@ namespace Peltafen.Compliance.People.Suppliers
 
         public virtual string PersonNumeroDocumentoFiscal { get; set; }
 
+        public virtual string Codigo { get; set; }
+
+        public virtual ICollection<SuppliersSucursal> Sucursales { get; set; }
+
+        public virtual DueDilligenceProcessResult? DueDilligenceResult { get; set; }
+
         public virtual long? MainDomicilioId { get; set; }
 
         public virtual int? EbankAltaTenantId { get; set; }

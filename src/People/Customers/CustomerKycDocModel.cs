@@ -1,4 +1,5 @@
 using Peltafen.Compliance.Data.DynamicForms;
+using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.People.Structures;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace Peltafen.Compliance.People.Customers
     /// Input for the customer KYC report. Lists default to empty, and Comments may be null or blank
     /// to leave that section out.
     /// </summary>
-    internal class CustomerKycDocModel
+    public class CustomerKycDocModel
     {
         public CustomerDto Customer { get; set; }
         public FormView CustomerDynamicFormView { get; set; }
@@ -16,5 +17,6 @@ namespace Peltafen.Compliance.People.Customers
         public List<CustomerDocumentDto> Documents { get; set; } = new List<CustomerDocumentDto>();
         public List<DomicilioDto> Domicilios { get; set; } = new List<DomicilioDto>();
         public List<CorporateStructureDto> CorporateStructure { get; set; } = new List<CorporateStructureDto>();
+        public FileDto Documento { get; set; }
     }
 }

@@ -216,7 +216,7 @@ namespace Peltafen.Compliance.People.Suppliers
                             table.AddCell(CreateTableCell(bankAccount.BranchName));
                             table.AddCell(CreateTableCell(bankAccount.Currency).SetTextAlignment(TextAlignment.CENTER));
                             table.AddCell(CreateTableCell(bankAccount.AccountType));
-                            table.AddCell(CreateTableCell(bankAccount.Number));
+                            table.AddCell(CreateTableCell(bankAccount.AccountNumber));
                         }
 
                         doc.Add(table);

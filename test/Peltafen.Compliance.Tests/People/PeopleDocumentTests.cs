@@ -55,7 +55,7 @@ namespace Peltafen.Compliance.Tests.People
                 Supplier = new SupplierDto { TenantId = AbpSession.TenantId.Value, PersonTipo = PersonTipos.Juridica, BusinessName = "Acme SA", IdentificationType = "RUC", IdentificationNumber = "2030111" },
                 SupplierDynamicFormView = View("Rubro", "Servicios"),
                 DueDilligenceProcess = new DueDilligenceProcessDto { Description = "Sin observaciones" },
-                BankAccounts = { new SupplierBankAccountDto { BankName = "Banco Uno", Currency = "PEN", Number = "001-2" } }
+                BankAccounts = { new SupplierBankAccountDto { BankName = "Banco Uno", Currency = "PEN", AccountNumber = "001-2" } }
             });
 
             var kycText = ContentOf(kyc);
