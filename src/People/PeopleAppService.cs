@@ -125,6 +125,7 @@ namespace Peltafen.Compliance.People
 
             int tenantId;
             var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.Id == input.Id);
+            var isNew = customer == null;
             if (customer == null)
             {
                 customer = ObjectMapper.Map<Peltafen.Compliance.People.Customers.Customer>(input);
@@ -189,7 +190,7 @@ namespace Peltafen.Compliance.People
                 if (!validateResult.success)
                     throw new UserFriendlyException(validateResult.validationError, validateResult.validationError, BindInvalidErrors(validateResult.validationResults));
 
-                await CustomerRepository.InsertAsync(customer);
+                await CustomerRepository.InsertAndGetIdAsync(customer);
                 // Setting Person IsCustomer Flag
                 person.IsCustomer = true;
 
@@ -255,7 +256,7 @@ namespace Peltafen.Compliance.People
             }
 
             // Create Event CustomerCreated 
-            if (input.Id == null)
+            if (isNew)
             {
                 input.Id = customer.Id;
 
@@ -285,7 +286,7 @@ namespace Peltafen.Compliance.People
 
         private void CreateCustomerEditValue(Peltafen.Compliance.People.Customers.Customer customer, CustomerEditInput input)
         {
-            var DynamicFormData = customer.DynamicFormData;
+            var DynamicFormData = customer.DynamicFormData ?? new DynFormData();
             if (!String.IsNullOrEmpty(input.ParentListCode))
             {
                 DynamicFormData.SetStringValue("ParentListCode", input.ParentListCode.Trim());
@@ -296,7 +297,7 @@ namespace Peltafen.Compliance.People
                 DynamicFormData.SetStringValue("ParentListValue", input.ParentListValue.Trim());
             }
 
-
+            customer.DynamicFormData = DynamicFormData;
         }
 
         [AbpAuthorize("People.Permissions.Customers.Edit")]
@@ -341,19 +342,23 @@ namespace Peltafen.Compliance.People
             using (var uow = UnitOfWorkManager.Begin())
             {
                 using (var _CurrentUnitOfWorkProvider = CurrentUnitOfWork.SetTenantId(tenantId))
+                using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
                 {
                     var customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == input.Id);
                     var entityId = input.Id;
 
                     while (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                     {
-                        _CurrentUnitOfWorkProvider.Dispose();
-                        uow.Dispose();
                         var entityIdTenantId = await EntityIdTenantIdRepository.FirstOrDefaultAsync(x => x.Id == entityId);
+                        if (entityIdTenantId == null)
+                        {
+                            break;
+                        }
                         tenantId = entityIdTenantId.TenantId;
-                        var uow1 = UnitOfWorkManager.Begin();
-                        var _CurrentUnitOfWorkProvider1 = CurrentUnitOfWork.SetTenantId(tenantId);
-                        customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == entityId);
+                        using (CurrentUnitOfWork.SetTenantId(tenantId))
+                        {
+                            customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == entityId);
+                        }
                         if (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                         {
                             entityId = customer.Person.Id;
@@ -362,6 +367,7 @@ namespace Peltafen.Compliance.People
 
                     customer.IsDeleted = false;
                 }
+                await uow.CompleteAsync();
             }
         }
         #endregion Customer CRUD
@@ -521,7 +527,7 @@ namespace Peltafen.Compliance.People
             {
                 var filteredLinks = CustomerDocumentRepository
                                         .GetAllIncluding(db, x => x.TenantId == input.CustomerIdTenantId
-                                                              || x.CustomerId == input.CustomerId)
+                                                              && x.CustomerId == input.CustomerId)
                                         .OrderByDescending(x => x.DocumentDate);
 
                 var query = from doc in filteredLinks
@@ -535,8 +541,8 @@ namespace Peltafen.Compliance.People
 
 
                 var defindedDocumentmap = await DefinedDocumentRepository.GetAll().ToListAsync();
-                var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, input.CustomerId.Value);
                 var customer = await CustomerRepository.FirstOrDefaultAsync(id: input.CustomerId.Value);
+                var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, customer.PersonId);
 
                 List<Descriptive> descriptiveList = null;
 
@@ -556,12 +562,12 @@ namespace Peltafen.Compliance.People
 
                 var filteredLinksQuery = query
                                            .WhereIf(input.CalifiedTypeId.HasValue && input.CalifiedTypeId.Value != 0, x => x.it == null || x.it.ParentDescriptiveId == input.CalifiedTypeId)
-                                           .PageBy(input)
-                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId);
+                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId)
+                                           .PageBy(input);
 
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
-                var linkDtos = filteredLinksQuery.Select(x => new CustomerDocumentDto()
+                var linkDtos = currentPage.Select(x => new CustomerDocumentDto()
                 {
                     Comment = x.doc.Comment,
                     CustomerId = x.doc.CustomerId,
@@ -593,9 +599,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverCustomerDocument(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var document = await CustomerDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var document = await CustomerDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            document.IsDeleted = false;
+                document.IsDeleted = false;
+            }
         }
 
         [HttpPost]
@@ -628,8 +637,8 @@ namespace Peltafen.Compliance.People
                                 from it in itLj.DefaultIfEmpty()
                                 select new { doc = doc2, it };
 
-                    var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, input.CustomerId.Value);
                     var customer = await CustomerRepository.FirstOrDefaultAsync(id: input.CustomerId.Value);
+                    var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, customer.PersonId);
                     List<Descriptive> descriptiveList = new List<Descriptive>();
                     if (input.HostPortalSource == (int)HostPortalSource.Operational)
                     {
@@ -652,10 +661,10 @@ namespace Peltafen.Compliance.People
                                         && x.doc.CustomerId == input.CustomerId
                                         && x.doc.EBankVisibilityLevel == EBankVisibilityLevel.Visible)
                                        .WhereIf(input.CalifiedTypeId.HasValue && input.CalifiedTypeId.Value != 0, x => x.it == null || x.it.ParentDescriptiveId == input.CalifiedTypeId)
-                                        .PageBy(input)
-                                        .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId);
+                                        .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId)
+                                        .PageBy(input);
                     var currentPage = await filteredLinksQuery.ToListAsync();
-                    var linkDtos = filteredLinksQuery.Select(x => new CustomerDocumentDto()
+                    var linkDtos = currentPage.Select(x => new CustomerDocumentDto()
                     {
                         Comment = x.doc.Comment,
                         CustomerId = x.doc.CustomerId,
@@ -677,7 +686,7 @@ namespace Peltafen.Compliance.People
                     result.AddRange(linkDtos);
                 }
                 return new PagedResultDto<CustomerDocumentDto>(
-                               0,
+                               result.Count,
                                result);
             }
         }
@@ -698,12 +707,12 @@ namespace Peltafen.Compliance.People
             {
                 domicilio = ObjectMapper.Map<Domicilio>(input.Domicilio);
                 await DomicilioRepository.InsertAndGetIdAsync(domicilio);
-                var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+                var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == domicilio.Id);
                 if (customer != null)
                 {
                     try { await ExecuteMainDomicilioUpdatedWorker(customer, input.Domicilio.TenantId); } catch { }
                 }
-                var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+                var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == domicilio.Id);
                 if (supplier != null)
                 {
                     try { await ExecuteMainDomicilioUpdatedWorker(supplier, input.Domicilio.TenantId); } catch { }
@@ -872,9 +881,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverDomicilio(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            domicilio.IsDeleted = false;
+                domicilio.IsDeleted = false;
+            }
         }
 
         [AbpAuthorize("People.Permissions.Domicilios.Edit", "People.Permissions.Suppliers.External")]
@@ -884,14 +896,16 @@ namespace Peltafen.Compliance.People
             int tenantId = input.Id.ToTenantId();
             var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+            var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.PersonId == domicilio.PersonId && x.PersonIdTenantId == domicilio.PersonTenantId);
             if (customer != null)
             {
+                customer.MainDomicilioId = domicilio.Id;
                 try { await ExecuteMainDomicilioUpdatedWorker(customer, tenantId); } catch { }
             }
-            var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+            var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.PersonId == domicilio.PersonId && x.PersonIdTenantId == domicilio.PersonTenantId);
             if (supplier != null)
             {
+                supplier.MainDomicilioId = domicilio.Id;
                 try { await ExecuteMainDomicilioUpdatedWorker(supplier, tenantId); } catch { }
             }
         }
@@ -907,7 +921,7 @@ namespace Peltafen.Compliance.People
 
             var result = ObjectMapper.Map<IdentificationTypeDto>(input);
 
-            if (input.Id.Value == 0)
+            if (input.Id.GetValueOrDefault() == 0)
             {
                 var identificationType = ObjectMapper.Map<IdentificationType>(input);
                 await IdentificationTypeRepository.InsertOrUpdateAndGetIdAsync(identificationType);
@@ -934,7 +948,7 @@ namespace Peltafen.Compliance.People
             var dta = (from dt in _dynamicEntityPropertyRepository.GetAll().Where(x => x.TenantId == tenantId)
                        join dt1 in _dynamicPropertyRepository.GetAll().Where(x => x.TenantId == tenantId) on dt.DynamicPropertyId equals dt1.Id
                        join dt2 in _dynamicPropertyValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt1.Id equals dt2.DynamicPropertyId
-                       join dt3 in _dynamicItemValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt2.Value.ToString() equals dt3.Id.ToString()
+                       join dt3 in _dynamicItemValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt2.Value equals dt3.Id.ToString()
                        select dt3).ToArray();
 
             if (dta.Where(x => x.Value == descriptiveGrid.Id.ToString()).ToArray().Length == 0)
@@ -996,9 +1010,12 @@ namespace Peltafen.Compliance.People
         public async Task RestoreDeletedIdentificationType(EntityDto<long> input)
         {
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
-            var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
 
-            descriptiveGrid.IsDeleted = false;
+                descriptiveGrid.IsDeleted = false;
+            }
 
         }
 
@@ -2398,7 +2415,7 @@ namespace Peltafen.Compliance.People
         {
             int tenantId = input.Id.ToTenantId();
             long result;
-            var customer = await CustomerRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            var customer = await CustomerRepository.FirstOrDefaultAsync(tenantId, input.Kyc.CustomerId);
 
             Peltafen.Compliance.People.Customers.CustomerKycDocModel doc = null;
 
@@ -2436,6 +2453,9 @@ namespace Peltafen.Compliance.People
                         //Guardar el documento en el DMS
                         var dmsDocumentDir = await DMSDocumentTypeRepository.FirstOrDefaultAsync(x => x.Code == (input.DmsDocumentTypeDir ?? "kyc"));
                         var kycFile = $"{Guid.NewGuid()}{Path.GetExtension(documentFile.FileName)}";
+                        var kycFormData = await DynamicFormHelpers.GetDynFormDataAsync(input.Kyc);
+                        kycFormData.SetStringValue("KycFile", kycFile);
+                        await DynamicFormHelpers.SaveDynamicFormDataAsync(input.Kyc, kycFormData);
                         var memberStoredFile = new MemberStoredFile()
                         {
                             TenantId = input.CustomerIdTenantId,
@@ -2456,7 +2476,7 @@ namespace Peltafen.Compliance.People
                             CustomerId = customer.Id
                         };
 
-                        var (contentLength, sourcePath, sourceName) = (bytes.Length, "FileDtoConsts.WebUploadFolder", (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
+                        var (contentLength, sourcePath, sourceName) = (bytes.Length, FileDtoConsts.WebUploadFolder, (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
 
 
                         var member = (await DynamicFormHelpers.GetWorkerInputMemberAsync(customer)).SenderMember;
@@ -2484,10 +2504,10 @@ namespace Peltafen.Compliance.People
             int tenantId = input.PersonIdTenantId;
             using (var db = ComplianceDbContextProvider.GetDbContext())
             {
-                var filteredLinks = CustomerKycRepository
+                var filteredLinks = (await CustomerKycRepository
                     .GetAllIncluding(db, x => x.TenantId == input.CustomerIdTenantId
                                           && x.CustomerId == input.CustomerId 
-                                          && x.DynamicFormData != null)
+                                          && x.SerializedDynFormData != null).ToListAsync()).AsQueryable()
                                           .WhereIf(input.IsSupplier == null || !input.IsSupplier.Value, x => x.DynamicFormData.GetStringValue("ClientType") != "DataToIntranet")
                                           .WhereIf(input.IsFromProject.HasValue == true, x => x.RiskAssessmentProjectTenantId == input.IsFromProject)
                                           .OrderByDescending(x => x.CreationTime);
@@ -2501,7 +2521,7 @@ namespace Peltafen.Compliance.People
                                            .PageBy(input)
                                            .OrderByDescending(x => x.cust.CreationTime);
 
-                var currentPage = await filteredLinksQuery.ToListAsync();
+                var currentPage = filteredLinksQuery.ToList();
 
                 var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (int)x.SucursalId).FirstOrDefaultAsync();
                 var customer = await db.Customers.FirstOrDefaultAsync(x => x.Id == input.CustomerId && x.TenantId == input.CustomerIdTenantId);
@@ -2530,7 +2550,7 @@ namespace Peltafen.Compliance.People
                 
 
                 return new PagedResultDto<Peltafen.Compliance.People.Customers.CustomerKycDto>(
-                           await query.CountAsync(),
+                           query.Count(),
                            results.Select(x => x.CustomerKyc).ToList()
                 );
             }

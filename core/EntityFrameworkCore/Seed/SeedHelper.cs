@@ -87,6 +87,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                 GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.User, true);
                 GrantAll(tenantAdminRole, MultiTenancySides.Tenant);
                 CreateAdminIfMissing(tenant.Id, tenantAdminRole, "admin@default.peltafen.local");
+                new PeopleSeedBuilder(_context, tenant.Id).Create();
             }
 
             private Role GetOrCreateRole(int? tenantId, string name, bool isDefault)

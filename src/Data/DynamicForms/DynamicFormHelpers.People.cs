@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Abp.Domain.Entities;
 using Abp.Domain.Repositories;
+using Abp.Localization;
 using Abp.Runtime.Session;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Commons;
@@ -59,10 +60,10 @@ namespace Peltafen.Compliance.Data.DynamicForms
             var data = (entity as DynFormDataEntity)?.DynamicFormData;
             var results = (configuration?.Controls ?? new List<DynFormControl>())
                 .Where(c => c.IsInputControl && !c.IsHostOnly && c.Required.IsActive && string.IsNullOrEmpty(data.GetStringValue(c.ID)) && string.IsNullOrEmpty(data.GetStringValue(c.Name)))
-                .Select(c => new ValidationResult(string.Format(L("FormFieldIsRequired"), c.Name), new[] { c.Name }))
+                .Select(c => new ValidationResult(string.Format(LocalizationManager.GetString(ComplianceConsts.LocalizationSourceName, "FormFieldIsRequired"), c.Name), new[] { c.Name }))
                 .ToList();
 
-            return (results.Count == 0, results.Count == 0 ? null : L("InvalidFormData"), results);
+            return (results.Count == 0, results.Count == 0 ? null : LocalizationManager.GetString(ComplianceConsts.LocalizationSourceName, "InvalidFormData"), results);
         }
 
         /// <summary>
