@@ -23,35 +23,23 @@ using Abp.AutoMapper;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.People.Externals;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundTasks;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Argument;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Arguments;
 using Peltafen.Compliance.People.Events;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Parameterization.Geo;
 using Peltafen.Compliance.Storage;
 using Peltafen.Compliance.Timing;
 using Peltafen.Compliance.Domain.Entities;
-using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.Arguments.Base;
-using Peltafen.Compliance.Core.AutoTasks;
-using Peltafen.Compliance.Domain.Entities.Work;
 using Peltafen.Compliance.Core.AutoTasks.BackgroundJobs.StandardJobs.BackgroundWorks;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Suppliers;
 using Peltafen.Compliance.EntityFrameworkCore;
-using Peltafen.Compliance.Core.AutoTasks.Workers;
 using Peltafen.Compliance.RiskMatrix;
-using Peltafen.Compliance.Domain.Queries;
 using Peltafen.Compliance.RiskMatrix.Parametrization;
-using Peltafen.Compliance.RiskMatrix.Operational;
 using Peltafen.Compliance.People.Structures;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.People.DueDilligence;
 using Peltafen.Compliance.Helpers;
 using Peltafen.Compliance.Webhooks;
-using Peltafen.Compliance.People.Webhooks;
 using Peltafen.Compliance.People.Settings;
 using Peltafen.Compliance.Data.InfoServices;
 
@@ -91,7 +79,23 @@ namespace Peltafen.Compliance.People
 
             )
         {
-            
+            TimeZoneService = timeZoneService;
+            BinaryObjectManager = binaryObjectManager;
+            TempFileCacheManager = tempFileCacheManager;
+            DynamicFormHelpers = dynamicFormHelpers;
+            RiskAssessmentJobLauncher = riskAssessmentJobLauncher;
+            IdentificationTypeRepository = identificationTypeRepository;
+            PersonRepository = personRepository;
+            DomicilioRepository = domicilioRepository;
+            PersonActividadRepository = personActividadRepository;
+            CustomerRepository = customerRepository;
+            CustomerDocumentRepository = custmerDocumentRepository;
+            CustomerKycRepository = customerKycRepository;
+            SupplierRepository = supplierRepository;
+            SupplierBankAccountRepository = supplieBankAccountRepository;
+            SupplierDocumentRepository = supplierDocumentRepository;
+            MatrixConfigurationRepository = matrixConfigurationRepository;
+            UserRequestHistoryRepository = userRequestHistoryRepository;
         }
 
         #region Customer CRUD
@@ -121,6 +125,7 @@ namespace Peltafen.Compliance.People
 
             int tenantId;
             var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.Id == input.Id);
+            var isNew = customer == null;
             if (customer == null)
             {
                 customer = ObjectMapper.Map<Peltafen.Compliance.People.Customers.Customer>(input);
@@ -154,7 +159,7 @@ namespace Peltafen.Compliance.People
                             long sucursalId = 0;
                             using (CurrentUnitOfWork.SetTenantId(tenantCompany.Id))
                             {
-                                var sucursal = await SucursalRepository.FirstOrDefaultAsync(x => x.Codigo == "001");
+                                var sucursal = await SucursalRepository.FirstOrDefaultAsync(x => x.Code == "001");
                                 if (sucursal != null)
                                 {
                                     sucursalId = sucursal.Id;
@@ -185,7 +190,7 @@ namespace Peltafen.Compliance.People
                 if (!validateResult.success)
                     throw new UserFriendlyException(validateResult.validationError, validateResult.validationError, BindInvalidErrors(validateResult.validationResults));
 
-                await CustomerRepository.InsertAsync(customer);
+                await CustomerRepository.InsertAndGetIdAsync(customer);
                 // Setting Person IsCustomer Flag
                 person.IsCustomer = true;
 
@@ -251,7 +256,7 @@ namespace Peltafen.Compliance.People
             }
 
             // Create Event CustomerCreated 
-            if (input.Id == null)
+            if (isNew)
             {
                 input.Id = customer.Id;
 
@@ -281,7 +286,7 @@ namespace Peltafen.Compliance.People
 
         private void CreateCustomerEditValue(Peltafen.Compliance.People.Customers.Customer customer, CustomerEditInput input)
         {
-            var DynamicFormData = customer.DynamicFormData;
+            var DynamicFormData = customer.DynamicFormData ?? new DynFormData();
             if (!String.IsNullOrEmpty(input.ParentListCode))
             {
                 DynamicFormData.SetStringValue("ParentListCode", input.ParentListCode.Trim());
@@ -292,7 +297,7 @@ namespace Peltafen.Compliance.People
                 DynamicFormData.SetStringValue("ParentListValue", input.ParentListValue.Trim());
             }
 
-
+            customer.DynamicFormData = DynamicFormData;
         }
 
         [AbpAuthorize("People.Permissions.Customers.Edit")]
@@ -337,19 +342,23 @@ namespace Peltafen.Compliance.People
             using (var uow = UnitOfWorkManager.Begin())
             {
                 using (var _CurrentUnitOfWorkProvider = CurrentUnitOfWork.SetTenantId(tenantId))
+                using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
                 {
                     var customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == input.Id);
                     var entityId = input.Id;
 
                     while (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                     {
-                        _CurrentUnitOfWorkProvider.Dispose();
-                        uow.Dispose();
                         var entityIdTenantId = await EntityIdTenantIdRepository.FirstOrDefaultAsync(x => x.Id == entityId);
+                        if (entityIdTenantId == null)
+                        {
+                            break;
+                        }
                         tenantId = entityIdTenantId.TenantId;
-                        var uow1 = UnitOfWorkManager.Begin();
-                        var _CurrentUnitOfWorkProvider1 = CurrentUnitOfWork.SetTenantId(tenantId);
-                        customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == entityId);
+                        using (CurrentUnitOfWork.SetTenantId(tenantId))
+                        {
+                            customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == entityId);
+                        }
                         if (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                         {
                             entityId = customer.Person.Id;
@@ -358,6 +367,7 @@ namespace Peltafen.Compliance.People
 
                     customer.IsDeleted = false;
                 }
+                await uow.CompleteAsync();
             }
         }
         #endregion Customer CRUD
@@ -370,7 +380,7 @@ namespace Peltafen.Compliance.People
         {
             using (CurrentUnitOfWork.SetTenantId(input.TenantId))
             {
-                var customer = await CustomerRepository.FirstOrDefaultAsync(input.Customer.Id);
+                var customer = await CustomerRepository.FirstOrDefaultAsync(input.Customer.Id.Value);
                 // Event changed State
                 EventBus.Trigger<CustomerOficialCuentaChangedEventData>(
                     new CustomerOficialCuentaChangedEventData(input.TenantId, input)
@@ -478,7 +488,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<CustomerDocumentEditDto>(document);
                 result.DefinedDocumentCode = descriptive?.Code;
                 result.DefinedDocumentId = descriptive?.Id;
-                result.DefinedDocumentText = descriptive?.Description;
+                result.DefinedDocumentText = descriptive?.Name;
                 result.File = GetFileDtoFromCustomerDocument(document);
                 var customer = await CustomerRepository.FirstOrDefaultAsync(document.CustomerId);
                 var dynFormData = await DynamicFormHelpers.GetDynFormDataAsync(customer);
@@ -517,7 +527,7 @@ namespace Peltafen.Compliance.People
             {
                 var filteredLinks = CustomerDocumentRepository
                                         .GetAllIncluding(db, x => x.TenantId == input.CustomerIdTenantId
-                                                              || x.CustomerId == input.CustomerId)
+                                                              && x.CustomerId == input.CustomerId)
                                         .OrderByDescending(x => x.DocumentDate);
 
                 var query = from doc in filteredLinks
@@ -531,8 +541,8 @@ namespace Peltafen.Compliance.People
 
 
                 var defindedDocumentmap = await DefinedDocumentRepository.GetAll().ToListAsync();
-                var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, input.CustomerId.Value);
                 var customer = await CustomerRepository.FirstOrDefaultAsync(id: input.CustomerId.Value);
+                var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, customer.PersonId);
 
                 List<Descriptive> descriptiveList = null;
 
@@ -552,12 +562,12 @@ namespace Peltafen.Compliance.People
 
                 var filteredLinksQuery = query
                                            .WhereIf(input.CalifiedTypeId.HasValue && input.CalifiedTypeId.Value != 0, x => x.it == null || x.it.ParentDescriptiveId == input.CalifiedTypeId)
-                                           .PageBy(input)
-                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId);
+                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId)
+                                           .PageBy(input);
 
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
-                var linkDtos = filteredLinksQuery.Select(x => new CustomerDocumentDto()
+                var linkDtos = currentPage.Select(x => new CustomerDocumentDto()
                 {
                     Comment = x.doc.Comment,
                     CustomerId = x.doc.CustomerId,
@@ -573,7 +583,7 @@ namespace Peltafen.Compliance.People
                     VersionType = x.doc.VersionType,
                     Types = defindedDocumentmap,
                     valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                    DocumentName = x.it == null ? "Generico" : x.it.Description,
+                    DocumentName = x.it == null ? "Generico" : x.it.Name,
                     ListValuesClient = descriptiveList
                 }).ToList();
 
@@ -589,9 +599,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverCustomerDocument(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var document = await CustomerDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var document = await CustomerDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            document.IsDeleted = false;
+                document.IsDeleted = false;
+            }
         }
 
         [HttpPost]
@@ -624,8 +637,8 @@ namespace Peltafen.Compliance.People
                                 from it in itLj.DefaultIfEmpty()
                                 select new { doc = doc2, it };
 
-                    var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, input.CustomerId.Value);
                     var customer = await CustomerRepository.FirstOrDefaultAsync(id: input.CustomerId.Value);
+                    var person = await PersonRepository.FirstOrDefaultAsync((int)input.CustomerIpTeanantId, customer.PersonId);
                     List<Descriptive> descriptiveList = new List<Descriptive>();
                     if (input.HostPortalSource == (int)HostPortalSource.Operational)
                     {
@@ -648,10 +661,10 @@ namespace Peltafen.Compliance.People
                                         && x.doc.CustomerId == input.CustomerId
                                         && x.doc.EBankVisibilityLevel == EBankVisibilityLevel.Visible)
                                        .WhereIf(input.CalifiedTypeId.HasValue && input.CalifiedTypeId.Value != 0, x => x.it == null || x.it.ParentDescriptiveId == input.CalifiedTypeId)
-                                        .PageBy(input)
-                                        .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId);
+                                        .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId)
+                                        .PageBy(input);
                     var currentPage = await filteredLinksQuery.ToListAsync();
-                    var linkDtos = filteredLinksQuery.Select(x => new CustomerDocumentDto()
+                    var linkDtos = currentPage.Select(x => new CustomerDocumentDto()
                     {
                         Comment = x.doc.Comment,
                         CustomerId = x.doc.CustomerId,
@@ -667,13 +680,13 @@ namespace Peltafen.Compliance.People
                         VersionType = x.doc.VersionType,
                         Types = defindedDocumentmap,
                         valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                        DocumentName = x.it == null ? "Generico" : x.it.Description,
+                        DocumentName = x.it == null ? "Generico" : x.it.Name,
                         ListValuesClient = descriptiveList
                     }).ToList();
                     result.AddRange(linkDtos);
                 }
                 return new PagedResultDto<CustomerDocumentDto>(
-                               0,
+                               result.Count,
                                result);
             }
         }
@@ -694,12 +707,12 @@ namespace Peltafen.Compliance.People
             {
                 domicilio = ObjectMapper.Map<Domicilio>(input.Domicilio);
                 await DomicilioRepository.InsertAndGetIdAsync(domicilio);
-                var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+                var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == domicilio.Id);
                 if (customer != null)
                 {
                     try { await ExecuteMainDomicilioUpdatedWorker(customer, input.Domicilio.TenantId); } catch { }
                 }
-                var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+                var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == domicilio.Id);
                 if (supplier != null)
                 {
                     try { await ExecuteMainDomicilioUpdatedWorker(supplier, input.Domicilio.TenantId); } catch { }
@@ -707,7 +720,10 @@ namespace Peltafen.Compliance.People
             }
             else
             {
-                await DomicilioRepository.UpdateAsync(tenantId, input.Domicilio);
+                domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
+                input.Domicilio.Id = domicilio.Id;
+                ObjectMapper.Map(input.Domicilio, domicilio);
+                await DomicilioRepository.UpdateAsync(tenantId, domicilio);
             }
 
 
@@ -776,7 +792,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<DomicilioEditDto>(domicilio);
                 result.DomicilyTypeCode = descriptive?.Code;
                 result.DomicilioTypeId = descriptive?.Id;
-                result.DomicilioTypeText = descriptive?.Description;
+                result.DomicilioTypeText = descriptive?.Name;
                 var dynamicFormData = domicilio.DynamicFormData;
                 result.LocationLat = double.Parse(dynamicFormData.GetStringValue("LocationLat", "0")) != 0 ? (Double?)double.Parse(dynamicFormData.GetStringValue("LocationLat", "0")) : null;
                 result.LocationLng = double.Parse(dynamicFormData.GetStringValue("LocationLng", "0")) != 0 ? (Double?)double.Parse(dynamicFormData.GetStringValue("LocationLng", "0")) : null;
@@ -865,9 +881,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverDomicilio(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            domicilio.IsDeleted = false;
+                domicilio.IsDeleted = false;
+            }
         }
 
         [AbpAuthorize("People.Permissions.Domicilios.Edit", "People.Permissions.Suppliers.External")]
@@ -877,14 +896,16 @@ namespace Peltafen.Compliance.People
             int tenantId = input.Id.ToTenantId();
             var domicilio = await DomicilioRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+            var customer = await CustomerRepository.FirstOrDefaultAsync(x => x.PersonId == domicilio.PersonId && x.PersonIdTenantId == domicilio.PersonTenantId);
             if (customer != null)
             {
+                customer.MainDomicilioId = domicilio.Id;
                 try { await ExecuteMainDomicilioUpdatedWorker(customer, tenantId); } catch { }
             }
-            var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.MainDomicilioId == input.Id);
+            var supplier = await SupplierRepository.FirstOrDefaultAsync(x => x.PersonId == domicilio.PersonId && x.PersonIdTenantId == domicilio.PersonTenantId);
             if (supplier != null)
             {
+                supplier.MainDomicilioId = domicilio.Id;
                 try { await ExecuteMainDomicilioUpdatedWorker(supplier, tenantId); } catch { }
             }
         }
@@ -900,7 +921,7 @@ namespace Peltafen.Compliance.People
 
             var result = ObjectMapper.Map<IdentificationTypeDto>(input);
 
-            if (input.Id.Value == 0)
+            if (input.Id.GetValueOrDefault() == 0)
             {
                 var identificationType = ObjectMapper.Map<IdentificationType>(input);
                 await IdentificationTypeRepository.InsertOrUpdateAndGetIdAsync(identificationType);
@@ -927,7 +948,7 @@ namespace Peltafen.Compliance.People
             var dta = (from dt in _dynamicEntityPropertyRepository.GetAll().Where(x => x.TenantId == tenantId)
                        join dt1 in _dynamicPropertyRepository.GetAll().Where(x => x.TenantId == tenantId) on dt.DynamicPropertyId equals dt1.Id
                        join dt2 in _dynamicPropertyValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt1.Id equals dt2.DynamicPropertyId
-                       join dt3 in _dynamicItemValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt2.Value.ToString() equals dt3.Id.ToString()
+                       join dt3 in _dynamicItemValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt2.Value equals dt3.Id.ToString()
                        select dt3).ToArray();
 
             if (dta.Where(x => x.Value == descriptiveGrid.Id.ToString()).ToArray().Length == 0)
@@ -989,9 +1010,12 @@ namespace Peltafen.Compliance.People
         public async Task RestoreDeletedIdentificationType(EntityDto<long> input)
         {
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
-            var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
 
-            descriptiveGrid.IsDeleted = false;
+                descriptiveGrid.IsDeleted = false;
+            }
 
         }
 
@@ -1060,8 +1084,8 @@ namespace Peltafen.Compliance.People
                     .GetAll().OrderBy(x => x.Order)
                     .Where(x => x.TenantId == tenantId && x.DataType == IdentificationDataType.Person)
                     .ToListAsync();
-                var empresas = await CommonsAppService.GetEmpresas();
-                var sucursal = await db.Sucursals.Where(x => x.Id == person.SucursalId).FirstOrDefaultAsync();
+                var empresas = await CommonsAppService.GetEmpresasForSelect();
+                var sucursal = await db.Sucursales.Where(x => x.Id == person.SucursalId).FirstOrDefaultAsync();
                 var result = new PersonEditDto()
                 {
                     Person = ObjectMapper.Map<PersonDto2>(person),
@@ -1070,7 +1094,7 @@ namespace Peltafen.Compliance.People
                 };
                 if (person.SucursalId != null)
                 {
-                    result.Person.SucursalCode = sucursal.Codigo;
+                    result.Person.SucursalCode = sucursal.Code;
                 }
 
                 result.Person.CompanyCode = await db.Persons.Where(x => x.Id == input.Id).Select(x => x.CompanyId.ToString()).FirstOrDefaultAsync();
@@ -1396,7 +1420,7 @@ namespace Peltafen.Compliance.People
                     actividad = query_res.doc;
                     var result = ObjectMapper.Map<PersonActividadEditDto>(actividad);
                     result.DescriptiveId = query_res.doc.DescriptiveId;
-                    result.DescriptiveDescription = query_res.it == null ? null : query_res.it.Description;
+                    result.DescriptiveDescription = query_res.it == null ? null : query_res.it.Name;
                     return result;
                 }
                 actividad = await PersonActividadRepository.FirstOrDefaultAsync(actividadTenantId, input.Id);
@@ -1435,7 +1459,7 @@ namespace Peltafen.Compliance.People
                         if (x.it != null)
                         {
                             x.doc.DescriptiveId = x.it.Id;
-                            x.doc.DescriptiveDescription = x.it.Description;
+                            x.doc.DescriptiveDescription = x.it.Name;
                         }
                         return x.doc;
                     }
@@ -1521,7 +1545,7 @@ namespace Peltafen.Compliance.People
 
             // Setting DocumentNumber for Person
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
-            var table = _dynamicEntityPropertyRepository.GetAll().Where(x => x.DynamicProperty.PropertyName == "Code" && x.DynamicEntityProperties.PropertyName == "IdentificationType").FirstOrDefault().TableName;
+            var table = _dynamicEntityPropertyRepository.GetAll().Where(x => x.DynamicProperty.PropertyName == "Code" && x.EntityFullName == "IdentificationType").FirstOrDefault().EntityFullName;
             var cCNProvider = await DynamicFormHelpers.GetDynamicComboItemValueByTableAsync(table, input.RegisterPspId);
             var r = input.RegisterPspId;
             if (r != null && r.ToString() != "0")
@@ -1749,11 +1773,11 @@ namespace Peltafen.Compliance.People
                 var queryTrade = from dd in DueDilligenceProcessRepository.GetAll().Where(x => x.TenantId == tenantId)
                                  join sith in SupplierInTradeHistoryRepository
                                     .GetAll().Where(x => x.SupplierId == input.Id)
-                                    on dd.SubjectId
+                                    on dd.ProcessId
                                     equals sith.SupplierId
                                  let queryTradeResult = dd.Result == DueDilligenceProcessResult.Approved
-                                 let supplierId = dd.SubjectId
-                                 let supplierTenantId = dd.SubjectTenantId
+                                 let supplierId = dd.ProcessId
+                                 let supplierTenantId = dd.TenantId
 
                                  select new { sith, dd, queryTradeResult, supplierId, supplierTenantId };
 
@@ -1875,7 +1899,7 @@ namespace Peltafen.Compliance.People
                     CancelNotes = x.re.CancelNotes,
                     CreatorUserEmail = x.userEmailAddress,
                     CreatorUserProfilePictureId = x.userProfilePictureId,
-                    CustomerId = (long)x.re.SubjectId,
+                    CustomerId = (long)x.re.ProcessId,
                     CustomerLegalIdentityDate = x.sup != null ? x.sup.DynamicFormData.GetData<DateTime>("legalIdentityDate") : DateTime.MinValue,
                     CustomerLegalIdentityName = x.sup != null ? x.per.DynamicFormData.GetStringValue("LegalIdentityName") : null,
                     Id = x.re.Id,
@@ -1961,7 +1985,7 @@ namespace Peltafen.Compliance.People
             {
 
                 var query = from su in SupplierRepository.GetAll().Where(x => x.Id == supplierId)
-                            join dig in DueDilligenceProcessRepository.GetAll() on su.Id equals dig.SubjectId
+                            join dig in DueDilligenceProcessRepository.GetAll() on su.Id equals dig.ProcessId
                             select new { userEmail = su.CreatorUserId, StateSubject = su.State, SubjectId = su.Id,
                                 Id = dig.Id
                                 ,dig.State
@@ -1969,10 +1993,10 @@ namespace Peltafen.Compliance.People
                                 , provider = dig.Provider
                                 , requestDate = dig.RequestDate
                                 , dig.RecordProject
-                                , dig.SubjectType
+                                , dig.ProcessType
                                 , dig.RegisterSourceType
                                 , dig.Status
-                                , dig.SubjectTenantId
+                                , dig.TenantId
                             };
                 var result = query.FirstOrDefault();
 
@@ -1990,7 +2014,7 @@ namespace Peltafen.Compliance.People
                     var externalFileStorage = await ExternalFileStorageRepository.FirstOrDefaultAsync(
                                                             x => x.DynamicFormData.GetStringValue("ProviderId") == result.provider.ToString()
                                                               && x.DynamicFormData.GetStringValue("SubjectId") == result.SubjectId.ToString()
-                                                              && x.DynamicFormData.GetStringValue("SubjectType") == result.SubjectType
+                                                              && x.DynamicFormData.GetStringValue("SubjectType") == result.ProcessType.ToString()
                                                               && x.DynamicFormData.GetStringValue("EFTCode") == result.Id.ToString()
                                                               && x.DynamicFormData.GetStringValue("Type") == eft003Type
                                                      );
@@ -1999,7 +2023,7 @@ namespace Peltafen.Compliance.People
 
                 if (result != null)
                 {
-                    externalSupplierTenantId = (int)result.SubjectTenantId;
+                    externalSupplierTenantId = (int)result.TenantId;
                     using (CurrentUnitOfWork.SetTenantId(externalSupplierTenantId))
                     {
                         result = query.FirstOrDefault();
@@ -2010,7 +2034,7 @@ namespace Peltafen.Compliance.People
                 var descriptiveList = await DynamicFormHelpers.GetValuesForItemAsync(groupingValues: "DENEGATION_DOCTYPE", riskLevel: WsRiskLevel.Low);
 
 #pragma warning disable CA1307 // Specify StringComparison
-                if (suppplierUserPermission && (result?.StateSubject == 0 || result?.StateSubject == 1) && (result?.Status == (int)DueDilligenceProcessStatus.InProggess || result?.Status == (int)DueDilligenceProcessStatus.Suspend || result?.Status == (int)DueDilligenceProcessStatus.NotStarted) && result?.State == DueDilligenceProcessState.Requested && descriptiveList.Any(x => x.Description.Contains("EBank")))
+                if (suppplierUserPermission && (result?.StateSubject == 0 || result?.StateSubject == 1) && (result?.Status == (int)DueDilligenceProcessStatus.InProggess || result?.Status == (int)DueDilligenceProcessStatus.Suspend || result?.Status == (int)DueDilligenceProcessStatus.NotStarted) && result?.State == DueDilligenceProcessState.Requested && descriptiveList.Any(x => x.Name.Contains("EBank")))
                 {
                     return new SupplierExternalFormDto()
                     {
@@ -2085,7 +2109,7 @@ namespace Peltafen.Compliance.People
                         Account = ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccountDto>(account)
                     };
                     result.Account.BankId = query_res.doc.BankId;
-                    result.Account.BankIdDescription = query_res.it == null ? null : query_res.it.Description;
+                    result.Account.BankIdDescription = query_res.it == null ? null : query_res.it.Name;
                     return result;
                 }
                 account = await SupplierBankAccountRepository.FirstOrDefaultAsync(tenantId, input.Id);
@@ -2131,7 +2155,7 @@ namespace Peltafen.Compliance.People
                 {
                     SupplierId = x.doc.SupplierId,
                     BankId = x.doc.BankId,
-                    BankIdDescription = x.it == null ? null : x.it.Description,
+                    BankIdDescription = x.it == null ? null : x.it.Name,
                     BankCode = x.doc.BankCode,
                     BankName = x.doc.BankName,
                     SwiftCode = x.doc.SwiftCode,
@@ -2257,7 +2281,7 @@ namespace Peltafen.Compliance.People
                 var result = ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierDocumentEditDto>(document);
                 result.DefinedDocumentCode = descriptive?.Code;
                 result.DefinedDocumentId = descriptive?.Id;
-                result.DefinedDocumentText = descriptive?.Description;
+                result.DefinedDocumentText = descriptive?.Name;
                 result.File = GetFileDtoFromSupplierDocument(document);
                 var supplier = await SupplierRepository.FirstOrDefaultAsync(document.SupplierId);
                 var dynFormData = await DynamicFormHelpers.GetDynFormDataAsync(supplier.Person);
@@ -2355,7 +2379,7 @@ namespace Peltafen.Compliance.People
                     VersionType = x.doc.VersionType,
                     Types = defindedDocumentmap,
                     valueInDynamicForm = DynamicFormHelpers.GetDynFormDataAsync(person).Result,
-                    DocumentName = x.it == null ? "Generico" : x.it.Description,
+                    DocumentName = x.it == null ? "Generico" : x.it.Name,
                     ListValuesClient = descriptiveList
                 }).ToList();
 
@@ -2391,7 +2415,7 @@ namespace Peltafen.Compliance.People
         {
             int tenantId = input.Id.ToTenantId();
             long result;
-            var customer = await CustomerRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            var customer = await CustomerRepository.FirstOrDefaultAsync(tenantId, input.Kyc.CustomerId);
 
             Peltafen.Compliance.People.Customers.CustomerKycDocModel doc = null;
 
@@ -2429,6 +2453,9 @@ namespace Peltafen.Compliance.People
                         //Guardar el documento en el DMS
                         var dmsDocumentDir = await DMSDocumentTypeRepository.FirstOrDefaultAsync(x => x.Code == (input.DmsDocumentTypeDir ?? "kyc"));
                         var kycFile = $"{Guid.NewGuid()}{Path.GetExtension(documentFile.FileName)}";
+                        var kycFormData = await DynamicFormHelpers.GetDynFormDataAsync(input.Kyc);
+                        kycFormData.SetStringValue("KycFile", kycFile);
+                        await DynamicFormHelpers.SaveDynamicFormDataAsync(input.Kyc, kycFormData);
                         var memberStoredFile = new MemberStoredFile()
                         {
                             TenantId = input.CustomerIdTenantId,
@@ -2441,7 +2468,7 @@ namespace Peltafen.Compliance.People
 
                         var memberfilecode = new MembersFileCodes()
                         {
-                            SucursalCode = sucursal.Codigo,
+                            SucursalCode = sucursal.Code,
                             ReferenceDateTnx = DateTime.UtcNow,
                             OriginDate = DateTime.UtcNow,
                             UploadDate = DateTime.UtcNow,
@@ -2449,7 +2476,7 @@ namespace Peltafen.Compliance.People
                             CustomerId = customer.Id
                         };
 
-                        var (contentLength, sourcePath, sourceName) = (bytes.Length, "FileDtoConsts.WebUploadFolder", (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
+                        var (contentLength, sourcePath, sourceName) = (bytes.Length, FileDtoConsts.WebUploadFolder, (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
 
 
                         var member = (await DynamicFormHelpers.GetWorkerInputMemberAsync(customer)).SenderMember;
@@ -2477,10 +2504,10 @@ namespace Peltafen.Compliance.People
             int tenantId = input.PersonIdTenantId;
             using (var db = ComplianceDbContextProvider.GetDbContext())
             {
-                var filteredLinks = CustomerKycRepository
+                var filteredLinks = (await CustomerKycRepository
                     .GetAllIncluding(db, x => x.TenantId == input.CustomerIdTenantId
                                           && x.CustomerId == input.CustomerId 
-                                          && x.DynamicFormData != null)
+                                          && x.SerializedDynFormData != null).ToListAsync()).AsQueryable()
                                           .WhereIf(input.IsSupplier == null || !input.IsSupplier.Value, x => x.DynamicFormData.GetStringValue("ClientType") != "DataToIntranet")
                                           .WhereIf(input.IsFromProject.HasValue == true, x => x.RiskAssessmentProjectTenantId == input.IsFromProject)
                                           .OrderByDescending(x => x.CreationTime);
@@ -2494,9 +2521,9 @@ namespace Peltafen.Compliance.People
                                            .PageBy(input)
                                            .OrderByDescending(x => x.cust.CreationTime);
 
-                var currentPage = await filteredLinksQuery.ToListAsync();
+                var currentPage = filteredLinksQuery.ToList();
 
-                var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (long)x.SucursalId).FirstOrDefaultAsync();
+                var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (int)x.SucursalId).FirstOrDefaultAsync();
                 var customer = await db.Customers.FirstOrDefaultAsync(x => x.Id == input.CustomerId && x.TenantId == input.CustomerIdTenantId);
                 
                 var y = default(CustomerKycResultDto);
@@ -2523,7 +2550,7 @@ namespace Peltafen.Compliance.People
                 
 
                 return new PagedResultDto<Peltafen.Compliance.People.Customers.CustomerKycDto>(
-                           await query.CountAsync(),
+                           query.Count(),
                            results.Select(x => x.CustomerKyc).ToList()
                 );
             }
