@@ -87,6 +87,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                 GetOrCreateRole(tenant.Id, StaticRoleNames.Tenants.User, true);
                 GrantAll(tenantAdminRole, MultiTenancySides.Tenant);
                 CreateAdminIfMissing(tenant.Id, tenantAdminRole, "admin@default.peltafen.local");
+                new PeopleSeedBuilder(_context, tenant.Id).Create();
+                SupplierSeedBuilder.Create(_context, tenant.Id);
             }
 
             private Role GetOrCreateRole(int? tenantId, string name, bool isDefault)

@@ -111,6 +111,17 @@ namespace Abp.EntityFrameworkCore.Repositories
             return entity.Id;
         }
 
+        public override async Task<TPrimaryKey> InsertOrUpdateAndGetIdAsync(TEntity entity)
+        {
+            entity = await InsertOrUpdateAsync(entity);
+            if (entity.IsTransient())
+            {
+                await Context.SaveChangesAsync(CancellationTokenProvider.Token);
+            }
+
+            return entity.Id;
+        }
+
         public override TEntity Update(TEntity entity)
         {
             AttachIfNot(entity);

@@ -93,7 +93,7 @@ namespace Peltafen.Compliance.Tests.Commons
             Assert.Equal(state, Assert.Single((await _service.GetStates(country)).Items).Id);
             Assert.Equal(city, Assert.Single((await _service.GetCities(state)).Items).Id);
             Assert.Equal(north.Id, Assert.Single(await _service.GetSucursalesForSelect(empresa.Id), s => s.IsHeadquarter).Id);
-            Assert.Equal(2, (await _service.GetSucursalesForUIList(new SucursalListInput { BranchOfficeId = main.Id, Filter = "0", MaxResultCount = 10 })).TotalCount);
+            Assert.Equal(3, (await _service.GetSucursalesForUIList(new SucursalListInput { BranchOfficeId = main.Id, Filter = "0", MaxResultCount = 10 })).TotalCount);
             await _service.DeleteSucursal(new EntityDto(north.Id));
             Assert.Single(await _service.GetSucursalesForSelect(empresa.Id));
             await _service.RecoverDeletedSucursal(new EntityDto(north.Id));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.DynamicEntityProperties.Dto;
@@ -13,6 +14,12 @@ namespace Peltafen.Compliance.Tests.DynamicEntityProperties
     public class DynamicEntityPropertyAppServiceTests : ComplianceTestBase
     {
         private static readonly string UserEntity = typeof(User).FullName;
+
+        public DynamicEntityPropertyAppServiceTests()
+        {
+            // These tests count their own properties: the seeded Code of the identification types is set aside.
+            UsingDbContext(c => c.DynamicEntityProperties.ExecuteDelete() + c.DynamicProperties.ExecuteDelete());
+        }
 
         [Fact]
         public void The_definitions_list_the_input_types_and_the_entities()

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.DynamicEntityProperties.Dto;
 using Xunit;
@@ -10,6 +11,12 @@ namespace Peltafen.Compliance.Tests.DynamicEntityProperties
 {
     public class DynamicPropertyAppServiceTests : ComplianceTestBase
     {
+        public DynamicPropertyAppServiceTests()
+        {
+            // These tests count their own properties: the seeded Code of the identification types is set aside.
+            UsingDbContext(c => c.DynamicEntityProperties.ExecuteDelete() + c.DynamicProperties.ExecuteDelete());
+        }
+
         [Fact]
         public async Task Dynamic_properties_are_added_listed_updated_and_deleted()
         {

@@ -113,7 +113,7 @@ namespace Peltafen.Compliance.Tests.Organizations
 
             Assert.Equal("User", Assert.Single((await _service.GetOrganizationUnitRoles(new GetOrganizationUnitRolesInput { Id = unit })).Items).Name);
             Assert.DoesNotContain((await _service.FindRoles(new FindOrganizationUnitRolesInput { OrganizationUnitId = unit })).Items, r => r.Value == roleId.ToString());
-            Assert.Equal(2, (await _service.FindRoles(new FindOrganizationUnitRolesInput())).TotalCount);
+            Assert.Equal(3, (await _service.FindRoles(new FindOrganizationUnitRolesInput())).TotalCount);
 
             await _service.RemoveRoleFromOrganizationUnit(new RoleToOrganizationUnitInput { RoleId = roleId, OrganizationUnitId = unit });
 
