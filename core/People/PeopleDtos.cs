@@ -93,8 +93,28 @@ namespace Peltafen.Compliance.People
         public int PersonIdTenantId { get; set; }
     }
 
+    [AutoMapTo(typeof(Person))]
     public class PersonEditInput
     {
+        public long? Id { get; set; }
+
+        public int? EmpresaId { get; set; }
+
+        public int? CompanyId { get; set; }
+
+        public long? SucursalId { get; set; }
+
+        public string PersonType { get; set; }
+
+        public long? TipoDocumentoIdentidadId { get; set; }
+
+        public string DocumentNumber { get; set; }
+
+        public string FirstNames { get; set; }
+
+        public string LastNames { get; set; }
+
+        public DynFormData DynamicFormData { get; set; }
     }
 
     [AutoMapFrom(typeof(Person))]

@@ -1010,7 +1010,15 @@ namespace Peltafen.Compliance.People
         [HttpPost]
         public async Task<PersonEditInput> CreateOrUpdatePerson(PersonEditInput input)
         {
-           return input;
+            var person = input.Id == null ? ObjectMapper.Map<Person>(input) : ObjectMapper.Map(input, await PersonRepository.GetAsync(input.Id.Value));
+
+            var validateResult = await DynamicFormHelpers.ValidateDynamicFormAsync(person);
+            if (!validateResult.success)
+                throw new UserFriendlyException(validateResult.validationError, validateResult.validationError, BindInvalidErrors(validateResult.validationResults));
+
+            person.MarkModified();
+            input.Id = await PersonRepository.InsertOrUpdateAndGetIdAsync(person);
+            return input;
         }
 
         [AbpAuthorize("People.Permissions.Edit")]
@@ -1033,18 +1041,22 @@ namespace Peltafen.Compliance.People
             using (var uow = UnitOfWorkManager.Begin())
             {
                 using (var _CurrentUnitOfWorkProvider = CurrentUnitOfWork.SetTenantId(tenantId))
+                using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
                 {
                     var person = await PersonRepository.FirstOrDefaultAsync(x => x.Id == input.Id);
                     var entityId = input.Id;
                     while (!person.ActivationFlag.HasValue || !person.ActivationFlag.Value)
                     {
-                        _CurrentUnitOfWorkProvider.Dispose();
-                        uow.Dispose();
                         var entityIdTenantId = await EntityIdTenantIdRepository.FirstOrDefaultAsync(x => x.Id == entityId);
+                        if (entityIdTenantId == null)
+                        {
+                            break;
+                        }
                         tenantId = entityIdTenantId.TenantId;
-                        var uow1 = UnitOfWorkManager.Begin();
-                        var _CurrentUnitOfWorkProvider1 = CurrentUnitOfWork.SetTenantId(tenantId);
-                        person = await PersonRepository.FirstOrDefaultAsync(x => x.Id == entityId);
+                        using (CurrentUnitOfWork.SetTenantId(tenantId))
+                        {
+                            person = await PersonRepository.FirstOrDefaultAsync(x => x.Id == entityId);
+                        }
                         if (!person.ActivationFlag.HasValue || !person.ActivationFlag.Value)
                         {
                             entityId = person.Id;
@@ -1052,6 +1064,7 @@ namespace Peltafen.Compliance.People
                     }
                     person.IsDeleted = false;
                 }
+                await uow.CompleteAsync();
             }
         }
 
@@ -1350,7 +1363,7 @@ namespace Peltafen.Compliance.People
             using (var db = ComplianceDbContextProvider.GetDbContext())
             {
                 var persons = db.Persons
-                .Where(x => x.DynamicFormData != null && x.PersonType == input.PersonType && x.DeleterUserId == null).ToList();
+                .Where(x => x.SerializedDynFormData != null && x.PersonType == input.PersonType && x.DeleterUserId == null).ToList();
 
                 return persons.FirstOrDefault(x => exact ? x.DynamicFormData.MatchData(formData) : x.DynamicFormData.MatchData(formData))?.MapPersonDto2(ObjectMapper);
             }
@@ -1470,9 +1483,12 @@ namespace Peltafen.Compliance.People
         {
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
             int actividadTenantId = input.Id.ToTenantId();
-            var actividad = await PersonActividadRepository.FirstOrDefaultAsync(actividadTenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var actividad = await PersonActividadRepository.FirstOrDefaultAsync(actividadTenantId, input.Id);
 
-            actividad.IsDeleted = false;
+                actividad.IsDeleted = false;
+            }
 
         }
 
@@ -1549,6 +1565,7 @@ namespace Peltafen.Compliance.People
             }
 
             Peltafen.Compliance.People.Suppliers.Supplier supplier;
+            var isNew = input.Id == null;
             var tenantId = input.Id.GetValueOrDefault().ToTenantId();
             if (input.Id.GetValueOrDefault() == 0)
             {
@@ -1618,7 +1635,7 @@ namespace Peltafen.Compliance.People
                 if (!validateResult.success)
                     throw new UserFriendlyException(validateResult.validationError, validateResult.validationError, BindInvalidErrors(validateResult.validationResults));
 
-                await SupplierRepository.InsertAsync(supplier);
+                await SupplierRepository.InsertAndGetIdAsync(supplier);
                 // Setting Person IsSupplier Flag
                 person.IsSupplier = true;
 
@@ -1678,7 +1695,7 @@ namespace Peltafen.Compliance.People
                 await DynamicFormHelpers.SaveDynamicFormDataAsync(person, personFormData);
             }
             // Create Event SupplierCreated 
-            if (input.Id == null)
+            if (isNew)
             {
                 input.Id = supplier.Id;
 
@@ -1707,7 +1724,7 @@ namespace Peltafen.Compliance.People
 
         private void CreateSupplierEditValue(Peltafen.Compliance.People.Suppliers.Supplier supplier, Peltafen.Compliance.People.Suppliers.SupplierEditInput input)
         {
-            var DynamicFormData = supplier.DynamicFormData;
+            var DynamicFormData = supplier.DynamicFormData ?? new DynFormData();
 
             if (!String.IsNullOrEmpty(input.ParentListCode))
             {
@@ -1723,6 +1740,8 @@ namespace Peltafen.Compliance.People
             {
                 DynamicFormData.SetStringValue("LegalTypeCode", input.LegalTypeCode.Trim());
             }
+
+            supplier.DynamicFormData = DynamicFormData;
         }
 
         [AbpAuthorize("People.Permissions.Suppliers.Edit")]
@@ -1864,10 +1883,10 @@ namespace Peltafen.Compliance.People
                             };
 
                 var filteredLinksQuery = query
-                                            .WhereIf(input.RiskLevel.HasValue, x => x.per != null && x.per.DynamicFormData.GetStringValue("RiskUserLevel") == input.RiskLevel.Value.ToString())
+                                            .WhereIf(input.RiskLevel.HasValue, x => x.per != null && PersonIdsOfRiskLevel(input.RiskLevel.Value).Contains(x.per.Id))
                                             .WhereIf(input.DueDilligenceResult.HasValue, x => x.sup != null && x.sup.DueDilligenceResult == input.DueDilligenceResult)
-                                            .PageBy(input)
-                                            .OrderBy(x => x.sup.SupplierName);
+                                            .OrderBy(x => x.sup.SupplierName)
+                                            .PageBy(input);
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
                 var linkDtos = filteredLinksQuery.Select(x => new SupplierDueDilligenceProcessDto
@@ -1911,7 +1930,7 @@ namespace Peltafen.Compliance.People
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
             using (var db = ComplianceDbContextProvider.GetDbContext())
             {
-                var queryDdp = from sddpn in SupplierDueDilligenceProcessRepository.GetAll().Where(m => m.Id == supplierDueDilligenceProcessId)
+                var queryDdp = from sddpn in SupplierDueDilligenceProcessRepository.GetAllIncluding(m => m.StateDocumentNegation).Where(m => m.Id == supplierDueDilligenceProcessId)
                                from personn in PersonRepository.GetAll()
                                where personn.TenantId == sddpn.SubjectTenantId && personn.Id == sddpn.SubjectId && personn.DeleterUserId == null
                                let supplier =
@@ -1944,7 +1963,7 @@ namespace Peltafen.Compliance.People
                                ,
                                    resultDateValue = date
                                ,
-                                   resultProvider = prov.ToString()
+                                   resultProvider = prov
                                ,
                                    resultCode = code
                                ,
@@ -2050,8 +2069,8 @@ namespace Peltafen.Compliance.People
         {
             var supplier = await SupplierRepository.FirstOrDefaultAsync(input.Id.Value.ToTenantId(), input.Id);
 
-            var account = ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccount>(input.Account);
-            await SupplierBankAccountRepository.InsertAndGetIdAsync(account);
+            var account = input.Account.Id == 0 ? ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccount>(input.Account) : ObjectMapper.Map(input.Account, await SupplierBankAccountRepository.GetAsync(input.Account.Id));
+            await SupplierBankAccountRepository.InsertOrUpdateAndGetIdAsync(account);
             await SupplierRepository.UpdateAsync(supplier);
         }
 
@@ -2112,7 +2131,7 @@ namespace Peltafen.Compliance.People
 
                 var filteredLinks = SupplierBankAccountRepository
                                         .GetAllIncluding(db, x => x.TenantId == input.SupplierIdTenantId
-                                                              || x.SupplierId == input.SupplierId)
+                                                              && x.SupplierId == input.SupplierId)
                                         .OrderByDescending(x => x.CreationTime);
 
                 var query = from doc in filteredLinks
@@ -2130,11 +2149,11 @@ namespace Peltafen.Compliance.People
                             select new { doc, it };
 
                 var filteredLinksQuery = query
-                                            .PageBy(input)
-                                            .OrderByDescending(x => x.doc.CreationTime);
+                                            .OrderByDescending(x => x.doc.CreationTime)
+                                            .PageBy(input);
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
-                var linkDtos = filteredLinksQuery.Select(x => new Peltafen.Compliance.People.Suppliers.SupplierBankAccountDto()
+                var linkDtos = currentPage.Select(x => new Peltafen.Compliance.People.Suppliers.SupplierBankAccountDto()
                 {
                     SupplierId = x.doc.SupplierId,
                     BankId = x.doc.BankId,
@@ -2176,9 +2195,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverSupplierBankAccount(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var account = await SupplierBankAccountRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var account = await SupplierBankAccountRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            account.IsDeleted = false;
+                account.IsDeleted = false;
+            }
 
         }
 
@@ -2266,7 +2288,7 @@ namespace Peltafen.Compliance.People
                 result.DefinedDocumentId = descriptive?.Id;
                 result.DefinedDocumentText = descriptive?.Name;
                 result.File = GetFileDtoFromSupplierDocument(document);
-                var supplier = await SupplierRepository.FirstOrDefaultAsync(document.SupplierId);
+                var supplier = await SupplierRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == document.SupplierId);
                 var dynFormData = await DynamicFormHelpers.GetDynFormDataAsync(supplier.Person);
 
                 var type = (from et in db.Descriptives.Where(x => x.Id == descriptiveId)
@@ -2311,7 +2333,7 @@ namespace Peltafen.Compliance.People
 
                 var filteredLinks = SupplierDocumentRepository
                                         .GetAllIncluding(db,x => x.TenantId == input.SupplierIdTenantId
-                                                        || x.SupplierId == input.SupplierId)
+                                                        && x.SupplierId == input.SupplierId)
                                         .OrderByDescending(x => x.DocumentDate);
 
                 var query = from doc in filteredLinks
@@ -2324,7 +2346,7 @@ namespace Peltafen.Compliance.People
 
 
 
-                var person = await PersonRepository.FirstOrDefaultAsync((int)input.SupplierIpTenanatId, input.SupplierId.Value);
+                var person = await PersonRepository.FirstOrDefaultAsync((int)input.SupplierIpTenanatId, supplier.PersonId);
                 var defindedDocumentmap = await DefinedDocumentRepository.GetAll().ToListAsync();
                 List<Descriptive> descriptiveList = null;
 
@@ -2341,12 +2363,12 @@ namespace Peltafen.Compliance.People
 
                 var filteredLinksQuery = query
                                            .WhereIf(input.CalifiedTypeId.HasValue && input.CalifiedTypeId.Value != 0, x => x.it == null || x.it.ParentDescriptiveId == input.CalifiedTypeId)
-                                           .PageBy(input)
-                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId);
+                                           .OrderByDescending(x => x.it == null ? 0 : x.it.ParentDescriptiveId)
+                                           .PageBy(input);
 
                 var currentPage = await filteredLinksQuery.ToListAsync();
 
-                var linkDtos = filteredLinksQuery.Select(x => new Peltafen.Compliance.People.Suppliers.SupplierDocumentDto()
+                var linkDtos = currentPage.Select(x => new Peltafen.Compliance.People.Suppliers.SupplierDocumentDto()
                 {
                     Comment = x.doc.Comment,
                     SupplierId = x.doc.SupplierId,
@@ -2379,9 +2401,12 @@ namespace Peltafen.Compliance.People
         public async Task RecoverSupplierDocument(EntityDto<long> input)
         {
             int tenantId = input.Id.ToTenantId();
-            var document = await SupplierDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
+            using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
+            {
+                var document = await SupplierDocumentRepository.FirstOrDefaultAsync(tenantId, input.Id);
 
-            document.IsDeleted = false;
+                document.IsDeleted = false;
+            }
 
         }
 

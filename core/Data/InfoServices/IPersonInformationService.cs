@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Domain.Repositories;
-using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
@@ -10,7 +9,8 @@ using Peltafen.Compliance.People.Suppliers;
 namespace Peltafen.Compliance.Data.InfoServices
 {
     /// <summary>
-    /// Adds to a person's viewer what one side of the register knows of the person.
+    /// Adds to a person's viewer what one side of the register knows of the person. The viewer asks all of them at
+    /// once on the request's one context, so each reads to its end before it returns.
     /// </summary>
     public interface IPersonInformationService
     {
@@ -26,9 +26,10 @@ namespace Peltafen.Compliance.Data.InfoServices
             _customerRepository = customerRepository;
         }
 
-        public async Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
+        public Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
         {
-            viewer.IsCustomer = await _customerRepository.GetAll().AnyAsync(c => c.PersonId == person.Id && c.PersonIdTenantId == person.TenantId);
+            viewer.IsCustomer = _customerRepository.GetAll().Any(c => c.PersonId == person.Id && c.PersonIdTenantId == person.TenantId);
+            return Task.CompletedTask;
         }
     }
 
@@ -41,9 +42,10 @@ namespace Peltafen.Compliance.Data.InfoServices
             _supplierRepository = supplierRepository;
         }
 
-        public async Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
+        public Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
         {
-            viewer.IsSupplier = await _supplierRepository.GetAll().AnyAsync(s => s.PersonId == person.Id && s.PersonIdTenantId == person.TenantId);
+            viewer.IsSupplier = _supplierRepository.GetAll().Any(s => s.PersonId == person.Id && s.PersonIdTenantId == person.TenantId);
+            return Task.CompletedTask;
         }
     }
 
@@ -59,12 +61,13 @@ namespace Peltafen.Compliance.Data.InfoServices
             _context = context;
         }
 
-        public async Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
+        public Task AddPersonInformationAsync(PersonViewerDto viewer, Person person)
         {
-            viewer.IdentificationName = await _context.IdentificationType
+            viewer.IdentificationName = _context.IdentificationType
                 .Where(t => t.Id == person.TipoDocumentoIdentidadId)
                 .Select(t => t.Name)
-                .FirstOrDefaultAsync();
+                .FirstOrDefault();
+            return Task.CompletedTask;
         }
     }
 }

@@ -126,10 +126,14 @@ namespace Peltafen.Compliance.Data.DynamicForms
             return id?.ToString();
         }
 
-        public async Task<ComboItem> GetDynamicComboItemValueAsync(long? id)
+        /// <summary>
+        /// Reads to its end before it returns: the people service starts several of these at once on the request's
+        /// one context.
+        /// </summary>
+        public Task<ComboItem> GetDynamicComboItemValueAsync(long? id)
         {
-            var descriptive = id == null ? null : await _descriptiveRepository.FirstOrDefaultAsync(id.Value);
-            return descriptive == null ? null : new ComboItem(descriptive);
+            var descriptive = id == null ? null : _descriptiveRepository.FirstOrDefault(id.Value);
+            return Task.FromResult(descriptive == null ? null : new ComboItem(descriptive));
         }
 
         public Task<ComboItem> GetDynamicComboItemValueAsync(string id)
