@@ -38,5 +38,10 @@ namespace Peltafen.Compliance.Agent
         {
             return TryGetValue(name, out var value) ? value : null;
         }
+
+        public JobArgument ArgumentOf(string name)
+        {
+            return new JobArgument(name, GetArgumentValue(name));
+        }
     }
 }

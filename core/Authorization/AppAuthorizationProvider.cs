@@ -74,6 +74,8 @@ namespace Peltafen.Compliance.Authorization
             pycModule.CreateChildPermission(AppPermissions.PycModule_Reader, L("Reader"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission(AppPermissions.Data_Configuration, L("DataConfiguration"), multiTenancySides: MultiTenancySides.Tenant);
             context.CreatePermission("WorkflowsModule.Manage", L("WorkflowsModule"), multiTenancySides: MultiTenancySides.Tenant);
+            var riskMatrix = context.CreatePermission("RiskMatrixModule", L("RiskMatrix"), multiTenancySides: MultiTenancySides.Tenant);
+            riskMatrix.CreateChildPermission("RiskMatrixModule.Manage", L("Manage"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

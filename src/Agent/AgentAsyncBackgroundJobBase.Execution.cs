@@ -42,7 +42,11 @@ namespace Peltafen.Compliance.Agent
             _tenantId = jobArgs.TenantId.Value;
             _executionId = jobArgs.ExecutionId;
             _userIdentifier = new UserIdentifier(_tenantId, jobArgs.UserId ?? 0);
-            _tenant = GetTenant(_tenantId);
+            using (var uow = UnitOfWorkManager.Begin())
+            {
+                _tenant = GetTenant(_tenantId);
+                await uow.CompleteAsync();
+            }
 
             if (await StatusService.IsCancellationRequestedAsync(_tenantId, _executionId))
             {

@@ -41,6 +41,30 @@ namespace Peltafen.Compliance.Agent
             statusService.Object.SetExecutionEnqueued(tenantId, jobArgs.ExecutionId, jobId);
         }
 
+        /// <summary>
+        /// Enqueues the task for the tenant, as its admin, each minute its schedule matches, in place of the task
+        /// scheduled under the same id.
+        /// </summary>
+        public static void ScheduleSegmentedTask(int tenantId, ScheduledBackgroundTask task)
+        {
+            IocManager.Instance.Resolve<IRecurringBackgroundWorkerManager>().Schedule<ScheduledBackgroundTaskWorker>(
+                GetScheduleId(Guid.Parse(task.Id)), false, 60000, 60000, worker =>
+                {
+                    worker.TenantId = tenantId;
+                    worker.Task = task;
+                });
+        }
+
+        public static void UnscheduleBackgroundTask(int tenantId, Guid taskId)
+        {
+            IocManager.Instance.Resolve<IRecurringBackgroundWorkerManager>().Remove<ScheduledBackgroundTaskWorker>(GetScheduleId(taskId));
+        }
+
+        private static long GetScheduleId(Guid taskId)
+        {
+            return BitConverter.ToInt64(taskId.ToByteArray(), 0);
+        }
+
         private static Type GetJobType(string taskName)
         {
             _jobTypes ??= IocManager.Instance.Resolve<ITypeFinder>()

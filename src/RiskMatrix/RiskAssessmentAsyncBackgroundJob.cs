@@ -85,8 +85,7 @@ namespace Peltafen.Compliance.RiskMatrix
                     {
                         query.AddPredicate(config.GetFilteringPredicate());
                     }
-                    // Both counters start at zero, and count is never raised afterwards, so the
-                    // reported number of evaluated clients stays 0.
+                    // Both counters start at zero; count becomes the number evaluated by both passes.
                     var total = count = 0;
                    
                     // OnlyLast and Smart first score every record of the data source; Smart also
@@ -127,6 +126,8 @@ namespace Peltafen.Compliance.RiskMatrix
                             Interlocked.Increment(ref processEvaluated);
                         });
                     }
+
+                    count = total + processEvaluated;
 
                     // Stats are collected before the commit, so the logged DB time leaves out the
                     // commit itself.

@@ -11,7 +11,7 @@ namespace Peltafen.Compliance.RiskMatrix
     /// The launcher is host-side; each call takes the tenant explicitly.
     /// </summary>
     [MultiTenancySide(Abp.MultiTenancy.MultiTenancySides.Host)]
-    public class RiskAssessmentJobLauncher : AgentJobLauncherBase, ITransientDependency
+    public partial class RiskAssessmentJobLauncher : AgentJobLauncherBase, ITransientDependency
     {
         public RiskAssessmentJobLauncher()
         { }
@@ -28,7 +28,7 @@ namespace Peltafen.Compliance.RiskMatrix
                 {
                     {RiskAssessmentAsyncBackgroundJob.ConfigurationIdArgName, config.Id.ToString() },
                 },
-                ScheduleTime = $"{config.DayOfMonth} {config.Hour} * * *",
+                ScheduleTime = $"{config.Hour.Minutes} {config.Hour.Hours} {config.DayOfMonth} * *",
                 ShowInRecurrentTasksList = true,
                 RealExecutionTime = $"{config.DayOfMonth:DayOfWeek} {config.Hour:hh\\:mm}"
             };

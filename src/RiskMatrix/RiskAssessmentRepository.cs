@@ -17,7 +17,7 @@ namespace Peltafen.Compliance.RiskMatrix
     /// <summary>
     /// Chart data for clients counted by risk level, within a date range and a set of matrices.
     /// </summary>
-    public class RiskAssessmentRepository : ComplianceRepositoryBase<RiskAssessment, long>
+    public partial class RiskAssessmentRepository : ComplianceRepositoryBase<RiskAssessment, long>
     {
         public async Task<ChartData[]> GetClientsCountByRiskChartDataAsync(int tenantId, DateTime f, DateTime t, int[] riskMatrixIds)
         {
@@ -26,6 +26,8 @@ namespace Peltafen.Compliance.RiskMatrix
             var retVal = new List<ChartData>();
             try
             {
+                retVal = await ReadClientsCountByRiskAsync(cmd, tenantId, null, f, t, riskMatrixIds);
+
                 var resultName = "totalEvaluados";
                 // Sorting on "Name != resultName" puts the total entry first, because false sorts
                 // before true.
@@ -54,6 +56,8 @@ namespace Peltafen.Compliance.RiskMatrix
             {
                 // The connection is opened by hand, so the finally block must close it.
                 await cmd.Connection.OpenAsync();
+
+                retVal = await ReadClientsCountByRiskAsync(cmd, tenantId, personTypeId, f, t, riskMatrixIds);
 
                 var resultName = "totalEvaluados";
                 retVal = retVal.OrderBy(x => x.Name != resultName).ToList();

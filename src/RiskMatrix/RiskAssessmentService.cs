@@ -2,6 +2,7 @@ using Abp.Collections.Extensions;
 using Abp.Dependency;
 using Abp.Domain.Uow;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Memory;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,16 +10,14 @@ using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.InfoServices;
 using Peltafen.Compliance.Data.Query;
 using Peltafen.Compliance.EntityFrameworkCore;
-using Peltafen.Compliance.Entities.Data.Abstract;
 using Peltafen.Compliance.Errors;
 using Peltafen.Compliance.RiskMatrix.Functions;
 using Peltafen.Compliance.RiskMatrix.Operational;
 using Peltafen.Compliance.RiskMatrix.Parametrization;
-using Peltafen.Compliance.RiskMatrix.QueryModel;
 
 namespace Peltafen.Compliance.RiskMatrix
 {
-    public class RiskAssessmentService : ComplianceDomainServiceBase, IDisposable
+    public partial class RiskAssessmentService : ComplianceDomainServiceBase, IDisposable
     {
 
         public RiskAssessment ExecuteRiskEvaluation(ComplianceDbContext cntx, MatrixConfiguration matrix, long entityId, bool dropIfEqualsToPrevious = false)
@@ -82,7 +81,7 @@ namespace Peltafen.Compliance.RiskMatrix
             }).OrderByDescending(x => x.indexer).FirstOrDefault()?.item;
 
             // The latest earlier assessment for this entity and matrix, by creation time.
-            var prev = cntx.RiskAssessments.OrderByDescending(x => x.CreationTime).FirstOrDefault(x => x.EntityId == entityId && x.MatrixId == matrix.Record.Id);
+            var prev = cntx.RiskAssessments.OrderByDescending(x => x.CreationTime).FirstOrDefault(x => x.EntityId == entityId && x.MatrixConfigurationId == matrix.Record.Id);
             assessment.Peformance = scope.GetRegistry();
             // Same hash as last time: either the old row is reused with the new output, or with
             // dropIfEqualsToPrevious nothing is saved and null is returned.
@@ -101,7 +100,7 @@ namespace Peltafen.Compliance.RiskMatrix
             }
 
             // Blocks on the async count; Valid shows whether the entity still exists.
-            assessment.Valid = cntx.Entities.CountAsync(x => x.Id == entityId).GetAwaiter().GetResult() > 0;
+            assessment.Valid = cntx.Entities(matrix).CountAsync(x => x.Id == entityId).GetAwaiter().GetResult() > 0;
             assessment.EntityId = entityId;
             assessment.Result = bad == null ? null : decimal.Parse(assessment.GetConceptFirstValue(bad));
             assessment.ResultConcept = assessment.GetConceptFirstValue(bad);
@@ -147,10 +146,16 @@ namespace Peltafen.Compliance.RiskMatrix
                 return res;
             });
 
-            // val is filled only when the factory runs; on a cache hit the empty hash never equals
-            // the record hash, which leads to another lookup.
+            // val is filled only when the factory runs; on a cache hit it is read from the stored
+            // row, and a configuration that no longer matches it is dropped and read again.
+            if (val.hash == "")
+            {
+                val = new { hash = (await cntx.RiskMatrix.AsNoTracking().FirstOrDefaultAsync(x => x.Id == matrixId)).CalculateHash(), matrixId };
+            }
+
             if (cache.Record.Id != val.matrixId || val.hash != cache.Record.CalculateHash())
             {
+                CacheManager.Remove($"compliance.RiskMatrix.Jobs.MatrixConfiguration#2{matrixId}");
                 cache = await GetMatrixConfigurationAsync(cntx, matrixId);
             }
 

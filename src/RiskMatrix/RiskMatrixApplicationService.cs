@@ -10,6 +10,7 @@ using Abp.Application.Services.Dto;
 using Microsoft.AspNetCore.Mvc;
 using Abp.Authorization;
 using Abp.Domain.Repositories;
+using Abp.Domain.Uow;
 using Peltafen.Compliance.People.Suppliers;
 using Peltafen.Compliance.People.Customers;
 using Abp.MultiTenancy;
@@ -183,10 +184,10 @@ namespace Peltafen.Compliance.RiskMatrix
 
             foreach (var function in functions)
             {
-                var options = function.GetIgrMapOptions();
+                var options = function.GetIgrMapOptions(tenantId);
 
                 Peltafen.Compliance.Data.InfoServices.DataSetColumn[] dataSetColumns = options.Where(x => x.InfoKinds.Contains(infoKind)).Select(x => new Peltafen.Compliance.Data.InfoServices.DataSetColumn(
-                    function.Name + "." + x.Name + ".IgrMap",
+                    function.FunctionName + "." + x.Name + ".IgrMap",
                     function.DisplayName + " " + x.DisplayName,
                     ColumnType.String
                 )).ToArray();
@@ -263,9 +264,9 @@ namespace Peltafen.Compliance.RiskMatrix
         {
             foreach(IRiskMatrixConceptFunction riskMatrixConceptFunction in RiskMatrixConceptFunctionManager.GetFunctions())
             {
-                if(riskMatrixConceptFunction.Name == functionName)
+                if(riskMatrixConceptFunction.FunctionName == functionName)
                 {
-                    return Task.FromResult(riskMatrixConceptFunction.GetIgrMapOptions());
+                    return Task.FromResult(riskMatrixConceptFunction.GetIgrMapOptions(AbpSession.TenantId));
                 }
             }
 
@@ -286,7 +287,7 @@ namespace Peltafen.Compliance.RiskMatrix
             {
                 foreach(IRiskMatrixConceptFunction riskMatrixConceptFunction in allFunctions)
                 {
-                    if(riskMatrixConceptFunction.Name == concept.Name)
+                    if(riskMatrixConceptFunction.FunctionName == concept.Name)
                     {
                         functions.Add(new MatrixConceptFunctionDto {Function = concept.Name, Parameters = JsonSerializer.Serialize(concept.Parameters)});
                     }
@@ -316,6 +317,7 @@ namespace Peltafen.Compliance.RiskMatrix
 
             if (input.ShowDeletedItems == true)
             {
+                CurrentUnitOfWork.DisableFilter(AbpDataFilters.SoftDelete);
                 query = query.Where((matrixConfiguration) => matrixConfiguration.IsDeleted == true);
             }
             else
@@ -352,9 +354,9 @@ namespace Peltafen.Compliance.RiskMatrix
 
             IRiskMatrixConceptFunction[] functions = RiskMatrixConceptFunctionManager.GetFunctions();
 
-            foreach (IRiskMatrixConceptFunction function in functions.Where(function => function.Name == input.FunctionName))
+            foreach (IRiskMatrixConceptFunction function in functions.Where(function => function.FunctionName == input.FunctionName))
             {
-                return await function.GetParameterOptions(input.ParameterName, input.Key);
+                return function.GetParameterOptions(AbpSession.TenantId, context, input.ParameterName, new[] { new NameValue(input.ParameterName, input.Key) });
             }
 
             return new NameValue[0];
@@ -367,6 +369,7 @@ namespace Peltafen.Compliance.RiskMatrix
             using (var unitOfWork = this.UnitOfWorkManager.Begin())
             {
                 using (this.UnitOfWorkManager.Current.SetTenantId(null))
+                using (this.UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.SoftDelete))
                 {
                     var config = await this._matrixConfigurationRepository.GetAsync(input.Id);
 
@@ -428,7 +431,7 @@ namespace Peltafen.Compliance.RiskMatrix
             result.Segments = segments.Where(x => segmentNames.Contains(x.Name))
                 .Select(x => new RiskAssessmentBatchConfigSegmentDto{
                     Name = x.Name,
-                    Filter = x.Filter,
+                    Filter = x.Filters,
                 })
                 .ToArray();
 
@@ -451,6 +454,7 @@ namespace Peltafen.Compliance.RiskMatrix
 
             if (input.ShowDeletedItems == true)
             {
+                CurrentUnitOfWork.DisableFilter(AbpDataFilters.SoftDelete);
                 query = query.Where((batchConfig) => batchConfig.IsDeleted == true);
             }
             else
@@ -514,6 +518,7 @@ namespace Peltafen.Compliance.RiskMatrix
             using (var unitOfWork = this.UnitOfWorkManager.Begin())
             {
                 using (this.UnitOfWorkManager.Current.SetTenantId(null))
+                using (this.UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.SoftDelete))
                 {
                     var config = await this._riskAssessmentBatchConfigRepository.GetAsync(input.Id);
 

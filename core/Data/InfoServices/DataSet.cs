@@ -19,6 +19,13 @@ namespace Peltafen.Compliance.Data.InfoServices
 
         public string Name { get; set; }
 
+        /// <summary>
+        /// The info service that offers the data set.
+        /// </summary>
+        public string Service { get; set; }
+
+        public SelectColumnFilter Filter { get; set; }
+
         public DataSetColumn[] Columns { get; set; } = new DataSetColumn[0];
 
         public SelectClause SelectClause { get; set; } = new SelectClause();

@@ -18,5 +18,16 @@ namespace Peltafen.Compliance.Data.InfoServices
         public string DisplayName { get; set; }
 
         public ColumnType Type { get; set; }
+
+        public bool Key { get; set; }
+
+        public string Service { get; set; }
+
+        /// <summary>
+        /// The column of another data set that a calculated column takes its values from.
+        /// </summary>
+        public PeerInfo Peer { get; set; }
+
+        public TextColumnFilter Filter { get; set; }
     }
 }

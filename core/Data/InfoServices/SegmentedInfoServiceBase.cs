@@ -15,6 +15,8 @@ namespace Peltafen.Compliance.Data.InfoServices
 
         public abstract string ServiceName { get; }
 
+        public string Name => ServiceName;
+
         public abstract Task<RuleResult> ExecuteRuleAsync(int? tenantId, long personId, Rule rule);
 
         public abstract Task<NameValue[]> GetDataSetColumnValueOptions(int? tenantId, string dataSetName, string columnName);
@@ -24,6 +26,25 @@ namespace Peltafen.Compliance.Data.InfoServices
         public Task<DataSet[]> GetDataSetsAsync()
         {
             return GetDataSetsAsync(AbpSession.TenantId);
+        }
+
+        /// <summary>
+        /// The service's data sets for the tenant searched, when its kind of information is the one searched.
+        /// </summary>
+        public async Task<DataSet[]> GetLookupDataSets(SearchCriteria criteria)
+        {
+            if (criteria.InfoKind != Name)
+            {
+                return new DataSet[0];
+            }
+
+            var dataSets = await GetDataSetsAsync(criteria.TenantId);
+            foreach (var dataSet in dataSets)
+            {
+                dataSet.Service = Name;
+            }
+
+            return dataSets;
         }
 
         public Task<NameValue[]> GetOptionsAsync(string dataSetName, string dataSetColumnName)

@@ -1,6 +1,8 @@
 using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.Domain.Repositories;
+using Abp.Domain.Uow;
+using Abp.Runtime.Session;
 using Abp.Localization;
 using Abp.MultiTenancy;
 using System;
@@ -27,27 +29,29 @@ namespace Peltafen.Compliance.RiskMatrixModule.Dashboard
             matrixConfigurationRepository_ = matrixConfigurationRepository;
             riskAssessmentRepository_ = riskAssessmentRepository;
         }
+        [UnitOfWork(isTransactional: false)]
         public async Task<ChartData[]> GetClientsCountByRiskChartData(ClientsCountByRiskInput input)
         {
 
-            var someDate = new DateTime(2020, 9, 11);
+            var someDate = input.Date;
             var initDate = someDate;
             var endDate = someDate.AddDays(25);
 
-            return await riskAssessmentRepository_.GetClientsCountByRiskOnDateChartDataAsync(input.MatrixConfigurationId ?? 0, initDate, endDate);
+            return await riskAssessmentRepository_.GetClientsCountByRiskChartDataAsync(AbpSession.GetTenantId(), initDate, endDate, new[] { (int)(input.MatrixConfigurationId ?? 0) });
         }
 
+        [UnitOfWork(isTransactional: false)]
         public async Task<ClientsCountByRiskAndPersonTypeOutput> GetClientsCountByRiskAndPersonTypeChartData(ClientsCountByRiskAndPersonTypeInput input)
         {
             var result = new ClientsCountByRiskAndPersonTypeOutput();
 
             PersonTypeDto personType = (PersonTypeDto)Enum.Parse(typeof(PersonTypeDto), $"{input.SelectedPersonType}");
 
-            var someDate = new DateTime(2020, 9, 11);
+            var someDate = input.Date;
             var initDate = someDate;
             var endDate = someDate.AddDays(25);
 
-            result.Total7Data = await riskAssessmentRepository_.GetClientsCountByRiskOnDateChartDataForPersonTypeAsync(input.MatrixConfigurationId ?? 0, personType, initDate, endDate);
+            result.Total7Data = await riskAssessmentRepository_.GetClientsCountByRiskAndPersonTypeChartDataAsync(AbpSession.GetTenantId(), (int)personType, initDate, endDate, new[] { (int)(input.MatrixConfigurationId ?? 0) });
 
             return result;
         }
