@@ -3,6 +3,8 @@ using Abp.Configuration.Startup;
 using Abp.Dependency;
 using Abp.Modules;
 using Abp.TestBase;
+using Castle.Core.Logging;
+using Castle.Facilities.Logging;
 using Castle.Windsor.MsDependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Peltafen.Compliance.Chat;
@@ -20,6 +22,8 @@ namespace Peltafen.Compliance.Tests
             Configuration.BackgroundJobs.IsJobExecutionEnabled = false;
             // Jobs are kept, not run, so that a test can see what was enqueued and run it itself.
             Configuration.ReplaceService<IBackgroundJobStore, InMemoryBackgroundJobStore>(DependencyLifeStyle.Singleton);
+            // As in the host, services are handed a logger (here one that writes nowhere).
+            IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsing<NullLogFactory>());
         }
 
         public override void Initialize()
