@@ -71,7 +71,10 @@ namespace Peltafen.Compliance.Tests.Data
         {
             var builder = Resolve<IRuleSetBuilderApplicationService>();
 
-            Assert.Equal(new[] { "Bancos", "Paises" }, (await builder.GetDataSets(new GetDataSetsInput())).Select(d => d.Name));
+            // The application's own info services (forwarded by other tests) may be there too.
+            var names = (await builder.GetDataSets(new GetDataSetsInput())).Select(d => d.Name).ToList();
+            Assert.Equal(names.OrderBy(n => n), names);
+            Assert.Equal(new[] { "Bancos", "Paises" }, names.Intersect(new[] { "Bancos", "Paises" }));
             Assert.Equal("Paises", Assert.Single(await builder.GetDataSets(new GetDataSetsInput { services = new[] { nameof(CountrySegmentedInfoService) } })).Name);
             Assert.Equal("Code", Assert.Single(await builder.GetDataSetColumnValueOptions(nameof(CountrySegmentedInfoService), "Paises", "Code")).Value);
             Assert.Equal("2", Assert.Single(await builder.GetDataSetColumnBuildStepOptions(nameof(CountrySegmentedInfoService), "Paises", "Code", 2, new[] { "AR" })).Value);

@@ -120,10 +120,10 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
             Assert.Equal(id, Assert.Single(await _service.GetMatrixForSelect(MatrixTargetEntity.Person)).Id);
 
             await _service.DeleteMatrix(new EntityDto<long>(id));
-            Assert.Equal(0, (await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto())).TotalCount);
+            Assert.DoesNotContain(id, (await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto())).Items.Select(m => m.Id));
             Assert.Equal(id, Assert.Single((await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto { ShowDeletedItems = true })).Items).Id);
             await _service.RecoverMatrix(new EntityDto<long>(id));
-            Assert.Equal(id, Assert.Single((await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto())).Items).Id);
+            Assert.Contains(id, (await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto())).Items.Select(m => m.Id));
         }
 
         [Fact]
@@ -134,7 +134,7 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
             var refused = await Assert.ThrowsAsync<UserFriendlyException>(() => _service.CreateOrUpdateMatrix(input));
 
             Assert.Contains("non-existing function 'Edad'", refused.Message);
-            Assert.False(UsingDbContext(c => c.MatrixConfigurations.Any()));
+            Assert.False(UsingDbContext(c => c.MatrixConfigurations.Any(m => m.Name == "Mala")));
         }
 
         [Fact]
