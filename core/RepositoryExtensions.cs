@@ -5,11 +5,18 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Abp.Domain.Entities;
 using Abp.Domain.Repositories;
+using Microsoft.EntityFrameworkCore;
 
 namespace Peltafen.Compliance
 {
     public static class RepositoryExtensions
     {
+        public static Task<bool> AnyAsync<TEntity, TPrimaryKey>(this IRepository<TEntity, TPrimaryKey> repository, Expression<Func<TEntity, bool>> predicate)
+            where TEntity : class, IEntity<TPrimaryKey>
+        {
+            return EntityFrameworkQueryableExtensions.AnyAsync(repository.GetAll(), predicate);
+        }
+
         /// <summary>
         /// Gives every entity that the predicate selects the values of the members that updateFactory sets
         /// (cm => new ChatMessage { ReceiverReadState = ... }); they are saved with the unit of work.

@@ -86,6 +86,9 @@ namespace Peltafen.Compliance.Authorization
             context.CreatePermission("WorkflowsModule.Manage", L("WorkflowsModule"), multiTenancySides: MultiTenancySides.Tenant);
             var riskMatrix = context.CreatePermission("RiskMatrixModule", L("RiskMatrix"), multiTenancySides: MultiTenancySides.Tenant);
             riskMatrix.CreateChildPermission("RiskMatrixModule.Manage", L("Manage"), multiTenancySides: MultiTenancySides.Tenant);
+            var alerts = context.CreatePermission("Alerts", L("Alerts"), multiTenancySides: MultiTenancySides.Tenant);
+            alerts.CreateChildPermission("Alerts.Rule.Contributor", L("RuleContributor"), multiTenancySides: MultiTenancySides.Tenant);
+            alerts.CreateChildPermission("Alerts.Rule.Approval", L("RuleApproval"), multiTenancySides: MultiTenancySides.Tenant);
         }
 
         private static ILocalizableString L(string name)

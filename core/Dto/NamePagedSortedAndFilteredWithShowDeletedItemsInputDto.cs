@@ -1,7 +1,9 @@
 namespace Peltafen.Compliance.Dto
 {
-    public class NamePagedSortedAndFilteredWithShowDeletedItemsInputDto : PagedAndFilteredInputDto
+    public class NamePagedSortedAndFilteredWithShowDeletedItemsInputDto : PagedSortedAndFilteredInputDto
     {
+        public string Name { get; set; }
+
         public bool ShowDeletedItems { get; set; }
     }
 }

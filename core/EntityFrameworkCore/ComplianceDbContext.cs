@@ -215,6 +215,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             modelBuilder.Entity<Numerator>().ToTable("Numerators").HasKey(n => new { n.TenantId, n.NumeratorId });
             ConfigureDynamicForms(modelBuilder);
             ConfigureWorkflows(modelBuilder);
+            ConfigureAlerts(modelBuilder);
 
             base.OnModelCreating(modelBuilder);
         }

@@ -15,5 +15,7 @@ namespace Peltafen.Compliance.Errors
         public PeltafenComplianceException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        public string Details { get; set; }
     }
 }

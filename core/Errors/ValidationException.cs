@@ -28,12 +28,18 @@ namespace Peltafen.Compliance.Errors
             StatusCode = statusCode;
         }
 
+        public ValidationException(ValidationErrorCodes codes) : this(codes.Code)
+        {
+        }
+
         /// <summary>
         /// The HTTP status an endpoint answers with for this error.
         /// </summary>
         public int StatusCode { get; }
 
         public List<ValidationError> Errors { get; } = new List<ValidationError>();
+
+        public List<ValidationError> ValidationErrors => Errors;
 
         public bool HasErrors => Errors.Count > 0;
 

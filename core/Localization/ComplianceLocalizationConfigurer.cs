@@ -25,6 +25,17 @@ namespace Peltafen.Compliance.Localization
                             typeof(ComplianceLocalizationConfigurer).GetAssembly(),
                             "Peltafen.Compliance.Localization.SourceFiles"),
                         ComplianceConsts.LocalizationSourceName)));
+            foreach (var source in SourceFiles.Source.All)
+            {
+                localizationConfiguration.Sources.Add(
+                    new DictionaryBasedLocalizationSource(
+                        source,
+                        new SharedLocalizationDictionaryProvider(
+                            new XmlEmbeddedFileLocalizationDictionaryProvider(
+                                typeof(ComplianceLocalizationConfigurer).GetAssembly(),
+                                "Peltafen.Compliance.Localization.SourceFiles"),
+                            ComplianceConsts.LocalizationSourceName)));
+            }
         }
     }
 }

@@ -15,15 +15,11 @@ using Peltafen.Compliance.Alerts.Operational;
 using Peltafen.Compliance.Alerts.Parametrization;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Data.Query;
-using Peltafen.Compliance.Data.Query.CorporateStructure.Strategy.Tree;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Errors;
-using Peltafen.Compliance.IoC;
 using Peltafen.Compliance.Localization.SourceFiles;
 using Peltafen.Compliance.Logging.Dto;
-using Peltafen.Compliance.People.Correspondences;
 using Peltafen.Compliance.People.Customers;
-using Peltafen.Compliance.Reporting;
 using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.Alerts
@@ -85,7 +81,11 @@ namespace Peltafen.Compliance.Alerts
 
             var ruleConfigurations = new long[] { ruleConfigurationId };
 
-            ExecuteAlertGenerationConfigurations(args.TenantId, ruleConfigurations);
+            using (var uow = UnitOfWorkManager.Begin(new UnitOfWorkOptions { IsTransactional = false }))
+            {
+                ExecuteAlertGenerationConfigurations(args.TenantId, ruleConfigurations);
+                await uow.CompleteAsync();
+            }
         }
         #endregion
 
@@ -106,18 +106,18 @@ namespace Peltafen.Compliance.Alerts
                     var rcId = ruleConfigurationIds[i];
 
                     // A blank instance is assigned first so the catch blocks can read config.Id;
-                    // if the lookup throws, the log records Id of the blank instance.
+                    // if the lookup throws or finds nothing, the log records Id of the blank instance.
                     RuleScheduleConfiguration config = new RuleScheduleConfiguration();
                     try
                     {
-                        // Get configuration
+                        // Get the schedule configuration of the rule configuration
                         config = dbcontext.RuleScheduleConfigurations.Include(e => e.RuleConfigurations).AsNoTracking()
-                            .FirstOrDefault(e => e.Id == rcId);
+                            .FirstOrDefault(e => e.RuleConfigurations.Any(r => r.Id == rcId)) ?? config;
 
                         // The configuration's own LastRun and LastRunByUser are passed along, so
                         // the run is attributed to the user who last ran it rather than the job's
                         // user.
-                        ExecuteAlertGenerationConfiguration(tenantId, config.LastRun, tenantId, config.LastRunByUser, config, null);
+                        ExecuteAlertGenerationConfiguration(tenantId, config.LastRun, tenantId, config.LastRunByUser, config, config.RuleConfigurations.FirstOrDefault(r => r.Id == rcId));
                     }
                     catch (UserFriendlyException ufex)
                     {
@@ -160,9 +160,8 @@ namespace Peltafen.Compliance.Alerts
                    ?? simpleConfig
                    ?? throw new UserFriendlyException("ju");
 
-                // Both ids are cast to int before the null filter, so the filter removes nothing;
-                // when either is set, only customers linked to those employees are processed.
-                var empl = new int?[] { (int)rule.SupervisedEntity, (int)rule.EmployeeSupervised }.Where(e => e != null).ToList();
+                // When either id is set, only customers linked to those employees are processed.
+                var empl = new int?[] { rule.SupervisedEntity, rule.EmployeeSupervised }.Where(e => e != null).ToList();
 
                 // With no employee filter, every customer present in the corporate structure is
                 // processed, identified by PersonId only; the employee path fills EmpresaPersonaId
@@ -187,7 +186,7 @@ namespace Peltafen.Compliance.Alerts
 
                     try
                     {
-                        _alertGenerationService.ExecuteAlertGenerationProcess(ds, rule, tenantId.Value, currentUserId, executionGuid, i.PersonId, i.EmpresaPersonaId, i.SucursalPersonaId, null, null);
+                        _alertGenerationService.ExecuteAlertGenerationProcess(ds, ToRuleConfigurationDto(dbcontext, rule), tenantId.Value, currentUserId, executionGuid, i.PersonId, i.EmpresaPersonaId, i.SucursalPersonaId, null, null);
 
                         // A missing customer (e.g. PersonId 0) logs against entity 0 instead of
                         // failing.

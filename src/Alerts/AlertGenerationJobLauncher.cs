@@ -1,8 +1,10 @@
+using Abp;
 using Abp.Dependency;
 using Abp.EntityFrameworkCore;
 using Abp.Extensions;
 using Abp.MultiTenancy;
 using Abp.UI;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,6 +51,60 @@ namespace Peltafen.Compliance.Alerts
             };
 
             Launch(tenantId, userId, AlertGenerationJob.TaskName, parameters);
+        }
+
+        /// <summary>
+        /// Launches the configuration's alert generation now, as the tenant's admin (who is then the one who last
+        /// ran it): all its live rules when set to run all at once, otherwise its first.
+        /// </summary>
+        public void MonitorTerceroRuleScheduleConfigurationBackgroundJobNow(int? tenantId, long ruleScheduleConfigurationId, ExecutionOptions executionType)
+        {
+            var config = _dbContextProvider.GetDbContext().RuleScheduleConfigurations.Include(e => e.RuleConfigurations).First(e => e.Id == ruleScheduleConfigurationId);
+            var userId = GetUser(new UserIdentifier(tenantId, 0)).Id;
+            config.LastRunByUser = userId;
+            if (executionType != ExecutionOptions.AllAtOnce)
+            {
+                LaunchBackgroundJob(tenantId.Value, userId, config);
+                return;
+            }
+
+            foreach (var rule in config.RuleConfigurations.Where(e => !e.IsDeleted))
+            {
+                LaunchBackgroundJob(tenantId.Value, userId, config.JobId, rule.Id);
+            }
+        }
+
+        /// <summary>
+        /// A configuration with a schedule gets its recurring job (JobId), launching its first live rule as the
+        /// tenant's admin each time the schedule matches; as in ScheduleJob, one set to run all at once is rejected.
+        /// </summary>
+        public void ScheduleRecurringJob(int tenantId, RuleScheduleConfiguration config)
+        {
+            if (string.IsNullOrWhiteSpace(config.Schedule))
+            {
+                return;
+            }
+
+            if (config.Execution == ExecutionOptions.AllAtOnce)
+            {
+                throw new ValidationException(new ValidationErrorCodes { Code = "MD00001" });
+            }
+
+            RuleConfiguration firstRule = config.RuleConfigurations.FirstOrDefault(e => !e.IsDeleted)
+                ?? throw new UserFriendlyException(Localize("NoRuleConfigurationFound"));
+            config.JobId ??= Guid.NewGuid().ToString();
+            config.LastRunByUser = GetUser(new UserIdentifier(tenantId, 0)).Id;
+            BackgroundTaskManager.ScheduleSegmentedTask(tenantId, new ScheduledBackgroundTask
+            {
+                Id = config.JobId,
+                Task = AlertGenerationJob.TaskName,
+                ScheduleTime = config.Schedule,
+                TaskArguments = new JobArgs(new Dictionary<string, string>
+                {
+                    { AlertGenerationJob.RecurringJobIdArgName, config.JobId },
+                    { AlertGenerationJob.ConfigurationIdArgName, firstRule.Id.ToString() }
+                })
+            });
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Linq;
 using Peltafen.Compliance.Alerts.Parametrization;
 using Peltafen.Compliance.Data.InfoServices;
 using Peltafen.Compliance.Data.Query;
-using Peltafen.Compliance.Data.Query.CorporateStructure.Strategy.Tree;
 using Peltafen.Compliance.Data.Rules;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Errors;
@@ -118,19 +117,7 @@ namespace Peltafen.Compliance.Alerts
             {
                 try
                 {
-                    result.Domicile = new Domicile
-                    {
-                        Direccion = new DireccionIn
-                        {
-                            CalleNumero = "Calle Ejemplo 100",
-                            Colonia = "Colonia Ejemplo",
-                            Pais = "México",
-                            Estado = "Estado Ejemplo",
-                            Municipio = "Municipio Ejemplo",
-                            CP = 10000
-                        },
-                        EntityId = personId
-                    };
+                    result.Domicile = GetDomicile(personId);
 
                     result.HashCode = Guid.NewGuid().ToString();
                     result.ExecutionId = executionId;

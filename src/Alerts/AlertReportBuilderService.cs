@@ -1,4 +1,5 @@
 using Abp.Domain.Services;
+using iText.IO.Font.Constants;
 using iText.IO.Image;
 using iText.Kernel.Colors;
 using iText.Kernel.Font;
@@ -8,12 +9,10 @@ using iText.Layout;
 using iText.Layout.Borders;
 using iText.Layout.Element;
 using iText.Layout.Properties;
-using iText.Layout.Renderer;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Globalization;
 using System.IO;
-using Unidecode.NET;
 using Peltafen.Compliance.Alerts.Operational;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
@@ -22,10 +21,8 @@ using Peltafen.Compliance.Helpers;
 using Peltafen.Compliance.Localization.SourceFiles;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
-using Peltafen.Compliance.People.ElectronicBanking;
 using Peltafen.Compliance.People.Structures;
 using Peltafen.Compliance.Workflows;
-using Peltafen.Compliance.Workflows.TaskTypes;
 
 namespace Peltafen.Compliance.Alerts
 {
@@ -96,7 +93,7 @@ namespace Peltafen.Compliance.Alerts
             document.Add(image);
             // Zone Header
             Paragraph zoneHeader = new Paragraph("").SetTextAlignment(TextAlignment.CENTER);
-            zoneHeader.Add("Generada el " + $"{reportPet.CreationTime.ToZoned(timeZoneId):yyyy-MM-dd HH:mm:ss}" + " de la zona " + timeZoneId + "\n");
+            zoneHeader.Add("Generada el " + $"{reportPet.CreationTime.ToTimeZone(timeZoneId):yyyy-MM-dd HH:mm:ss}" + " de la zona " + timeZoneId + "\n");
             zoneHeader.Add("===============================================");
 
             document.Add(zoneHeader);
@@ -114,7 +111,7 @@ namespace Peltafen.Compliance.Alerts
             var century = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
 
             document.Add(new Paragraph().Add(new Text("Generada el ").SetFont(Helvetica).SetFontSize(9)).SetTextAlignment(TextAlignment.CENTER)
-                            .Add(GenerationMomentText(reportPet.CreationTime.ToZoned(timeZoneId), century, 9))
+                            .Add(GenerationMomentText(reportPet.CreationTime.ToTimeZone(timeZoneId), century, 9))
                             .Add(" de la zona ")
                             .Add(new Text(timeZoneId).SetFont(Helvetica).SetFontSize(9)));
 
@@ -200,9 +197,9 @@ namespace Peltafen.Compliance.Alerts
         #endregion
 
         #region Basic localization methods
-        public string LGlobals(string name) => L(Source.Globals, name);
-        public string LPeople(string name) => L(Source.People, name);
-        public string LWorkflows(string name) => L(Source.Workflows, name);
+        public string LGlobals(string name) => LocalizationManager.GetSource(Source.Globals).GetString(name);
+        public string LPeople(string name) => LocalizationManager.GetSource(Source.People).GetString(name);
+        public string LWorkflows(string name) => LocalizationManager.GetSource(Source.Workflows).GetString(name);
         #endregion
     }
 }

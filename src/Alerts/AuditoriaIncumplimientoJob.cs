@@ -11,7 +11,6 @@ using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.Errors;
 using Peltafen.Compliance.People.CatIndicadorSensible;
 using Peltafen.Compliance.People.Customers;
-using Peltafen.Compliance.Reporting;
 using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.Alerts

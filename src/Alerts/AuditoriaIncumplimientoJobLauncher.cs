@@ -3,6 +3,7 @@ using Abp.MultiTenancy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Peltafen.Compliance.Agent;
 using Peltafen.Compliance.Alerts.Parametrization;
 
@@ -37,6 +38,12 @@ namespace Peltafen.Compliance.Alerts
                 // Jobs without a user run as user id 1.
                 Launch(tenantId, userId ?? 1, AuditoriaIncumplimientoJob.TaskName, parameters);
             }
+        }
+
+        public Task RunManualRuleConfigurationAlertGenerationJob(int tenantId, long userId, long ruleId)
+        {
+            LaunchBackgroundJob(tenantId, userId, ruleId);
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,6 +1,5 @@
 using Peltafen.Compliance.Alerts.Operational;
 using Peltafen.Compliance.Data.Query;
-using Peltafen.Compliance.Entities;
 using iText.Layout;
 
 namespace Peltafen.Compliance.Alerts

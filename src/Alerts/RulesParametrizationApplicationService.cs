@@ -8,10 +8,8 @@ using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Alerts.Parametrization;
-using Peltafen.Compliance.Alerts.Data;
 using Peltafen.Compliance.Workflows;
 using Peltafen.Compliance.Dto;
-using Peltafen.Compliance.Common.Models;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Abp.Linq.Extensions;
@@ -298,7 +296,7 @@ namespace Peltafen.Compliance.Alerts
                     filteredEntities = filteredEntities.Where(x => x.Name.Contains(input.Name) || x.Description.Contains(input.Name));
                 }
 
-                if (input.ShowDeleted && CurrentUnitOfWork != null)
+                if (input.ShowDeletedItems && CurrentUnitOfWork != null)
                 {
                     CurrentUnitOfWork.DisableFilter(AbpDataFilters.SoftDelete);
                 }
@@ -381,12 +379,18 @@ namespace Peltafen.Compliance.Alerts
 
                 objRuleConfiguration.RuleScheduleConfiguration = lobjRuleScheduleConfiguration;
             }
+
+            await CurrentUnitOfWork.SaveChangesAsync();
+            await _ruleScheduleConfigurationRepository.EnsureCollectionLoadedAsync(lobjRuleScheduleConfiguration, x => x.RuleConfigurations);
+            _alertGenerationJoblauncher.ScheduleRecurringJob(tenantId, lobjRuleScheduleConfiguration);
         }
 
         [AbpAuthorize("Alerts.Rule.Contributor")]
         [HttpPost]
         public async Task DeleteRuleSchedule(EntityDto<long> input)
         {
+            var config = await _ruleScheduleConfigurationRepository.GetAllIncluding(x => x.RuleConfigurations).FirstAsync(x => x.Id == input.Id);
+            AlertGenerationJobLauncher.UnscheduleJob(AbpSession.GetTenantId(), config);
             await _ruleScheduleConfigurationRepository.DeleteAsync(input.Id);
         }
 
@@ -439,7 +443,7 @@ namespace Peltafen.Compliance.Alerts
                     filteredEntities = filteredEntities.Where(x => x.Name.Contains(input.Name) || x.Description.Contains(input.Name));
                 }
 
-                if (input.ShowDeleted && CurrentUnitOfWork != null)
+                if (input.ShowDeletedItems && CurrentUnitOfWork != null)
                 {
                     CurrentUnitOfWork.DisableFilter(AbpDataFilters.SoftDelete);
                 }

@@ -25,7 +25,7 @@ namespace Peltafen.Compliance.People
     {
         private const string PersonDataSet = "Person";
         private const string DomicilioDataSet = "PersonDomicilio";
-        private const string ActividadDataSet = "PersonActividad";
+        internal const string ActividadDataSet = "PersonActividad";
 
         private static readonly string[] Operators = { "=", "<>", "<", ">", "<=", ">=", "LIKE" };
 

@@ -25,7 +25,7 @@ namespace Peltafen.Compliance.Tests
             _current = current;
             foreach (var service in services.Where(Forwarded.Add))
             {
-                IocManager.Instance.IocContainer.Register(Component.For(service).UsingFactoryMethod(() => _current.Resolve(service))
+                IocManager.Instance.IocContainer.Register(Component.For(service).UsingFactoryMethod(() => _current.Resolve(service), managedExternally: true)
                     .Named("Forwarded." + service.FullName).LifestyleTransient());
             }
         }

@@ -7,13 +7,13 @@ using Abp.Reflection.Extensions;
 using Abp.Threading;
 using Abp.Threading.BackgroundWorkers;
 using Microsoft.Extensions.Configuration;
+using Peltafen.Compliance.Alerts;
 using Peltafen.Compliance.Auditing;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.Maintenance;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.EntityFrameworkCore.Seed;
-using Peltafen.Compliance.MultiTenancy;
 
 namespace Peltafen.Compliance.Web.Startup
 {
@@ -50,6 +50,8 @@ namespace Peltafen.Compliance.Web.Startup
             }
             IocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<ComplianceMaintenanceWorker<Tenant, User>>());
+            IocManager.Register<AuditoriaIncumplimientoWorker<Tenant, User>>();
+            IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<AuditoriaIncumplimientoWorker<Tenant, User>>());
             IocManager.Resolve<IBackgroundWorkerManager>().Add(IocManager.Resolve<DocumentsJob>());
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Abp;
 
@@ -47,5 +48,17 @@ namespace Peltafen.Compliance.Data.InfoServices
         void OnLoadAssessment(string targetEntity, int tenantId, long entityId)
         {
         }
+
+        /// <summary>
+        /// A service that has evaluated a rule on one subject (IdRelation) stands for that result segment: whether
+        /// the rule held on its data, the version of the query it ran, and the segments it found.
+        /// </summary>
+        int QueryVersionNumber => 0;
+
+        bool IsValid => false;
+
+        long IdRelation => 0;
+
+        IEnumerable<ISegmentedInfoService> ResultSegment => new ISegmentedInfoService[0];
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Abp;
 using Abp.Runtime.Session;
@@ -16,6 +17,14 @@ namespace Peltafen.Compliance.Data.InfoServices
         public abstract string ServiceName { get; }
 
         public string Name => ServiceName;
+
+        public int QueryVersionNumber { get; set; }
+
+        public bool IsValid { get; set; }
+
+        public long IdRelation { get; set; }
+
+        public IEnumerable<ISegmentedInfoService> ResultSegment { get; set; } = new ISegmentedInfoService[0];
 
         public abstract Task<RuleResult> ExecuteRuleAsync(int? tenantId, long personId, Rule rule);
 

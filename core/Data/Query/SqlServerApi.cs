@@ -11,10 +11,11 @@ namespace Peltafen.Compliance.Data.Query
     /// <summary>
     /// Raw data access over the connection of a ComplianceDbContext, made when first used.
     /// </summary>
-    public partial class SqlServerApi
+    public partial class SqlServerApi : IDisposable
     {
         private readonly Func<ComplianceDbContext> _dbContextFactory;
         private ComplianceDbContext _dbContext;
+        private readonly bool _ownsDbContext;
 
         public SqlServerApi(Func<ComplianceDbContext> dbContextFactory)
         {
@@ -24,6 +25,7 @@ namespace Peltafen.Compliance.Data.Query
         public SqlServerApi(string connectionString)
             : this(() => new ComplianceDbContext(new DbContextOptionsBuilder<ComplianceDbContext>().UseNpgsql(connectionString).Options))
         {
+            _ownsDbContext = true;
         }
 
         public SqlServerApi(ComplianceDbContext dbContext)
@@ -32,6 +34,17 @@ namespace Peltafen.Compliance.Data.Query
         }
 
         public ComplianceDbContext DbContext => _dbContext ??= _dbContextFactory();
+
+        /// <summary>
+        /// Disposes the context only when it was made here from a connection string.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_ownsDbContext)
+            {
+                _dbContext?.Dispose();
+            }
+        }
 
         public DbSet<WorkflowInstance> WorkflowInstances => DbContext.WorkflowInstances;
 

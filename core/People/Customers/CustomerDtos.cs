@@ -22,6 +22,8 @@ namespace Peltafen.Compliance.People.Customers
 
         public string BusinessName { get; set; }
 
+        public string RazonSocial => BusinessName;
+
         public string BusinessCommercialTradeName { get; set; }
 
         public string IdentificationType { get; set; }

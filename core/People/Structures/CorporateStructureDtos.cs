@@ -27,6 +27,10 @@ namespace Peltafen.Compliance.People.Structures
 
         public long? FormularioId { get; set; }
 
+        public long? EmpresaPersonaId { get; set; }
+
+        public string RazonSocial { get; set; }
+
         public TypeLevels? TypeLevel1 { get; set; }
 
         public TypeLevels? TypeLevel2 { get; set; }

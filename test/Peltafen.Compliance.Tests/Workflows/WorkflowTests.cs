@@ -40,7 +40,7 @@ namespace Peltafen.Compliance.Tests.Workflows
             _service = Resolve<IWorkflowApplicationService>();
         }
 
-        private class HostEnvironment : IWebHostEnvironment
+        internal class HostEnvironment : IWebHostEnvironment
         {
             public string WebRootPath { get; set; }
 

@@ -8,5 +8,7 @@ namespace iText.Kernel.Colors
         public static readonly Color BLACK = new Color(BaseColor.Black);
 
         public static readonly Color LIGHT_GRAY = new Color(BaseColor.LightGray);
+
+        public static readonly Color WHITE = new Color(BaseColor.White);
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, open for content, written
-// to the writer's stream, the handlers added for a page's end called as each page ends; or a document read
-// by a reader. Disposing it closes it.
+// Stand-in for iText 7's iText.Kernel.Pdf.PdfDocument: an iTextSharp document, opened for content when first
+// used (so that the page size and margins set before are those of its first page), written to the writer's
+// stream, the handlers added for a page's end called as each page ends; or a document read by a reader.
+// Disposing it closes it.
 using System;
 using System.Collections.Generic;
 using iText.Kernel.Events;
@@ -12,9 +13,8 @@ namespace iText.Kernel.Pdf
     {
         public PdfDocument(PdfWriter writer)
         {
-            Document = new Document(PageSize.A4);
-            Writer = iTextSharp.text.pdf.PdfWriter.GetInstance(Document, writer.Stream);
-            Document.Open();
+            PageSetup = new Document(PageSize.A4);
+            _writer = iTextSharp.text.pdf.PdfWriter.GetInstance(PageSetup, writer.Stream);
         }
 
         public PdfDocument(PdfReader reader)
@@ -22,13 +22,21 @@ namespace iText.Kernel.Pdf
             Reader = reader.Reader;
         }
 
-        internal Document Document { get; }
+        internal Document Document => Opened(PageSetup);
+
+        /// <summary>
+        /// The document, not opened by this: the page size and margins set on it hold from its first page if it is
+        /// not yet open, else from the next.
+        /// </summary>
+        internal Document PageSetup { get; }
 
         internal iTextSharp.text.pdf.PdfReader Reader { get; }
 
-        internal iTextSharp.text.pdf.PdfWriter Writer { get; }
+        internal iTextSharp.text.pdf.PdfWriter Writer => Opened(_writer);
 
+        private readonly iTextSharp.text.pdf.PdfWriter _writer;
         private readonly List<IEventHandler> _endPageHandlers = new List<IEventHandler>();
+        private bool _opened;
 
         public void AddEventHandler(string type, IEventHandler handler)
         {
@@ -37,6 +45,14 @@ namespace iText.Kernel.Pdf
                 _endPageHandlers.Add(handler);
                 Writer.PageEvent ??= new PageEvents(this);
             }
+        }
+
+        /// <summary>
+        /// The size of the pages a document being written starts from now on.
+        /// </summary>
+        public Geom.PageSize GetDefaultPageSize()
+        {
+            return new Geom.PageSize(PageSetup.PageSize.Width, PageSetup.PageSize.Height);
         }
 
         public int GetPageNumber(PdfPage page)
@@ -67,6 +83,17 @@ namespace iText.Kernel.Pdf
         public void Dispose()
         {
             Close();
+        }
+
+        private T Opened<T>(T value)
+        {
+            if (!_opened && _writer != null)
+            {
+                _opened = true;
+                PageSetup.Open();
+            }
+
+            return value;
         }
 
         private class PageEvents : iTextSharp.text.pdf.PdfPageEventHelper

@@ -1,17 +1,19 @@
 // Stand-in for iText 7's iText.Layout.Element.Cell: a table cell of blocks and images, an iTextSharp table cell
-// with its alignment, background, height and border (a thin black line unless set); its paragraphs are aligned as
-// it says where they say nothing themselves.
+// with its alignment, background, height and border (a thin black line unless set); its paragraphs are aligned and
+// in the font, size, colour and weight it says where they say nothing themselves.
 using System.Collections.Generic;
 using iText.Kernel.Colors;
 using iText.Layout.Borders;
 using iText.Layout.Properties;
 using iTextSharp.text.pdf;
+using PdfFont = iText.Kernel.Font.PdfFont;
 
 namespace iText.Layout.Element
 {
     public class Cell
     {
         private readonly List<object> _content = new List<object>();
+        private readonly TextStyle _style = new TextStyle();
         private TextAlignment? _textAlignment;
         private VerticalAlignment? _verticalAlignment;
         private Color _backgroundColor;
@@ -33,6 +35,30 @@ namespace iText.Layout.Element
         public Cell SetTextAlignment(TextAlignment alignment)
         {
             _textAlignment = alignment;
+            return this;
+        }
+
+        public Cell SetFont(PdfFont font)
+        {
+            _style.Font = font;
+            return this;
+        }
+
+        public Cell SetFontSize(float fontSize)
+        {
+            _style.FontSize = fontSize;
+            return this;
+        }
+
+        public Cell SetFontColor(Color color)
+        {
+            _style.FontColor = color;
+            return this;
+        }
+
+        public Cell SetBold()
+        {
+            _style.Bold = true;
             return this;
         }
 
@@ -71,9 +97,13 @@ namespace iText.Layout.Element
                     continue;
                 }
 
-                if (item is Paragraph paragraph && _textAlignment.HasValue)
+                if (item is Paragraph paragraph)
                 {
-                    paragraph.SetDefaultAlignment(_textAlignment.Value);
+                    paragraph.SetDefaultStyle(_style);
+                    if (_textAlignment.HasValue)
+                    {
+                        paragraph.SetDefaultAlignment(_textAlignment.Value);
+                    }
                 }
 
                 cell.AddElement(((IPdfElement)item).ToPdfElement());

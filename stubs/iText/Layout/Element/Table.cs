@@ -1,8 +1,10 @@
-// Stand-in for iText 7's iText.Layout.Element.Table: a table of columns of equal or relative widths, an iTextSharp
-// table; its header cells come first, repeated on each page, a row left incomplete is completed with empty cells,
-// and its own border is drawn around it on each page.
+// Stand-in for iText 7's iText.Layout.Element.Table: a table of columns of equal, relative or point widths, an
+// iTextSharp table; its header cells come first, repeated on each page, a row left incomplete is completed with empty
+// cells, its background fills the cells that have none of their own, and its own border is drawn around it on each
+// page.
 using System.Collections.Generic;
 using System.Linq;
+using iText.Kernel.Colors;
 using iText.Layout.Borders;
 using iText.Layout.Properties;
 using iTextSharp.text.pdf;
@@ -15,11 +17,21 @@ namespace iText.Layout.Element
         private readonly List<Cell> _headerCells = new List<Cell>();
         private readonly List<Cell> _cells = new List<Cell>();
         private float _widthPercentage = 80;
+        private float? _pointWidth;
         private Border _border;
+        private Color _backgroundColor;
 
         public Table(UnitValue[] columnWidths)
         {
             _columnWidths = columnWidths.Select(w => w.Value).ToArray();
+            if (columnWidths.All(w => w.IsPoint))
+            {
+                _pointWidth = _columnWidths.Sum();
+            }
+        }
+
+        public Table(int numColumns) : this(numColumns, false)
+        {
         }
 
         public Table(int numColumns, bool largeTable) : this(UnitValue.CreatePercentArray(Enumerable.Repeat(1f, numColumns).ToArray()))
@@ -29,6 +41,18 @@ namespace iText.Layout.Element
         public Table SetWidth(UnitValue width)
         {
             _widthPercentage = width.Value;
+            _pointWidth = null;
+            return this;
+        }
+
+        public Table UseAllAvailableWidth()
+        {
+            return SetWidth(UnitValue.CreatePercentValue(100));
+        }
+
+        public Table SetBackgroundColor(Color color)
+        {
+            _backgroundColor = color;
             return this;
         }
 
@@ -58,16 +82,22 @@ namespace iText.Layout.Element
         iTextSharp.text.IElement IPdfElement.ToPdfElement()
         {
             var table = new PdfPTable(_columnWidths) { WidthPercentage = _widthPercentage, SpacingAfter = 6 };
+            if (_pointWidth.HasValue)
+            {
+                table.TotalWidth = _pointWidth.Value;
+                table.LockedWidth = true;
+            }
+
             foreach (var cell in _headerCells)
             {
-                table.AddCell(cell.ToPdfCell());
+                table.AddCell(ToPdfCell(cell));
             }
 
             table.CompleteRow();
             table.HeaderRows = (_headerCells.Count + _columnWidths.Length - 1) / _columnWidths.Length;
             foreach (var cell in _cells)
             {
-                table.AddCell(cell.ToPdfCell());
+                table.AddCell(ToPdfCell(cell));
             }
 
             table.CompleteRow();
@@ -77,6 +107,13 @@ namespace iText.Layout.Element
             }
 
             return table;
+        }
+
+        private PdfPCell ToPdfCell(Cell cell)
+        {
+            var pdfCell = cell.ToPdfCell();
+            pdfCell.BackgroundColor ??= _backgroundColor?.BaseColor;
+            return pdfCell;
         }
 
         private class BorderEvent : IPdfPTableEvent
