@@ -68,7 +68,7 @@ namespace Peltafen.Compliance.Data.Rules
             {
                 var (result, infoService) = Evaluate(rule, personId.Value);
                 result.RuleConfigurationId = config.Id;
-                result.ResultSegment = new[] { infoService };
+                result.ResultSegment = infoService.ResultSegment;
                 context.Results.Add(result);
                 if (result.IsValid)
                 {
@@ -119,6 +119,7 @@ namespace Peltafen.Compliance.Data.Rules
             infoService.IsValid = result.IsValid;
             infoService.IdRelation = personId;
             infoService.QueryVersionNumber = 1;
+            infoService.ResultSegment = new[] { infoService };
             return (result, infoService);
         }
     }
