@@ -23,6 +23,7 @@ namespace Peltafen.Compliance.Maintenance
             try
             {
                 using (UseHostAdmin())
+                using (var uow = UnitOfWorkManager.Begin())
                 using (var maintenanceAppService = LocalIocManager.ResolveAsDisposable<IMaintenanceApplicationService>())
                 {
                     // Same tenant selection as the host list, with default paging and sorting.
@@ -32,6 +33,8 @@ namespace Peltafen.Compliance.Maintenance
                     {
                         MaintenanceProcessingHelper.ExecuteMaintenanceProcessForTenantAsync(LocalIocManager, targetTenant.Id, null).Wait();
                     }
+
+                    uow.Complete();
                 }
             }
             catch (Exception exception)

@@ -1,9 +1,11 @@
-// Stand-in for Abp.Zero's tenant cache and tenant store: read-through lookups of tenants by id or name.
+// Stand-in for Abp.Zero's tenant cache and tenant store: read-through lookups of tenants by id or name,
+// the connection string decrypted as the tenant service stores it encrypted.
 using System;
 using Abp.Authorization.Users;
 using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
+using Abp.Runtime.Security;
 
 namespace Abp.MultiTenancy
 {
@@ -58,7 +60,7 @@ namespace Abp.MultiTenancy
                     Id = tenant.Id,
                     TenancyName = tenant.TenancyName,
                     EditionId = tenant.EditionId,
-                    ConnectionString = tenant.ConnectionString
+                    ConnectionString = string.IsNullOrEmpty(tenant.ConnectionString) ? null : SimpleStringCipher.Instance.Decrypt(tenant.ConnectionString)
                 };
             });
         }

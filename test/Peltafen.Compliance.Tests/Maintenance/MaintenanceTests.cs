@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Abp.BackgroundJobs;
+using Abp.Domain.Uow;
 using Abp.EntityFrameworkCore;
 using Abp.UI;
 using Newtonsoft.Json;
@@ -63,6 +64,8 @@ namespace Peltafen.Compliance.Tests.Maintenance
         {
             var first = AddTenant("Acme", "Host=db;Database=acme");
             var second = AddTenant("Beta", "Host=db;Database=beta");
+            // As in the web host, whose request filters take the place of the interceptors, no call opens a unit of work of its own.
+            Resolve<IUnitOfWorkDefaultOptions>().ConventionalUowSelectors.Clear();
             LocalIocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
             var worker = Resolve<ComplianceMaintenanceWorker<Tenant, User>>();
 

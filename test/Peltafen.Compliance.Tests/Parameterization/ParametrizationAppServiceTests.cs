@@ -81,7 +81,7 @@ namespace Peltafen.Compliance.Tests.Parameterization
         }
 
         [Fact]
-        public async Task The_geo_synchronization_copies_the_host_rows_onto_a_tenant_database_with_the_same_ids()
+        public async Task The_geo_synchronization_copies_the_host_rows_onto_the_database_a_tenant_was_given_with_the_same_ids()
         {
             var tenantDb = TestDatabase.Create();
             try
@@ -91,10 +91,12 @@ namespace Peltafen.Compliance.Tests.Parameterization
                     var chile = c.Countries.Add(new Country { Code = "CL", Name = "Chile" }).Entity;
                     c.SaveChanges();
                     var santiago = c.States.Add(new State { CountryId = chile.Id, Name = "Santiago" }).Entity;
-                    c.Tenants.Single(t => t.Id == 1).ConnectionString = tenantDb;
                     c.SaveChanges();
                     return (chile.Id, santiago.Id);
                 });
+                var edit = await Resolve<ITenantAppService>().GetTenantForEdit(new EntityDto(1));
+                edit.ConnectionString = tenantDb;
+                await Resolve<ITenantAppService>().UpdateTenant(edit);
                 TestDatabase.UsingDbContext(tenantDb, c =>
                 {
                     c.Countries.Add(new Country { Id = country, TenantId = 1, Name = "Chile (old)" });

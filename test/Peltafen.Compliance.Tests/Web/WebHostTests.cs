@@ -10,6 +10,8 @@ using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Abp.Json;
+using Abp.Notifications;
 using Microsoft.Extensions.Configuration;
 using Peltafen.Compliance.HttpErrorHandler;
 using Peltafen.Compliance.MultiTenancy;
@@ -172,6 +174,27 @@ namespace Peltafen.Compliance.Tests.Web
 
             Assert.Equal(404, unknown.StatusCode);
             Assert.Equal(1, TestDatabase.UsingDbContext(_host.ConnectionString, context => context.UserNotifications.Count(n => n.UserId == adminId)));
+        }
+
+        [Fact]
+        public async Task A_notification_answers_its_senders_and_files_as_written()
+        {
+            var adminId = TestDatabase.UsingDbContext(_host.ConnectionString, context => context.Users.Single(u => u.TenantId == _host.DefaultTenantId).Id);
+            var data = new MessageNotificationData("New document") { ["from"] = new[] { "1@2" }, ["files"] = new[] { new { fileName = "a.pdf", fileType = "application/pdf", fileToken = "t1" } } };
+            TestDatabase.UsingDbContext(_host.ConnectionString, context =>
+            {
+                var notification = context.TenantNotifications.Add(new TenantNotificationInfo { Id = Guid.NewGuid(), TenantId = _host.DefaultTenantId, NotificationName = AppNotificationNames.Reader, Data = data.ToJsonString(), DataTypeName = data.GetType().AssemblyQualifiedName }).Entity;
+                context.UserNotifications.Add(new UserNotificationInfo(Guid.NewGuid()) { TenantId = _host.DefaultTenantId, UserId = adminId, TenantNotificationId = notification.Id });
+                return context.SaveChanges();
+            });
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/services/app/Notification/GetUserNotifications");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (await PostLoginAsync(_host.DefaultTenantId, TestDatabase.AdminPassword)).GetProperty("result").GetProperty("accessToken").GetString());
+
+            var properties = JsonDocument.Parse(await (await _host.Client.SendAsync(request)).Content.ReadAsStringAsync()).RootElement
+                .GetProperty("result").GetProperty("items")[0].GetProperty("notification").GetProperty("data").GetProperty("properties");
+
+            Assert.Equal("1@2", properties.GetProperty("from")[0].GetString());
+            Assert.Equal("t1", properties.GetProperty("files")[0].GetProperty("fileToken").GetString());
         }
 
         [Fact]
