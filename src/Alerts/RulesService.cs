@@ -46,8 +46,8 @@ namespace Peltafen.Compliance.Data.Rules
         }
 
         /// <summary>
-        /// Runs the configuration's enabled rules on the customer's person; a configuration that needs approval
-        /// runs only once approved.
+        /// Runs the configuration's enabled rules on the customer's person; a disabled configuration runs none, and
+        /// one that needs approval runs only once approved.
         /// </summary>
         public RuleExecutionContext ExecuteRule(SqlServerApi dbapi, RuleConfigurationDto config, long customerId,
             int? empresaPersonaId, int? sucursalPersonaId, int? empresaOperacionId, int? sucursalOperacionId)
@@ -55,6 +55,11 @@ namespace Peltafen.Compliance.Data.Rules
             if (config.AprobacionObligatoria && !config.IsApproved)
             {
                 throw new UserFriendlyException(L("RuleConfigurationNotApproved", config.Name));
+            }
+
+            if (!config.IsEnabled)
+            {
+                throw new UserFriendlyException(L("RuleConfigurationDisabled", config.Name));
             }
 
             var context = new RuleExecutionContext();

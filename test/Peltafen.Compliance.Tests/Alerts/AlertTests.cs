@@ -126,6 +126,7 @@ namespace Peltafen.Compliance.Tests.Alerts
         {
             var job = Assert.Single(await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100), j => Type.GetType(j.JobType) == typeof(TJob));
             await Resolve<TJob>().ExecuteAsync(JsonConvert.DeserializeObject<Compliance.Agent.JobArgs>(job.JobArgs));
+            await Resolve<IBackgroundJobStore>().DeleteAsync(job);
         }
 
         private async Task GenerateAlertsAsync(long scheduleId)
@@ -210,6 +211,22 @@ namespace Peltafen.Compliance.Tests.Alerts
             Assert.False(UsingDbContext(c => c.Alerts.Any()));
             var log = UsingDbContext(c => c.AlertSystemLogs.Single());
             Assert.Equal(("UserFriendlyException", "The rule configuration Nacionalidad needs approval."), (log.Type, log.Message));
+        }
+
+        [Fact]
+        public async Task Alert_generation_of_a_disabled_configuration_stores_no_alert_until_it_is_enabled_again()
+        {
+            AddCustomer("Argentina");
+            var (configurationId, scheduleId) = await CreateConfigurationAsync(true, null, "Argentina");
+            await _service.DisableRuleConfiguration(new EntityDto<long>(configurationId));
+
+            await GenerateAlertsAsync(scheduleId);
+
+            Assert.False(UsingDbContext(c => c.Alerts.Any()));
+            Assert.Equal("The rule configuration Nacionalidad is disabled.", UsingDbContext(c => c.AlertSystemLogs.Single()).Message);
+            await _service.CreateOrUpdateRuleConfiguration(new RuleConfigurationEditInput { Id = configurationId, Name = "Nacionalidad", AprobacionObligatoria = true, IsEnabled = true });
+            await GenerateAlertsAsync(scheduleId);
+            Assert.True(UsingDbContext(c => c.Alerts.Single()).IsViolation);
         }
 
         [Fact]
