@@ -41,6 +41,11 @@ namespace Peltafen.Compliance.Workflows
                 throw new ValidationException($"Workflow definition {workflowId} not found for tenant {tenantId}");
 
             var wf = ObjectMapper.Map<WorkflowDefinitionInfo>(def);
+            // A definition loaded before in this unit of work has its units, steps and choices filled, and the
+            // mapper copies them; the info holds only those added below.
+            wf.OrganizationUnits.Clear();
+            wf.Steps.Clear();
+            wf.Choices.Clear();
 
             var defWorkflowOus = await cntx.WorkflowDefinitionOUs.Where(ou => ou.WorkflowDefinitionId == def.Id).ToListAsync();
             wf.OrganizationUnits.AddRange(defWorkflowOus.Select(o => new WorkflowDefinitionOUInfo()
@@ -74,7 +79,7 @@ namespace Peltafen.Compliance.Workflows
                 var choiceInfo = ObjectMapper.Map<ChoiceInfo>(choice);
 
                 var targets = await cntx.ChoiceTargets.Where(t => t.ChoiceId == choice.Id).ToListAsync();
-                choiceInfo.Targets.AddRange(ObjectMapper.Map<List<ChoiceTargetInfo>>(targets));
+                choiceInfo.Targets = ObjectMapper.Map<List<ChoiceTargetInfo>>(targets);
 
                 wf.Choices.Add(choiceInfo);
             }

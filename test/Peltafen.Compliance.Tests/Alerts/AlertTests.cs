@@ -201,6 +201,21 @@ namespace Peltafen.Compliance.Tests.Alerts
         }
 
         [Fact]
+        public async Task Alert_generation_starts_a_workflow_for_each_matching_customer_and_processes_every_customer()
+        {
+            var customers = new[] { AddCustomer("Argentina"), AddCustomer("Argentina"), AddCustomer("Argentina") };
+            var (_, scheduleId) = await CreateConfigurationAsync(true, await CreateWorkflowAsync(true), "Argentina", "Chile");
+
+            await GenerateAlertsAsync(scheduleId);
+
+            var alerts = UsingDbContext(c => c.Alerts.OrderBy(a => a.CustomerId).ToList());
+            Assert.Equal(customers, alerts.Select(a => a.CustomerId.Value));
+            Assert.Equal(UsingDbContext(c => c.WorkflowInstances.Select(i => i.Id).OrderBy(i => i).ToList()), alerts.Select(a => a.WorkflowInstanceId).OrderBy(i => i));
+            Assert.Equal(3, alerts.Select(a => a.WorkflowInstanceId).Distinct().Count());
+            Assert.Equal(6, UsingDbContext(c => c.RuleExecutionLogs.Count()));
+        }
+
+        [Fact]
         public async Task Alert_generation_of_an_unapproved_configuration_stores_no_alert_and_logs_why()
         {
             AddCustomer("Argentina");
