@@ -126,6 +126,7 @@ namespace Peltafen.Compliance.Tests.Alerts
         {
             var job = Assert.Single(await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100), j => Type.GetType(j.JobType) == typeof(TJob));
             await Resolve<TJob>().ExecuteAsync(JsonConvert.DeserializeObject<Compliance.Agent.JobArgs>(job.JobArgs));
+            await Resolve<IBackgroundJobStore>().DeleteAsync(job);
         }
 
         private async Task GenerateAlertsAsync(long scheduleId)
@@ -200,6 +201,21 @@ namespace Peltafen.Compliance.Tests.Alerts
         }
 
         [Fact]
+        public async Task Alert_generation_starts_a_workflow_for_each_matching_customer_and_processes_every_customer()
+        {
+            var customers = new[] { AddCustomer("Argentina"), AddCustomer("Argentina"), AddCustomer("Argentina") };
+            var (_, scheduleId) = await CreateConfigurationAsync(true, await CreateWorkflowAsync(true), "Argentina", "Chile");
+
+            await GenerateAlertsAsync(scheduleId);
+
+            var alerts = UsingDbContext(c => c.Alerts.OrderBy(a => a.CustomerId).ToList());
+            Assert.Equal(customers, alerts.Select(a => a.CustomerId.Value));
+            Assert.Equal(UsingDbContext(c => c.WorkflowInstances.Select(i => i.Id).OrderBy(i => i).ToList()), alerts.Select(a => a.WorkflowInstanceId).OrderBy(i => i));
+            Assert.Equal(3, alerts.Select(a => a.WorkflowInstanceId).Distinct().Count());
+            Assert.Equal(6, UsingDbContext(c => c.RuleExecutionLogs.Count()));
+        }
+
+        [Fact]
         public async Task Alert_generation_of_an_unapproved_configuration_stores_no_alert_and_logs_why()
         {
             AddCustomer("Argentina");
@@ -210,6 +226,22 @@ namespace Peltafen.Compliance.Tests.Alerts
             Assert.False(UsingDbContext(c => c.Alerts.Any()));
             var log = UsingDbContext(c => c.AlertSystemLogs.Single());
             Assert.Equal(("UserFriendlyException", "The rule configuration Nacionalidad needs approval."), (log.Type, log.Message));
+        }
+
+        [Fact]
+        public async Task Alert_generation_of_a_disabled_configuration_stores_no_alert_until_it_is_enabled_again()
+        {
+            AddCustomer("Argentina");
+            var (configurationId, scheduleId) = await CreateConfigurationAsync(true, null, "Argentina");
+            await _service.DisableRuleConfiguration(new EntityDto<long>(configurationId));
+
+            await GenerateAlertsAsync(scheduleId);
+
+            Assert.False(UsingDbContext(c => c.Alerts.Any()));
+            Assert.Equal("The rule configuration Nacionalidad is disabled.", UsingDbContext(c => c.AlertSystemLogs.Single()).Message);
+            await _service.CreateOrUpdateRuleConfiguration(new RuleConfigurationEditInput { Id = configurationId, Name = "Nacionalidad", AprobacionObligatoria = true, IsEnabled = true });
+            await GenerateAlertsAsync(scheduleId);
+            Assert.True(UsingDbContext(c => c.Alerts.Single()).IsViolation);
         }
 
         [Fact]
