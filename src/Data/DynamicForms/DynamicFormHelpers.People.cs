@@ -167,7 +167,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
 
         private async Task<DynamicFormConfigDto> GetEntityConfigurationAsync<T>(T entity)
         {
-            var tenantId = (entity as IMustHaveTenant)?.TenantId ?? AbpSession.GetTenantId();
+            var tenantId = entity is IMustHaveTenant { TenantId: not 0 } owned ? owned.TenantId : AbpSession.GetTenantId();
             return (await GetConfigurationsAsync(tenantId, typeof(T).Name)).OrderByDescending(c => c.Version).FirstOrDefault();
         }
     }

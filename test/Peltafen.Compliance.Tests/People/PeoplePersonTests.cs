@@ -2,8 +2,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.Domain.Entities;
+using Abp.UI;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Data;
+using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Settings;
@@ -44,6 +47,15 @@ namespace Peltafen.Compliance.Tests.People
             Assert.Null(await Call(s => s.GetPerson2(id)));
             await Call(s => s.RecoverDeletedPerson(new EntityDto<long>(id)));
             Assert.NotNull(await Call(s => s.GetPerson2(id)));
+        }
+
+        [Fact]
+        public async Task A_new_person_whose_form_lacks_a_required_answer_is_refused()
+        {
+            Add(new DynamicFormConfig { TenantId = TenantId, EntityName = EntityNames.Person, InUse = true, IsActive = true, Controls = { new DynFormControl { ID = "c1", Name = "Genre", Required = new DynFormControlState { IsActive = true } } } });
+            var input = new PersonEditInput { PersonType = "0", FirstNames = "Ana", DynamicFormData = Form(("FirstName", "Ana")) };
+
+            await Assert.ThrowsAsync<UserFriendlyException>(() => Call(s => s.CreateOrUpdatePerson(input)));
         }
 
         [Fact]
