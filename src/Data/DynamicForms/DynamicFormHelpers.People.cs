@@ -114,7 +114,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
         }
 
         /// <summary>
-        /// The id of the descriptive entry a combo's answer (its option code) names.
+        /// The id of the descriptive entry a combo's answer (its option code, or already its id) names.
         /// </summary>
         public async Task<string> ResolveComboItemValue(string value)
         {
@@ -123,7 +123,8 @@ namespace Peltafen.Compliance.Data.DynamicForms
                 return null;
             }
 
-            var id = await _descriptiveRepository.GetAll().Where(d => d.Code == value).Select(d => (long?)d.Id).FirstOrDefaultAsync();
+            long.TryParse(value, out var optionId);
+            var id = await _descriptiveRepository.GetAll().Where(d => d.Code == value || d.Id == optionId).OrderByDescending(d => d.Code == value).Select(d => (long?)d.Id).FirstOrDefaultAsync();
             return id?.ToString();
         }
 

@@ -26,18 +26,19 @@ namespace Peltafen.Compliance.Tests.People
         {
             var dni = Add(new IdentificationType { TenantId = TenantId, Name = "DNI" });
             var genre = AddDescriptive("Genre", "F", "Femenino");
+            var peru = AddDescriptive("Country", "PER", "Peruana");
             var input = new PersonEditInput { CompanyId = TenantId, PersonType = "0", TipoDocumentoIdentidadId = dni, DocumentNumber = "30111", FirstNames = "Ana", DynamicFormData = Form(("FirstName", "Ana")) };
             var id = (await Call(s => s.CreateOrUpdatePerson(input))).Id.Value;
             input.FirstNames = "Ana Maria";
-            input.DynamicFormData = Form(("FirstName", "Ana Maria"), ("Genre", genre.ToString()), ("Email", "ana@t.local"));
+            input.DynamicFormData = Form(("FirstName", "Ana Maria"), ("Genre", genre.ToString()), ("Nationality", peru.ToString()), ("Email", "ana@t.local"));
             Assert.Equal(id, (await Call(s => s.CreateOrUpdatePerson(input))).Id);
             Add(new Customer { TenantId = TenantId, PersonId = id, PersonIdTenantId = TenantId, LegalIdentityName = "Perez SA" });
 
             var edit = await Call(s => s.GetPersonForEdit(new EntityDto<long>(id)));
-            Assert.Equal(("Ana Maria", "Femenino"), (edit.Person.FirstNames, edit.PersonIndividual.GenreDescription));
+            Assert.Equal(("Ana Maria", "Femenino", "Peruana"), (edit.Person.FirstNames, edit.PersonIndividual.GenreDescription, edit.PersonIndividual.Nationality));
             Assert.Equal("30111", (await Call(s => s.GetPerson2(id))).DocumentNumber);
             var viewer = await Call(s => s.GetPersonViewer(id));
-            Assert.Equal(("ana@t.local", "DNI", true, false), (viewer.Email, viewer.IdentificationName, viewer.IsCustomer, viewer.IsSupplier));
+            Assert.Equal(("ana@t.local", "DNI", true, false, "Femenino", "Peruana"), (viewer.Email, viewer.IdentificationName, viewer.IsCustomer, viewer.IsSupplier, viewer.GenreName, viewer.BirthNationalityName));
             var listed = await Call(s => s.GetExternalPersonForUIList(new PersonListInput { SearchText = "Ana", MaxResultCount = 10 }));
             Assert.Equal(id, Assert.Single(listed.Items).Id);
             var found = await Call(s => s.FindPersonByIdentification(new FindPersonInput { PersonType = "0", DynamicFormData = Form(("FirstName", "Ana Maria"), ("CustomerCountry", "PE")) }));
