@@ -114,6 +114,18 @@ namespace Peltafen.Compliance.People
 
         public string LastNames { get; set; }
 
+        public int TipoPersonaId { get; set; }
+
+        public DateTime? FechaNacimiento { get; set; }
+
+        public string Nationality { get; set; }
+
+        public string Email { get; set; }
+
+        public string Phone { get; set; }
+
+        public string ExternalCustomerNo { get; set; }
+
         public DynFormData DynamicFormData { get; set; }
     }
 
@@ -133,6 +145,18 @@ namespace Peltafen.Compliance.People
         public string FirstNames { get; set; }
 
         public string LastNames { get; set; }
+
+        public int TipoPersonaId { get; set; }
+
+        public DateTime? FechaNacimiento { get; set; }
+
+        public string Nationality { get; set; }
+
+        public string Email { get; set; }
+
+        public string Phone { get; set; }
+
+        public string ExternalCustomerNo { get; set; }
 
         public bool IsCustomer { get; set; }
 

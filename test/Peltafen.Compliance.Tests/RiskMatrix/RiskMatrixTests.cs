@@ -9,12 +9,15 @@ using Abp.EntityFrameworkCore;
 using Abp.Reflection;
 using Abp.Runtime.Session;
 using Abp.UI;
+using Castle.MicroKernel.Registration;
+using Microsoft.AspNetCore.Hosting;
 using Newtonsoft.Json;
 using Peltafen.Compliance.Agent;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.Data.InfoServices;
 using Peltafen.Compliance.Data.Query;
+using Peltafen.Compliance.Data.Rules;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.Notifications;
@@ -223,6 +226,21 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
             var risk = previous.Concepts.Single(c => c.Name == "Riesgo");
             Assert.Equal((4m, "R", "Medio"), (risk.Igr.Value, risk.ShortName, risk.OperationalDecision));
             Assert.Equal("Chile", previous.Concepts.Single(c => c.Name == "Nacionalidad").ValueText);
+        }
+
+        [Fact]
+        public async Task A_person_kept_by_the_people_service_is_scored_by_its_age_and_matched_by_its_nationality()
+        {
+            LocalIocManager.IocContainer.Register(Component.For<IWebHostEnvironment>().Instance(new Tests.Data.DataCaptureTests.HostEnvironment()));
+            var matrixId = await CreateMatrixAsync();
+            var input = new PersonEditInput { PersonType = "0", TipoPersonaId = 1, FechaNacimiento = DateTime.Today.AddYears(-25).AddDays(-1), Nationality = "Argentina" };
+            await WithUnitOfWorkAsync(() => Resolve<PeopleAppService>().CreateOrUpdatePerson(input));
+            var person = input.Id.Value;
+
+            var assessment = Assert.Single((await _service.LoadAssessments(new LoadAssessmentsInput { MatrixId = matrixId, MatrixTargetEntity = MatrixTargetEntity.Person, Ids = new[] { person } })).Assessments);
+            Assert.Equal((4m, "Medio"), (assessment.Result.Value, assessment.Output));
+            var rule = new Rule { Conditions = { new RuleCondition { DataSet = "Person", Column = "Nationality", Operator = "=", Value = "Argentina" } } };
+            Assert.True((await Resolve<PersonSegmentedInfoService>().ExecuteRuleAsync(_tenantId, person, rule)).IsValid);
         }
 
         [Fact]
