@@ -52,7 +52,7 @@ namespace Peltafen.Compliance.Data.Repos
         {
             return columnOptions is DescriptiveColumnOption descriptive
                 ? descriptive.Options.Select(o => o.Code).ToArray()
-                : columnOptions.Options.Select(o => o.Key).ToArray();
+                : columnOptions.Options.Select(o => o.Key).Concat(columnOptions.EnumOptions).Concat(columnOptions.EntityList.Select(e => e.Id.ToString())).ToArray();
         }
 
         private static string WithoutSuffix(string name)

@@ -213,6 +213,26 @@ namespace Peltafen.Compliance.Tests.Data
             Assert.Empty(await _dataCapture.GetRepositoryColumnsOptions("Bank"));
         }
 
+        [Fact]
+        public async Task The_people_repositories_offer_the_column_options_their_services_list()
+        {
+            var (dni, empresa) = UsingDbContext(c =>
+            {
+                var type = c.IdentificationType.Add(new IdentificationType { TenantId = AbpSession.GetTenantId(), Name = "DNI" }).Entity;
+                var company = c.Empresas.Add(new Empresa { TenantId = AbpSession.GetTenantId(), Nombre = "Matriz" }).Entity;
+                c.SaveChanges();
+                return (type.Id.ToString(), company.Id.ToString());
+            });
+
+            var person = await _dataCapture.GetRepositoryColumnsOptions("Person");
+            var customer = await _dataCapture.GetRepositoryColumnsOptions("Customer");
+
+            string[] Values(RepositoryColumnOptions[] options, string column) => options.Single(o => o.ColumnName == column).OptionMappings.Select(m => m.DefaultInputValue).ToArray();
+            Assert.Equal(new[] { dni }, Values(person, "IdentificationTypeId"));
+            Assert.Contains(empresa, Values(person, "CommonsEmpresaId"));
+            Assert.Equal(new[] { "DNI" }, Values(customer, "IdentificationType"));
+        }
+
         /// <summary>
         /// The descriptive repositories' column options read the tenant's countries.
         /// </summary>
