@@ -2,8 +2,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.Domain.Entities;
+using Abp.UI;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Data;
+using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Settings;
@@ -23,18 +26,19 @@ namespace Peltafen.Compliance.Tests.People
         {
             var dni = Add(new IdentificationType { TenantId = TenantId, Name = "DNI" });
             var genre = AddDescriptive("Genre", "F", "Femenino");
+            var peru = AddDescriptive("Country", "PER", "Peruana");
             var input = new PersonEditInput { CompanyId = TenantId, PersonType = "0", TipoDocumentoIdentidadId = dni, DocumentNumber = "30111", FirstNames = "Ana", DynamicFormData = Form(("FirstName", "Ana")) };
             var id = (await Call(s => s.CreateOrUpdatePerson(input))).Id.Value;
             input.FirstNames = "Ana Maria";
-            input.DynamicFormData = Form(("FirstName", "Ana Maria"), ("Genre", genre.ToString()), ("Email", "ana@t.local"));
+            input.DynamicFormData = Form(("FirstName", "Ana Maria"), ("Genre", genre.ToString()), ("Nationality", peru.ToString()), ("Email", "ana@t.local"));
             Assert.Equal(id, (await Call(s => s.CreateOrUpdatePerson(input))).Id);
             Add(new Customer { TenantId = TenantId, PersonId = id, PersonIdTenantId = TenantId, LegalIdentityName = "Perez SA" });
 
             var edit = await Call(s => s.GetPersonForEdit(new EntityDto<long>(id)));
-            Assert.Equal(("Ana Maria", "Femenino"), (edit.Person.FirstNames, edit.PersonIndividual.GenreDescription));
+            Assert.Equal(("Ana Maria", "Femenino", "Peruana"), (edit.Person.FirstNames, edit.PersonIndividual.GenreDescription, edit.PersonIndividual.Nationality));
             Assert.Equal("30111", (await Call(s => s.GetPerson2(id))).DocumentNumber);
             var viewer = await Call(s => s.GetPersonViewer(id));
-            Assert.Equal(("ana@t.local", "DNI", true, false), (viewer.Email, viewer.IdentificationName, viewer.IsCustomer, viewer.IsSupplier));
+            Assert.Equal(("ana@t.local", "DNI", true, false, "Femenino", "Peruana"), (viewer.Email, viewer.IdentificationName, viewer.IsCustomer, viewer.IsSupplier, viewer.GenreName, viewer.BirthNationalityName));
             var listed = await Call(s => s.GetExternalPersonForUIList(new PersonListInput { SearchText = "Ana", MaxResultCount = 10 }));
             Assert.Equal(id, Assert.Single(listed.Items).Id);
             var found = await Call(s => s.FindPersonByIdentification(new FindPersonInput { PersonType = "0", DynamicFormData = Form(("FirstName", "Ana Maria"), ("CustomerCountry", "PE")) }));
@@ -44,6 +48,15 @@ namespace Peltafen.Compliance.Tests.People
             Assert.Null(await Call(s => s.GetPerson2(id)));
             await Call(s => s.RecoverDeletedPerson(new EntityDto<long>(id)));
             Assert.NotNull(await Call(s => s.GetPerson2(id)));
+        }
+
+        [Fact]
+        public async Task A_new_person_whose_form_lacks_a_required_answer_is_refused()
+        {
+            Add(new DynamicFormConfig { TenantId = TenantId, EntityName = EntityNames.Person, InUse = true, IsActive = true, Controls = { new DynFormControl { ID = "c1", Name = "Genre", Required = new DynFormControlState { IsActive = true } } } });
+            var input = new PersonEditInput { PersonType = "0", FirstNames = "Ana", DynamicFormData = Form(("FirstName", "Ana")) };
+
+            await Assert.ThrowsAsync<UserFriendlyException>(() => Call(s => s.CreateOrUpdatePerson(input)));
         }
 
         [Fact]
