@@ -106,7 +106,7 @@ namespace Peltafen.Compliance.Auditing
                         {
                             return new
                             {
-                                key = t.Assembly.FullName[0..t.Assembly.FullName.IndexOf(", ")] + "." + t.FullName,
+                                key = t.FullName,
                                 value = t.Name
                             };
                         }

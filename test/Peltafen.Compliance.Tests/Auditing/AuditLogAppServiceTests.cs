@@ -77,16 +77,15 @@ namespace Peltafen.Compliance.Tests.Auditing
             var unit = await organizationUnits.CreateOrganizationUnit(new CreateOrganizationUnitInput { DisplayName = "Acme" });
             await organizationUnits.UpdateOrganizationUnit(new UpdateOrganizationUnitInput { Id = unit.Id, DisplayName = "Acme 2" });
 
-            var types = _service.GetEntityHistoryObjectTypes();
-            var changes = await _service.GetEntityChanges(new GetEntityChangeInput { UserName = "admin" });
+            var type = _service.GetEntityHistoryObjectTypes().Single(t => t.Value == "OrganizationUnit").Name;
+            var changes = await _service.GetEntityChanges(new GetEntityChangeInput { UserName = "admin", EntityTypeFullName = type });
             var updates = await _service.GetEntityTypeChanges(new GetEntityTypeChangeInput
             {
-                EntityTypeFullName = "Abp.Organizations.OrganizationUnit", EntityId = unit.Id.ToString(), EntityChangeType = EntityChangeType.Updated
+                EntityTypeFullName = type, EntityId = unit.Id.ToString(), EntityChangeType = EntityChangeType.Updated
             });
             var propertyChanges = await _service.GetEntityPropertyChanges(updates.Items.Single().EntityChangeId);
             var file = await _service.GetEntityChangesToExcel(new GetEntityChangeInput());
 
-            Assert.Contains(types, t => t.Value == "OrganizationUnit");
             Assert.Equal(new[] { EntityChangeType.Updated, EntityChangeType.Created }, changes.Items.Select(c => c.ChangeType));
             Assert.All(changes.Items, c => Assert.Equal((unit.Id.ToString(), "admin"), (c.EntityId, c.UserName)));
             var displayName = propertyChanges.Single(p => p.PropertyName == "DisplayName");
