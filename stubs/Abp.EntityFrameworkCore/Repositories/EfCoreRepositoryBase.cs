@@ -74,6 +74,17 @@ namespace Abp.EntityFrameworkCore.Repositories
             return GetAll().FirstOrDefaultAsync(CreateEqualityExpressionForId(id), CancellationTokenProvider.Token);
         }
 
+        /// <summary>
+        /// Binds Id by its exact case, as an entity may also have a column named ID.
+        /// </summary>
+        protected override Expression<Func<TEntity, bool>> CreateEqualityExpressionForId(TPrimaryKey id)
+        {
+            var entity = Expression.Parameter(typeof(TEntity));
+            Expression<Func<TPrimaryKey>> value = () => id;
+            return Expression.Lambda<Func<TEntity, bool>>(
+                Expression.Equal(Expression.Property(entity, typeof(TEntity).GetProperty(nameof(IEntity<TPrimaryKey>.Id))), value.Body), entity);
+        }
+
         public override Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate)
         {
             return GetAll().FirstOrDefaultAsync(predicate, CancellationTokenProvider.Token);

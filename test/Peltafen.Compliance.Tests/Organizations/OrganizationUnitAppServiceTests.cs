@@ -170,6 +170,25 @@ namespace Peltafen.Compliance.Tests.Organizations
             Assert.Equal(2, (await _service.GetAllLevels()).Items.Count);
         }
 
+        [Fact]
+        public async Task Details_answer_their_row_id_and_keep_their_ID_through_an_update()
+        {
+            var root = await CreateUnit("Acme");
+            var unit = await CreateUnit("Ventas", root);
+            var rowId = UsingDbContext(c =>
+            {
+                var details = c.OrganizationUnitDetails.Single(d => d.OrganizationUnitId == unit);
+                details.ID = "30-1";
+                c.SaveChanges();
+                return details.Id;
+            });
+
+            await SetLevel(unit, root, (await CreateLevels(root, 0))[0]);
+
+            Assert.Equal(rowId, (await GetDetails(unit)).Id);
+            Assert.Equal("30-1", UsingDbContext(c => c.OrganizationUnitDetails.Single(d => d.Id == rowId).ID));
+        }
+
         private async Task<long> CreateUnit(string name, long? parentId = null)
         {
             return (await _service.CreateOrganizationUnit(new CreateOrganizationUnitInput { DisplayName = name, ParentId = parentId })).Id;
