@@ -3,6 +3,7 @@ using Abp.Authorization;
 using Abp.Runtime.Session;
 using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,7 +78,8 @@ namespace Peltafen.Compliance.MultiTenancy.Payments
                 EditionId = edition.Id,
                 PaymentPeriodType = input.PeriodType,
                 EditionPaymentType = input.EditionPaymentType,
-                Gateway = input.Gateway
+                Gateway = input.Gateway,
+                BuyerInfo = JsonConvert.SerializeObject(input.BuyerInfo)
             });
         }
 

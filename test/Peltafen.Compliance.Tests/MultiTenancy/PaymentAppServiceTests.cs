@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp.Application.Services.Dto;
 using Abp.UI;
 using Peltafen.Compliance.Editions;
+using Peltafen.Compliance.MultiTenancy.Accounting;
+using Peltafen.Compliance.MultiTenancy.Accounting.Dto;
 using Peltafen.Compliance.MultiTenancy.Payments;
 using Peltafen.Compliance.MultiTenancy.Payments.Dto;
 using Xunit;
@@ -41,6 +44,20 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
 
             await _service.CancelPayment(new CancelPaymentDto { PaymentId = id });
             Assert.False(await _service.HasAnyPayment());
+        }
+
+        [Fact]
+        public async Task The_invoice_of_a_payment_shows_the_buyer_it_was_made_with()
+        {
+            var id = await _service.CreatePayment(new CreatePaymentDto
+            {
+                UpgradeEditionId = _proEditionId, PeriodType = SubscriptionPaymentPeriodType.Annual, EditionPaymentType = EditionPaymentType.BuyNow, Gateway = SubscriptionPaymentGatewayType.Stripe,
+                BuyerInfo = new BuyerInfo { CompanyName = "Acme", Address = "Calle 1", TaxNo = "B1" }
+            });
+
+            var invoice = await Resolve<IInvoiceAppService>().GetInvoiceInfo(new EntityDto<long>(id));
+
+            Assert.Equal(("Acme", "Calle 1", "B1"), (invoice.Company, invoice.Address, invoice.CIF));
         }
 
         [Fact]

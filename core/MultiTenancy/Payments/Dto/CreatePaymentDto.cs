@@ -1,3 +1,5 @@
+using Peltafen.Compliance.MultiTenancy.Accounting.Dto;
+
 namespace Peltafen.Compliance.MultiTenancy.Payments.Dto
 {
     public class CreatePaymentDto
@@ -11,5 +13,7 @@ namespace Peltafen.Compliance.MultiTenancy.Payments.Dto
         public EditionPaymentType EditionPaymentType { get; set; }
 
         public SubscriptionPaymentGatewayType Gateway { get; set; }
+
+        public BuyerInfo BuyerInfo { get; set; }
     }
 }
