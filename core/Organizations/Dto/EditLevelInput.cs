@@ -13,5 +13,11 @@ namespace Peltafen.Compliance.Organizations.Dto
         public long? ParentId { get; set; }
 
         public int Level { get; set; }
+
+        public string Valor { get; set; }
+
+        public string ValorDesCta { get; set; }
+
+        public string ValorDescLg { get; set; }
     }
 }

@@ -15,6 +15,8 @@ using NPOI.XSSF.UserModel;
 using Peltafen.Compliance.Documents;
 using Peltafen.Compliance.Documents.Dto;
 using Peltafen.Compliance.Dto;
+using Peltafen.Compliance.Organizations;
+using Peltafen.Compliance.Organizations.Dto;
 using Peltafen.Compliance.OrganizationUnitEx;
 using Peltafen.Compliance.Storage;
 using Xunit;
@@ -211,6 +213,16 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(new[] { "Politicas" }, types.Items.Select(t => t.DocumentName));
             Assert.Equal(new[] { "Gerencia" }, levels.Items.Select(l => l.Name));
             Assert.Equal(new[] { "Compras", "Ventas" }, (await _service.GetOrganizationUnits()).Items.Select(o => o.DisplayName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public async Task A_level_kept_with_its_values_is_found_by_them()
+        {
+            await Resolve<IOrganizationUnitAppService>().CreateOrUpdateLevel(new EditLevelInput { Name = "Gerencia", Valor = "GER", ValorDesCta = "Gcia", ValorDescLg = "Gerencia general" });
+
+            var levels = await _service.FindLevels(new PagedAndFilteredInputDto { Filter = "GER", MaxResultCount = 10 });
+
+            Assert.Equal("Gerencia", Assert.Single(levels.Items).Name);
         }
 
         [Fact]
