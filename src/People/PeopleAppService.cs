@@ -1883,7 +1883,7 @@ namespace Peltafen.Compliance.People
                 var query = from per in CalculateListFilterPersonsFrom(filteredLinks, input.SearchText)
                             join sup in filteredLinks on per.Id equals sup.PersonId
                             where per.TenantId == input.PersonIdTenantId && sup.TenantId == per.TenantId
-                            from re in sup.DueDilligenceProcess.DefaultIfEmpty()
+                            from re in sup.DueDilligenceProcess
 
                             join user in db.Users on per.CreatorUserId equals user.Id
                             into per_user
