@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.BackgroundJobs;
 using Abp.Configuration;
+using Abp.Domain.Repositories;
 using Abp.DynamicEntityProperties;
 using Abp.Events.Bus;
 using Abp.Localization;
@@ -28,7 +29,7 @@ namespace Peltafen.Compliance.Tests.People
     {
         private long AddPerson(string number = "30111")
         {
-            return Add(new Person { TenantId = TenantId, CompanyId = TenantId, PersonType = "0", DocumentNumber = number, DynamicFormData = Form(("TaxIdNumber", "20-" + number)) });
+            return Add(new Person { TenantId = TenantId, CompanyId = TenantId, PersonType = "0", DocumentNumber = number, FirstNames = "Ana", DynamicFormData = Form(("TaxIdNumber", "20-" + number)) });
         }
 
         private async Task<long> AddCustomer(long person)
@@ -116,26 +117,32 @@ namespace Peltafen.Compliance.Tests.People
         }
 
         [Fact]
-        public async Task A_kyc_document_reaches_the_document_management_server_and_is_handed_back_as_its_pdf()
+        public async Task A_customers_kyc_report_reaches_the_document_management_server_as_its_kyc_and_is_handed_back_as_that_pdf()
         {
-            StaticContainer.Forward(LocalIocManager, typeof(ISettingManager), typeof(ILocalizationManager));
-            var customerId = await AddCustomer(AddPerson());
-            var pdf = new CustomerKycDocBuilder().BuildDocument(new CustomerKycDocModel { Customer = new CustomerDto { TenantId = TenantId, Name = "Ana", IdentificationType = "DNI", IdentificationNumber = "30111" }, CustomerDynamicFormView = new FormView() });
-            Resolve<ITempFileCacheManager>().SetFile("kyc-token", pdf);
+            StaticContainer.Forward(LocalIocManager, typeof(ISettingManager), typeof(ILocalizationManager), typeof(IRepository<DynamicFormConfig, long>));
+            var person = AddPerson();
+            var customerId = await AddCustomer(person);
+            Add(new CustomerDocument { TenantId = TenantId, CustomerId = customerId, FileName = "dni.pdf" });
+            Add(new Domicilio { TenantId = TenantId, PersonId = person, PersonTenantId = TenantId, City = "Lima" });
+            var old = Add(new CustomerKyc { TenantId = TenantId, CustomerId = customerId });
+            Add(new CommentAndStatusCustomerKyc { TenantId = TenantId, CustomerKycId = old, Comment = "Cliente verificado" });
 
+            await Assert.ThrowsAsync<UserFriendlyException>(() => Call(s => s.GetCustomerKycReport(customerId + 100)));
+            var report = await Call(s => s.GetCustomerKycReport(customerId));
             var id = await Call(s => s.CreateCustomerKyc(new CustomerKycEditInput
             {
                 CustomerIdTenantId = TenantId,
                 Kyc = new CustomerKyc { CustomerId = customerId, DynamicFormData = Form(("ClientType", "Regular")) },
                 CreateDocument = true,
-                CustomerKycDocModel = new CustomerKycDocModel { Documento = new FileDto { FileToken = "kyc-token", FileName = "kyc.pdf", FileType = "application/pdf" } }
+                CustomerKycDocModel = new CustomerKycDocModel { Documento = report }
             }));
             var job = Assert.Single(await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100), j => j.JobType.Contains(nameof(DMSFileSenderJob)));
             await Resolve<DMSFileSenderJob>().ExecuteAsync(JsonConvert.DeserializeObject<DMSFileSenderArgs>(job.JobArgs));
 
             Assert.Equal(id, Assert.Single((await Call(s => s.GetCustomerKycForList(new CustomerKycListInput { CustomerIdTenantId = TenantId, CustomerId = customerId, PersonIdTenantId = TenantId, MaxResultCount = 10 }))).Items).Id);
             var file = await Call(s => s.GetCustomerKycDocument(id));
-            Assert.Equal("%PDF", Encoding.ASCII.GetString(Resolve<ITempFileCacheManager>().GetFile(file.FileToken), 0, 4));
+            var text = Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(Resolve<ITempFileCacheManager>().GetFile(file.FileToken)).GetPageContent(1));
+            Assert.All(new[] { "Ana", "30111", "Cliente verificado" }, t => Assert.Contains(t, text));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.Authorization.Users;
 using Abp.Configuration;
+using Abp.Domain.Repositories;
 using Abp.Events.Bus;
 using Abp.Localization;
 using Abp.UI;
@@ -73,9 +74,9 @@ namespace Peltafen.Compliance.Tests.People
         }
 
         [Fact]
-        public async Task The_due_diligence_of_a_supplier_is_listed_by_risk_level_shown_to_its_external_user_and_its_negation_handed_out_as_a_pdf()
+        public async Task The_due_diligence_of_a_supplier_is_listed_by_risk_level_shown_to_its_external_user_reported_and_its_negation_handed_out_as_a_pdf()
         {
-            StaticContainer.Forward(LocalIocManager, typeof(ISettingManager), typeof(ILocalizationManager));
+            StaticContainer.Forward(LocalIocManager, typeof(ISettingManager), typeof(ILocalizationManager), typeof(IRepository<DynamicFormConfig, long>));
             var person = AddPerson(("RiskUserLevel", "2"), ("PersonCode", "P-2"));
             var supplier = AddSupplier(person);
             var process = Add(new DueDilligenceProcess { TenantId = TenantId, ProcessType = DueDilligenceProcessType.Supplier, ProcessId = supplier, StartTime = DateTimeOffset.Now, State = DueDilligenceProcessState.Requested, Status = (int)DueDilligenceProcessStatus.InProggess });
@@ -96,12 +97,11 @@ namespace Peltafen.Compliance.Tests.People
             Assert.Equal((process, "Negacion EBank"), (dto.DueDilligenceProcessId, dto.DDPScreen.PartNegation));
             Assert.Equal(process, (await Call(s => s.GetSupplierExternalFormData(supplier))).Id);
 
-            var pdf = new SupplierDueDilligenceDocBuilder().BuildDocument(new SupplierDueDilligenceDocModel
-            {
-                Supplier = new SupplierDto { TenantId = TenantId, PersonTipo = PersonTipos.Juridica, BusinessName = "Acme SA", IdentificationType = "RUC", IdentificationNumber = "20301" },
-                SupplierDynamicFormView = new FormView(),
-                DueDilligenceProcess = new DueDilligenceProcessDto { Description = "Negado" }
-            });
+            Add(new SupplierBankAccount { TenantId = TenantId, SupplierId = supplier, BankName = "Banco Uno", AccountNumber = "001-2" });
+            AddSupplier(AddPerson());
+            await Assert.ThrowsAsync<UserFriendlyException>(() => Call(s => s.GetSupplierDueDilligenceReport(process + 100)));
+            var report = await Call(s => s.GetSupplierDueDilligenceReport(process));
+            var pdf = Resolve<ITempFileCacheManager>().GetFile(report.FileToken);
             var fileName = $"negacion-{Guid.NewGuid():N}.pdf";
             await Resolve<IDocumentManagementServer>().SendFileAsync(new DMSFileSenderArgs { TenantId = TenantId, DmsDocumentTypeId = 1, FileName = fileName, Content = pdf, StoredFile = new MemberStoredFile { FileType = "application/pdf" } });
             var negation = Add(new SupplierDueDilligenceProcess { TenantId = TenantId, SubjectId = person, SubjectTenantId = TenantId, StateDocumentNegation = new SupplierDueDilligenceDocument { TenantId = TenantId, FileData = fileName } });
@@ -109,7 +109,7 @@ namespace Peltafen.Compliance.Tests.People
             var file = await Call(s => s.GetSupplierDueDilligenceDocument(negation));
             var bytes = Resolve<ITempFileCacheManager>().GetFile(file.FileToken);
             Assert.Equal((fileName, "application/pdf"), (file.FileName, file.FileType));
-            Assert.Contains("Acme SA", Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(bytes).GetPageContent(1)));
+            Assert.All(new[] { "Acme SA", "Banco Uno", "001-2" }, t => Assert.Contains(t, Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(bytes).GetPageContent(1))));
         }
 
         [Fact]
