@@ -35,5 +35,7 @@ namespace Peltafen.Compliance.Alerts
         Task<PagedResultDto<RuleScheduleConfigurationDto>> GetRuleSchedules(NamePagedSortedAndFilteredWithShowDeletedItemsInputDto input);
 
         Task LaunchAlertGenerationBackgroundJob(EntityDto<long> input);
+
+        Task<FileDto> GetAlertReport(EntityDto<long> input);
     }
 }

@@ -17,6 +17,15 @@ using Abp.Runtime.Session;
 using Abp.Application.Services.Dto;
 using Abp;
 using Microsoft.AspNetCore.Mvc;
+using System.IO;
+using Abp.Timing;
+using Abp.UI;
+using Peltafen.Compliance.Alerts.Operational;
+using Peltafen.Compliance.Pdf;
+using Peltafen.Compliance.People;
+using Peltafen.Compliance.People.Customers;
+using Peltafen.Compliance.People.Structures;
+using Peltafen.Compliance.Storage;
 
 namespace Peltafen.Compliance.Alerts
 {
@@ -30,6 +39,8 @@ namespace Peltafen.Compliance.Alerts
         private readonly IRepository<RuleScheduleConfiguration, long> _ruleScheduleConfigurationRepository;
         private readonly AlertGenerationJobLauncher _alertGenerationJoblauncher;
         private readonly AuditoriaIncumplimientoJobLauncher _auditoriaIncumplimientoJobLauncher;
+        private readonly AlertReportBuilderService _alertReportBuilderService;
+        private readonly ITempFileCacheManager _tempFileCacheManager;
 
         public RulesParametrizationApplicationService(
             IRepository<User, long> userRepository,
@@ -37,7 +48,9 @@ namespace Peltafen.Compliance.Alerts
             IRepository<RuleConfiguration, long> ruleConfigurationRepository,
             IRepository<RuleScheduleConfiguration, long> ruleScheduleConfigurationRepository
             , AlertGenerationJobLauncher alertGenerationJoblauncher,
-            AuditoriaIncumplimientoJobLauncher auditoriaIncumplimientoJobLauncher)
+            AuditoriaIncumplimientoJobLauncher auditoriaIncumplimientoJobLauncher,
+            AlertReportBuilderService alertReportBuilderService,
+            ITempFileCacheManager tempFileCacheManager)
         {
             _userRepository = userRepository;
             _workflowDefinitionRepository = workflowDefinitionRepository;
@@ -45,6 +58,8 @@ namespace Peltafen.Compliance.Alerts
             _ruleScheduleConfigurationRepository = ruleScheduleConfigurationRepository;
             _alertGenerationJoblauncher = alertGenerationJoblauncher;
             _auditoriaIncumplimientoJobLauncher = auditoriaIncumplimientoJobLauncher;
+            _alertReportBuilderService = alertReportBuilderService;
+            _tempFileCacheManager = tempFileCacheManager;
         }
 
         #region RuleConfiguration
@@ -481,6 +496,53 @@ namespace Peltafen.Compliance.Alerts
         }
 
         
+
+        #endregion
+
+        #region Reporte
+
+        /// <summary>
+        /// The alert's report as a PDF kept in the temp file cache (fetched at /api/File/DownloadTempFile): the alert,
+        /// the customer's earlier alerts of its configuration, the customer with its addresses and the companies of its
+        /// corporate structure, and the alert's workflow with its jobs and attachments.
+        /// </summary>
+        [HttpGet]
+        public async Task<FileDto> GetAlertReport(EntityDto<long> input)
+        {
+            var context = await DbContextProvider.GetDbContextAsync();
+            var alert = await context.Alerts.FirstOrDefaultAsync(a => a.Id == input.Id) ?? throw new UserFriendlyException(L("NoExisteEntidad"));
+            var customer = await context.Customers.FirstAsync(c => c.Id == alert.CustomerId);
+            var instance = await context.WorkflowInstances.Include(i => i.Attachments).FirstOrDefaultAsync(i => i.Id == alert.WorkflowInstanceId);
+            var companies = await (from cs in context.CorporateStructure
+                                   from c in context.Customers
+                                   where cs.PersonId == customer.PersonId && cs.EmpresaPersonaId == c.Id
+                                   select new { Structure = cs, c.BusinessName }).ToListAsync();
+            var model = new AlertReportModel
+            {
+                Alert = ObjectMapper.Map<AlertDto>(alert),
+                History = ObjectMapper.Map<List<AlertDto>>(await context.Alerts.Where(a => a.CustomerId == alert.CustomerId && a.RuleConfigurationId == alert.RuleConfigurationId && a.Id < alert.Id).ToListAsync()),
+                Attachments = instance?.Attachments.Select(a => new AlertAttachmentDto { FileName = a.FileName }).ToList() ?? new List<AlertAttachmentDto>(),
+                Customer = ObjectMapper.Map<CustomerDto>(customer),
+                Domicilios = ObjectMapper.Map<List<DomicilioDto>>(await context.Domicilios.Where(d => d.PersonId == customer.PersonId).ToListAsync()),
+                CorporateStructure = companies.Select(x =>
+                {
+                    var company = ObjectMapper.Map<CorporateStructureDto>(x.Structure);
+                    company.RazonSocial = x.BusinessName;
+                    return company;
+                }).ToList(),
+                WorkflowInstance = ObjectMapper.Map<WorkflowInstanceDto>(instance),
+                Jobs = ObjectMapper.Map<List<JobDto>>(await context.Jobs.Where(j => j.WorkflowInstanceID == alert.WorkflowInstanceId).OrderBy(j => j.CreationTime).ToListAsync())
+            };
+
+            int tenantId = AbpSession.GetTenantId();
+            var logoPath = TenantSettingsHelper.GetLogoPath(tenantId);
+            var pdf = _alertReportBuilderService.BuildReport(tenantId, logoPath, await SettingManager.GetSettingValueAsync(TimingSettingNames.TimeZone), model);
+            File.Delete(logoPath);
+
+            var file = new FileDto($"Alerta-{alert.Id}.pdf", FileDto.MimeTypes.ApplicationPdf);
+            _tempFileCacheManager.SetFile(file.FileToken, pdf);
+            return file;
+        }
 
         #endregion
 

@@ -6,11 +6,13 @@ using System.Text;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.BackgroundJobs;
+using Abp.Configuration;
 using Abp.EntityFrameworkCore;
 using Abp.Authorization.Users;
 using Abp.Organizations;
 using Abp.Reflection;
 using Abp.Runtime.Session;
+using Abp.UI;
 using Castle.MicroKernel.Registration;
 using iTextSharp.text.pdf;
 using Microsoft.AspNetCore.Hosting;
@@ -30,6 +32,7 @@ using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.CatIndicadorSensible;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Structures;
+using Peltafen.Compliance.Storage;
 using Peltafen.Compliance.Workflows;
 using Xunit;
 
@@ -45,7 +48,7 @@ namespace Peltafen.Compliance.Tests.Alerts
             _tenantId = AbpSession.GetTenantId();
             _service = Resolve<IRulesParametrizationApplicationService>();
             StaticContainer.Forward(LocalIocManager, typeof(TaskStatusService), typeof(IBackgroundJobManager), typeof(ITypeFinder), typeof(TenantManager),
-                typeof(IRecurringBackgroundWorkerManager), typeof(CatIndicadorSensibleAppService), typeof(IDbContextProvider<ComplianceDbContext>));
+                typeof(IRecurringBackgroundWorkerManager), typeof(CatIndicadorSensibleAppService), typeof(IDbContextProvider<ComplianceDbContext>), typeof(ISettingManager));
             LocalIocManager.IocContainer.Register(Component.For<IWebHostEnvironment>().Instance(new Tests.Workflows.WorkflowTests.HostEnvironment()));
         }
 
@@ -297,26 +300,29 @@ namespace Peltafen.Compliance.Tests.Alerts
         }
 
         [Fact]
-        public void The_alert_report_is_a_pdf_of_the_alert_its_customer_and_its_documents()
+        public async Task The_alert_report_is_a_pdf_of_the_alert_its_customer_and_its_documents_and_an_unknown_alert_has_none()
         {
-            var logo = Path.GetTempFileName() + ".png";
-            File.WriteAllBytes(logo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-            var model = new AlertReportModel
+            AddCustomer("Argentina");
+            var (_, scheduleId) = await CreateConfigurationAsync(true, await CreateWorkflowAsync(true), "Argentina");
+            await GenerateAlertsAsync(scheduleId);
+            var alertId = UsingDbContext(c =>
             {
-                Alert = new AlertDto { Id = 7, RuleName = "Nacionalidad Argentina", IsViolation = true, CreationTime = DateTime.Now },
-                Customer = new CustomerDto { Id = 5, BusinessName = "Cliente Argentina" },
-                CorporateStructure = new(),
-                Attachments = new() { new AlertAttachmentDto { FileName = "contrato.pdf", Description = "Contrato" } }
-            };
+                var alert = c.Alerts.Single();
+                c.FileAttachments.Add(new FileAttachment { WorkflowInstanceId = alert.WorkflowInstanceId, FileName = "contrato.pdf" });
+                c.SaveChanges();
+                return alert.Id;
+            });
 
-            var pdf = Resolve<AlertReportBuilderService>().BuildReport(_tenantId, logo, "UTC", model);
+            var file = await _service.GetAlertReport(new EntityDto<long>(alertId));
 
-            var reader = new PdfReader(pdf);
+            var reader = new PdfReader(Resolve<ITempFileCacheManager>().GetFile(file.FileToken));
             Assert.Equal(2, reader.NumberOfPages);
             var first = Encoding.Latin1.GetString(reader.GetPageContent(1));
             Assert.Contains("(Nacionalidad Argentina)", first);
             Assert.Equal(2, first.Split("(Cliente Argentina)").Length - 1);
             Assert.Contains("(contrato.pdf)", Encoding.Latin1.GetString(reader.GetPageContent(2)));
+            var refused = await Assert.ThrowsAsync<UserFriendlyException>(() => _service.GetAlertReport(new EntityDto<long>(alertId + 1)));
+            Assert.Equal("El registro no existe.", refused.Message);
         }
     }
 }
