@@ -3,6 +3,8 @@ using Abp.Authorization.Users;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Data;
+using Peltafen.Compliance.Data.DynamicForms;
 using Peltafen.Compliance.Domain.Entities;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Suppliers;
@@ -13,7 +15,8 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
     /// <summary>
     /// What the people service needs to create customers and suppliers in a tenant: the branch "001" new customers
     /// are assigned to, the risk matrices of customers and suppliers, the role whose first user a new customer or
-    /// supplier is assigned to (the tenant's admin holds it), and the document management server's KYC directory.
+    /// supplier is assigned to (the tenant's admin holds it), the document management server's KYC directory, and the
+    /// customer and supplier forms (without fields) that their views and reports show.
     /// </summary>
     public class PeopleSeedBuilder
     {
@@ -42,6 +45,14 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                 if (!_context.MatrixConfigurations.Any(m => m.TenantId == _tenantId && m.UseProccessing && m.ExternalKey == entity.FullName))
                 {
                     _context.MatrixConfigurations.Add(new MatrixConfiguration { TenantId = _tenantId, Name = entity.Name, TargetEntity = entity.Name, UseProccessing = true, ExternalKey = entity.FullName });
+                }
+            }
+
+            foreach (var entityName in new[] { EntityNames.Customer, EntityNames.Supplier })
+            {
+                if (!_context.DynamicFormConfigs.Any(c => c.TenantId == _tenantId && c.EntityName == entityName))
+                {
+                    _context.DynamicFormConfigs.Add(new DynamicFormConfig { TenantId = _tenantId, EntityName = entityName, Name = entityName, Version = 1, IsActive = true });
                 }
             }
 

@@ -4,9 +4,11 @@ using System.Linq;
 using Abp.Application.Editions;
 using Abp.Authorization;
 using Abp.Authorization.Users;
+using Abp.Configuration;
 using Abp.Dependency;
 using Abp.Domain.Uow;
 using Abp.EntityFrameworkCore;
+using Abp.Localization;
 using Abp.MultiTenancy;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
@@ -19,7 +21,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
 {
     /// <summary>
     /// Creates the database when it is absent and adds what a fresh install needs: the default
-    /// edition, the host admin, the Default tenant with its admin, and the static roles with every
+    /// language, the default edition, the host admin, the Default tenant with its admin, and the static roles with every
     /// permission of their side granted to the admin roles. Runs at every start; adds only what is missing.
     /// </summary>
     public static class SeedHelper
@@ -62,6 +64,11 @@ namespace Peltafen.Compliance.EntityFrameworkCore.Seed
                 {
                     edition = _context.Editions.Add(new SubscribableEdition { Name = EditionManager.DefaultEditionName, DisplayName = EditionManager.DefaultEditionName }).Entity;
                     _context.SaveChanges();
+                }
+
+                if (!_context.Settings.Any(s => s.TenantId == null && s.UserId == null && s.Name == LocalizationSettingNames.DefaultLanguage))
+                {
+                    _context.Settings.Add(new Setting { Name = LocalizationSettingNames.DefaultLanguage, Value = "en" });
                 }
 
                 var hostAdminRole = GetOrCreateRole(null, StaticRoleNames.Host.Admin, false);

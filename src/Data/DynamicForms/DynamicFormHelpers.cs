@@ -103,17 +103,12 @@ namespace Peltafen.Compliance.Data.DynamicForms
 
         /// <summary>
         /// Builds one view entry per configured control, paired with its captured answer when one
-        /// exists; controls without an answer get a null value. An entity without a form configuration
-        /// has an empty view.
+        /// exists; controls without an answer get a null value.
         /// </summary>
         public async Task<FormView> CreateViewAsync(int tenantId, string entityName, string serializedData)
         {
             var dynamicFormConfigServices = DynamicFormConfiguration.GetDynamicFormConfigurationServices(tenantId, entityName);
             DynamicFormConfig config = await dynamicFormConfigServices.GetConfigAsync();
-            if (config == null)
-            {
-                return new FormView();
-            }
             var configDto = Mapper.Map<DynamicFormConfigDto>(config);
 
             // Blank serialized data starts an empty form tied to the current configuration instead

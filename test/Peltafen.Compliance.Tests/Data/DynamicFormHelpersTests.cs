@@ -88,7 +88,7 @@ namespace Peltafen.Compliance.Tests.Data
         public async Task Data_of_another_form_and_an_unknown_form_are_refused_and_a_used_form_is_marked_in_use()
         {
             await Assert.ThrowsAsync<UserFriendlyException>(() => _helpers.LoadDynamicFormDataAsync(_tenantId, "Person", "{\"FormID\":999,\"Data\":[]}"));
-            await Assert.ThrowsAsync<ValidationException>(() => _helpers.SetInUseAsync(_tenantId, "Supplier"));
+            await Assert.ThrowsAsync<ValidationException>(() => _helpers.SetInUseAsync(_tenantId, "Domicilio"));
 
             await _helpers.SetInUseAsync(_tenantId, "Person");
 
