@@ -14,7 +14,7 @@ namespace Peltafen.Compliance.Pdf
         /// </summary>
         public static ImageData GetLogo(int tenantId)
         {
-            var logo = IocManager.Instance.Resolve<ISettingManager>().GetSettingValueForTenant(AppSettings.UiManagement.Logo, tenantId);
+            var logo = GetLogoSetting(tenantId);
             return string.IsNullOrWhiteSpace(logo)
                 ? ImageDataFactory.Create(1, 1, 3, 8, new byte[] { 255, 255, 255 }, null)
                 : ImageDataFactory.Create(Convert.FromBase64String(logo));
@@ -25,10 +25,15 @@ namespace Peltafen.Compliance.Pdf
         /// </summary>
         public static string GetLogoPath(int tenantId)
         {
-            var logo = IocManager.Instance.Resolve<ISettingManager>().GetSettingValueForTenant(AppSettings.UiManagement.Logo, tenantId);
+            var logo = GetLogoSetting(tenantId);
             var path = Path.GetTempFileName();
             File.WriteAllBytes(path, Convert.FromBase64String(string.IsNullOrWhiteSpace(logo) ? "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC" : logo));
             return path;
+        }
+
+        private static string GetLogoSetting(int tenantId)
+        {
+            return IocManager.Instance.Resolve<ISettingManager>().GetSettingValueForTenant(AppSettings.UiManagement.Logo, tenantId);
         }
     }
 }
