@@ -7,13 +7,11 @@ using Abp.AspNetCore.Dependency;
 using Abp.Castle.Logging.Log4Net;
 using Abp.AspNetCore.SignalR.Hubs;
 using Abp.Dependency;
-using Abp.Json;
 using Castle.Facilities.Logging;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
-using Newtonsoft.Json.Serialization;
 using Peltafen.Compliance.Identity;
 using Peltafen.Compliance.Web.Chat;
 using Peltafen.Compliance.Web.Startup;
@@ -28,10 +26,8 @@ namespace Peltafen.Compliance.Web
             builder.Host.UseCastleWindsor(IocManager.Instance.IocContainer);
 
             var jwt = builder.Configuration.GetSection("Authentication:JwtBearer");
-            // Answers and pushes are written with Newtonsoft.Json, which the notification data (JArray, JObject) come back in.
-            builder.Services.AddControllers().AddNewtonsoftJson(options =>
-                options.SerializerSettings.ContractResolver = new AbpMvcContractResolver { NamingStrategy = new CamelCaseNamingStrategy() });
-            builder.Services.AddSignalR().AddNewtonsoftJsonProtocol();
+            builder.Services.AddControllers().AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new JTokenJsonConverter()));
+            builder.Services.AddSignalR().AddJsonProtocol(options => options.PayloadSerializerOptions.Converters.Add(new JTokenJsonConverter()));
             IdentityRegistrar.Register(builder.Services);
             builder.Services
                 .AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

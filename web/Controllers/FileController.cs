@@ -31,7 +31,7 @@ namespace Peltafen.Compliance.Web.Controllers
                 return NotFound();
             }
 
-            return File(content, file.FileType, file.FileName);
+            return File(content, file.FileType ?? "application/octet-stream", file.FileName);
         }
 
         [HttpPost]

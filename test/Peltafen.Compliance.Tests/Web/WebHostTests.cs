@@ -149,6 +149,10 @@ namespace Peltafen.Compliance.Tests.Web
             var sheet = await (await _host.Client.SendAsync(download)).Content.ReadAsByteArrayAsync();
             await SendAsync(HttpMethod.Post, "api/Users/ImportFromExcel", new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "users.xlsx" } });
 
+            var untyped = new HttpRequestMessage(HttpMethod.Get, $"api/File/DownloadTempFile?FileToken={uploaded.GetProperty("fileToken")}&FileName=me.png");
+            untyped.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            Assert.Equal(new byte[] { 9, 8, 7 }, await (await _host.Client.SendAsync(untyped)).Content.ReadAsByteArrayAsync());
+
             Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), picture.GetProperty("profilePicture").GetString());
             Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(sheet, 0, 2));
             var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -195,6 +199,31 @@ namespace Peltafen.Compliance.Tests.Web
 
             Assert.Equal("1@2", properties.GetProperty("from")[0].GetString());
             Assert.Equal("t1", properties.GetProperty("files")[0].GetProperty("fileToken").GetString());
+        }
+
+        [Fact]
+        public async Task A_matrix_reads_back_its_typed_concepts_and_a_file_answer_carries_no_content()
+        {
+            var token = (await PostLoginAsync(_host.DefaultTenantId, TestDatabase.AdminPassword)).GetProperty("result").GetProperty("accessToken").GetString();
+            async Task<JsonElement> SendAsync(HttpMethod method, string url, object body = null)
+            {
+                var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                return JsonDocument.Parse(await (await _host.Client.SendAsync(request)).Content.ReadAsStringAsync()).RootElement.GetProperty("result");
+            }
+
+            await SendAsync(HttpMethod.Post, "api/services/app/RiskMatrix/CreateOrUpdateMatrix", new
+            {
+                name = "Web",
+                targetEntity = "Person",
+                concepts = new object[] { new { type = "DataSetColumn", name = "Nacionalidad", dataSet = "Person", column = "Nationality" }, new { type = "Function", name = "Edad", function = "age" } }
+            });
+            var id = TestDatabase.UsingDbContext(_host.ConnectionString, context => context.MatrixConfigurations.Single(m => m.Name == "Web").Id);
+            var concepts = (await SendAsync(HttpMethod.Get, $"api/services/app/RiskMatrix/GetMatrixForEdit?Id={id}")).GetProperty("concepts").EnumerateArray().ToList();
+            var export = await SendAsync(HttpMethod.Get, "api/services/app/AuditLog/GetAuditLogsToExcel");
+
+            Assert.Equal(new[] { ("DataSetColumn", "Nationality"), ("Function", "age") }, concepts.Select(c => (c.GetProperty("type").GetString(), c.TryGetProperty("column", out var column) ? column.GetString() : c.GetProperty("function").GetString())));
+            Assert.False(export.TryGetProperty("fileContent", out _));
         }
 
         [Fact]
