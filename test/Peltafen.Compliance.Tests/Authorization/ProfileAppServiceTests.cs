@@ -61,6 +61,21 @@ namespace Peltafen.Compliance.Tests.Authorization
         }
 
         [Fact]
+        public async Task An_individual_profile_is_named_by_its_first_and_last_name()
+        {
+            var profile = await _profileAppService.GetCurrentUserProfileForEdit();
+            profile.FirstName = "Ana";
+            profile.LastName = "Perez";
+            await _profileAppService.UpdateCurrentUserProfile(profile);
+            profile.IsIndividual = true;
+
+            await _profileAppService.UpdateCurrentUserProfile(profile);
+
+            var stored = await _profileAppService.GetCurrentUserProfileForEdit();
+            Assert.Equal(("Ana Perez", "Ana", "Perez"), (stored.Name, stored.FirstName, stored.LastName));
+        }
+
+        [Fact]
         public async Task ChangePassword_refuses_a_wrong_current_password_and_takes_the_right_one()
         {
             await Assert.ThrowsAsync<UserFriendlyException>(() => _profileAppService.ChangePassword(new ChangePasswordInput { CurrentPassword = "wrong", NewPassword = "newPass1" }));

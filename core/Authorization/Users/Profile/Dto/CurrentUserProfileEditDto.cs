@@ -10,6 +10,10 @@ namespace Peltafen.Compliance.Authorization.Users.Profile.Dto
 
         public string Surname { get; set; }
 
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
         public string UserName { get; set; }
 
         public string EmailAddress { get; set; }
