@@ -51,6 +51,7 @@ namespace Peltafen.Compliance.Agent
             if (await StatusService.IsCancellationRequestedAsync(_tenantId, _executionId))
             {
                 await StatusService.SetExecutionEndAsync(_tenantId, _executionId, TaskState.Aborted);
+                await AbortedBeforeStartAsync(jobArgs);
                 return;
             }
 
@@ -68,6 +69,14 @@ namespace Peltafen.Compliance.Agent
 
             var cancelled = await StatusService.IsCancellationRequestedAsync(_tenantId, _executionId);
             await EndExecutionAsync(cancelled ? TaskState.Aborted : TaskState.Finished, null, stopwatch);
+        }
+
+        /// <summary>
+        /// What a job leaves behind when it is cancelled before it runs.
+        /// </summary>
+        protected virtual Task AbortedBeforeStartAsync(JobArgs args)
+        {
+            return Task.CompletedTask;
         }
 
         private async Task EndExecutionAsync(TaskState state, string statusText, Stopwatch stopwatch)

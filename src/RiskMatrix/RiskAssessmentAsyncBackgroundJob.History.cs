@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Abp.Timing;
 using Microsoft.EntityFrameworkCore;
+using Peltafen.Compliance.Agent;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.RiskMatrix.Operational;
 
@@ -20,15 +21,30 @@ namespace Peltafen.Compliance.RiskMatrix
             var config = await cntx.RiskAssessmentBatchConfigs.IgnoreQueryFilters().SingleAsync(c => c.Id == record.ConfigurationId);
             record.TenantId = config.TenantId;
             cntx.RiskAssessmentBatchHistories.Add(record);
-            foreach (var job in await cntx.RiskAssessmentBatchJobs.IgnoreQueryFilters().Where(j => j.ConfigurationId == config.Id && !j.Finished).ToListAsync())
+            await FinishBatchJobsAsync(cntx, config.Id);
+            await uow.CompleteAsync();
+            context?.Dispose();
+        }
+
+        /// <summary>
+        /// A run cancelled before it started ends its configuration's launched batch jobs too, so the next launch runs.
+        /// </summary>
+        protected override async Task AbortedBeforeStartAsync(JobArgs args)
+        {
+            using var uow = UnitOfWorkManager.Begin();
+            await FinishBatchJobsAsync(await DbContextProvider.GetDbContextAsync(), (long)args.ArgumentOf(ConfigurationIdArgName));
+            await uow.CompleteAsync();
+        }
+
+        private static async Task FinishBatchJobsAsync(ComplianceDbContext cntx, long configurationId)
+        {
+            foreach (var job in await cntx.RiskAssessmentBatchJobs.IgnoreQueryFilters().Where(j => j.ConfigurationId == configurationId && !j.Finished).ToListAsync())
             {
                 job.Finished = true;
                 job.FinishTime = Clock.Now;
             }
 
             await cntx.SaveChangesAsync();
-            await uow.CompleteAsync();
-            context?.Dispose();
         }
     }
 }

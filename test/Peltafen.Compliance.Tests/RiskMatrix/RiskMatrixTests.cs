@@ -185,6 +185,26 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
         }
 
         [Fact]
+        public async Task A_batch_cancelled_before_it_runs_is_finished_so_the_next_launch_runs()
+        {
+            AddPerson(25, "Argentina");
+            var configId = await CreateBatchConfigAsync(await CreateMatrixAsync());
+            var store = Resolve<IBackgroundJobStore>();
+            await _service.LaunchRiskAssessmentJob(new EntityDto<long>(configId));
+            var cancelled = Assert.Single(await store.GetWaitingJobsAsync(100), j => Type.GetType(j.JobType) == typeof(RiskAssessmentAsyncBackgroundJob));
+            var executionId = JsonConvert.DeserializeObject<Compliance.Agent.JobArgs>(cancelled.JobArgs).ExecutionId;
+            await Resolve<IAgentApplicationService>().RequestJobCancellation(new EntityDto<string>(executionId));
+            await (await WaitingJobAsync<RiskAssessmentAsyncBackgroundJob>())();
+            await store.DeleteAsync(cancelled);
+
+            await _service.LaunchRiskAssessmentJob(new EntityDto<long>(configId));
+            await (await WaitingJobAsync<RiskAssessmentAsyncBackgroundJob>())();
+
+            Assert.Equal(nameof(TaskState.Aborted), UsingDbContext(c => c.TaskStatuses.Single(t => t.Id == executionId)).TaskState);
+            Assert.Single(UsingDbContext(c => c.RiskAssessments.ToList()));
+        }
+
+        [Fact]
         public async Task A_person_outside_every_age_range_fails_the_batch_which_keeps_the_error_and_no_assessment()
         {
             AddPerson(10, "Argentina");
