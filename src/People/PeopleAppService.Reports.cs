@@ -42,7 +42,7 @@ namespace Peltafen.Compliance.People
                 Domicilios = (await GetDomiciliosForList(new DomicilioListInput { PersonId = personId, PersonIdTenantId = customer.PersonIdTenantId.Value, MaxResultCount = int.MaxValue })).Items.ToList(),
                 CorporateStructure = (await CorporateStructureAppService.GetCorporateStructureForList(personId)).ToList()
             };
-            (model.Customer.PersonTipo, var legalName, model.Customer.Surname, model.Customer.Name, model.Customer.IdentificationType, model.Customer.IdentificationNumber, model.Customer.Email, model.Customer.Phone) = await GetReportPersonAsync(personId);
+            (model.Customer.PersonTipo, var legalName, model.Customer.Surname, model.Customer.Name, model.Customer.IdentificationType, model.Customer.IdentificationNumber, model.Customer.Email, model.Customer.Phone, model.Customer.NationalidadNombrePais) = await GetReportPersonAsync(personId);
             model.Customer.BusinessName ??= legalName;
 
             return GetReportFileDto($"KYC {customer.Codigo}.pdf", new CustomerKycDocBuilder().BuildDocument(model));
@@ -64,7 +64,7 @@ namespace Peltafen.Compliance.People
 
             var supplier = await GetSupplier(new EntityDto<long>(process.ProcessId));
             var personId = supplier.Supplier.PersonId.Value;
-            (supplier.PersonTipo, var legalName, supplier.Surname, supplier.Name, supplier.IdentificationType, supplier.IdentificationNumber, supplier.Email, supplier.Phone) = await GetReportPersonAsync(personId);
+            (supplier.PersonTipo, var legalName, supplier.Surname, supplier.Name, supplier.IdentificationType, supplier.IdentificationNumber, supplier.Email, supplier.Phone, supplier.NationalidadNombrePais) = await GetReportPersonAsync(personId);
             supplier.BusinessName = legalName ?? supplier.Supplier.SupplierName;
             var model = new SupplierDueDilligenceDocModel
             {
@@ -83,14 +83,14 @@ namespace Peltafen.Compliance.People
 
         /// <summary>
         /// The person of a customer or supplier as its report shows it: a legal person or not, its legal name, surnames,
-        /// names, identification type and number, e-mail and phone.
+        /// names, identification type and number, e-mail, phone and nationality.
         /// </summary>
-        private async Task<(PersonTipos, string, string, string, string, string, string, string)> GetReportPersonAsync(long personId)
+        private async Task<(PersonTipos, string, string, string, string, string, string, string, string)> GetReportPersonAsync(long personId)
         {
             var person = await GetPerson2(personId);
             var viewer = await GetPersonViewer(personId);
             return (viewer.IsIndividual ? PersonTipos.Fisica : PersonTipos.Juridica, person.DynamicFormData?.GetStringValue("LegalIdentityName"),
-                person.LastNames, person.FirstNames, viewer.IdentificationName ?? "", person.DocumentNumber ?? "", person.Email, person.Phone);
+                person.LastNames, person.FirstNames, viewer.IdentificationName ?? "", person.DocumentNumber ?? "", person.Email, person.Phone, person.Nationality);
         }
 
         private FileDto GetReportFileDto(string fileName, byte[] pdf)

@@ -29,7 +29,7 @@ namespace Peltafen.Compliance.Tests.People
     {
         private long AddPerson(string number = "30111")
         {
-            return Add(new Person { TenantId = TenantId, CompanyId = TenantId, PersonType = "0", DocumentNumber = number, FirstNames = "Ana", DynamicFormData = Form(("TaxIdNumber", "20-" + number)) });
+            return Add(new Person { TenantId = TenantId, CompanyId = TenantId, PersonType = "0", DocumentNumber = number, FirstNames = "Ana", Nationality = "Argentina", DynamicFormData = Form(("TaxIdNumber", "20-" + number)) });
         }
 
         private async Task<long> AddCustomer(long person)
@@ -142,7 +142,7 @@ namespace Peltafen.Compliance.Tests.People
             Assert.Equal(id, Assert.Single((await Call(s => s.GetCustomerKycForList(new CustomerKycListInput { CustomerIdTenantId = TenantId, CustomerId = customerId, PersonIdTenantId = TenantId, MaxResultCount = 10 }))).Items).Id);
             var file = await Call(s => s.GetCustomerKycDocument(id));
             var text = Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(Resolve<ITempFileCacheManager>().GetFile(file.FileToken)).GetPageContent(1));
-            Assert.All(new[] { "Ana", "30111", "Cliente verificado" }, t => Assert.Contains(t, text));
+            Assert.All(new[] { "Ana", "30111", "Argentina", "Cliente verificado" }, t => Assert.Contains(t, text));
         }
 
         [Fact]
