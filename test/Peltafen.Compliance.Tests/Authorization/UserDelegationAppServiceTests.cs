@@ -38,5 +38,19 @@ namespace Peltafen.Compliance.Tests.Authorization
             Assert.Equal(1, (await service.GetDelegatedUsers(new GetUserDelegationsInput())).TotalCount);
             Assert.Empty((await service.GetDelegatedUsers(new GetUserDelegationsInput { State = UserDelegationState.Active })).Items);
         }
+
+        [Fact]
+        public async Task A_user_cannot_remove_the_delegation_of_another()
+        {
+            var other = CreateUser("other");
+            var service = Resolve<IUserDelegationAppService>();
+            await service.DelegateNewUser(new CreateUserDelegationDto { TargetUserId = other, TenantId = AbpSession.GetTenantId(), StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1) });
+            var delegation = Assert.Single(await service.GetActiveUserDelegations());
+
+            AbpSession.UserId = other;
+            await service.RemoveDelegation(new EntityDto<long>(delegation.Id));
+
+            Assert.False(UsingDbContext(context => context.UserDelegations.Find(delegation.Id).IsDeleted));
+        }
     }
 }

@@ -62,7 +62,7 @@ namespace Peltafen.Compliance.Authorization.Users.Delegation
 
         public async Task RemoveDelegation(EntityDto<long> input)
         {
-            await _userDelegationRepository.DeleteAsync(input.Id);
+            await _userDelegationRepository.DeleteAsync(d => d.Id == input.Id && d.SourceUserId == AbpSession.GetUserId());
         }
 
         public async Task<List<UserDelegationDto>> GetActiveUserDelegations()
