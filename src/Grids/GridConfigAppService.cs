@@ -8,6 +8,7 @@ using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.Domain.Repositories;
 using Abp.Runtime.Session;
+using Abp.UI;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Grids.Dto;
@@ -43,17 +44,27 @@ namespace Peltafen.Compliance.Grids
 
         public async Task Delete(long id)
         {
-            await _gridRepository.DeleteAsync(id);
+            await _gridRepository.DeleteAsync(t => t.Id == id && t.UserId == AbpSession.GetUserId());
         }
 
         public async Task Share(long id, bool share)
         {
+            if ((await _gridRepository.GetAsync(id)).UserId != AbpSession.GetUserId())
+            {
+                throw new UserFriendlyException(L("NoExisteEntidad"));
+            }
+
             await _gridConfigManager.ShareAsync(id, share);
         }
 
         public async Task<GridConfigDto> Update(GridConfigUpdateDto input)
         {
             var gridConfig = await _gridRepository.GetAsync(input.Id);
+            if (gridConfig.UserId != AbpSession.GetUserId())
+            {
+                throw new UserFriendlyException(L("NoExisteEntidad"));
+            }
+
             ObjectMapper.Map(input, gridConfig);
             await _gridRepository.UpdateAsync(gridConfig);
 

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Runtime.Session;
+using Abp.UI;
 using NPOI.XSSF.UserModel;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Grids;
@@ -30,6 +31,21 @@ namespace Peltafen.Compliance.Tests.Grids
             Assert.NotEqual(created.Id, copy.Id);
             Assert.Equal(("Compacta", "{}"), (copy.Name, copy.Config));
             Assert.Equal(copy.Id, Assert.Single((await service.GetUserConfigs(new GridConfigListFilterDto())).Items).Id);
+        }
+
+        [Fact]
+        public async Task A_user_cannot_update_share_or_delete_the_layout_of_another()
+        {
+            var service = Resolve<IGridConfigAppService>();
+            var layout = await service.Create(new GridConfigCreateDto { Name = "Admin layout" });
+            AbpSession.UserId = CreateUser("ana");
+
+            await Assert.ThrowsAsync<UserFriendlyException>(() => service.Update(new GridConfigUpdateDto { Id = layout.Id, Name = "Ana layout" }));
+            await Assert.ThrowsAsync<UserFriendlyException>(() => service.Share(layout.Id, true));
+            await service.Delete(layout.Id);
+
+            var stored = service.Read(layout.Id);
+            Assert.Equal(("Admin layout", false), (stored.Name, stored.ShareWithTenant));
         }
 
         [Fact]
