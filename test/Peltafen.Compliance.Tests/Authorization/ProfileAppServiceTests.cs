@@ -76,6 +76,24 @@ namespace Peltafen.Compliance.Tests.Authorization
         }
 
         [Fact]
+        public async Task A_new_document_file_clears_its_reject_reason()
+        {
+            UsingDbContext(context =>
+            {
+                var user = context.Users.Find(AbpSession.GetUserId());
+                (user.IgvIkFile, user.IgvIkFileRejectReason, user.UtilityBillFileRejectReason) = ("old.pdf", "Blurred", "Outdated");
+                return context.SaveChanges();
+            });
+            var profile = await _profileAppService.GetCurrentUserProfileForEdit();
+            profile.IgvIkFile = "new.pdf";
+
+            await _profileAppService.UpdateCurrentUserProfile(profile);
+
+            var stored = UsingDbContext(context => context.Users.Find(AbpSession.GetUserId()));
+            Assert.Equal(("new.pdf", null, "Outdated"), (stored.IgvIkFile, stored.IgvIkFileRejectReason, stored.UtilityBillFileRejectReason));
+        }
+
+        [Fact]
         public async Task ChangePassword_refuses_a_wrong_current_password_and_takes_the_right_one()
         {
             await Assert.ThrowsAsync<UserFriendlyException>(() => _profileAppService.ChangePassword(new ChangePasswordInput { CurrentPassword = "wrong", NewPassword = "newPass1" }));
@@ -122,7 +140,8 @@ namespace Peltafen.Compliance.Tests.Authorization
             await Assert.ThrowsAsync<UserFriendlyException>(() => _profileAppService.VerifySmsCode(new VerifySmsCodeInputDto { PhoneNumber = "5550199", Code = "000000" }));
             await _profileAppService.VerifySmsCode(new VerifySmsCodeInputDto { PhoneNumber = "5550199", Code = code });
 
-            Assert.True(UsingDbContext(context => context.Users.Find(AbpSession.GetUserId()).IsPhoneNumberConfirmed));
+            var user = UsingDbContext(context => context.Users.Find(AbpSession.GetUserId()));
+            Assert.Equal(("5550199", true), (user.PhoneNumber, user.IsPhoneNumberConfirmed));
             await Assert.ThrowsAsync<UserFriendlyException>(() => _profileAppService.VerifySmsCode(new VerifySmsCodeInputDto { PhoneNumber = "5550199", Code = code }));
         }
 

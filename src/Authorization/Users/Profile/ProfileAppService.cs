@@ -138,6 +138,7 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
             }
 
             var user = await GetCurrentUserAsync();
+            user.PhoneNumber = input.PhoneNumber;
             user.IsPhoneNumberConfirmed = true;
             await UserManager.UpdateAsync(user);
 
@@ -152,6 +153,7 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
         public async Task UpdateCurrentUserProfile(CurrentUserProfileEditDto input)
         {
             var user = await GetCurrentUserAsync();
+            var storedProfile = ObjectMapper.Map<CurrentUserProfileEditDto>(user);
 
             if (input.AddLat != user.AddLat || input.AddLong != user.AddLong)
             {
@@ -207,15 +209,15 @@ namespace Peltafen.Compliance.Authorization.Users.Profile
                 await _backgroundJobManager.EnqueueAsync<GetLocationFromAdressJob, GetLocationFromAdressJobArgs>(addr_args);
             }
             
-            if (currentUser.IgvIkFile!=input.IgvIkFile)
+            if (storedProfile.IgvIkFile!=input.IgvIkFile)
             {
                 currentUser.IgvIkFileRejectReason = null;
             }
-            if (currentUser.UtilityBillFile != input.UtilityBillFile)
+            if (storedProfile.UtilityBillFile != input.UtilityBillFile)
             {
                 currentUser.UtilityBillFileRejectReason = null;
             }
-            if (currentUser.VatinDocumentFile != input.VatinDocumentFile)
+            if (storedProfile.VatinDocumentFile != input.VatinDocumentFile)
             {
                 currentUser.VatinDocumentFileRejectReason = null;
             }
