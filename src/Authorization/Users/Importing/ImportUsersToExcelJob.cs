@@ -11,10 +11,12 @@ using Peltafen.Compliance.Authorization.Users.Dto;
 using Peltafen.Compliance.Authorization.Users.Importing.Dto;
 using Abp.Collections.Extensions;
 using Abp.Domain.Uow;
+using Abp.EntityFrameworkCore.Uow;
 using Abp.Runtime.Session;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Options;
 using Peltafen.Compliance.Authorization.Roles;
+using Peltafen.Compliance.EntityFrameworkCore;
 
 namespace Peltafen.Compliance.Authorization.Users.Importing
 {
@@ -70,6 +72,8 @@ namespace Peltafen.Compliance.Authorization.Users.Importing
                                 Logger.Warn("Could not import " + user.EmailAddress + ": " + exception.ToString());
                                 user.Exception = "Unknown error";
                                 invalidUsers.Add(user);
+                                // The row the database refused stays out of the next rows' saves.
+                                CurrentUnitOfWork.GetDbContext<ComplianceDbContext>().ChangeTracker.Clear();
                             }
                         }
                         else
@@ -134,6 +138,10 @@ namespace Peltafen.Compliance.Authorization.Users.Importing
             }
 
             var result = await UserManager.CreateAsync(user);
+            if (!result.Succeeded)
+            {
+                throw new UserFriendlyException(string.Join(" ", result.Errors.Select(ie => $"{ie.Code} {ie.Description}")));
+            }
 
             if (input.AssignedRoleNames != null)
             {
