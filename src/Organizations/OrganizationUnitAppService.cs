@@ -235,12 +235,12 @@ namespace Peltafen.Compliance.Organizations
                 OrganizationUnitId = input.Id
             });
 
-            // NewParentId.Value throws when the input has no new parent, so moving to the root
-            // cannot go through this method.
+            // Without a new parent the unit moves to the root, which has no details row and the
+            // root path "/".
             var ouDetailNewParent = await GetOrganizationUnitDetails(new GetOrganizationUnitDetailsInput()
             {
-                OrganizationUnitId = input.NewParentId.Value
-            });
+                OrganizationUnitId = input.NewParentId ?? 0
+            }) ?? new OrganizationUnitDetailsDto { Parents = "/" };
 
             string parents = "/";
             if (ouDetailNewParent.Parents != "/")
@@ -261,19 +261,20 @@ namespace Peltafen.Compliance.Organizations
 
             // A unit cannot be placed under a parent whose level has Level 0. The moved unit's
             // level would be one step below that, and no such step exists.
-            if (parentLevel.Level == 0)
+            if (parentLevel?.Level == 0)
             {
                 throw new UserFriendlyException(L("El registro que tratas de mover ya se encuentra en la primera jerarquia.", "El registro que tratas de mover ya se encuentra en la primera jerarquia."));
             }
 
             // The moved unit takes the level in the parent's level group whose Level is one less
-            // than the parent's. A parent at Level 2 gives the child Level 1.
-            var newLevel = await _organizationUnitLevelRepository
+            // than the parent's. A parent at Level 2 gives the child Level 1; a parent without a
+            // level (or the root) gives none.
+            var newLevel = parentLevel == null ? null : await _organizationUnitLevelRepository
                 .GetAll()
                 .Where(w => w.ParentId == parentLevel.ParentId && w.Level == parentLevel.Level - 1)
                 .FirstOrDefaultAsync();
 
-            ouDetailToMove.LevelId = newLevel.Id;
+            ouDetailToMove.LevelId = newLevel?.Id;
 
             await UpdateOrganizationUnitDetails(ObjectMapper.Map<EditOrganizationUnitDetailsInput>(ouDetailToMove));
 
@@ -657,15 +658,16 @@ namespace Peltafen.Compliance.Organizations
                         var ouDetailsParent = await _organizationUnitDetailsRepository.GetAll().Where(w => w.OrganizationUnitId == (long)ou.ParentId).FirstOrDefaultAsync();
 
                         // The new level is one Level below the parent's level within the parent's
-                        // level group. A parent at Level 3 gives Level 2.
+                        // level group. A parent at Level 3 gives Level 2; a parent without a level
+                        // gives none.
                         var parentLevel = await _organizationUnitLevelRepository.GetAll().Where(w => w.Id == ouDetailsParent.LevelId).FirstOrDefaultAsync();
 
-                        var newLevel = await _organizationUnitLevelRepository.GetAll()
+                        var newLevel = parentLevel == null ? null : await _organizationUnitLevelRepository.GetAll()
                             .Where(w => w.ParentId == parentLevel.ParentId && w.Level == parentLevel.Level - 1)
                             .FirstOrDefaultAsync();
 
                         input.IsInmediateChildren = ouDetailsParent.IsInmediateChildren;
-                        input.LevelId = newLevel.Id;
+                        input.LevelId = newLevel?.Id;
                         input.ParentId = ouDetailsParent.OrganizationUnitId;
                         input.Parents = await GetOrganizationUnitParentsAsync(input.OrganizationUnitId);
                     }
@@ -899,6 +901,7 @@ namespace Peltafen.Compliance.Organizations
                 );
         }
 
+        [AbpAuthorize(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree)]
         public async Task DeleteLevel(EntityDto<long> input)
         {
             var organizationUnitLevel = await _organizationUnitLevelRepository.FirstOrDefaultAsync(input.Id);
@@ -958,6 +961,7 @@ namespace Peltafen.Compliance.Organizations
             await _organizationUnitLevelRepository.DeleteAsync(input.Id);
         }
 
+        [AbpAuthorize(AppPermissions.Pages_Administration_OrganizationUnits_ManageOrganizationTree)]
         public async Task<LevelDto> CreateOrUpdateLevel(EditLevelInput input)
         {
             Level level;

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Abp.Authorization;
 using Abp.UI;
 using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Dto;
@@ -62,6 +63,23 @@ namespace Peltafen.Compliance.Tests.Organizations
 
             Assert.Empty((await _service.GetOrganizationUnits()).Items);
             Assert.True(UsingDbContext(c => c.OrganizationUnitDetails.Where(d => d.OrganizationUnitId == norte || d.OrganizationUnitId == root).All(d => d.IsDeleted)));
+        }
+
+        [Fact]
+        public async Task A_unit_is_moved_under_a_unit_without_level_and_to_the_root()
+        {
+            var root = await CreateUnit("Acme");
+            var ventas = await CreateUnit("Ventas", root);
+            var norte = await CreateUnit("Norte", root);
+
+            await _service.MoveOrganizationUnit(new MoveOrganizationUnitInput { Id = norte, NewParentId = ventas });
+            var underVentas = await GetDetails(norte);
+            await _service.MoveOrganizationUnit(new MoveOrganizationUnitInput { Id = norte });
+            var atRoot = await GetDetails(norte);
+
+            Assert.Equal(("/" + root + "/" + ventas + "/", (long?)ventas, (long?)null), (underVentas.Parents, underVentas.ParentId, underVentas.LevelId));
+            Assert.Equal(("/", (long?)0, (long?)null), (atRoot.Parents, atRoot.ParentId, atRoot.LevelId));
+            Assert.Contains(norte, (await _service.GetEmpresas()).Items.Select(u => u.Id));
         }
 
         [Fact]
@@ -168,6 +186,25 @@ namespace Peltafen.Compliance.Tests.Organizations
             Assert.Equal("Ya existe este registro.", duplicate.Message);
             Assert.Equal(root, (await GetDetails(norte)).ParentId);
             Assert.Equal(2, (await _service.GetAllLevels()).Items.Count);
+        }
+
+        [Fact]
+        public async Task Levels_are_created_and_deleted_only_with_the_tree_permission()
+        {
+            var root = await CreateUnit("Acme");
+            var levels = await CreateLevels(root, 0, 1);
+            var clerk = CreateUser("clerk");
+            UsingDbContext(c =>
+            {
+                c.UserPermissions.Add(new UserPermissionSetting { TenantId = AbpSession.TenantId, UserId = clerk, Name = AppPermissions.Pages_Administration_OrganizationUnits, IsGranted = true });
+                return c.SaveChanges();
+            });
+
+            AbpSession.UserId = clerk;
+
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.CreateOrUpdateLevel(new EditLevelInput { Name = "L2-" + root, ParentId = root, Level = 2 }));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.DeleteLevel(new EntityDto<long>(levels[1])));
+            Assert.Equal(2, (await _service.FindLevels(new PagedAndFilteredInputDto())).TotalCount);
         }
 
         [Fact]
