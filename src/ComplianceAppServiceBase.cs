@@ -114,24 +114,18 @@ namespace Peltafen.Compliance
         }
 
         /// <summary>
-        /// The body carries the exception message, type, stack trace and inner exception, while the
-        /// outer message stays generic.
+        /// The body carries only the target and a generic message; the exception itself goes to the
+        /// log, not to the client.
         /// </summary>
         protected virtual ObjectResult InternalServerError(string target, Exception e)
         {
+            Logger.Error(e.Message, e);
             return new ObjectResult(new ResultErrorDTO
             {
                 error = new ResultErrorDTO.Error
                 {
                     target = target,
                     message = "Internal Server Error"
-                },
-                innererror = new ResultErrorDTO.InnerError
-                {
-                    message = e.Message,
-                    type = e.GetType().FullName,
-                    stacktrace = e.StackTrace,
-                    internalexception = e.InnerException
                 }
             })
             {
