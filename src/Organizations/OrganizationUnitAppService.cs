@@ -274,7 +274,7 @@ namespace Peltafen.Compliance.Organizations
                 .Where(w => w.ParentId == parentLevel.ParentId && w.Level == parentLevel.Level - 1)
                 .FirstOrDefaultAsync();
 
-            ouDetailToMove.LevelId = newLevel?.Id;
+            ouDetailToMove.LevelId = parentLevel == null ? null : newLevel.Id;
 
             await UpdateOrganizationUnitDetails(ObjectMapper.Map<EditOrganizationUnitDetailsInput>(ouDetailToMove));
 
@@ -667,7 +667,7 @@ namespace Peltafen.Compliance.Organizations
                             .FirstOrDefaultAsync();
 
                         input.IsInmediateChildren = ouDetailsParent.IsInmediateChildren;
-                        input.LevelId = newLevel?.Id;
+                        input.LevelId = parentLevel == null ? null : newLevel.Id;
                         input.ParentId = ouDetailsParent.OrganizationUnitId;
                         input.Parents = await GetOrganizationUnitParentsAsync(input.OrganizationUnitId);
                     }
