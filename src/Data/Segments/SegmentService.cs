@@ -22,8 +22,8 @@ namespace Peltafen.Compliance.Data.Segments
 
         public IEnumerable<IDataModel> GetSegmentedData(int? tenantId, Segment segment)
         {
-            // Unlike counting, the default here skips the tenant predicate.
-            return GetSegmentedData(tenantId, segment, true);
+            // Like counting, reading adds the tenant predicate by default.
+            return GetSegmentedData(tenantId, segment, false);
         }
 
         public IEnumerable<IDataModel> GetSegmentedData(int? tenantId, Segment segment, bool doNotAddTenantPredicate)

@@ -53,8 +53,8 @@ namespace Peltafen.Compliance.Tests.Data
 
             Assert.Equal(1, service.CountSegmentedData(tenantId, banks));
             Assert.Equal(2, service.CountSegmentedData(tenantId, banks, true));
-            Assert.Equal(new[] { "B1", "B3" }, service.GetSegmentedData(tenantId, banks).Select(m => (string)m.GetValue("Code")).OrderBy(c => c));
-            Assert.Equal("B1", Assert.Single(service.GetSegmentedData(tenantId, banks, false)).GetValue("Code"));
+            Assert.Equal("B1", Assert.Single(service.GetSegmentedData(tenantId, banks)).GetValue("Code"));
+            Assert.Equal(new[] { "B1", "B3" }, service.GetSegmentedData(tenantId, banks, true).Select(m => (string)m.GetValue("Code")).OrderBy(c => c));
         }
 
         [Fact]
