@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 namespace Peltafen.Compliance.Data
 {
     [MultiTenancySide(MultiTenancySides.Tenant)]
+    [AbpAuthorize(AppPermissions.Data_Configuration)]
     public class RuleSetBuilderApplicationService : ComplianceAppServiceBase, IRuleSetBuilderApplicationService
     {
         public RuleSetBuilderApplicationService()

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp.Authorization;
 using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
@@ -81,6 +82,8 @@ namespace Peltafen.Compliance.Tests.Data
             Assert.Equal(nameof(RiskLevelValueProvider), Assert.Single(await builder.GetValueProviders()).Name);
             Assert.Equal(2, (await builder.GetValueProviderOptions(nameof(RiskLevelValueProvider))).Length);
             await Assert.ThrowsAsync<InvalidOperationException>(() => builder.GetValueProviderOptions("Unknown"));
+            AbpSession.UserId = CreateUser("reader");
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => builder.GetDataSets(new GetDataSetsInput()));
         }
 
         [Fact]
