@@ -52,8 +52,8 @@ namespace Peltafen.Compliance.Configuration
                 new SettingDefinition(AppSettings.HostManagement.BillingTaxVatNumber, ""),
 
                 new SettingDefinition(AppSettings.DataSourceConfiguration.DataProvider, ""),
-                new SettingDefinition(AppSettings.DataSourceConfiguration.KeepInCache, "false"),
-                new SettingDefinition(AppSettings.DataSourceConfiguration.ObtainFrom, ""),
+                new SettingDefinition(AppSettings.DataSourceConfiguration.KeepInCache, "false", scopes: ApplicationAndTenant),
+                new SettingDefinition(AppSettings.DataSourceConfiguration.ObtainFrom, "", scopes: ApplicationAndTenant),
                 new SettingDefinition(AppSettings.AgentModule.IsEnabled, "false"),
                 new SettingDefinition(AppSettings.ZohoEditor.IsEnabled, "false"),
                 new SettingDefinition(AppSettings.ZohoEditor.ApiKey, ""),

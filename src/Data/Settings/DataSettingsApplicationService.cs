@@ -1,5 +1,6 @@
 using Abp.Authorization;
 using Abp.MultiTenancy;
+using Abp.Runtime.Session;
 using Abp.UI;
 using Microsoft.AspNetCore.Mvc;
 using Peltafen.Compliance.Authorization;
@@ -33,10 +34,10 @@ namespace Peltafen.Compliance.Data.Settings
         [HttpPost]
         public async Task UpdateSettings(DataSettingsEditDto settings)
         {
-            // Saved at application level, not per tenant; DataProvider is read by GetSettings but
-            // never updated here.
-            await SettingManager.ChangeSettingForApplicationAsync(AppSettings.DataSourceConfiguration.ObtainFrom, settings.ObtainFrom);
-            await SettingManager.ChangeSettingForApplicationAsync(AppSettings.DataSourceConfiguration.KeepInCache, settings.KeepInCache.ToString());
+            // Saved for the current tenant; DataProvider is read by GetSettings but never updated
+            // here.
+            await SettingManager.ChangeSettingForTenantAsync(AbpSession.GetTenantId(), AppSettings.DataSourceConfiguration.ObtainFrom, settings.ObtainFrom);
+            await SettingManager.ChangeSettingForTenantAsync(AbpSession.GetTenantId(), AppSettings.DataSourceConfiguration.KeepInCache, settings.KeepInCache.ToString());
         }
     }
 }

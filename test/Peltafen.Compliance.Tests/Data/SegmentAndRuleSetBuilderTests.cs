@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Authorization;
+using Abp.Configuration;
 using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.Dtos;
 using Peltafen.Compliance.Data.DynamicForms;
@@ -96,6 +98,7 @@ namespace Peltafen.Compliance.Tests.Data
             var settings = await service.GetSettings();
             Assert.Equal("Agent", settings.ObtainFrom);
             Assert.Equal("True", settings.KeepInCache);
+            Assert.Equal("", await Resolve<ISettingManager>().GetSettingValueForApplicationAsync(AppSettings.DataSourceConfiguration.ObtainFrom));
         }
 
         private void AddDescriptive(int tenantId, string partitionKey, string code, bool isDeleted)
