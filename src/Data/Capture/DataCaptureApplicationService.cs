@@ -578,10 +578,9 @@ namespace Peltafen.Compliance.Data.Capture
                 }).ToArray(),
             };
 
-            // Every mapped column must appear in the current column options (First throws
-            // otherwise), and every current option must have a stored pair with the same input
-            // value. A new option added to the repository therefore makes this throw until the
-            // configuration is saved again.
+            // A mapped column without current column options is listed without options, and a
+            // current option without a stored pair of the same input value has no output value
+            // until the configuration is saved again.
             var columns = await GetRepositoryColumnsOptions(result.RepositoryName);
             var builderModel = new ImportConfigurationApiDocumentaionBuilderModel
             {
@@ -594,10 +593,10 @@ namespace Peltafen.Compliance.Data.Capture
                     ColumnName = mapping.ColumnName,
                     Path = mapping.Path,
                     HasOptions = mapping.HasOptions,
-                    Description = columns.First(x => x.ColumnName == mapping.ColumnName).Description,
-                    OptionMappings = columns.First(x => x.ColumnName == mapping.ColumnName).OptionMappings.Select(cm => new ImportConfigurationApiDocumentaionBuilderModel.ColumnModel.OptionMappingModel
+                    Description = columns.FirstOrDefault(x => x.ColumnName == mapping.ColumnName)?.Description,
+                    OptionMappings = (columns.FirstOrDefault(x => x.ColumnName == mapping.ColumnName)?.OptionMappings ?? new OptionMapping[0]).Select(cm => new ImportConfigurationApiDocumentaionBuilderModel.ColumnModel.OptionMappingModel
                     {
-                        OutputValue = mapping.OptionMappings.First(x => x.InputValue == cm.DefaultInputValue).OutputValue,
+                        OutputValue = mapping.OptionMappings?.FirstOrDefault(x => x.InputValue == cm.DefaultInputValue)?.OutputValue,
                         InputValue = cm.DefaultInputValue,
                         Description = cm.Description
                     }).ToList()

@@ -189,17 +189,24 @@ namespace Peltafen.Compliance.Tests.Data
         public async Task The_documentation_of_an_api_configuration_is_a_pdf()
         {
             await AddCountryAsync();
-            await _dataCapture.CreateOrUpdateApiImportConfiguration(new ApiImportConfigurationEditInput
+            // A mapped column that the repository offers no options for, and one whose options have no pair.
+            foreach (var (repository, column) in new[] { ("Bank", "Code"), ("Customer", "ClientType") })
             {
-                RepositoryName = "Bank",
-                ImportApiConfiguration = new ImportApiConfiguration { ContentType = "application/json", ListPath = "Rows" }
-            });
-            var id = (await _dataCapture.GetApiImportConfigurationForList(new PagedSortedAndFilteredInputDto { MaxResultCount = 10 })).Items.Single().Id;
+                await _dataCapture.CreateOrUpdateApiImportConfiguration(new ApiImportConfigurationEditInput
+                {
+                    RepositoryName = repository,
+                    ImportApiConfiguration = new ImportApiConfiguration { ContentType = "application/json", ListPath = "Rows" },
+                    ColumnMappings = { new ColumnMapping { ColumnName = column, Path = "value", Index = 0 } }
+                });
+            }
+            var ids = (await _dataCapture.GetApiImportConfigurationForList(new PagedSortedAndFilteredInputDto { MaxResultCount = 10 })).Items.OrderBy(c => c.Id).Select(c => c.Id).ToArray();
 
-            var pdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(id));
+            var pdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(ids[0]));
+            var customerPdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(ids[1]));
 
             Assert.Equal(("application/pdf", "Bank - API Import Mapping Requirements.pdf"), (pdf.FileType, pdf.FileName));
             Assert.Equal("%PDF", Encoding.ASCII.GetString(Resolve<ITempFileCacheManager>().GetFile(pdf.FileToken), 0, 4));
+            Assert.Equal("Customer - API Import Mapping Requirements.pdf", customerPdf.FileName);
         }
 
         [Fact]
