@@ -75,16 +75,16 @@ namespace Peltafen.Compliance.Data.Capture
                     }
 
                     // An existing file is kept and not overwritten; the configuration is validated
-                    // only when a new file is written, and a failing check throws before any job
-                    // is queued.
+                    // only when a new file is written, before it is written, and a failing check
+                    // throws before any file is kept or job is queued.
                     if (!File.Exists(fullFileName))
                     {
-                        await BinaryObjectManager.SaveFileBinaryObjectAsync(fullFileName, fileContent);
-
                         var importConfigurationLoaderService = LocalIocManager.Resolve<ImportConfigurationLoaderService>();
 
                         importConfigurationLoaderService.LoadAndValidatePlainTextImportConfigurationAndRepository(importConfiguration,
                             out _, out _, out _);
+
+                        await BinaryObjectManager.SaveFileBinaryObjectAsync(fullFileName, fileContent);
                     }
 
                     // import process
@@ -185,9 +185,8 @@ namespace Peltafen.Compliance.Data.Capture
                     BackupDirectory = importConfiguration.BackupDirectory
                 };
 
-                // Not awaited, so this method returns, and completes its unit of work, without
-                // waiting for the enqueue.
-                BackgroundJobManager.EnqueueAsync<ImportServiceAsyncBackgroundJob, ImportServiceArgs>(importJobArgs);
+                // Queued before this method completes its unit of work.
+                BackgroundJobManager.Enqueue<ImportServiceAsyncBackgroundJob, ImportServiceArgs>(importJobArgs);
 
                 completeUow.Complete();
             }

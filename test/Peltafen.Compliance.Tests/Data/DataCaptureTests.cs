@@ -139,8 +139,14 @@ namespace Peltafen.Compliance.Tests.Data
             await CreatePlainTextAsync("Bank", ConfigurationType.PlainTextDelimiters, new PlainTextColumnMapping { ColumnName = "Code", Index = 0 });
 
             var id = await ConfigurationIdAsync("Bank");
+            var fileName = $"{Guid.NewGuid():N}.txt";
 
             await Assert.ThrowsAsync<Compliance.Errors.ConfigurationException>(() => ImportFileAsync(id, "B01;Banco Uno\r\n"));
+            // A retry of the refused file under the same name is checked again.
+            for (var i = 0; i < 2; i++)
+            {
+                await Assert.ThrowsAsync<Compliance.Errors.ConfigurationException>(() => Resolve<ImportServiceJobLauncher>().EnqueueImportProcess(AbpSession.GetTenantId(), AbpSession.GetUserId(), id, fileName, new byte[] { 66 }));
+            }
             Assert.Empty(await DescriptivesAsync("Bank"));
         }
 
