@@ -77,7 +77,7 @@ namespace Peltafen.Compliance.Tests.Data
         private async Task<string> ImportFileAsync(long configurationId, string content)
         {
             await Resolve<ImportServiceJobLauncher>().EnqueueImportProcess(AbpSession.GetTenantId(), AbpSession.GetUserId(), configurationId,
-                $"{Guid.NewGuid():N}.txt", Encoding.ASCII.GetBytes(content));
+                $"{Guid.NewGuid():N}.txt", Encoding.UTF8.GetBytes(content));
             var job = (await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100)).Last();
             Assert.Equal(typeof(ImportServiceAsyncBackgroundJob), Type.GetType(job.JobType));
 
@@ -113,9 +113,9 @@ namespace Peltafen.Compliance.Tests.Data
             await CreatePlainTextAsync("Bank", ConfigurationType.PlainTextDelimiters,
                 new PlainTextColumnMapping { ColumnName = "Code", Index = 0 }, new PlainTextColumnMapping { ColumnName = "Name", Index = 1 });
 
-            var log = await ImportFileAsync(await ConfigurationIdAsync("Bank"), "B01;Banco Uno\r\nBROKEN\r\nB02;Banco Dos\r\n");
+            var log = await ImportFileAsync(await ConfigurationIdAsync("Bank"), "B01;Banco Uno\r\nBROKEN\r\nB02;Banco Público\r\n");
 
-            Assert.Equal(new[] { "B01 Banco Uno", "B02 Banco Dos" }, await DescriptivesAsync("Bank"));
+            Assert.Equal(new[] { "B01 Banco Uno", "B02 Banco Público" }, await DescriptivesAsync("Bank"));
             Assert.Contains("Row not imported: Line: BROKEN", log);
             Assert.DoesNotContain("B01", log);
             Assert.NotNull(UsingDbContext(c => c.Repositories.Single(r => r.RepositoryName == "Bank")).LastImportTimeStamp);

@@ -48,7 +48,7 @@ namespace Peltafen.Compliance.Data.Capture.Services
                     }
                 }
 
-                src = Encoding.ASCII.GetString(ms.ToArray());
+                src = Encoding.UTF8.GetString(ms.ToArray());
             }
 
             var maxInputFileErrorCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
