@@ -219,7 +219,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
                     new ColumnMapping
                     {
                         Column = col,
-                        Expression = $"cast(IsNull(json_value([{segment.TableName}].[{dynamicFormDataColumnName}], '$.[\\'{control.ID}\\'].[\\'GetValue()\\']'), '') as {(control.DataType == DynFormValueType.Number ? "decimal" : "varchar")}(max))"
+                        Expression = $"cast(IsNull(json_value([{segment.TableName}].[{dynamicFormDataColumnName}], '$.[\\'{control.ID}\\'].[\\'{control.DisplayType.GetValue()}\\']'), '') as {(control.DataType == DynFormValueType.Number ? "decimal" : "varchar")}(max))"
                     } :
                     GetControlOptionAsync(control.OptionsName, segment.TableName, dynamicFormDataColumnName).GetAwaiter().GetResult();
 
@@ -420,12 +420,13 @@ namespace Peltafen.Compliance.Data.DynamicForms
         public DynFormData MergeDynamicFormData(DynamicFormConfigDto config, string currentData, IDataModel model)
         {
             // Data starting with '{' is read as JSON; otherwise it is treated as a form-encoded
-            // string of key=value pairs joined by '&', and each pair must contain '='.
+            // string of key=value pairs joined by '&', each pair a member of the data and the
+            // JSON of its value (FormID=1&Data=[...]), and each pair must contain '='.
             DynFormData data = !string.IsNullOrWhiteSpace(currentData) ?
                 (
                     currentData.First() == '{' ?
                         JsonConvert.DeserializeObject<DynFormData>(currentData) :
-                        JsonConvert.DeserializeObject<DynFormData>(System.Text.Encoding.UTF8.GetString(new System.Net.Http.FormUrlEncodedContent(currentData.Split('&').Select(x => System.Net.WebUtility.UrlDecode(x)).Select(x => x.Split('=')).Select(x => new System.Collections.Generic.KeyValuePair<string, string>(x[0], x[1]))).ReadAsByteArrayAsync().GetAwaiter().GetResult()))
+                        JsonConvert.DeserializeObject<DynFormData>(new Newtonsoft.Json.Linq.JObject(currentData.Split('&').Select(x => System.Net.WebUtility.UrlDecode(x)).Select(x => x.Split('=')).Select(x => new Newtonsoft.Json.Linq.JProperty(x[0], Newtonsoft.Json.Linq.JToken.Parse(x[1])))).ToString())
                 ) :
                 new DynFormData { FormID = config.ID };
 
@@ -495,7 +496,7 @@ namespace Peltafen.Compliance.Data.DynamicForms
                         new string[0];
 
                     existing.Harmonize(cd, true, excludes);
-                    var optionsToDelete = cd.Selected.Where(x => !existing.Selected.Contains(x)).ToList();
+                    var optionsToDelete = existing.Selected.Where(x => !cd.Selected.Contains(x)).ToList();
                     foreach (var option in optionsToDelete)
                         if (existing.Selected.Contains(option))
                             existing.Selected.Remove(option);

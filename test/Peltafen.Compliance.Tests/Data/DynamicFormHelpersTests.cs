@@ -85,6 +85,19 @@ namespace Peltafen.Compliance.Tests.Data
         }
 
         [Fact]
+        public void Form_encoded_data_is_merged_and_a_selection_the_model_no_longer_makes_is_dropped()
+        {
+            var answers = new[] { new DynFormDataControl { DynFormControlID = "c3", Selected = { "R" } }, new DynFormDataControl { DynFormControlID = "c5", Value = "Stored" } };
+            var stored = $"FormID={_configId}&Data={System.Uri.EscapeDataString(JsonConvert.SerializeObject(answers))}";
+            using var uow = Resolve<IUnitOfWorkManager>().Begin();
+
+            var data = _helpers.MergeDynamicFormData(_tenantId, "Person", stored, new DataModel { ["Color"] = "V" });
+
+            Assert.Equal("Stored", data.Data.Single(c => c.DynFormControlID == "c5").Value);
+            Assert.Equal(new[] { "V" }, data.Data.Single(c => c.DynFormControlID == "c3").Selected);
+        }
+
+        [Fact]
         public async Task Data_of_another_form_and_an_unknown_form_are_refused_and_a_used_form_is_marked_in_use()
         {
             await Assert.ThrowsAsync<UserFriendlyException>(() => _helpers.LoadDynamicFormDataAsync(_tenantId, "Person", "{\"FormID\":999,\"Data\":[]}"));
