@@ -250,6 +250,7 @@ namespace Peltafen.Compliance.Documents
         }
 
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Administrator, AppPermissions.TFTModule_DocumentEditor, AppPermissions.TFTModule_DocumentPublisher, AppPermissions.TFTModule_DocumentValidator, AppPermissions.PycModule_Administrator)]
         public async Task<FileDto> FindDocumentDefinitionsToExcel(GetDocumentDefinitionsInputDto input)
         {
             var query = _documentDefinitionRepository
@@ -318,6 +319,7 @@ namespace Peltafen.Compliance.Documents
 
         [DontWrapResult]
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Administrator, AppPermissions.TFTModule_DocumentEditor, AppPermissions.PycModule_Administrator)]
         public async Task<string> SaveDocument([FromForm] IFormCollection content, [FromForm] string filename, [FromForm] string id)
         {
             using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.SoftDelete))
@@ -381,6 +383,7 @@ namespace Peltafen.Compliance.Documents
         }
 
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Reader,AppPermissions.PycModule_Reader)]
         public async Task<FileDto> FindDocumentsToExcel(GetDocumentsInputDto input)
         {
             var query = _documentRepository
@@ -445,6 +448,10 @@ namespace Peltafen.Compliance.Documents
                     userTest.QuestionScore = answerSel.Score;
 
                     await _userTestRepository.UpdateAsync(userTest);
+                }
+                else
+                {
+                    continue;
                 }
 
                 foreach (long id in answerSel.CorrectAnswers)

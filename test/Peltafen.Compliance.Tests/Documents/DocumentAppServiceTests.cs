@@ -96,18 +96,24 @@ namespace Peltafen.Compliance.Tests.Documents
         }
 
         [Fact]
-        public async Task An_editor_cannot_validate_nor_publish_and_a_user_without_the_modules_is_refused()
+        public async Task An_editor_cannot_validate_nor_publish_a_module_user_cannot_export_nor_upload_and_a_user_without_the_modules_is_refused()
         {
             var document = await CreateDocumentAsync("Politica de datos");
             await _service.SendDocumentToValidate(document.Id);
             var editor = CreateUser("editor");
             Grant(editor, AppPermissions.TFTModule, AppPermissions.TFTModule_DocumentEditor);
+            var plain = CreateUser("plain");
+            Grant(plain, AppPermissions.TFTModule);
             var nobody = CreateUser("nobody");
 
             AbpSession.UserId = editor;
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.ValidateDocument(document.Id));
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.PublishDocument(document.Id));
             await _service.EditDocument(new GetDocumentDefinitionDto { Id = document.Id });
+            AbpSession.UserId = plain;
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.FindDocumentDefinitionsToExcel(new GetDocumentDefinitionsInputDto()));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.FindDocumentsToExcel(new GetDocumentsInputDto()));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.SaveDocument(Form(new byte[] { 7 }, "otro.pdf", document.EncodedName), "otro.pdf", document.EncodedName));
             AbpSession.UserId = nobody;
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.EditDocument(new GetDocumentDefinitionDto { Id = document.Id }));
         }
@@ -159,18 +165,20 @@ namespace Peltafen.Compliance.Tests.Documents
         {
             var (documentId, reader) = await DistributeAsync();
             var userTest = UsingDbContext(c => c.UserTests.Single(t => t.UserId == reader).Id);
+            var colleagueTest = UsingDbContext(c => c.UserTests.Single(t => t.UserId != reader).Id);
             AbpSession.UserId = reader;
 
             var found = await _service.FindDocuments(new GetDocumentsInputDto { DocumentType = _typeId, MaxResultCount = 10 });
             var file = await _service.FindDocumentsToExcel(new GetDocumentsInputDto());
             var read = await _service.ReadDocument(new GetDocumentDefinitionDto { Id = documentId });
-            await _service.SaveAssessment(new List<AnswerSelectedInputDto> { new AnswerSelectedInputDto { UserTestId = userTest, Score = 5, CorrectAnswers = new List<long> { 41 } } }, documentId);
+            await _service.SaveAssessment(new List<AnswerSelectedInputDto> { new AnswerSelectedInputDto { UserTestId = userTest, Score = 5, CorrectAnswers = new List<long> { 41 } }, new AnswerSelectedInputDto { UserTestId = colleagueTest, Score = 9, CorrectAnswers = new List<long> { 42 } } }, documentId);
 
             Assert.Equal(new[] { "Politica de datos" }, found.Items.Select(d => d.Description).Distinct());
             Assert.StartsWith("DocumentList", file.FileName);
             Assert.Equal(("Politicas", DocumentState.ASSESS), (read.DocumentDefinition.DocumentTypeName, UsingDbContext(c => c.Documents.Single(d => d.Id == read.Document.Id && d.UserId == reader).DocumentState)));
             Assert.Equal(new[] { 0m, 5m }, UsingDbContext(c => c.UserTests.OrderBy(t => t.UserId).Select(t => t.QuestionScore).ToArray()));
             Assert.True(UsingDbContext(c => c.UserTestAnswersSelected.Single(a => a.UserTestId == userTest && a.DocumentTestAnswerId == 41).CorrectAnswer));
+            Assert.False(UsingDbContext(c => c.UserTestAnswersSelected.Any(a => a.UserTestId == colleagueTest)));
         }
 
         [Fact]
