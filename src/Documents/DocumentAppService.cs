@@ -154,7 +154,7 @@ namespace Peltafen.Compliance.Documents
                         where ddd.DocumentId == documentId
                         orderby dtqd.QuestionOrder
                         group new { dtqd, ddd } by new { dtqd.Id, ddd.Version } into x
-                        where x.Key.Version == x.Max(o=> o.ddd.Version)
+                        where x.Key.Version == _documentDefinitionRepository.GetAll().Where(d => d.DocumentId == documentId).Max(d => d.Version)
                         select x;
 
             List<long> answerIds = test.Select(q => q.Key.Id).ToList();

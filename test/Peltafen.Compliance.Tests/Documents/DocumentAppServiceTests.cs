@@ -145,6 +145,10 @@ namespace Peltafen.Compliance.Tests.Documents
 
             Assert.Equal(("Quien firma la politica?", document.Id), (test.QuestionText, test.DocumentDefinitionId));
             Assert.Equal(("El director", first), (test.Answers.Single().AnswerVale, test.Answers.Single().DocumentTestQuestionId));
+            await PublishAsync(document.Id);
+            await _service.NewDocumentVersion(new NewDocumentVersionInputDto { DocNumber = document.Id });
+            await _service.CreateOrUpdateDocumentTestDefinition(document.Id, new List<DocumentTestQuestionDefinitionDto> { Question(0, 1, "Vigencia?") });
+            Assert.Equal("Vigencia?", _service.GetDocumentTestDefinition(document.Id).Items.Single().QuestionText);
         }
 
         [Fact]
