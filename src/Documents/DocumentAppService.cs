@@ -566,7 +566,7 @@ namespace Peltafen.Compliance.Documents
                               )
                               select new { Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null };
 
-            if (!userList.Any())
+            if (!userList.Any() && docType.UserId.HasValue)
             {
                 var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId, (long)docType.UserId));
                 var userto = from user in
@@ -746,7 +746,7 @@ namespace Peltafen.Compliance.Documents
                                       )
                                       select new { Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null };
 
-                    if (!userList.Any())
+                    if (!userList.Any() && documentType.UserId.HasValue)
                     {
                         DocumentType docType = await _documentTypeRepository.GetAsync(input.DocumentTypeDefinition.Id);
                         var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId, (long)docType.UserId));
@@ -825,7 +825,7 @@ namespace Peltafen.Compliance.Documents
                         {
                             User u = await UserManager.GetUserByIdAsync(user);
 
-                            UserDocumentType old = await _userDocumentTypeRepository.FirstOrDefaultAsync(udt => udt.DocumentType == documentType && udt.User == u && udt.User.Id != (long)documentType.UserId);
+                            UserDocumentType old = await _userDocumentTypeRepository.FirstOrDefaultAsync(udt => udt.DocumentType == documentType && udt.User == u && udt.User.Id != documentType.UserId);
 
                             if (old != null)
                             {
@@ -844,6 +844,7 @@ namespace Peltafen.Compliance.Documents
             } catch (Exception ex)
             {
                 Console.WriteLine(ex.StackTrace);
+                throw;
             }
             
         }
@@ -895,9 +896,9 @@ namespace Peltafen.Compliance.Documents
                            && ((from duu in _userDocumentTypeRepository.GetAll() where duu.DocumentTypeId == input.OrganizationUnit && duu.UserId == user.User.Id select duu).Any())
                            select new UserDocumentTypeDto { Id = us.UserId, Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null, OrganizationUnitId = user.Name != null ? (long?)user.User.OrganizationUnitId : null, OrganizationUnitName = us.OUName};
 
-            if (!userList.Any())
+            DocumentType docType = await _documentTypeRepository.GetAsync((long)input.OrganizationUnit);
+            if (!userList.Any() && docType.UserId.HasValue)
             {
-                DocumentType docType = await _documentTypeRepository.GetAsync((long)input.OrganizationUnit);
                 var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId,(long) docType.UserId));
                 var userto = from user in
                                     (
@@ -954,6 +955,7 @@ namespace Peltafen.Compliance.Documents
             }
             catch (Exception ex) {
                 Console.WriteLine(ex.StackTrace);
+                throw;
             }
 
             await _documentManager.AllocateDistribution(documentType.Id, input.Select);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Abp;
 using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.Authorization.Users;
@@ -162,6 +163,9 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(documentId, UsingDbContext(c => c.UserTests.Single(t => t.UserId == reader).TestId));
             Assert.Equal("Gerencia", (await _service.GetDistributionLevels(_typeId)).Items.Single().Name);
             Assert.Equal(new[] { "Ventas" }, (await _service.GetDistributionOu(_typeId)).Items);
+            // Without users the sending fails, and the levels are not replaced.
+            await Assert.ThrowsAnyAsync<Exception>(() => _service.CreateOrUpdateDistribution(new DistributionInputDto { DocumentTypeId = _typeId, Select = new DistributionSelectDto { Levels = new List<string> { "Operacion" } } }));
+            Assert.Equal("Gerencia", (await _service.GetDistributionLevels(_typeId)).Items.Single().Name);
         }
 
         [Fact]
@@ -210,12 +214,15 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(new[] { "admin", "lector" }, users.Items.Select(u => u.Name));
             Assert.Equal(0, none.TotalCount);
             Assert.Equal(new[] { "Manuales", "Politicas" }, (await _service.GetDocumentTypes(new PagedAndSortedInputDto { Sorting = "DocumentName", MaxResultCount = 10 })).Items.Select(t => t.DocumentName));
+            // A type whose users cannot be given is refused and not kept.
+            await Assert.ThrowsAsync<AbpException>(() => _service.CreateOrUpdateDocumentType(new CreateOrUpdateDocumentTypeInput { DocumentTypeDefinition = new DocumentTypeDto { DocumentName = "Fantasma" }, IsGlobal = false, Users = new List<long> { other + 1000 } }));
+            Assert.False(UsingDbContext(c => c.DocumentTypes.Any(t => t.DocumentName == "Fantasma")));
         }
 
         [Fact]
         public async Task Global_types_are_not_offered_to_users_and_levels_are_found_by_their_values()
         {
-            Insert(new DocumentType { TenantId = AbpSession.TenantId.Value, DocumentName = "Codigo de etica", IsGlobal = true });
+            var global = Insert(new DocumentType { TenantId = AbpSession.TenantId.Value, DocumentName = "Codigo de etica", IsGlobal = true }).Id;
             CreateUnitWithLevel("Ventas", "Gerencia");
             CreateUnitWithLevel("Compras", "Operacion");
 
@@ -225,6 +232,9 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(new[] { "Politicas" }, types.Items.Select(t => t.DocumentName));
             Assert.Equal(new[] { "Gerencia" }, levels.Items.Select(l => l.Name));
             Assert.Equal(new[] { "Compras", "Ventas" }, (await _service.GetOrganizationUnits()).Items.Select(o => o.DisplayName).OrderBy(n => n));
+            // A type without an owner and without users has none to show.
+            Assert.Empty((await _service.GetDocumentType(global)).Users);
+            Assert.Equal(0, (await _service.DocumentTypeUsersToSelect(new UsersInputDto { OrganizationUnit = global, MaxResultCount = 10 })).TotalCount);
         }
 
         [Fact]
