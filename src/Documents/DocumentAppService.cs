@@ -154,7 +154,7 @@ namespace Peltafen.Compliance.Documents
                         where ddd.DocumentId == documentId
                         orderby dtqd.QuestionOrder
                         group new { dtqd, ddd } by new { dtqd.Id, ddd.Version } into x
-                        where x.Key.Version == x.Max(o=> o.ddd.Version)
+                        where x.Key.Version == _documentDefinitionRepository.GetAll().Where(d => d.DocumentId == documentId).Max(d => d.Version)
                         select x;
 
             List<long> answerIds = test.Select(q => q.Key.Id).ToList();
@@ -250,6 +250,7 @@ namespace Peltafen.Compliance.Documents
         }
 
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Administrator, AppPermissions.TFTModule_DocumentEditor, AppPermissions.TFTModule_DocumentPublisher, AppPermissions.TFTModule_DocumentValidator, AppPermissions.PycModule_Administrator)]
         public async Task<FileDto> FindDocumentDefinitionsToExcel(GetDocumentDefinitionsInputDto input)
         {
             var query = _documentDefinitionRepository
@@ -318,6 +319,7 @@ namespace Peltafen.Compliance.Documents
 
         [DontWrapResult]
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Administrator, AppPermissions.TFTModule_DocumentEditor, AppPermissions.PycModule_Administrator)]
         public async Task<string> SaveDocument([FromForm] IFormCollection content, [FromForm] string filename, [FromForm] string id)
         {
             using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.SoftDelete))
@@ -381,6 +383,7 @@ namespace Peltafen.Compliance.Documents
         }
 
         [HttpPost]
+        [AbpAuthorize(AppPermissions.TFTModule_Reader,AppPermissions.PycModule_Reader)]
         public async Task<FileDto> FindDocumentsToExcel(GetDocumentsInputDto input)
         {
             var query = _documentRepository
@@ -445,6 +448,10 @@ namespace Peltafen.Compliance.Documents
                     userTest.QuestionScore = answerSel.Score;
 
                     await _userTestRepository.UpdateAsync(userTest);
+                }
+                else
+                {
+                    continue;
                 }
 
                 foreach (long id in answerSel.CorrectAnswers)
@@ -559,7 +566,7 @@ namespace Peltafen.Compliance.Documents
                               )
                               select new { Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null };
 
-            if (!userList.Any())
+            if (!userList.Any() && docType.UserId.HasValue)
             {
                 var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId, (long)docType.UserId));
                 var userto = from user in
@@ -739,7 +746,7 @@ namespace Peltafen.Compliance.Documents
                                       )
                                       select new { Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null };
 
-                    if (!userList.Any())
+                    if (!userList.Any() && documentType.UserId.HasValue)
                     {
                         DocumentType docType = await _documentTypeRepository.GetAsync(input.DocumentTypeDefinition.Id);
                         var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId, (long)docType.UserId));
@@ -818,7 +825,7 @@ namespace Peltafen.Compliance.Documents
                         {
                             User u = await UserManager.GetUserByIdAsync(user);
 
-                            UserDocumentType old = await _userDocumentTypeRepository.FirstOrDefaultAsync(udt => udt.DocumentType == documentType && udt.User == u && udt.User.Id != (long)documentType.UserId);
+                            UserDocumentType old = await _userDocumentTypeRepository.FirstOrDefaultAsync(udt => udt.DocumentType == documentType && udt.User == u && udt.User.Id != documentType.UserId);
 
                             if (old != null)
                             {
@@ -837,6 +844,7 @@ namespace Peltafen.Compliance.Documents
             } catch (Exception ex)
             {
                 Console.WriteLine(ex.StackTrace);
+                throw;
             }
             
         }
@@ -888,9 +896,9 @@ namespace Peltafen.Compliance.Documents
                            && ((from duu in _userDocumentTypeRepository.GetAll() where duu.DocumentTypeId == input.OrganizationUnit && duu.UserId == user.User.Id select duu).Any())
                            select new UserDocumentTypeDto { Id = us.UserId, Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null, OrganizationUnitId = user.Name != null ? (long?)user.User.OrganizationUnitId : null, OrganizationUnitName = us.OUName};
 
-            if (!userList.Any())
+            DocumentType docType = await _documentTypeRepository.GetAsync((long)input.OrganizationUnit);
+            if (!userList.Any() && docType.UserId.HasValue)
             {
-                DocumentType docType = await _documentTypeRepository.GetAsync((long)input.OrganizationUnit);
                 var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId,(long) docType.UserId));
                 var userto = from user in
                                     (
@@ -947,6 +955,7 @@ namespace Peltafen.Compliance.Documents
             }
             catch (Exception ex) {
                 Console.WriteLine(ex.StackTrace);
+                throw;
             }
 
             await _documentManager.AllocateDistribution(documentType.Id, input.Select);

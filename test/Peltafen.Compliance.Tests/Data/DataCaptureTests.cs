@@ -77,7 +77,7 @@ namespace Peltafen.Compliance.Tests.Data
         private async Task<string> ImportFileAsync(long configurationId, string content)
         {
             await Resolve<ImportServiceJobLauncher>().EnqueueImportProcess(AbpSession.GetTenantId(), AbpSession.GetUserId(), configurationId,
-                $"{Guid.NewGuid():N}.txt", Encoding.ASCII.GetBytes(content));
+                $"{Guid.NewGuid():N}.txt", Encoding.UTF8.GetBytes(content));
             var job = (await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100)).Last();
             Assert.Equal(typeof(ImportServiceAsyncBackgroundJob), Type.GetType(job.JobType));
 
@@ -113,9 +113,9 @@ namespace Peltafen.Compliance.Tests.Data
             await CreatePlainTextAsync("Bank", ConfigurationType.PlainTextDelimiters,
                 new PlainTextColumnMapping { ColumnName = "Code", Index = 0 }, new PlainTextColumnMapping { ColumnName = "Name", Index = 1 });
 
-            var log = await ImportFileAsync(await ConfigurationIdAsync("Bank"), "B01;Banco Uno\r\nBROKEN\r\nB02;Banco Dos\r\n");
+            var log = await ImportFileAsync(await ConfigurationIdAsync("Bank"), "B01;Banco Uno\r\nBROKEN\r\nB02;Banco Público\r\n");
 
-            Assert.Equal(new[] { "B01 Banco Uno", "B02 Banco Dos" }, await DescriptivesAsync("Bank"));
+            Assert.Equal(new[] { "B01 Banco Uno", "B02 Banco Público" }, await DescriptivesAsync("Bank"));
             Assert.Contains("Row not imported: Line: BROKEN", log);
             Assert.DoesNotContain("B01", log);
             Assert.NotNull(UsingDbContext(c => c.Repositories.Single(r => r.RepositoryName == "Bank")).LastImportTimeStamp);
@@ -139,8 +139,14 @@ namespace Peltafen.Compliance.Tests.Data
             await CreatePlainTextAsync("Bank", ConfigurationType.PlainTextDelimiters, new PlainTextColumnMapping { ColumnName = "Code", Index = 0 });
 
             var id = await ConfigurationIdAsync("Bank");
+            var fileName = $"{Guid.NewGuid():N}.txt";
 
             await Assert.ThrowsAsync<Compliance.Errors.ConfigurationException>(() => ImportFileAsync(id, "B01;Banco Uno\r\n"));
+            // A retry of the refused file under the same name is checked again.
+            for (var i = 0; i < 2; i++)
+            {
+                await Assert.ThrowsAsync<Compliance.Errors.ConfigurationException>(() => Resolve<ImportServiceJobLauncher>().EnqueueImportProcess(AbpSession.GetTenantId(), AbpSession.GetUserId(), id, fileName, new byte[] { 66 }));
+            }
             Assert.Empty(await DescriptivesAsync("Bank"));
         }
 
@@ -189,17 +195,24 @@ namespace Peltafen.Compliance.Tests.Data
         public async Task The_documentation_of_an_api_configuration_is_a_pdf()
         {
             await AddCountryAsync();
-            await _dataCapture.CreateOrUpdateApiImportConfiguration(new ApiImportConfigurationEditInput
+            // A mapped column that the repository offers no options for, and one whose options have no pair.
+            foreach (var (repository, column) in new[] { ("Bank", "Code"), ("Customer", "ClientType") })
             {
-                RepositoryName = "Bank",
-                ImportApiConfiguration = new ImportApiConfiguration { ContentType = "application/json", ListPath = "Rows" }
-            });
-            var id = (await _dataCapture.GetApiImportConfigurationForList(new PagedSortedAndFilteredInputDto { MaxResultCount = 10 })).Items.Single().Id;
+                await _dataCapture.CreateOrUpdateApiImportConfiguration(new ApiImportConfigurationEditInput
+                {
+                    RepositoryName = repository,
+                    ImportApiConfiguration = new ImportApiConfiguration { ContentType = "application/json", ListPath = "Rows" },
+                    ColumnMappings = { new ColumnMapping { ColumnName = column, Path = "value", Index = 0 } }
+                });
+            }
+            var ids = (await _dataCapture.GetApiImportConfigurationForList(new PagedSortedAndFilteredInputDto { MaxResultCount = 10 })).Items.OrderBy(c => c.Id).Select(c => c.Id).ToArray();
 
-            var pdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(id));
+            var pdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(ids[0]));
+            var customerPdf = await _dataCapture.GetApiImportConfigurationDocFileDto(new EntityDto<long>(ids[1]));
 
             Assert.Equal(("application/pdf", "Bank - API Import Mapping Requirements.pdf"), (pdf.FileType, pdf.FileName));
             Assert.Equal("%PDF", Encoding.ASCII.GetString(Resolve<ITempFileCacheManager>().GetFile(pdf.FileToken), 0, 4));
+            Assert.Equal("Customer - API Import Mapping Requirements.pdf", customerPdf.FileName);
         }
 
         [Fact]

@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp.Authorization;
+using Abp.Configuration;
 using Abp.Dependency;
 using Abp.Domain.Repositories;
 using Abp.Domain.Uow;
 using Peltafen.Compliance.Commons;
+using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.Dtos;
 using Peltafen.Compliance.Data.DynamicForms;
@@ -53,8 +56,8 @@ namespace Peltafen.Compliance.Tests.Data
 
             Assert.Equal(1, service.CountSegmentedData(tenantId, banks));
             Assert.Equal(2, service.CountSegmentedData(tenantId, banks, true));
-            Assert.Equal(new[] { "B1", "B3" }, service.GetSegmentedData(tenantId, banks).Select(m => (string)m.GetValue("Code")).OrderBy(c => c));
-            Assert.Equal("B1", Assert.Single(service.GetSegmentedData(tenantId, banks, false)).GetValue("Code"));
+            Assert.Equal("B1", Assert.Single(service.GetSegmentedData(tenantId, banks)).GetValue("Code"));
+            Assert.Equal(new[] { "B1", "B3" }, service.GetSegmentedData(tenantId, banks, true).Select(m => (string)m.GetValue("Code")).OrderBy(c => c));
         }
 
         [Fact]
@@ -81,6 +84,8 @@ namespace Peltafen.Compliance.Tests.Data
             Assert.Equal(nameof(RiskLevelValueProvider), Assert.Single(await builder.GetValueProviders()).Name);
             Assert.Equal(2, (await builder.GetValueProviderOptions(nameof(RiskLevelValueProvider))).Length);
             await Assert.ThrowsAsync<InvalidOperationException>(() => builder.GetValueProviderOptions("Unknown"));
+            AbpSession.UserId = CreateUser("reader");
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => builder.GetDataSets(new GetDataSetsInput()));
         }
 
         [Fact]
@@ -93,6 +98,7 @@ namespace Peltafen.Compliance.Tests.Data
             var settings = await service.GetSettings();
             Assert.Equal("Agent", settings.ObtainFrom);
             Assert.Equal("True", settings.KeepInCache);
+            Assert.Equal("", await Resolve<ISettingManager>().GetSettingValueForApplicationAsync(AppSettings.DataSourceConfiguration.ObtainFrom));
         }
 
         private void AddDescriptive(int tenantId, string partitionKey, string code, bool isDeleted)

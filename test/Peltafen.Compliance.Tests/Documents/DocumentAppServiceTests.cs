@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Abp;
 using Abp.Application.Services.Dto;
 using Abp.Authorization;
 using Abp.Authorization.Users;
@@ -96,18 +97,24 @@ namespace Peltafen.Compliance.Tests.Documents
         }
 
         [Fact]
-        public async Task An_editor_cannot_validate_nor_publish_and_a_user_without_the_modules_is_refused()
+        public async Task An_editor_cannot_validate_nor_publish_a_module_user_cannot_export_nor_upload_and_a_user_without_the_modules_is_refused()
         {
             var document = await CreateDocumentAsync("Politica de datos");
             await _service.SendDocumentToValidate(document.Id);
             var editor = CreateUser("editor");
             Grant(editor, AppPermissions.TFTModule, AppPermissions.TFTModule_DocumentEditor);
+            var plain = CreateUser("plain");
+            Grant(plain, AppPermissions.TFTModule);
             var nobody = CreateUser("nobody");
 
             AbpSession.UserId = editor;
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.ValidateDocument(document.Id));
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.PublishDocument(document.Id));
             await _service.EditDocument(new GetDocumentDefinitionDto { Id = document.Id });
+            AbpSession.UserId = plain;
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.FindDocumentDefinitionsToExcel(new GetDocumentDefinitionsInputDto()));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.FindDocumentsToExcel(new GetDocumentsInputDto()));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.SaveDocument(Form(new byte[] { 7 }, "otro.pdf", document.EncodedName), "otro.pdf", document.EncodedName));
             AbpSession.UserId = nobody;
             await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.EditDocument(new GetDocumentDefinitionDto { Id = document.Id }));
         }
@@ -139,6 +146,10 @@ namespace Peltafen.Compliance.Tests.Documents
 
             Assert.Equal(("Quien firma la politica?", document.Id), (test.QuestionText, test.DocumentDefinitionId));
             Assert.Equal(("El director", first), (test.Answers.Single().AnswerVale, test.Answers.Single().DocumentTestQuestionId));
+            await PublishAsync(document.Id);
+            await _service.NewDocumentVersion(new NewDocumentVersionInputDto { DocNumber = document.Id });
+            await _service.CreateOrUpdateDocumentTestDefinition(document.Id, new List<DocumentTestQuestionDefinitionDto> { Question(0, 1, "Vigencia?") });
+            Assert.Equal("Vigencia?", _service.GetDocumentTestDefinition(document.Id).Items.Single().QuestionText);
         }
 
         [Fact]
@@ -152,6 +163,9 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(documentId, UsingDbContext(c => c.UserTests.Single(t => t.UserId == reader).TestId));
             Assert.Equal("Gerencia", (await _service.GetDistributionLevels(_typeId)).Items.Single().Name);
             Assert.Equal(new[] { "Ventas" }, (await _service.GetDistributionOu(_typeId)).Items);
+            // Without users the sending fails, and the levels are not replaced.
+            await Assert.ThrowsAnyAsync<Exception>(() => _service.CreateOrUpdateDistribution(new DistributionInputDto { DocumentTypeId = _typeId, Select = new DistributionSelectDto { Levels = new List<string> { "Operacion" } } }));
+            Assert.Equal("Gerencia", (await _service.GetDistributionLevels(_typeId)).Items.Single().Name);
         }
 
         [Fact]
@@ -159,18 +173,20 @@ namespace Peltafen.Compliance.Tests.Documents
         {
             var (documentId, reader) = await DistributeAsync();
             var userTest = UsingDbContext(c => c.UserTests.Single(t => t.UserId == reader).Id);
+            var colleagueTest = UsingDbContext(c => c.UserTests.Single(t => t.UserId != reader).Id);
             AbpSession.UserId = reader;
 
             var found = await _service.FindDocuments(new GetDocumentsInputDto { DocumentType = _typeId, MaxResultCount = 10 });
             var file = await _service.FindDocumentsToExcel(new GetDocumentsInputDto());
             var read = await _service.ReadDocument(new GetDocumentDefinitionDto { Id = documentId });
-            await _service.SaveAssessment(new List<AnswerSelectedInputDto> { new AnswerSelectedInputDto { UserTestId = userTest, Score = 5, CorrectAnswers = new List<long> { 41 } } }, documentId);
+            await _service.SaveAssessment(new List<AnswerSelectedInputDto> { new AnswerSelectedInputDto { UserTestId = userTest, Score = 5, CorrectAnswers = new List<long> { 41 } }, new AnswerSelectedInputDto { UserTestId = colleagueTest, Score = 9, CorrectAnswers = new List<long> { 42 } } }, documentId);
 
             Assert.Equal(new[] { "Politica de datos" }, found.Items.Select(d => d.Description).Distinct());
             Assert.StartsWith("DocumentList", file.FileName);
             Assert.Equal(("Politicas", DocumentState.ASSESS), (read.DocumentDefinition.DocumentTypeName, UsingDbContext(c => c.Documents.Single(d => d.Id == read.Document.Id && d.UserId == reader).DocumentState)));
             Assert.Equal(new[] { 0m, 5m }, UsingDbContext(c => c.UserTests.OrderBy(t => t.UserId).Select(t => t.QuestionScore).ToArray()));
             Assert.True(UsingDbContext(c => c.UserTestAnswersSelected.Single(a => a.UserTestId == userTest && a.DocumentTestAnswerId == 41).CorrectAnswer));
+            Assert.False(UsingDbContext(c => c.UserTestAnswersSelected.Any(a => a.UserTestId == colleagueTest)));
         }
 
         [Fact]
@@ -198,12 +214,15 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(new[] { "admin", "lector" }, users.Items.Select(u => u.Name));
             Assert.Equal(0, none.TotalCount);
             Assert.Equal(new[] { "Manuales", "Politicas" }, (await _service.GetDocumentTypes(new PagedAndSortedInputDto { Sorting = "DocumentName", MaxResultCount = 10 })).Items.Select(t => t.DocumentName));
+            // A type whose users cannot be given is refused and not kept.
+            await Assert.ThrowsAsync<AbpException>(() => _service.CreateOrUpdateDocumentType(new CreateOrUpdateDocumentTypeInput { DocumentTypeDefinition = new DocumentTypeDto { DocumentName = "Fantasma" }, IsGlobal = false, Users = new List<long> { other + 1000 } }));
+            Assert.False(UsingDbContext(c => c.DocumentTypes.Any(t => t.DocumentName == "Fantasma")));
         }
 
         [Fact]
         public async Task Global_types_are_not_offered_to_users_and_levels_are_found_by_their_values()
         {
-            Insert(new DocumentType { TenantId = AbpSession.TenantId.Value, DocumentName = "Codigo de etica", IsGlobal = true });
+            var global = Insert(new DocumentType { TenantId = AbpSession.TenantId.Value, DocumentName = "Codigo de etica", IsGlobal = true }).Id;
             CreateUnitWithLevel("Ventas", "Gerencia");
             CreateUnitWithLevel("Compras", "Operacion");
 
@@ -213,6 +232,9 @@ namespace Peltafen.Compliance.Tests.Documents
             Assert.Equal(new[] { "Politicas" }, types.Items.Select(t => t.DocumentName));
             Assert.Equal(new[] { "Gerencia" }, levels.Items.Select(l => l.Name));
             Assert.Equal(new[] { "Compras", "Ventas" }, (await _service.GetOrganizationUnits()).Items.Select(o => o.DisplayName).OrderBy(n => n));
+            // A type without an owner and without users has none to show.
+            Assert.Empty((await _service.GetDocumentType(global)).Users);
+            Assert.Equal(0, (await _service.DocumentTypeUsersToSelect(new UsersInputDto { OrganizationUnit = global, MaxResultCount = 10 })).TotalCount);
         }
 
         [Fact]
