@@ -664,7 +664,7 @@ namespace Peltafen.Compliance.Workflows
                         else
                         {
                             var targetJob = instance.Jobs.FirstOrDefault(c => c.OrganizationUnitId == ct.JobOrganizationUnitId && c.StepId == ct.StepId);
-                            if (targetJob.Status == JobStatus.Finalized)
+                            if (targetJob?.Status == JobStatus.Finalized)
                             {
                                 var supposedCurrentJob = instance.Jobs.Where(c => c.OrganizationUnitId == ct.JobOrganizationUnitId &&
                                                                                   c.StepId == ct.StepId &&
@@ -689,6 +689,7 @@ namespace Peltafen.Compliance.Workflows
         }
 
         [HttpPost]
+        [AbpAuthorize]
         public async Task TryTakeJob(EntityDto<long> input)
         {
             var job = await _jobRepository.FirstOrDefaultAsync(c => c.Id == input.Id);
@@ -707,9 +708,16 @@ namespace Peltafen.Compliance.Workflows
         }
 
         [HttpPost]
+        [AbpAuthorize]
         public async Task AssignJobToUser(JobUserAssignInput input)
         {
             var job = await _jobRepository.FirstOrDefaultAsync(c => c.Id == input.JobId);
+            if (job.AssignedTo != AbpSession.GetUserId() &&
+                !(await _userManager.IsInRoleAsync(AbpSession.GetUserId(), StaticRoleNames.Tenants.Leader) &&
+                  await _userManager.IsLeaderOfAsync(AbpSession.GetUserId(), job.OrganizationUnitId ?? 0)))
+            {
+                throw new UserFriendlyException(L("Unauthorized"));
+            }
             job.AssignedTo = input.UserId;
             job.AssignedToUserName = input.UserName;
             await this._jobRepository.UpdateAsync(job);
@@ -1043,7 +1051,7 @@ namespace Peltafen.Compliance.Workflows
                 return new InboxViewModel()
                 {
                     AmILeader = userIsLeaderOf.Any(),
-                    MyLeaderOn = userOrganizationUnitIds.Where(c => userIsLeaderOf.Contains(c)),
+                    MyLeaderOn = userOrganizationUnitIds.Where(c => userIsLeaderOf.Contains(c)).ToList(),
                     OrganizationUnits = await (await _dbContextProvider.GetDbContextAsync()).Set<UserOUnit>()
                                                                 .FromSqlInterpolated($"SELECT * FROM dbo.GetOrganizationUnitsForUser({tenantId}, {userId})")
                                                                 .IgnoreQueryFilters()

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Abp.Authorization;
 using Abp.Domain.Uow;
 using Abp.EntityFrameworkCore;
 using Abp.Organizations;
@@ -210,15 +211,21 @@ namespace Peltafen.Compliance.Tests.Workflows
         }
 
         [Fact]
-        public async Task Only_the_assignee_or_a_leader_of_the_unit_takes_a_job()
+        public async Task Only_the_assignee_or_a_leader_of_the_unit_takes_or_assigns_a_job()
         {
             await DesignAsync();
             Start(_mesa);
             var job = (await _service.GetInboxForUser(new GetInboxInput { OrganizationUnitId = _mesa })).Items.Single();
+            var adminId = AbpSession.UserId;
+            AbpSession.UserId = null;
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.TryTakeJob(new EntityDto<long>(job.JobId)));
             AbpSession.UserId = _ana;
 
             var error = await Assert.ThrowsAsync<UserFriendlyException>(() => _service.TryTakeJob(new EntityDto<long>(job.JobId)));
             Assert.Equal("You are not allowed to do this.", error.Message);
+            var assign = new JobUserAssignInput { JobId = job.JobId, UserId = _ana, UserName = "ana" };
+            Assert.Equal("You are not allowed to do this.", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.AssignJobToUser(assign))).Message);
+            Assert.Equal(adminId, UsingDbContext(c => c.Jobs.Single().AssignedTo));
 
             UsingDbContext(c =>
             {
@@ -227,7 +234,8 @@ namespace Peltafen.Compliance.Tests.Workflows
                 return c.SaveChanges();
             });
             await _service.TryTakeJob(new EntityDto<long>(job.JobId));
-            Assert.True(UsingDbContext(c => c.Jobs.Single().Status).HasFlag(JobStatus.Taken));
+            await _service.AssignJobToUser(assign);
+            Assert.Equal((true, (long?)_ana), UsingDbContext(c => (c.Jobs.Single().Status.HasFlag(JobStatus.Taken), c.Jobs.Single().AssignedTo)));
         }
 
         [Fact]
@@ -240,7 +248,9 @@ namespace Peltafen.Compliance.Tests.Workflows
             var job = (await _service.GetInboxForUser(new GetInboxInput { OrganizationUnitId = _mesa })).Items.Single();
             Assert.Equal("Cannot go back a job without a previous", (await Assert.ThrowsAsync<ValidationException>(() => _service.Back(new BackStep { JobId = job.JobId }))).Message);
 
-            await _service.GetJobNavigation(job.JobId);
+            // A target in the unit of an earlier job of a step that has no job yet is not offered.
+            UsingDbContext(c => c.ChoiceTargets.Add(new ChoiceTarget { TenantId = AbpSession.TenantId.Value, ChoiceId = c.Choices.Single().Id, WorkflowDefinitionId = _definitionId, StepId = _stepB, JobOrganizationUnitId = _legales, ReferenceId = "B" }).Context.SaveChanges());
+            Assert.Equal(2, (await _service.GetJobNavigation(job.JobId)).TargetSteps.Count);
             var closure = await Assert.ThrowsAsync<ValidationException>(() => InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId })));
             Assert.EndsWith(": A", closure.Message);
             Assert.Equal(WorkflowInstanceStatus.Open, UsingDbContext(c => c.WorkflowInstances.Single().Status));
