@@ -105,6 +105,7 @@ namespace Peltafen.Compliance.EntityFrameworkCore
             });
             modelBuilder.Entity<JobUser>();
             modelBuilder.Entity<JobOrganizationUnit>();
+            modelBuilder.Entity<JobBundle>();
             modelBuilder.Entity<JobBundleRestriction>();
             modelBuilder.Entity<WorkflowFinalizationReason>().HasOne(r => r.Instance).WithMany().HasForeignKey(r => r.InstanceId);
             modelBuilder.Entity<UserOUnit>().HasNoKey().ToView(null);

@@ -8,6 +8,7 @@ using Abp.EntityFrameworkCore;
 using Abp.MultiTenancy;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Data.Query;
 using Peltafen.Compliance.EntityFrameworkCore;
@@ -31,11 +32,14 @@ namespace Peltafen.Compliance.Workflows
 
             var dbContext = this.GetContext();
             var cnn = dbContext.Database.GetDbConnection();
-            // The connection is opened explicitly because the command is created straight from the
-            // DbConnection, outside EF query execution.
-            await cnn.OpenAsync();
+            // The connection is opened explicitly, unless the unit of work or an earlier query has
+            // opened it, because the command is created straight from the DbConnection, outside EF
+            // query execution; it runs in the unit of work's transaction.
+            if (cnn.State != ConnectionState.Open)
+                await cnn.OpenAsync();
 
             var cmd = dbContext.Database.GetDbConnection().CreateCommand();
+            cmd.Transaction = dbContext.Database.CurrentTransaction?.GetDbTransaction();
             // TOP 100 PERCENT is what lets SQL Server accept ORDER BY inside a derived table. That
             // inner ordering does not decide the output order; the outer "order by 1" (name) does.
             cmd.CommandText = $@"SELECT DISTINCT etype.Name, etype.Id from (SELECT DISTINCT TOP 100 PERCENT INS.ID, INS.EventTypeId FROM dbo.WorkflowInstances AS INS 
@@ -76,9 +80,11 @@ namespace Peltafen.Compliance.Workflows
 
             var dbContext = this.GetContext();
             var cnn = dbContext.Database.GetDbConnection();
-            await cnn.OpenAsync();
+            if (cnn.State != ConnectionState.Open)
+                await cnn.OpenAsync();
 
             var cmd = dbContext.Database.GetDbConnection().CreateCommand();
+            cmd.Transaction = dbContext.Database.CurrentTransaction?.GetDbTransaction();
             cmd.CommandText = $@"SELECT DISTINCT etype.Name, etype.Id from (SELECT DISTINCT TOP 100 PERCENT INS.ID, INS.EventTypeId FROM dbo.WorkflowInstances AS INS 
                               INNER JOIN dbo.Jobs AS JOBS ON JOBS.WorkflowInstanceID = INS.ID
                                 Inner join AbpOrganizationUnits as ous on ous.Id = jobs.OrganizationUnitId

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.EntityFrameworkCore;
 using Peltafen.Compliance.EntityFrameworkCore.Repositories;
@@ -423,8 +424,11 @@ namespace Peltafen.Compliance.Workflows
             var instance = await cntx.WorkflowInstances.Where(wi => wi.Id == forceClosureInfo.InstanceId).SingleOrDefaultAsync();
             if (instance == null)
                 throw new ValidationException($"No workflow instance with ID {forceClosureInfo.InstanceId} found.", nameof(forceClosureInfo.InstanceId));
-            // Any open job blocks closure. The error message lists their codes.
-            var jobErrors = cntx.Jobs.Where(j => j.WorkflowInstanceID == instance.Id && j.Status == JobStatus.Open).Select(j => j.Code).ToArray();
+            // Any open job blocks closure, but for the top-level bundles that closure is asked to close.
+            // The error message lists their codes.
+            var jobErrors = cntx.Jobs.Where(j => j.WorkflowInstanceID == instance.Id && j.Status == JobStatus.Open &&
+                                                 !(forceClosureInfo.CloseTreatedBundles && j is JobBundle && (((JobBundle)j).BundleId == null || ((JobBundle)j).BundleId == 0)))
+                                     .Select(j => j.Code).ToArray();
             if (jobErrors != null && jobErrors.Length > 0)
                 throw new ValidationException($"The workflow has the following jobs in status open and cannot have its status updated: {string.Join(", ", jobErrors)}");
 
@@ -646,9 +650,9 @@ namespace Peltafen.Compliance.Workflows
                 throw new ValidationException($"Step {backInfo.JobCode} not found for workflow instance {backInfo.InstanceId}");
 
             ChoiceInfo choice = null;
-            // Choice.Origin is not set by LoadWorkflowDefinitionByIdAsync's explicit loops; this
-            // relies on the mapper having filled it.
-            choice = wfInfo.Choices.Where(s => s.Origin.Code == backToJob.UsesCode).FirstOrDefault();
+            // The choice goes from the job's step back to the step before. Choice.Origin is not set by
+            // LoadWorkflowDefinitionByIdAsync's explicit loops; this relies on the mapper having filled it.
+            choice = wfInfo.Choices.Where(s => s.Origin.Code == fromJob.UsesCode && s.Targets.Any(t => t.ReferenceId == step.Code)).FirstOrDefault();
             if (choice == null)
                 throw new ValidationException($"Choice {step.Code} target not found for workflow instance {backInfo.InstanceId}");
 
@@ -860,10 +864,10 @@ namespace Peltafen.Compliance.Workflows
                     And jobs.WorkflowInstanceID = @instanceId
                         and users.tenantId = jobs.TenantId
                        And users.OrganizationId In (SELECT ou.Id from Workflowdefinitions as WFDEF
-                               	INNER JOIN WorkflowDefinitionOUs as wfou on wfou.WorkflowDefinitionId = def.Id
+                               	INNER JOIN WorkflowDefinitionOUs as wfou on wfou.WorkflowDefinitionId = WFDEF.Id
 		                        INNER JOIN AbpOrganizationUnits as ou on ou.Id = wfou.OrganizationUnitId
                                 INNER JOIN AbpOrganizationUnits as child on child.ParentId = ou.Id
-                              where  def.Id = DEF.Id)
+                              where  WFDEF.Id = DEF.Id)
                     AND dbo.CheckLevelPermission(users.OrganizationId, users.TenantId, DEF.Id) = 1";
             // Matches unassigned jobs only when the user has role id 3. The rows are collected but
             // never used to assign.
@@ -880,9 +884,11 @@ namespace Peltafen.Compliance.Workflows
             List<TenantOU> result = new List<TenantOU>();
             var dbContext = this.GetContext();
             var cnn = dbContext.Database.GetDbConnection();
-            cnn.Open();
+            if (cnn.State != ConnectionState.Open)
+                cnn.Open();
 
             var cmd = dbContext.Database.GetDbConnection().CreateCommand();
+            cmd.Transaction = dbContext.Database.CurrentTransaction?.GetDbTransaction();
             if (IsTenancyFilterEnabled)
             {
                 cmd.CommandText = doAssign;

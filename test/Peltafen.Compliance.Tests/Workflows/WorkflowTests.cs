@@ -129,12 +129,25 @@ namespace Peltafen.Compliance.Tests.Workflows
             var second = UsingDbContext(c => c.Jobs.Single(j => j.PreviousId == first.JobId));
             Assert.Equal(("B", _legales, _ana), (second.UsesCode, second.OrganizationUnitId, second.AssignedTo));
 
+            // A job goes back by a choice of its own step that targets the step before.
+            UsingDbContext(c =>
+            {
+                var back = c.Choices.Add(new Choice { TenantId = AbpSession.TenantId.Value, WorkflowDefinitionId = _definitionId, OriginId = _stepB, ChoiceLabel = "Devolver" }).Entity;
+                c.ChoiceTargets.Single(t => t.ReferenceId == "A").ChoiceId = back.Id;
+                return c.SaveChanges();
+            });
             await _service.Back(new BackStep { JobId = second.Id });
             var third = UsingDbContext(c => c.Jobs.Single(j => j.PreviousId == second.Id));
             Assert.Equal(("A", _mesa, AbpSession.UserId), (third.UsesCode, third.OrganizationUnitId, third.AssignedTo));
 
-            await InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId, FinalizationReasonId = "Resuelto" }));
+            UsingDbContext(c =>
+            {
+                c.Jobs.AddRange(Enumerable.Range(1, 15).Select(i => new JobBundleRestriction { TenantId = AbpSession.TenantId.Value, WorkflowInstanceID = instanceId, UsesCode = $"T{i}", UsesDescription = "Tramite", Status = JobStatus.Open }));
+                return c.SaveChanges();
+            });
+            await InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId, FinalizationReasonId = "Resuelto", CloseTreatedBundles = true }));
             Assert.Equal(WorkflowInstanceStatus.Finalized, UsingDbContext(c => c.WorkflowInstances.Single().Status));
+            Assert.All(UsingDbContext(c => c.Jobs.OfType<JobBundleRestriction>().ToList()), b => Assert.Equal(JobStatus.Finalized, b.Status));
             var closed = await _service.GetClosedJobs(new ClosedJobListInput { OrganizationUnitId = _mesa, CountDaysBeforeDate = 1 });
             Assert.Equal(first.JobId, closed.Single().JobId);
 
