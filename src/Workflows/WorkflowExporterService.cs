@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Abp.Domain.Services;
 using System.IO;
 using Microsoft.AspNetCore.Http;
@@ -29,16 +30,17 @@ namespace Peltafen.Compliance.Workflows
         /// null in any of these throws before any PDF bytes are returned. An empty Jobs list still
         /// yields a PDF with the header row only.
         /// </summary>
-        public byte[] ExportToPdf(WorkflowFileDto dto)
+        public byte[] ExportToPdf(WorkflowFileDto dto, int numberOfPages = 0)
         {
             byte[] subFile;
+            int pages;
             using (var stream = new MemoryStream())
             {
                 var writer = new PdfWriter(stream);
                 var documentPdf = new PdfDocument(writer);
                 // The handler runs at END_PAGE, so every page gets its "PÁGINA n de m" footer as
-                // that page is finished.
-                documentPdf.AddEventHandler(PdfDocumentEvent.END_PAGE, new WorkflowExporterPdfEventHandler());
+                // that page is finished; m is numberOfPages.
+                documentPdf.AddEventHandler(PdfDocumentEvent.END_PAGE, new WorkflowExporterPdfEventHandler { NumberOfPages = numberOfPages });
                 var document = new iText.Layout.Document(documentPdf);
                 // The false flag turns off large-table mode, so this table is laid out in full
                 // when it is added to the document.
@@ -80,10 +82,9 @@ namespace Peltafen.Compliance.Workflows
                 // Only exact JobBundle or JobBundleRestriction types match, because GetType() is
                 // compared rather than using "is". Subclasses are excluded.
                 var accordingRecipientPhrase = dto.Jobs.Where(j => j.GetType() == typeof(JobBundle) || j.GetType() == typeof(JobBundleRestriction))
-                    .Select(s => s.DistributingProcedureAcknowledging != null
+                    .ToDictionary(s => s, s => s.DistributingProcedureAcknowledging != null
                     ? $"Tarefa {s.UsesCode} - {s.UsesDescription}\nPASSADO PARA RECIPIENTE CONF DESPACHO DO PROCED DE REC/EXP N° {s.DistributingProcedureAcknowledging.FileNumber} EM {s.DistributingProcedureAcknowledging.Created.Date.ToShortDateString()}"
-                    : $"Tarefa {s.UsesCode} - {s.UsesDescription}\n")
-                    .ToList();
+                    : $"Tarefa {s.UsesCode} - {s.UsesDescription}\n");
 
                 // Header cells repeat at the top of every page the table spans.
                 jobContentTable.AddHeaderCell(new Cell().Add(new Paragraph("Tarefas/Usos").SetFont(jobContentFontNormal).SetFontSize(10))
@@ -112,7 +113,7 @@ namespace Peltafen.Compliance.Workflows
                 foreach (var j in dto.Jobs)
                 {
                     jobContentTable.AddCell(new Cell().Add(
-                        new Paragraph($"\n\n{(j.GetType() == typeof(JobBundle) || j.GetType() == typeof(JobBundleRestriction) ? $"Tarefa {j.UsesCode} - {j.UsesDescription}" : j.UsesDescription)}\n{string.Join($"\n{Environment.NewLine}", accordingRecipientPhrase)}\n")
+                        new Paragraph($"\n\n{(j.GetType() == typeof(JobBundle) || j.GetType() == typeof(JobBundleRestriction) ? $"Tarefa {j.UsesCode} - {j.UsesDescription}" : j.UsesDescription)}\n{accordingRecipientPhrase.GetValueOrDefault(j)}\n")
                         .SetRelativePosition(0, -5, 0, 0)
                         .SetFontSize(10)
                         .SetTextAlignment(TextAlignment.LEFT)
@@ -139,6 +140,7 @@ namespace Peltafen.Compliance.Workflows
                 }
 
                 document.Add(jobContentTable);
+                pages = documentPdf.GetNumberOfPages();
 
                 // Closing the layout document also closes the PdfDocument and the writer. Those
                 // must be closed before ToArray, otherwise the trailer is not yet flushed and the
@@ -153,7 +155,9 @@ namespace Peltafen.Compliance.Workflows
                 documentPdf.Dispose();
                 document.Dispose();
             }
-            return subFile;
+            // The pages are all known only once the table is laid out: a first pass counts them, a
+            // second draws the footers with that count.
+            return numberOfPages == 0 ? ExportToPdf(dto, pages) : subFile;
         }
 
         /// <summary>
@@ -162,6 +166,8 @@ namespace Peltafen.Compliance.Workflows
         /// </summary>
         private class WorkflowExporterPdfEventHandler : IEventHandler
         {
+            public int NumberOfPages { get; set; }
+
             public void HandleEvent(Event currentEvent)
             {
                 PdfDocumentEvent docEvent = (PdfDocumentEvent)currentEvent;
@@ -173,7 +179,7 @@ namespace Peltafen.Compliance.Workflows
                 canvas.BeginText()
                     .SetFontAndSize(PdfFontFactory.CreateFont(StandardFonts.TIMES_ROMAN), 11)
                     .MoveText(300, 30)
-                    .ShowText($"PÁGINA {docEvent.GetDocument().GetPageNumber(docEvent.GetPage())}" + " de " + (docEvent.GetDocument().GetNumberOfPages()))
+                    .ShowText($"PÁGINA {docEvent.GetDocument().GetPageNumber(docEvent.GetPage())}" + " de " + NumberOfPages)
                     .EndText().Release();
             }
         }

@@ -152,7 +152,11 @@ namespace Peltafen.Compliance.Tests.Workflows
             Assert.Equal(first.JobId, closed.Single().JobId);
 
             var file = await _service.GetWorkflowFile(instanceId);
-            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Resolve<ITempFileCacheManager>().GetFile(file.Pdf.FileToken), 0, 4));
+            var sheet = new iTextSharp.text.pdf.PdfReader(Resolve<ITempFileCacheManager>().GetFile(file.Pdf.FileToken));
+            var firstPage = Encoding.Latin1.GetString(sheet.GetPageContent(1));
+            // Each bundle's row holds its own dispatch phrase only; every page counts them all.
+            Assert.Equal((3, 2), (sheet.NumberOfPages, firstPage.Split("(Tarefa T1 -").Length - 1));
+            Assert.Contains("1 de 3)", firstPage);
             var pdf = await _service.GetWorkflowFileAsPdf(instanceId);
             Assert.Equal("EXP-1.pdf", pdf.FileName);
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.FileContent, 0, 4));
