@@ -14,7 +14,8 @@ namespace Peltafen.Compliance.Workflows
     {
         /// <summary>
         /// Runs in position 35 among the tenant initializers; OUs must already exist in the target
-        /// tenant for the mapping below.
+        /// tenant for the mapping below. Units, steps and choices in a unit without a copy (a deleted
+        /// one) are not copied.
         /// </summary>
         public int Order => 35;
 
@@ -58,9 +59,9 @@ namespace Peltafen.Compliance.Workflows
 
                     _dbContext.WorkflowDefinitions.Add(newWf);
 
-                    var ous = await _dbContext.WorkflowDefinitionOUs.Where(o => o.WorkflowDefinitionId == original.Id).ToListAsync();
+                    var ous = await _dbContext.WorkflowDefinitionOUs.Where(o => o.TenantId == fromTenantId && o.WorkflowDefinitionId == original.Id).ToListAsync();
                     if (ous != null)
-                        foreach (var sOu in ous)
+                        foreach (var sOu in ous.Where(o => ouDictionary.ContainsKey(o.OrganizationUnitId)))
                         {
                             _dbContext.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU
                             {
@@ -71,8 +72,8 @@ namespace Peltafen.Compliance.Workflows
                             });
                         }
 
-                    var steps = await _dbContext.Steps.Where(s => s.WorkflowDefinitionId == original.Id).ToListAsync();
-                    foreach (var originalStep in steps)
+                    var steps = await _dbContext.Steps.Where(s => s.TenantId == fromTenantId && s.WorkflowDefinitionId == original.Id).ToListAsync();
+                    foreach (var originalStep in steps.Where(s => ouDictionary.ContainsKey(s.OrganizationUnitId)))
                     {
                         Step newStep = new Step();
                         newStep.TenantId = toTenantId;
@@ -104,7 +105,7 @@ namespace Peltafen.Compliance.Workflows
 
                         var stepOus = await _dbContext.StepOrganizationUnits.Where(o => o.StepId == originalStep.Id).ToListAsync();
                         if (stepOus != null)
-                            foreach (var sOu in stepOus)
+                            foreach (var sOu in stepOus.Where(o => ouDictionary.ContainsKey(o.OrganizationUnitId)))
                             {
                                 _dbContext.StepOrganizationUnits.Add(new StepOrganizationUnit
                                 {
@@ -116,12 +117,12 @@ namespace Peltafen.Compliance.Workflows
                             }
                     }
 
-                    var choices = await _dbContext.Choices.Where(c => c.WorkflowDefinitionId == original.Id).ToListAsync();
+                    var choices = await _dbContext.Choices.Where(c => c.TenantId == fromTenantId && c.WorkflowDefinitionId == original.Id).ToListAsync();
                     // Choices are gathered both by their own definition id and by the origin
                     // step's definition; a choice found both ways is copied once.
-                    choices.AddRange(await _dbContext.Choices.Include(c => c.Origin).Where(c => c.Origin.WorkflowDefinitionId == original.Id).ToListAsync());
+                    choices.AddRange(await _dbContext.Choices.Include(c => c.Origin).Where(c => c.Origin.TenantId == fromTenantId && c.Origin.WorkflowDefinitionId == original.Id).ToListAsync());
 
-                    foreach (var originalChoice in choices.Distinct())
+                    foreach (var originalChoice in choices.Distinct().Where(c => ouDictionary.ContainsKey(c.Origin.OrganizationUnitId)))
                     {
                         Choice newChoice = new Choice();
                         newChoice.WorkflowDefinition = newWf;

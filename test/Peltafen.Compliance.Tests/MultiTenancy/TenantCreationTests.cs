@@ -88,33 +88,41 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             UsingDbContext(c =>
             {
                 var mesa = c.OrganizationUnits.Add(new OrganizationUnit(templateId, "Mesa") { Code = "00001" }).Entity;
+                var archivo = c.OrganizationUnits.Add(new OrganizationUnit(templateId, "Archivo") { Code = "00002", IsDeleted = true }).Entity;
                 c.SaveChanges();
                 var definition = new WorkflowDefinition { TenantId = templateId, Id = "REC", Name = "Reclamos" };
                 var step = new Step { TenantId = templateId, WorkflowDefinition = definition, OrganizationUnitId = mesa.Id, Code = "A", Type = StepType.User };
                 c.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU { WorkflowDefinition = definition, OrganizationUnitId = mesa.Id });
+                c.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU { WorkflowDefinition = definition, OrganizationUnitId = archivo.Id });
                 c.StepOrganizationUnits.Add(new StepOrganizationUnit { StepId = step.Id, OrganizationUnitId = mesa.Id });
+                c.StepOrganizationUnits.Add(new StepOrganizationUnit { StepId = step.Id, OrganizationUnitId = archivo.Id });
                 var choice = c.Choices.Add(new Choice { WorkflowDefinition = definition, Origin = step, ChoiceLabel = "Volver" }).Entity;
                 c.ChoiceTargets.Add(new ChoiceTarget { TenantId = templateId, ChoiceId = choice.Id, ReferenceId = "A" });
+                c.Choices.Add(new Choice { WorkflowDefinition = definition, Origin = new Step { TenantId = templateId, WorkflowDefinition = definition, OrganizationUnitId = archivo.Id, Code = "Z" }, ChoiceLabel = "Archivar" });
                 return c.SaveChanges();
             });
 
-            await service.CreateTenant(new CreateTenantInput { TenancyName = "Cliente", Name = "Cliente", AdminPassword = "Cli123qwe", AdminEmailAddress = "a@c.local", IsActive = true, EditionId = 1, TemplateId = templateId });
-
-            UsingDbContext(c =>
+            // A unit of the template since deleted is left out; a second tenant of the template gets the same copies.
+            foreach (var name in new[] { "Cliente", "Cliente2" })
             {
-                var id = c.Tenants.Single(t => t.TenancyName == "Cliente").Id;
-                var mesa = c.OrganizationUnits.Single(o => o.TenantId == id && o.DisplayName == "Mesa").Id;
-                var step = c.Steps.Single(s => s.TenantId == id);
-                var choice = c.Choices.Single(ch => ch.TenantId == id);
-                Assert.Equal("Reclamos", c.WorkflowDefinitions.Single(w => w.TenantId == id && w.Id == "REC").Name);
-                Assert.Equal(mesa, c.WorkflowDefinitionOUs.Single(o => o.TenantId == id).OrganizationUnitId);
-                Assert.Equal(("A", mesa), (step.Code, step.OrganizationUnitId));
-                Assert.Equal(mesa, c.StepOrganizationUnits.Single(o => o.StepId == step.Id).OrganizationUnitId);
-                Assert.Equal(("Volver", step.Id), (choice.ChoiceLabel, choice.OriginId));
-                var target = c.ChoiceTargets.Single(t => t.TenantId == id);
-                Assert.Equal(("A", choice.Id), (target.ReferenceId, target.ChoiceId));
-                return true;
-            });
+                await service.CreateTenant(new CreateTenantInput { TenancyName = name, Name = name, AdminPassword = "Cli123qwe", AdminEmailAddress = $"a@{name}.local", IsActive = true, EditionId = 1, TemplateId = templateId });
+
+                UsingDbContext(c =>
+                {
+                    var id = c.Tenants.Single(t => t.TenancyName == name).Id;
+                    var mesa = c.OrganizationUnits.Single(o => o.TenantId == id && o.DisplayName == "Mesa").Id;
+                    var step = c.Steps.Single(s => s.TenantId == id);
+                    var choice = c.Choices.Single(ch => ch.TenantId == id);
+                    Assert.Equal("Reclamos", c.WorkflowDefinitions.Single(w => w.TenantId == id && w.Id == "REC").Name);
+                    Assert.Equal(mesa, c.WorkflowDefinitionOUs.Single(o => o.TenantId == id).OrganizationUnitId);
+                    Assert.Equal(("A", mesa), (step.Code, step.OrganizationUnitId));
+                    Assert.Equal(mesa, c.StepOrganizationUnits.Single(o => o.StepId == step.Id).OrganizationUnitId);
+                    Assert.Equal(("Volver", step.Id), (choice.ChoiceLabel, choice.OriginId));
+                    var target = c.ChoiceTargets.Single(t => t.TenantId == id);
+                    Assert.Equal(("A", choice.Id), (target.ReferenceId, target.ChoiceId));
+                    return true;
+                });
+            }
         }
 
         private static bool FillTemplate(ComplianceDbContext c, int templateId)
