@@ -6,6 +6,7 @@ using Abp.UI;
 using Abp.Web.Models;
 using Microsoft.AspNetCore.Mvc;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Peltafen.Compliance.Controllers;
 using Peltafen.Compliance.Errors;
@@ -45,12 +46,12 @@ namespace Peltafen.Compliance.Notifications
             }
             catch(ValidationException ex)
             {
-                Error error = new Error();
+                Error error = new Error { Message = ex.Message, ValidationErrors = ex.ValidationErrors.Select(e => e.Message).ToList() };
                 var response = new JsonResult(new ErrorResponseDto(err =>
                 {
-                    error.Message = err.Message;
-                    error.Details = err.Details;
-                    error.ValidationErrors = err.ValidationErrors;
+                    err.Message = error.Message;
+                    err.Details = error.Details;
+                    err.ValidationErrors = error.ValidationErrors;
                 }))
                 { StatusCode = ex.StatusCode };
                 return response;

@@ -6,6 +6,7 @@ using Abp.Notifications;
 using Abp.Runtime.Session;
 using Abp.UI;
 using Microsoft.AspNetCore.Mvc;
+using Peltafen.Compliance.Controllers;
 using Peltafen.Compliance.Notifications;
 using Peltafen.Compliance.Notifications.Dto;
 using Xunit;
@@ -46,6 +47,8 @@ namespace Peltafen.Compliance.Tests.Notifications
 
             Assert.IsType<OkResult>(sent);
             Assert.Equal(404, Assert.IsType<JsonResult>(unknown).StatusCode);
+            var error = Assert.IsType<ErrorResponseDto>(((JsonResult)unknown).Value).Error;
+            Assert.Equal(("[Worker notification user not found]", error.Message), (error.Message, error.ValidationErrors.Single()));
             var notification = Assert.Single(output.Items).Notification;
             Assert.Equal((1, 1, AppNotificationNames.WorkerNotification), (output.TotalCount, output.UnreadCount, notification.NotificationName));
             Assert.Equal(("The import finished", "Import"), (((MessageNotificationData)notification.Data).Message, notification.Data["subject"]));
