@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Abp.Authorization;
 using Abp.Domain.Uow;
 using Abp.EntityFrameworkCore;
 using Abp.Organizations;
@@ -128,17 +129,34 @@ namespace Peltafen.Compliance.Tests.Workflows
             var second = UsingDbContext(c => c.Jobs.Single(j => j.PreviousId == first.JobId));
             Assert.Equal(("B", _legales, _ana), (second.UsesCode, second.OrganizationUnitId, second.AssignedTo));
 
+            // A job goes back by a choice of its own step that targets the step before.
+            UsingDbContext(c =>
+            {
+                var back = c.Choices.Add(new Choice { TenantId = AbpSession.TenantId.Value, WorkflowDefinitionId = _definitionId, OriginId = _stepB, ChoiceLabel = "Devolver" }).Entity;
+                c.ChoiceTargets.Single(t => t.ReferenceId == "A").ChoiceId = back.Id;
+                return c.SaveChanges();
+            });
             await _service.Back(new BackStep { JobId = second.Id });
             var third = UsingDbContext(c => c.Jobs.Single(j => j.PreviousId == second.Id));
             Assert.Equal(("A", _mesa, AbpSession.UserId), (third.UsesCode, third.OrganizationUnitId, third.AssignedTo));
 
-            await InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId, FinalizationReasonId = "Resuelto" }));
+            UsingDbContext(c =>
+            {
+                c.Jobs.AddRange(Enumerable.Range(1, 15).Select(i => new JobBundleRestriction { TenantId = AbpSession.TenantId.Value, WorkflowInstanceID = instanceId, UsesCode = $"T{i}", UsesDescription = "Tramite", Status = JobStatus.Open }));
+                return c.SaveChanges();
+            });
+            await InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId, FinalizationReasonId = "Resuelto", CloseTreatedBundles = true }));
             Assert.Equal(WorkflowInstanceStatus.Finalized, UsingDbContext(c => c.WorkflowInstances.Single().Status));
+            Assert.All(UsingDbContext(c => c.Jobs.OfType<JobBundleRestriction>().ToList()), b => Assert.Equal(JobStatus.Finalized, b.Status));
             var closed = await _service.GetClosedJobs(new ClosedJobListInput { OrganizationUnitId = _mesa, CountDaysBeforeDate = 1 });
             Assert.Equal(first.JobId, closed.Single().JobId);
 
             var file = await _service.GetWorkflowFile(instanceId);
-            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Resolve<ITempFileCacheManager>().GetFile(file.Pdf.FileToken), 0, 4));
+            var sheet = new iTextSharp.text.pdf.PdfReader(Resolve<ITempFileCacheManager>().GetFile(file.Pdf.FileToken));
+            var firstPage = Encoding.Latin1.GetString(sheet.GetPageContent(1));
+            // Each bundle's row holds its own dispatch phrase only; every page counts them all.
+            Assert.Equal((3, 2), (sheet.NumberOfPages, firstPage.Split("(Tarefa T1 -").Length - 1));
+            Assert.Contains("1 de 3)", firstPage);
             var pdf = await _service.GetWorkflowFileAsPdf(instanceId);
             Assert.Equal("EXP-1.pdf", pdf.FileName);
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.FileContent, 0, 4));
@@ -210,15 +228,21 @@ namespace Peltafen.Compliance.Tests.Workflows
         }
 
         [Fact]
-        public async Task Only_the_assignee_or_a_leader_of_the_unit_takes_a_job()
+        public async Task Only_the_assignee_or_a_leader_of_the_unit_takes_or_assigns_a_job()
         {
             await DesignAsync();
             Start(_mesa);
             var job = (await _service.GetInboxForUser(new GetInboxInput { OrganizationUnitId = _mesa })).Items.Single();
+            var adminId = AbpSession.UserId;
+            AbpSession.UserId = null;
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.TryTakeJob(new EntityDto<long>(job.JobId)));
             AbpSession.UserId = _ana;
 
             var error = await Assert.ThrowsAsync<UserFriendlyException>(() => _service.TryTakeJob(new EntityDto<long>(job.JobId)));
             Assert.Equal("You are not allowed to do this.", error.Message);
+            var assign = new JobUserAssignInput { JobId = job.JobId, UserId = _ana, UserName = "ana" };
+            Assert.Equal("You are not allowed to do this.", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.AssignJobToUser(assign))).Message);
+            Assert.Equal(adminId, UsingDbContext(c => c.Jobs.Single().AssignedTo));
 
             UsingDbContext(c =>
             {
@@ -227,7 +251,8 @@ namespace Peltafen.Compliance.Tests.Workflows
                 return c.SaveChanges();
             });
             await _service.TryTakeJob(new EntityDto<long>(job.JobId));
-            Assert.True(UsingDbContext(c => c.Jobs.Single().Status).HasFlag(JobStatus.Taken));
+            await _service.AssignJobToUser(assign);
+            Assert.Equal((true, (long?)_ana), UsingDbContext(c => (c.Jobs.Single().Status.HasFlag(JobStatus.Taken), c.Jobs.Single().AssignedTo)));
         }
 
         [Fact]
@@ -240,7 +265,9 @@ namespace Peltafen.Compliance.Tests.Workflows
             var job = (await _service.GetInboxForUser(new GetInboxInput { OrganizationUnitId = _mesa })).Items.Single();
             Assert.Equal("Cannot go back a job without a previous", (await Assert.ThrowsAsync<ValidationException>(() => _service.Back(new BackStep { JobId = job.JobId }))).Message);
 
-            await _service.GetJobNavigation(job.JobId);
+            // A target in the unit of an earlier job of a step that has no job yet is not offered.
+            UsingDbContext(c => c.ChoiceTargets.Add(new ChoiceTarget { TenantId = AbpSession.TenantId.Value, ChoiceId = c.Choices.Single().Id, WorkflowDefinitionId = _definitionId, StepId = _stepB, JobOrganizationUnitId = _legales, ReferenceId = "B" }).Context.SaveChanges());
+            Assert.Equal(2, (await _service.GetJobNavigation(job.JobId)).TargetSteps.Count);
             var closure = await Assert.ThrowsAsync<ValidationException>(() => InUnitOfWorkAsync(s => s.ForceClosureAsync(new ForceClosure { InstanceId = instanceId })));
             Assert.EndsWith(": A", closure.Message);
             Assert.Equal(WorkflowInstanceStatus.Open, UsingDbContext(c => c.WorkflowInstances.Single().Status));
