@@ -183,7 +183,10 @@ namespace Peltafen.Compliance.People
 
         }
 
-        [AbpAllowAnonymous]
+        [AbpAuthorize(
+            "People.Permissions.CorporateStrucure.Edit",
+            "People.Permissions.Suppliers.External"
+            )]
         [HttpPost]
         public async Task<CorporateSructureEditorFindPersonResult> FindPersonByIdentification(FindPersonInput input)
         {
@@ -290,7 +293,10 @@ namespace Peltafen.Compliance.People
             }
         }
 
-        [AbpAllowAnonymous]
+        [AbpAuthorize(
+            "People.Permissions.CorporateStrucure.Edit",
+            "People.Permissions.Suppliers.External"
+            )]
         [HttpGet]
         public async Task<CorporateStructureMembershipDto> GetRelatedPersonMembership(long relatedPersonId)
         {

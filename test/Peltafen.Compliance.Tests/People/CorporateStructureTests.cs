@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Abp.Authorization;
 using Abp.UI;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.People;
@@ -67,6 +68,10 @@ namespace Peltafen.Compliance.Tests.People
             Assert.False((await _service.FindPersonByIdentification(new FindPersonInput { IdentificationTypeId = 5, IdentificationTypeIdentificationNumber = "123", Nop = 8 })).Found);
             Assert.Equal(person, (await _service.GetRelatedPersonMembership(person)).RelatedPersonId);
             await Assert.ThrowsAsync<ArgumentException>(() => _service.GetRelatedPersonMembership(person + 1));
+
+            AbpSession.UserId = null;
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.FindPersonByIdentification(new FindPersonInput { IdentificationTypeId = 5, IdentificationTypeIdentificationNumber = "123", Nop = 7, TenantId = _tenantId }));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => _service.GetRelatedPersonMembership(person));
         }
 
         [Fact]
