@@ -361,6 +361,10 @@ namespace Peltafen.Compliance.People
                         }
                         if (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                         {
+                            if (entityId == customer.Person.Id)
+                            {
+                                break;
+                            }
                             entityId = customer.Person.Id;
                         }
                     }
@@ -1076,6 +1080,10 @@ namespace Peltafen.Compliance.People
                         }
                         if (!person.ActivationFlag.HasValue || !person.ActivationFlag.Value)
                         {
+                            if (entityId == person.Id)
+                            {
+                                break;
+                            }
                             entityId = person.Id;
                         }
                     }

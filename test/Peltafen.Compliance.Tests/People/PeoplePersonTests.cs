@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.DynamicForms;
+using Peltafen.Compliance.Domain.Entities;
 using Peltafen.Compliance.People;
 using Peltafen.Compliance.People.Customers;
 using Peltafen.Compliance.People.Settings;
@@ -46,6 +47,7 @@ namespace Peltafen.Compliance.Tests.People
 
             await Call(s => s.DeletePerson(new EntityDto<long>(id)));
             Assert.Null(await Call(s => s.GetPerson2(id)));
+            Add(new EntityIdTenantId { Id = id, TenantId = TenantId });
             await Call(s => s.RecoverDeletedPerson(new EntityDto<long>(id)));
             Assert.NotNull(await Call(s => s.GetPerson2(id)));
         }
