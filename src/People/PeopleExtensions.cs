@@ -23,14 +23,14 @@ namespace Peltafen.Compliance.People
 
             if (empresaId != null)
             {
-                var _empresa = dbapi.BaseCompaniesRepository.FirstOrDefaultByCondition($@"tenant_id = {tenantId} and id in (
+                var _empresa = dbapi.BaseCompaniesRepository.FindByCondition($@"tenant_id = {tenantId} and id in (
 	                select e1.id
 	                from base_companies e1
 	                inner join base_companies e2 on (e2.tenant_id, e2.id) = ({tenantId}, {empresaId})
 	                where (e1.tenant_id, e1.id) = ({tenantId}, {empresaId})
 		                or (e1.tenant_id, e1.id) = (e2.tenant_id, e2.empresa_matriz_id)
 	                )
-                "); //e1 es la propia empresa (pasada como parámetro) o la matriz de esa empresa
+                ").Where(e => !e.IsDeleted).OrderBy(e => e.Id == empresaId).FirstOrDefault(); //e1 es la propia empresa (pasada como parámetro) o la matriz de esa empresa, que va primero
 
                 return _findPerson(_empresa.Id, findNotDeleted);
             }

@@ -87,6 +87,27 @@ namespace Peltafen.Compliance.Tests.People
         }
 
         [Fact]
+        public async Task An_imported_person_of_a_company_is_found_in_its_parent_company()
+        {
+            var typeId = UsingDbContext(c =>
+            {
+                c.Add(new Empresa { Id = 1, TenantId = _tenantId, Nombre = "Filial", EmpresaMatrizId = 2 });
+                c.Add(new Empresa { Id = 2, TenantId = _tenantId, Nombre = "Matriz" });
+                var type = c.IdentificationType.Add(new IdentificationType { TenantId = _tenantId, Name = "DNI" }).Entity;
+                c.SaveChanges();
+                c.Persons.Add(new Person { TenantId = _tenantId, EmpresaId = 2, TipoDocumentoIdentidadId = type.Id, DocumentNumber = "30111", FirstNames = "Ana" });
+                c.SaveChanges();
+                return type.Id;
+            });
+
+            await ImportAsync(EntityNames.Person, "IdentificationTypeId;IdentificationNumber;Surname;Name;FechaNacimiento;CommonsEmpresaId;CommonsSucursalId;ExternalCustomerNo;Nationality;Email;Phone",
+                $"{typeId};30111;Perez;Ana Maria;;1;;;;;");
+
+            var person = UsingDbContext(c => c.Persons.Single());
+            Assert.Equal((2, "Ana Maria"), (person.EmpresaId.Value, person.FirstNames));
+        }
+
+        [Fact]
         public async Task Each_people_repository_is_described_and_stored_by_its_own_services()
         {
             var factory = Resolve<RepositoryFactory>();
