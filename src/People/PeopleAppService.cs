@@ -109,13 +109,13 @@ namespace Peltafen.Compliance.People
 
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
 
-            if (personFormData.GetStringValue("IdentificationType") == "PSP")
+            if (personFormData.GetStringValue("IdentificationType") == "PSP" && input.Id.GetValueOrDefault() == 0)
             {
                 var fromSecuentialIdText = await PersonPrefsService.GetSettings("CustomerPsp.NextCode.From.Sequential");
                 input.Codigo = TelvavelSequenceGenerator.GetFormattedSequentialNumer(fromSecuentialIdText);
                 await PersonPrefsService.UpdateSettings("CustomerPsp.NextCode.From.Sequential", (int.Parse(fromSecuentialIdText) + 1).ToString());
             }
-            else
+            else if (input.Id.GetValueOrDefault() == 0)
             {
                 var fromSecuentialIdText = await PersonPrefsService.GetSettings("Customer.NextCode.From.Sequential");
                 input.Codigo = TelvavelSequenceGenerator.GetFormattedSequentialNumer(fromSecuentialIdText);

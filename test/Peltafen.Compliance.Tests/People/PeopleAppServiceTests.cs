@@ -72,6 +72,7 @@ namespace Peltafen.Compliance.Tests.People
 
             await Call(s => s.CreateOrUpdateCustomer(new CustomerEditInput { Id = id, PersonId = person, PersonIdTenantId = TenantId, ParentListCode = " P1 ", NotSetPersonTaxDataFlag = true }));
             await Call(s => s.UpdateCustomerOficialCuenta(new OficialCuentaChangeEditInput { TenantId = TenantId, Customer = new CustomerDto { Id = id }, OficialCuentaUserId = officer }));
+            Assert.Equal("2", (await Call(s => s.GetPeopleSettings())).Customer_NextCode_From_Sequential);
 
             var customer = UsingDbContext(c => c.Customers.Single(x => x.Id == id));
             Assert.Equal(("P1", officer), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId));
