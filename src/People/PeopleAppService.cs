@@ -2524,7 +2524,7 @@ namespace Peltafen.Compliance.People
             }
             catch (Exception ex)
             {
-                result = 0;
+                throw;
             }
 
             return result;

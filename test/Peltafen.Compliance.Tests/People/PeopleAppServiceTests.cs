@@ -137,6 +137,13 @@ namespace Peltafen.Compliance.Tests.People
                 CreateDocument = true,
                 CustomerKycDocModel = new CustomerKycDocModel { Documento = report }
             }));
+            await Assert.ThrowsAnyAsync<Exception>(() => Call(s => s.CreateCustomerKyc(new CustomerKycEditInput
+            {
+                CustomerIdTenantId = TenantId,
+                Kyc = new CustomerKyc { CustomerId = customerId },
+                CreateDocument = true,
+                CustomerKycDocModel = new CustomerKycDocModel { Documento = new FileDto("lost.pdf", "application/pdf") }
+            })));
             var job = Assert.Single(await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100), j => j.JobType.Contains(nameof(DMSFileSenderJob)));
             await Resolve<DMSFileSenderJob>().ExecuteAsync(JsonConvert.DeserializeObject<DMSFileSenderArgs>(job.JobArgs));
 
