@@ -2092,7 +2092,7 @@ namespace Peltafen.Compliance.People
         [HttpPost]
         public async Task CreateOrUpdateSupplierBankAccount(Peltafen.Compliance.People.Suppliers.SupplierBankAccountEditInput input)
         {
-            var supplier = await SupplierRepository.FirstOrDefaultAsync(input.Id.Value.ToTenantId(), input.Id);
+            var supplier = await SupplierRepository.FirstOrDefaultAsync(input.Account.SupplierId.ToTenantId(), input.Account.SupplierId);
 
             var account = input.Account.Id == 0 ? ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccount>(input.Account) : ObjectMapper.Map(input.Account, await SupplierBankAccountRepository.GetAsync(input.Account.Id));
             await SupplierBankAccountRepository.InsertOrUpdateAndGetIdAsync(account);

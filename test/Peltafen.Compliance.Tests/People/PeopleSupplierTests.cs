@@ -127,7 +127,7 @@ namespace Peltafen.Compliance.Tests.People
             var edit = await Call(s => s.GetSupplierBankAccountForEdit(new EntityDto<long>(first)));
             Assert.Equal("Banco Nacion", edit.Account.BankIdDescription);
             edit.Account.AccountNumber = "001-3";
-            await Call(s => s.CreateOrUpdateSupplierBankAccount(new SupplierBankAccountEditInput { Id = supplier, Account = edit.Account }));
+            await Call(s => s.CreateOrUpdateSupplierBankAccount(edit));
 
             var listInput = new SupplierBankAccountListInput { SupplierId = supplier, SupplierIdTenantId = TenantId, MaxResultCount = 10 };
             Assert.Equal(new[] { "001-3", "009-9" }, (await Call(s => s.GetSupplierBankAccountsForList(listInput))).Items.Select(a => a.AccountNumber).OrderBy(n => n));
