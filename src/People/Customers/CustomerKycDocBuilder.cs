@@ -161,7 +161,7 @@ namespace Peltafen.Compliance.People.Customers
 
                                 if (!doIt) continue;
 
-                                table.AddHeaderCell(CreateTableHeaderLeft(section.DynamicFormSectionName));
+                                table.AddCell(CreateTableHeaderLeft(section.DynamicFormSectionName)).AddCell(CreateTableCell());
 
                                 foreach (var field in section.DynamicFormFieldViews.OrderBy(x => x.Order))
                                 {
@@ -178,7 +178,7 @@ namespace Peltafen.Compliance.People.Customers
 
                                     // Stops the section at the first field that depends on the
                                     // form's first field.
-                                    if (field.DependsOnDynamicFormFieldId == dynamicFormView.DynamicFormSectionViews.First().DynamicFormFieldViews.First().DynamicFormFieldId)
+                                    if (field.DependsOnDynamicFormFieldId == dynamicFormView.DynamicFormSectionViews.SelectMany(x => x.DynamicFormFieldViews).First().DynamicFormFieldId)
                                         break;
                                 }
                             }

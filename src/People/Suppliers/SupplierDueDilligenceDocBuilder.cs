@@ -162,7 +162,7 @@ namespace Peltafen.Compliance.People.Suppliers
 
                                 if (!doIt) continue;
 
-                                table.AddHeaderCell(CreateTableHeaderLeft(section.DynamicFormSectionName));
+                                table.AddCell(CreateTableHeaderLeft(section.DynamicFormSectionName)).AddCell(CreateTableCell());
 
                                 foreach (var field in section.DynamicFormFieldViews.OrderBy(x => x.Order))
                                 {
@@ -184,7 +184,7 @@ namespace Peltafen.Compliance.People.Suppliers
                                     // Stops printing the section at the first field that depends
                                     // on the form's very first field, so the fields after it in
                                     // this section are left out.
-                                    if (field.DependsOnDynamicFormFieldId == dynamicFormView.DynamicFormSectionViews.First().DynamicFormFieldViews.First().DynamicFormFieldId)
+                                    if (field.DependsOnDynamicFormFieldId == dynamicFormView.DynamicFormSectionViews.SelectMany(x => x.DynamicFormFieldViews).First().DynamicFormFieldId)
                                         break;
                                 }
                             }
