@@ -17,7 +17,7 @@ namespace Peltafen.Compliance.Pdf
             PdfFormXObject formXObject = new PdfFormXObject(new iText.Kernel.Geom.Rectangle(190, 190));
             PdfCanvas formCanvas = new PdfCanvas(formXObject, new PdfDocument(new PdfWriter(new System.IO.MemoryStream())));
 
-            Document imgCanvas = new Document(formCanvas.GetDocument());
+            Canvas imgCanvas = new Canvas(formCanvas, new iText.Kernel.Geom.Rectangle(190, 190));
             formCanvas.MoveTo(0, 0).LineTo(100, 100).Stroke();
 
             imgCanvas.Add(new Paragraph("HOLA MUNDO!"));
