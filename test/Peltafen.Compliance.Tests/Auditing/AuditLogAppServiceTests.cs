@@ -42,6 +42,7 @@ namespace Peltafen.Compliance.Tests.Auditing
                 logs.Items.Select(l => (l.ServiceName, l.MethodName, l.UserName, l.Exception != null)));
             var sheet = new XSSFWorkbook(new MemoryStream(file.FileContent)).GetSheetAt(0);
             Assert.Equal(("ChangePassword", 1), (sheet.GetRow(1).GetCell(3).StringCellValue, sheet.LastRowNum));
+            Assert.Equal(("dd/mm/yyyy", "General"), (sheet.GetRow(1).GetCell(0).CellStyle.GetDataFormatString(), sheet.GetRow(1).GetCell(4).CellStyle.GetDataFormatString()));
         }
 
         [Fact]
@@ -68,6 +69,8 @@ namespace Peltafen.Compliance.Tests.Auditing
             Assert.Equal(new[] { "ChangePassword" }, await Methods(new GetAuditLogsInput { StartDate = time.AddHours(1), EndDate = time.AddHours(3) }));
             var page = await _service.GetAuditLogs(new GetAuditLogsInput { SkipCount = 1, MaxResultCount = 1 });
             Assert.Equal((3, "ChangePassword"), (page.TotalCount, page.Items.Single().MethodName));
+            // the default, the header's and the two row fills' styles, and one date style per fill
+            Assert.Equal(6, new XSSFWorkbook(new MemoryStream((await _service.GetAuditLogsToExcel(new GetAuditLogsInput())).FileContent)).NumCellStyles);
         }
 
         [Fact]

@@ -109,8 +109,7 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
 
 							case DateTime _:
 							{
-                                // Dates get the "dd/mm/yyyy" format set on the shared row style,
-                                // so it applies to every cell with that style.
+                                // Dates get the row style with the "dd/mm/yyyy" format.
                                 cell.SetCellValue((DateTime)value);
 
                                 cell.CellStyle = branco;
@@ -249,16 +248,23 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
             }
         }
 
+        private readonly Dictionary<(IWorkbook, short, string), ICellStyle> _dataFormatStyles = new Dictionary<(IWorkbook, short, string), ICellStyle>();
+
         /// <summary>
-        /// Changes the format of the cell's current style object, so all cells that share that
-        /// style change too.
+        /// Gives the cell a copy of its current style with the format, made once per style and format, so the
+        /// other cells that share that style keep theirs.
         /// </summary>
         protected void SetCellDataFormat(ICell cell, string dataFormat)
         {
-            var dateStyle = cell.Sheet.Workbook.CreateCellStyle();
-            var format = cell.Sheet.Workbook.CreateDataFormat();
-            dateStyle.DataFormat = format.GetFormat(dataFormat);
-            cell.CellStyle.DataFormat = dateStyle.DataFormat;
+            if (!_dataFormatStyles.TryGetValue((cell.Sheet.Workbook, cell.CellStyle.Index, dataFormat), out var dateStyle))
+            {
+                dateStyle = cell.Sheet.Workbook.CreateCellStyle();
+                dateStyle.CloneStyleFrom(cell.CellStyle);
+                var format = cell.Sheet.Workbook.CreateDataFormat();
+                dateStyle.DataFormat = format.GetFormat(dataFormat);
+                _dataFormatStyles[(cell.Sheet.Workbook, cell.CellStyle.Index, dataFormat)] = dateStyle;
+            }
+            cell.CellStyle = dateStyle;
 
             // autosize column width for all cells in the column
             cell.Sheet.AutoSizeColumn(cell.ColumnIndex);
