@@ -109,13 +109,13 @@ namespace Peltafen.Compliance.People
 
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
 
-            if (personFormData.GetStringValue("IdentificationType") == "PSP")
+            if (personFormData.GetStringValue("IdentificationType") == "PSP" && input.Id.GetValueOrDefault() == 0)
             {
                 var fromSecuentialIdText = await PersonPrefsService.GetSettings("CustomerPsp.NextCode.From.Sequential");
                 input.Codigo = TelvavelSequenceGenerator.GetFormattedSequentialNumer(fromSecuentialIdText);
                 await PersonPrefsService.UpdateSettings("CustomerPsp.NextCode.From.Sequential", (int.Parse(fromSecuentialIdText) + 1).ToString());
             }
-            else
+            else if (input.Id.GetValueOrDefault() == 0)
             {
                 var fromSecuentialIdText = await PersonPrefsService.GetSettings("Customer.NextCode.From.Sequential");
                 input.Codigo = TelvavelSequenceGenerator.GetFormattedSequentialNumer(fromSecuentialIdText);
@@ -361,6 +361,10 @@ namespace Peltafen.Compliance.People
                         }
                         if (!customer.Person.ActivationFlag.HasValue || !customer.Person.ActivationFlag.Value)
                         {
+                            if (entityId == customer.Person.Id)
+                            {
+                                break;
+                            }
                             entityId = customer.Person.Id;
                         }
                     }
@@ -1076,6 +1080,10 @@ namespace Peltafen.Compliance.People
                         }
                         if (!person.ActivationFlag.HasValue || !person.ActivationFlag.Value)
                         {
+                            if (entityId == person.Id)
+                            {
+                                break;
+                            }
                             entityId = person.Id;
                         }
                     }
@@ -2084,7 +2092,7 @@ namespace Peltafen.Compliance.People
         [HttpPost]
         public async Task CreateOrUpdateSupplierBankAccount(Peltafen.Compliance.People.Suppliers.SupplierBankAccountEditInput input)
         {
-            var supplier = await SupplierRepository.FirstOrDefaultAsync(input.Id.Value.ToTenantId(), input.Id);
+            var supplier = await SupplierRepository.FirstOrDefaultAsync(input.Account.SupplierId.ToTenantId(), input.Account.SupplierId);
 
             var account = input.Account.Id == 0 ? ObjectMapper.Map<Peltafen.Compliance.People.Suppliers.SupplierBankAccount>(input.Account) : ObjectMapper.Map(input.Account, await SupplierBankAccountRepository.GetAsync(input.Account.Id));
             await SupplierBankAccountRepository.InsertOrUpdateAndGetIdAsync(account);
@@ -2516,7 +2524,7 @@ namespace Peltafen.Compliance.People
             }
             catch (Exception ex)
             {
-                result = 0;
+                throw;
             }
 
             return result;

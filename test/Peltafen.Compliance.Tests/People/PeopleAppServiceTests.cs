@@ -72,6 +72,7 @@ namespace Peltafen.Compliance.Tests.People
 
             await Call(s => s.CreateOrUpdateCustomer(new CustomerEditInput { Id = id, PersonId = person, PersonIdTenantId = TenantId, ParentListCode = " P1 ", NotSetPersonTaxDataFlag = true }));
             await Call(s => s.UpdateCustomerOficialCuenta(new OficialCuentaChangeEditInput { TenantId = TenantId, Customer = new CustomerDto { Id = id }, OficialCuentaUserId = officer }));
+            Assert.Equal("2", (await Call(s => s.GetPeopleSettings())).Customer_NextCode_From_Sequential);
 
             var customer = UsingDbContext(c => c.Customers.Single(x => x.Id == id));
             Assert.Equal(("P1", officer), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId));
@@ -136,6 +137,13 @@ namespace Peltafen.Compliance.Tests.People
                 CreateDocument = true,
                 CustomerKycDocModel = new CustomerKycDocModel { Documento = report }
             }));
+            await Assert.ThrowsAnyAsync<Exception>(() => Call(s => s.CreateCustomerKyc(new CustomerKycEditInput
+            {
+                CustomerIdTenantId = TenantId,
+                Kyc = new CustomerKyc { CustomerId = customerId },
+                CreateDocument = true,
+                CustomerKycDocModel = new CustomerKycDocModel { Documento = new FileDto("lost.pdf", "application/pdf") }
+            })));
             var job = Assert.Single(await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(100), j => j.JobType.Contains(nameof(DMSFileSenderJob)));
             await Resolve<DMSFileSenderJob>().ExecuteAsync(JsonConvert.DeserializeObject<DMSFileSenderArgs>(job.JobArgs));
 
