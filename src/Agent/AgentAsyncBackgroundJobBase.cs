@@ -79,7 +79,7 @@ namespace Peltafen.Compliance.Agent
         /// </summary>
         public virtual string GetConnectionString(Tenant tenant)
         {
-            bool resultado = tenant.ConnectionString.Contains("Failover");
+            bool resultado = tenant.ConnectionString?.Contains("Failover") == true;
 
             if (resultado)
             {
@@ -127,7 +127,7 @@ namespace Peltafen.Compliance.Agent
             string connectionString = GetConnectionString(tenant);
             if (connectionString.IsNullOrWhiteSpace())
             {
-                connectionString = GetConnectionString(null);
+                connectionString = ConnectionStringResolver.GetNameOrConnectionString(new ConnectionStringResolveArgs(MultiTenancySides.Host));
             }
 
             DbContextResolver resolver = IocManager.Instance.Resolve<DbContextResolver>();

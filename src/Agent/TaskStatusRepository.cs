@@ -23,7 +23,7 @@ namespace Peltafen.Compliance.Agent
         {
             try
             {
-                using (ComplianceDbContext context = GetAll().GetDbContext())
+                ComplianceDbContext context = GetAll().GetDbContext();
                 {
                     List<string> result = new();
                     DbConnection connection = context.Database.GetDbConnection();

@@ -22,7 +22,7 @@ namespace Abp.EntityFrameworkCore
             IocManager.IocContainer.Register(
                 Component.For<IUnitOfWork, EfCoreUnitOfWork>().ImplementedBy<EfCoreUnitOfWork>().LifestyleTransient().IsDefault(),
                 Component.For(typeof(IDbContextProvider<>)).ImplementedBy(typeof(UnitOfWorkDbContextProvider<>)).LifestyleTransient(),
-                Component.For<IDbContextResolver>().ImplementedBy<DbContextResolver>().LifestyleTransient(),
+                Component.For<IDbContextResolver, DbContextResolver>().ImplementedBy<DbContextResolver>().LifestyleTransient(),
                 Component.For<IAsyncQueryableExecuter>().ImplementedBy<EfCoreAsyncQueryableExecuter>().LifestyleSingleton(),
                 Component.For<EntityHistoryHelper>().LifestyleTransient()
             );

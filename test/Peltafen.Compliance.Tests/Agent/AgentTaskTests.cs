@@ -29,7 +29,7 @@ namespace Peltafen.Compliance.Tests.Agent
 
         public AgentTaskTests()
         {
-            StaticContainer.Forward(LocalIocManager, typeof(TaskStatusService), typeof(IBackgroundJobManager), typeof(ITypeFinder), typeof(TenantManager), typeof(IDbContextResolver));
+            StaticContainer.Forward(LocalIocManager, typeof(TaskStatusService), typeof(IBackgroundJobManager), typeof(ITypeFinder), typeof(TenantManager), typeof(IDbContextResolver), typeof(DbContextResolver));
         }
 
         private async Task<(string ExecutionId, Func<Task> Run)> EnqueueMaintenanceByNameAsync(Dictionary<string, string> arguments)
@@ -86,6 +86,29 @@ namespace Peltafen.Compliance.Tests.Agent
             var folder = Resolve<ISettingManager>().GetSettingValue(StandInSettingProvider.MailFolder);
             var email = UsingDbContext(c => c.Users.Single(u => u.Id == AbpSession.UserId).EmailAddress);
             Assert.Contains(Directory.GetFiles(folder).Select(File.ReadAllText), m => m.Contains("To: " + email) && m.Contains("Your task has failed") && m.Contains("The import file is empty"));
+        }
+
+        [Fact]
+        public void A_tenant_without_a_connection_string_of_its_own_gets_a_context_on_the_default_database()
+        {
+            var job = Resolve<MaintenanceAsyncBackgroundJob>();
+
+            foreach (var connectionString in new[] { null, " " })
+            {
+                using var context = job.GetDbContext(new Tenant("Acme", "Acme") { ConnectionString = connectionString });
+                Assert.Contains(context.Tenants.ToList(), t => t.TenancyName == "Default");
+            }
+        }
+
+        [Fact]
+        public async Task Listing_the_task_names_leaves_the_unit_of_work_its_context()
+        {
+            await WithUnitOfWorkAsync(async () =>
+            {
+                var repository = Resolve<TaskStatusRepository>();
+                await repository.GetAllAvailableTaskFriendlyNamesAsync(AbpSession.TenantId);
+                Assert.Equal(0, await repository.CountAsync());
+            });
         }
     }
 }
