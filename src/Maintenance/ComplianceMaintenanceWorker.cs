@@ -26,8 +26,8 @@ namespace Peltafen.Compliance.Maintenance
                 using (var uow = UnitOfWorkManager.Begin())
                 using (var maintenanceAppService = LocalIocManager.ResolveAsDisposable<IMaintenanceApplicationService>())
                 {
-                    // Same tenant selection as the host list, with default paging and sorting.
-                    var tenantsForMaintenance = maintenanceAppService.Object.GetTenantsForUIList(new PagedSortedAndFilteredInputDto()).Result;
+                    // Same tenant selection as the host list, with default sorting, all on one page.
+                    var tenantsForMaintenance = maintenanceAppService.Object.GetTenantsForUIList(new PagedSortedAndFilteredInputDto { MaxResultCount = int.MaxValue }).Result;
 
                     foreach (var targetTenant in tenantsForMaintenance.Items)
                     {

@@ -62,8 +62,8 @@ namespace Peltafen.Compliance.Tests.Maintenance
         [Fact]
         public async Task The_worker_queues_the_maintenance_of_every_listed_tenant()
         {
-            var first = AddTenant("Acme", "Host=db;Database=acme");
-            var second = AddTenant("Beta", "Host=db;Database=beta");
+            // More tenants than a page of the host list.
+            var tenants = Enumerable.Range(1, 11).Select(i => AddTenant("Tenant" + i, "Host=db;Database=tenant" + i)).ToArray();
             // As in the web host, whose request filters take the place of the interceptors, no call opens a unit of work of its own.
             Resolve<IUnitOfWorkDefaultOptions>().ConventionalUowSelectors.Clear();
             LocalIocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
@@ -71,8 +71,8 @@ namespace Peltafen.Compliance.Tests.Maintenance
 
             worker.GetType().GetMethod("DoWork", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(worker, null);
 
-            Assert.Equal(new[] { first, second }, UsingDbContext(c => c.MaintenanceHistories.OrderBy(h => h.TargetTenantId).Select(h => h.TargetTenantId).ToArray()));
-            Assert.Equal(2, (await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(10)).Count);
+            Assert.Equal(tenants, UsingDbContext(c => c.MaintenanceHistories.OrderBy(h => h.TargetTenantId).Select(h => h.TargetTenantId).ToArray()));
+            Assert.Equal(11, (await Resolve<IBackgroundJobStore>().GetWaitingJobsAsync(20)).Count);
         }
 
         [Fact]
