@@ -88,11 +88,11 @@ namespace Peltafen.Compliance.RiskMatrix
                     // Both counters start at zero; count becomes the number evaluated by both passes.
                     var total = count = 0;
                    
-                    // OnlyLast and Smart first score every record of the data source; Smart also
+                    // OnlyLast and Smart first score every record of the query; Smart also
                     // skips saving when the risk hash matches the previous one.
                     if (config.Method == RiskAssessmentMethodType.OnlyLast || config.Method == RiskAssessmentMethodType.Smart)
                     {
-                        await riskService.Execute(new DbQuery(query.DataSource), t =>
+                        await riskService.Execute(query, t =>
                         {
                             var result = threadsvc.Value.ExecuteRiskEvaluation(cntx, config.GetMatrixConfiguration(), t.Record.GetIdValue().AsLong(), config.Method == RiskAssessmentMethodType.Smart);
                             Interlocked.Increment(ref total);
@@ -100,9 +100,9 @@ namespace Peltafen.Compliance.RiskMatrix
                     }
 
                     // Smart falls through to a full reevaluation only when the service says so,
-                    // judged on a holder value that is never changed from 0.
+                    // judged on the number the first pass evaluated.
                     if (config.Method == RiskAssessmentMethodType.Normal ||
-                        (config.Method == RiskAssessmentMethodType.Smart && riskService.ShouldExecuteCompleteMatrixReevaluation(totalHolder.Value)))
+                        (config.Method == RiskAssessmentMethodType.Smart && riskService.ShouldExecuteCompleteMatrixReevaluation(total)))
                     {
                         Logger.DebugFormat("Executing complete matrix reevaluation: {0}") ;
                         var selects = new List<Column> { cntx.Services.DataLookupService.GetIdColumn(query.DataSource) };

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using Peltafen.Compliance.Data;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -325,9 +326,11 @@ namespace Peltafen.Compliance.RiskMatrix
                 query = query.Where((matrixConfiguration) => matrixConfiguration.IsDeleted == false);
             }
 
+            query = query.WhereIf(!string.IsNullOrWhiteSpace(input.Name), (matrixConfiguration) => matrixConfiguration.Name.Contains(input.Name));
+
             var totalCount = await query.CountAsync();
 
-            List<MatrixConfiguration> matrixConfigurations = await query.AsNoTracking().PageBy(input).ToListAsync();
+            List<MatrixConfiguration> matrixConfigurations = await query.AsNoTracking().OrderBy(string.IsNullOrWhiteSpace(input.Sorting) ? "Name" : input.Sorting).PageBy(input).ToListAsync();
 
             return new FullPagedResultDto<MatrixConfigurationDto>(
                 totalCount,
@@ -462,9 +465,11 @@ namespace Peltafen.Compliance.RiskMatrix
                 query = query.Where((batchConfig) => batchConfig.IsDeleted == false);
             }
 
+            query = query.WhereIf(!string.IsNullOrWhiteSpace(input.Name), (batchConfig) => batchConfig.Name.Contains(input.Name));
+
             var totalCount = await query.CountAsync();
 
-            List<RiskAssessmentBatchConfig> batchConfigs = await query.AsNoTracking().PageBy(input).ToListAsync();
+            List<RiskAssessmentBatchConfig> batchConfigs = await query.AsNoTracking().OrderBy(string.IsNullOrWhiteSpace(input.Sorting) ? "Name" : input.Sorting).PageBy(input).ToListAsync();
 
             return new FullPagedResultDto<RiskAssessmentBatchConfigDto>(
                 totalCount,

@@ -90,10 +90,10 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
             return UsingDbContext(c => c.MatrixConfigurations.Single(m => m.Name == name).Id);
         }
 
-        private async Task<long> CreateBatchConfigAsync(long matrixId)
+        private async Task<long> CreateBatchConfigAsync(long matrixId, string name = "Mensual", RiskAssessmentMethodType method = RiskAssessmentMethodType.Normal)
         {
-            await _service.CreateOrUpdateRiskAssessmentBatchConfig(new RiskAssessmentBatchConfigEditInput { Name = "Mensual", TargetEntity = MatrixTargetEntity.Person, SegmentName = "*", MatrixConfigurationId = matrixId });
-            return UsingDbContext(c => c.RiskAssessmentBatchConfigs.Single().Id);
+            await _service.CreateOrUpdateRiskAssessmentBatchConfig(new RiskAssessmentBatchConfigEditInput { Name = name, TargetEntity = MatrixTargetEntity.Person, SegmentName = "*", MatrixConfigurationId = matrixId, Method = method });
+            return UsingDbContext(c => c.RiskAssessmentBatchConfigs.Single(b => b.Name == name).Id);
         }
 
         private async Task<Func<Task>> WaitingJobAsync<TJob>() where TJob : class, IAsyncBackgroundJob<Compliance.Agent.JobArgs>
@@ -182,6 +182,33 @@ namespace Peltafen.Compliance.Tests.RiskMatrix
             Assert.Equal(2, history.Evaluated);
             Assert.True(UsingDbContext(c => c.RiskAssessmentBatchJobs.Single().Finished));
             Assert.Contains("2 evaluated", UsingDbContext(c => c.TenantNotifications.Single(n => n.NotificationName == AppNotificationNames.AgentOperationFinished).Data));
+        }
+
+        [Fact]
+        public async Task The_matrix_and_batch_configuration_lists_are_filtered_by_name_and_sorted()
+        {
+            await CreateBatchConfigAsync(await CreateMatrixAsync());
+            await CreateBatchConfigAsync(await CreateMatrixAsync("Clientes"), "Anual");
+
+            var matrices = await _service.GetMatrixForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto { Name = "Cli" });
+            var configs = await _service.GetRiskAssessmentBatchConfigForList(new NamePagedSortedAndFilteredWithShowDeletedItemsInputDto { Sorting = "Name", MaxResultCount = 1 });
+
+            Assert.Equal((1, "Clientes"), (matrices.TotalCount, Assert.Single(matrices.Items).Name));
+            Assert.Equal((2, "Anual"), (configs.TotalCount, Assert.Single(configs.Items).Name));
+        }
+
+        [Fact]
+        public async Task A_smart_batch_scores_each_person_once()
+        {
+            AddPerson(25, "Argentina");
+            AddPerson(50, "Chile");
+            var configId = await CreateBatchConfigAsync(await CreateMatrixAsync(), method: RiskAssessmentMethodType.Smart);
+
+            await _service.LaunchRiskAssessmentJob(new EntityDto<long>(configId));
+            await (await WaitingJobAsync<RiskAssessmentAsyncBackgroundJob>())();
+
+            Assert.Equal(2, UsingDbContext(c => c.RiskAssessmentBatchHistories.Single()).Evaluated);
+            Assert.Equal(2, UsingDbContext(c => c.RiskAssessments.Count()));
         }
 
         [Fact]
