@@ -73,7 +73,7 @@ namespace Peltafen.Compliance.Alerts
             // activity are dropped from logging; a null first segment counts as version 0.
             if (dbapi == null)
             {
-                segmentsToLogout = segmentsToLogout.Where(e => !latestActivity.Select(e => e.QueryVersionNumber).Contains(e.ResultSegment?.ToArray()[0]?.QueryVersionNumber ?? 0)).ToList();
+                segmentsToLogout = segmentsToLogout.Where(e => !latestActivity.Select(e => e.QueryVersionNumber).Contains(e.ResultSegment?.FirstOrDefault()?.QueryVersionNumber ?? 0)).ToList();
             }
 
             // Log query information
@@ -103,7 +103,7 @@ namespace Peltafen.Compliance.Alerts
             {
                 validResults = ruleContext.Results
                                .Where(e => (e.ResultSegment?.Any(e => activityQueryVersionNumbers.Contains(e.QueryVersionNumber)) ?? false))
-                               .Where(e => !activityQueryVersionNumbers.Contains(e.ResultSegment?.ToArray()[0]?.QueryVersionNumber ?? 0));
+                               .Where(e => !activityQueryVersionNumbers.Contains(e.ResultSegment?.FirstOrDefault()?.QueryVersionNumber ?? 0));
             }
             else
             {

@@ -1,4 +1,5 @@
 using Abp.Domain.Uow;
+using Abp.Json;
 using Abp.UI;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -63,6 +64,11 @@ namespace Peltafen.Compliance.Alerts
             }
 
             alarmTimer.Stop();
+
+            if (!"OK".Equals(outcome))
+            {
+                logger.Error($"{TaskName}: {outcome.ToJsonString()}");
+            }
         }
         #endregion
 
