@@ -197,10 +197,10 @@ namespace Peltafen.Compliance.Parameterization
                                             .AsParallel()
                                             .FirstOrDefault();
 
-                                        // No IgnoreQueryFilters here, so the active filters apply
-                                        // to this lookup. A row matched above but hidden by a
-                                        // filter yields null, and Entry(null) then throws.
+                                        // Like the match above, this lookup ignores query filters,
+                                        // so a matched row hidden by the tenant filter is found too.
                                         var stateEntry = dbTenant.States
+                                            .IgnoreQueryFilters()
                                             .Where(w => w.CountryId == tupleIds.countryId)
                                             .Where(w => w.Id == stateId)
                                             .Select(s => s)
@@ -244,6 +244,7 @@ namespace Peltafen.Compliance.Parameterization
                                                     .FirstOrDefault();
 
                                                 var cityEntry = dbTenant.Cities
+                                                    .IgnoreQueryFilters()
                                                     .Where(w => w.CountryId == country.Id)
                                                     .Where(w => w.StateId == state.Id)
                                                     .Where(w => w.Id == cityId)
