@@ -58,12 +58,13 @@ namespace Peltafen.Compliance.Parameterization
             if (input.Filter != "País")
             {
                 // Contains is case-sensitive ordinal matching, and a null Filter throws here, so
-                // callers must send either the sentinel or a non-null string. The Names check does
-                // not depend on the item, so a match there keeps every country.
+                // callers must send either the sentinel or a non-null string; a null field does not
+                // match. The Names check does not depend on the item, so a match there keeps every
+                // country.
                 items = items
-                        .Where(i => i.Name.Contains(input.Filter) ||
-                                    i.Code.Contains(input.Filter) ||
-                                    i.SubCode.Contains(input.Filter) ||
+                        .Where(i => i.Name?.Contains(input.Filter) == true ||
+                                    i.Code?.Contains(input.Filter) == true ||
+                                    i.SubCode?.Contains(input.Filter) == true ||
                                     Names.Exists(x => x.Contains(input.Filter))
                         )
                         .ToList()
@@ -106,11 +107,10 @@ namespace Peltafen.Compliance.Parameterization
         [AbpAuthorize("Pages.Administration.Parametrization")]
         public async Task UpdateCountry(UpdateCountryInput input)
         {
-            // The update builds a new entity with only Code, Name and SubCode, so the other
-            // columns are sent with their default values and not kept from the stored row.
+            // Only Code, Name and SubCode change; the other columns keep the stored row's values.
             var country
                 = await _countryRepository
-                      .UpdateAsync(new Country {Id = input.Id.Value, Code = input.Code, Name = input.Name, SubCode = input.SubCode});
+                      .UpdateAsync(input.Id.Value, c => { c.Code = input.Code; c.Name = input.Name; c.SubCode = input.SubCode; return Task.CompletedTask; });
             if (country == null)
             {
                 throw new UserFriendlyException("Error");
@@ -167,20 +167,19 @@ namespace Peltafen.Compliance.Parameterization
 
         public ListResultDto<StateDto> GetStates(FilterInput input, long CountryId)
         {
-            var items = GetStateTable();
+            var items = GetStateTable().Where(i => i.CountryId == CountryId).ToList();
             if (items.Count == 0) return new ListResultDto<StateDto>();
 
-            // "Provincia" is the no-filter sentinel; the other rules match GetCountries, and
-            // CountryId is not used in the filtering shown.
+            // "Provincia" is the no-filter sentinel; the other rules match GetCountries, and only
+            // the states of CountryId are listed.
             if (input.Filter != "Provincia")
             {
-                // Every field is matched with Contains, so a null field in any state row throws
-                // once it is reached.
-                items = items.Where(i => i.BankName.Contains(input.Filter) ||
-                                         i.AFIP.Contains(input.Filter) ||
-                                         i.NACIONState.Contains(input.Filter) ||
-                                         i.BASEState.Contains(input.Filter) ||
-                                         i.IVA.Contains(input.Filter))
+                // Every field is matched with Contains; a null field does not match.
+                items = items.Where(i => i.BankName?.Contains(input.Filter) == true ||
+                                         i.AFIP?.Contains(input.Filter) == true ||
+                                         i.NACIONState?.Contains(input.Filter) == true ||
+                                         i.BASEState?.Contains(input.Filter) == true ||
+                                         i.IVA?.Contains(input.Filter) == true)
                     .ToList();
             }
             else
@@ -208,8 +207,8 @@ namespace Peltafen.Compliance.Parameterization
         {
             var state
                 = await _stateRepository
-                      .UpdateAsync(new State
-                                   {Id = input.Id.Value, Name = input.Name, Code = input.Code, SubCode = input.SubCode, CountryId = input.CountryID});
+                      .UpdateAsync(input.Id.Value, s =>
+                                   {s.Name = input.Name; s.Code = input.Code; s.SubCode = input.SubCode; s.CountryId = input.CountryID; return Task.CompletedTask;});
             if (state == null)
             {
                 throw new UserFriendlyException("Error");
@@ -227,17 +226,16 @@ namespace Peltafen.Compliance.Parameterization
         /// </summary>
         public ListResultDto<CityDto> GetCities(FilterInput input, long stateID)
         {
-            var items = GetCityTable();
+            var items = GetCityTable().Where(i => i.StateId == stateID).ToList();
             if (items.Count == 0) return new ListResultDto<CityDto>();
 
-            // "Localidad" is the no-filter sentinel; stateID does not narrow the result in the
-            // shown code.
+            // "Localidad" is the no-filter sentinel; only the cities of stateID are listed.
             if (input.Filter != "Localidad")
             {
                 // Numeric fields are matched through ToString, so a filter like "12" matches any
                 // value whose text contains those digits.
                 items = items
-                        .Where(i => i.BankName.Contains(input.Filter) ||
+                        .Where(i => i.BankName?.Contains(input.Filter) == true ||
                                     i.AFIPLongiude.ToString().Contains(input.Filter) ||
                                     i.AFIPcode.ToString().Contains(input.Filter) ||
                                     i.AFIPManagement.ToString().Contains(input.Filter)
@@ -292,13 +290,14 @@ namespace Peltafen.Compliance.Parameterization
         public async Task UpdateCity(UpdateCityInput input)
         {
             // Only the listed fields are set; AFIPcode, AFIPManagement, AFIPProvince and AFIPState
-            // go out with default values on update.
+            // keep the stored row's values.
             var city
                 = await _cityRepository
-                      .UpdateAsync(new City
+                      .UpdateAsync(input.Id.Value, c =>
                                    {
-                                       Id = input.Id.Value, Code = input.Code, Name = input.Name, SubCode = input.SubCode,
-                                       AFIPLatitude = input.AFIPLatitude, AFIPLongiude = input.AFIPLongiude, StateId = input.StateID
+                                       c.Code = input.Code; c.Name = input.Name; c.SubCode = input.SubCode;
+                                       c.AFIPLatitude = input.AFIPLatitude; c.AFIPLongiude = input.AFIPLongiude; c.StateId = input.StateID;
+                                       return Task.CompletedTask;
                                    });
             if (city == null)
             {
@@ -340,9 +339,9 @@ namespace Peltafen.Compliance.Parameterization
             if (input.Filter != "Moneda")
             {
                 items = items
-                        .Where(i => i.Name.Contains(input.Filter) ||
-                                    i.Code.ToString().Contains(input.Filter) ||
-                                    i.Symbol.ToString().Contains(input.Filter)
+                        .Where(i => i.Name?.Contains(input.Filter) == true ||
+                                    i.Code?.Contains(input.Filter) == true ||
+                                    i.Symbol?.Contains(input.Filter) == true
                         )
                         .ToList()
                     ;
@@ -387,7 +386,7 @@ namespace Peltafen.Compliance.Parameterization
             // repository update call has been made, and the request fails with "La moneda ya
             // existe".
             var currency
-                = await _currencyRepository.UpdateAsync(new Currency {Id = input.Id.Value, Name = input.Name, Code = input.Code, Symbol = input.Symbol});
+                = await _currencyRepository.UpdateAsync(input.Id.Value, c => { c.Name = input.Name; c.Code = input.Code; c.Symbol = input.Symbol; return Task.CompletedTask; });
             if (ALLICE.CurrencyCache.Count == 0)
             {
                 ALLICE.CurrencyCache = _currencyRepository.GetAllList().ToList();
@@ -435,9 +434,9 @@ namespace Peltafen.Compliance.Parameterization
             if (input.Filter != "---")
             {
                 items = items
-                        .Where(i => i.Name.Contains(input.Filter) ||
-                                    i.Code.ToString().Contains(input.Filter) ||
-                                    i.Symbol.ToString().Contains(input.Filter)
+                        .Where(i => i.Name?.Contains(input.Filter) == true ||
+                                    i.Code?.Contains(input.Filter) == true ||
+                                    i.Symbol?.Contains(input.Filter) == true
                         )
                         .ToList()
                     ;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.Domain.Uow;
 using Abp.UI;
+using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.Parameterization;
 using Peltafen.Compliance.Parameterization.Dto;
@@ -36,10 +37,16 @@ namespace Peltafen.Compliance.Tests.Parameterization
             await _service.CreateState(new CreateStateInput { Name = "Salta", Code = "A", CountryID = country.Id });
             var state = Assert.Single(_service.GetStates(new FilterInput { Filter = "Provincia" }, country.Id).Items);
             await _service.CreateCity(new CreateCityInput { Code = "4400", Name = "Salta", AFIPcode = 70, StateID = state.Id });
+            await _service.CreateCity(new CreateCityInput { Code = "4600", Name = "Jujuy", StateID = state.Id + 1 });
+            var city = _service.GetCityWithZip("4400");
+            await _service.UpdateCity(new UpdateCityInput { Id = city.Id, Code = "4400", Name = "Salta", SubCode = "SA", StateID = state.Id });
 
-            Assert.True(country.IvaCondition);
-            Assert.Equal("RA", Assert.Single(_service.GetCountries(new FilterInput { Filter = "RA" }).Items).SubCode);
+            var updated = Assert.Single(_service.GetCountries(new FilterInput { Filter = "RA" }).Items);
+            Assert.Equal(("RA", true), (updated.SubCode, updated.IvaCondition));
             Assert.Equal(country.Id, state.CountryId);
+            Assert.Empty(_service.GetStates(new FilterInput { Filter = "Provincia" }, country.Id + 1).Items);
+            Assert.Equal(("SA", 70), _service.GetCities(new FilterInput { Filter = "Localidad" }, state.Id).Items.Select(c => (c.SubCode, c.AFIPcode)).Single());
+            Assert.Equal(city.Id, Assert.Single(_service.GetCities(new FilterInput { Filter = "70" }, state.Id).Items).Id);
             Assert.Equal(state.Id, _service.GetCityWithZip("440").StateId);
             Assert.Equal("Salta", _service.GetCity("AFIP::70").Name);
             Assert.Equal("Código postal incorrecto", (await Assert.ThrowsAsync<UserFriendlyException>(() => Task.FromResult(_service.GetCityWithZip("9999")))).Message);
@@ -58,7 +65,8 @@ namespace Peltafen.Compliance.Tests.Parameterization
             Assert.Equal("La moneda ya existe", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.CreateCurrency(new CreateCurrencyInput { Code = "X", Name = "Peso" }))).Message);
             Assert.Equal("La moneda ya existe", (await Assert.ThrowsAsync<UserFriendlyException>(() => _service.UpdateCurrency(new UpdateCurrencyInput { Id = dolar.Id, Code = "USD", Name = "Peso" }))).Message);
             Assert.Equal("Dolar", UsingDbContext(c => c.Currencies.Single(x => x.Id == dolar.Id).Name));
-            Assert.True(peso.IsBase);
+            await _service.UpdateCurrency(new UpdateCurrencyInput { Id = peso.Id, Code = "ARS", Name = "Peso argentino", Symbol = "$" });
+            Assert.True(UsingDbContext(c => c.Currencies.Single(x => x.Id == peso.Id).IsBase));
         }
 
         [Fact]
@@ -86,13 +94,14 @@ namespace Peltafen.Compliance.Tests.Parameterization
             var tenantDb = TestDatabase.Create();
             try
             {
-                var (country, state) = UsingDbContext(c =>
+                var (country, state, hidden) = UsingDbContext(c =>
                 {
                     var chile = c.Countries.Add(new Country { Code = "CL", Name = "Chile" }).Entity;
                     c.SaveChanges();
                     var santiago = c.States.Add(new State { CountryId = chile.Id, Name = "Santiago" }).Entity;
+                    var valparaiso = c.States.Add(new State { CountryId = chile.Id, Name = "Valparaiso" }).Entity;
                     c.SaveChanges();
-                    return (chile.Id, santiago.Id);
+                    return (chile.Id, santiago.Id, valparaiso.Id);
                 });
                 var edit = await Resolve<ITenantAppService>().GetTenantForEdit(new EntityDto(1));
                 edit.ConnectionString = tenantDb;
@@ -101,14 +110,16 @@ namespace Peltafen.Compliance.Tests.Parameterization
                 {
                     c.Countries.Add(new Country { Id = country, TenantId = 1, Name = "Chile (old)" });
                     c.States.Add(new State { Id = state, TenantId = 1, CountryId = country, Name = "Santiago (old)" });
+                    // Without a tenant id: hidden from the tenant by its filter.
+                    c.States.Add(new State { Id = hidden, CountryId = country, Name = "Valparaiso (old)" });
                     return c.SaveChanges();
                 });
                 StaticContainer.Forward<IUnitOfWorkManager>(LocalIocManager);
 
                 await Assert.Single(LocalIocManager.ResolveAll<IHostDataSyncronizationService>()).SyncronizeAcrossDatabasesAsync();
 
-                Assert.Equal(("Chile", "Santiago"), TestDatabase.UsingDbContext(tenantDb, c =>
-                    (c.Countries.Single(x => x.Id == country).Name, c.States.Single(x => x.Id == state).Name)));
+                Assert.Equal(("Chile", "Santiago", "Valparaiso"), TestDatabase.UsingDbContext(tenantDb, c =>
+                    (c.Countries.Single(x => x.Id == country).Name, c.States.Single(x => x.Id == state).Name, c.States.IgnoreQueryFilters().Single(x => x.Id == hidden).Name)));
             }
             finally
             {
