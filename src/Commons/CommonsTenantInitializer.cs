@@ -18,8 +18,7 @@ namespace Peltafen.Compliance.Commons
 
         /// <summary>
         /// Copies countries with their states and businesses with their branches from one tenant to
-        /// another inside one unit of work. Any exception is swallowed, so a failure leaves the new
-        /// tenant without this data and the caller is not told.
+        /// another inside one unit of work. A failure is passed on to the caller.
         /// </summary>
         public async Task InitializeTenantAsync(int fromTenantId, int toTenantId)
         {
@@ -34,7 +33,7 @@ namespace Peltafen.Compliance.Commons
                 }
             }
             catch (Exception ex)
-            { }
+            { throw; }
         }
 
         private async Task InitializeTenantInformationAsync(int fromTenantId, int toTenantId)
