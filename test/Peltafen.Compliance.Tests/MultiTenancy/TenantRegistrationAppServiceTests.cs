@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Abp;
+using Abp.Authorization;
+using Abp.Configuration;
 using Abp.UI;
 using Microsoft.AspNetCore.Identity;
 using Peltafen.Compliance.Authorization.Users;
+using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Editions;
 using Peltafen.Compliance.MultiTenancy;
 using Peltafen.Compliance.MultiTenancy.Dto;
@@ -42,12 +46,14 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             Assert.Equal(("admin", "admin@acme.local", true), (admin.UserName, admin.EmailAddress, output.IsTenantActive));
             Assert.Equal(PasswordVerificationResult.Success, new PasswordHasher<User>().VerifyHashedPassword(admin, admin.Password, "Acme123qwe"));
             Assert.True(UsingDbContext(c => c.UserNotifications.Any(n => n.UserId == admin.Id)));
+            Assert.True(await Resolve<IPermissionChecker>().IsGrantedAsync(new UserIdentifier(output.TenantId, admin.Id), AppPermissions.Pages_Tenant_Dashboard));
         }
 
         [Fact]
         public async Task A_paid_edition_runs_its_trial_or_ends_until_it_is_paid()
         {
             var trial = await _service.RegisterTenant(Input("trial", _paidEditionId, SubscriptionStartType.Trial));
+            await Resolve<ISettingManager>().ChangeSettingForApplicationAsync(AppSettings.TenantManagement.IsNewRegisteredTenantActiveByDefault, "false");
             var paid = await _service.RegisterTenant(Input("paid", _paidEditionId, SubscriptionStartType.Paid));
 
             var trialTenant = UsingDbContext(c => c.Tenants.Single(t => t.Id == trial.TenantId));
@@ -55,6 +61,7 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             Assert.Equal((true, DateTime.UtcNow.Date.AddDays(AppConsts.DefaultTrialDayCount)), (trialTenant.IsInTrialPeriod, trialTenant.SubscriptionEndDateUtc));
             Assert.False(paidTenant.IsInTrialPeriod);
             Assert.True(paidTenant.SubscriptionEndDateUtc <= DateTime.UtcNow);
+            Assert.Equal((false, false), (paid.IsTenantActive, paid.IsEmailConfirmationRequired));
         }
 
         [Fact]
