@@ -89,9 +89,11 @@ namespace Peltafen.Compliance.MultiTenancy.HostDashboard
                     }
                 }
 
-                // Seven-day window from weekStart, end exclusive; a week with no rows still gets a
-                // record with amount 0.
-                var weeklyAmount = incomeStastistics.Where(d => d.Date >= weekStart && d.Date < weekStart.AddDays(7)).Sum(s => s.Amount); ;
+                // Window from weekStart to the next week's start, end exclusive: seven days, or up to
+                // the first weekday after them for a first bucket that starts mid-week; a week with no
+                // rows still gets a record with amount 0.
+                var weekEnd = weekStart.AddDays(7 + ((int)firstDayOfWeek - (int)weekStart.DayOfWeek + 7) % 7);
+                var weeklyAmount = incomeStastistics.Where(d => d.Date >= weekStart && d.Date < weekEnd).Sum(s => s.Amount); ;
 
                 weeklyStastistics.Add(new IncomeStastistic
                 {
@@ -111,14 +113,14 @@ namespace Peltafen.Compliance.MultiTenancy.HostDashboard
 
         private async Task<List<IncomeStastistic>> GetMonthlyIncomeStatisticsData(DateTime startDate, DateTime endDate)
         {
-            // Monthly rows are padded per day, the same way as in the daily builder.
+            // Monthly rows are padded per month, each month by its first day as the rows are.
             var incomeStastistics = await _dashboardRepository.GetIncomeStatisticsData(startDate, endDate, ChartDateInterval.Monthly);
 
-            var currentDay = startDate;
+            var currentDay = new DateTime(startDate.Year, startDate.Month, 1);
 
             while (currentDay <= endDate)
             {
-                //Check if there is a record for this day
+                //Check if there is a record for this month
                 if (incomeStastistics.All(d => d.Date.Date != currentDay.Date))
                 {
                     incomeStastistics.Add(new IncomeStastistic
@@ -128,7 +130,7 @@ namespace Peltafen.Compliance.MultiTenancy.HostDashboard
                     });
                 }
 
-                currentDay = currentDay.AddDays(1);
+                currentDay = currentDay.AddMonths(1);
             }
 
             //Order by startDate

@@ -44,7 +44,7 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             LoginAsHostAdmin();
             UsingDbContext(c =>
             {
-                foreach (var (day, amount, status) in new[] { (3, 100m, SubscriptionPaymentStatus.Paid), (3, 50m, SubscriptionPaymentStatus.Completed), (12, 20m, SubscriptionPaymentStatus.Paid), (12, 999m, SubscriptionPaymentStatus.NotPaid) })
+                foreach (var (day, amount, status) in new[] { (3, 100m, SubscriptionPaymentStatus.Paid), (3, 50m, SubscriptionPaymentStatus.Completed), (8, 5m, SubscriptionPaymentStatus.Paid), (12, 20m, SubscriptionPaymentStatus.Paid), (12, 999m, SubscriptionPaymentStatus.NotPaid) })
                 {
                     c.SubscriptionPayments.Add(new SubscriptionPayment { TenantId = 1, EditionId = 1, Amount = amount, Status = status, CreationTime = new DateTime(2025, 3, day, 15, 0, 0) });
                 }
@@ -60,8 +60,8 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
 
             Assert.Equal(14, daily.Length);
             Assert.Equal((150m, 20m, 0m), (daily[2].Amount, daily[11].Amount, daily[13].Amount));
-            Assert.Equal(new[] { (1, 150m), (10, 20m) }, weekly.Select(w => (w.Date.Day, w.Amount)));
-            Assert.Equal(170m, monthly.Single(m => m.Date.Day == 1).Amount);
+            Assert.Equal(new[] { (1, 155m), (10, 20m) }, weekly.Select(w => (w.Date.Day, w.Amount)));
+            Assert.Equal(175m, Assert.Single(monthly).Amount);
         }
 
         [Fact]
