@@ -46,7 +46,7 @@ namespace Peltafen.Compliance.MultiTenancy.Accounting
             // avoiding a division by zero.
             var invoiceInfo = new InvoiceDto
             {
-                PaymentId = payment.InvoiceNo,
+                PaymentId = payment.Id.ToString(),
                 InvoiceNo = (invoice != null) ? invoice.InvoiceNo : "0",
                 InvoiceDate = invoice?.InvoiceDate ?? default,
                 EditionId = edition.Id,

@@ -50,7 +50,7 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
             await service.CreateInvoice(new CreateInvoiceDto { SubscriptionPaymentId = completed });
             var info = await service.GetInvoiceInfo(new EntityDto<long>(paid));
 
-            Assert.Equal(("2", "Standard", "Acme", "B1"), (info.InvoiceNo, info.EditionDisplayName, info.Company, info.CIF));
+            Assert.Equal((paid.ToString(), "2", "Standard", "Acme", "B1"), (info.PaymentId, info.InvoiceNo, info.EditionDisplayName, info.Company, info.CIF));
             Assert.Equal((3, 100m, 300m), (info.Quantity, info.IndividualPrice, info.TotalAmount));
             Assert.Equal(Math.Round(300m / 365, 4), Math.Round(info.DailyPrice, 4));
             Assert.False(UsingDbContext(c => c.Invoices.Any(i => i.PaymentId == completed)));
