@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Abp;
 using Abp.BackgroundJobs;
@@ -12,6 +13,7 @@ using Abp.Domain.Uow;
 using Abp.Json;
 using Abp.Timing;
 using Abp.Zero.Configuration;
+using Newtonsoft.Json;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Dto;
@@ -70,6 +72,11 @@ namespace Peltafen.Compliance.Gdpr
                         }
 
                         archiveBytes = zipStream.ToArray();
+                    }
+
+                    if (type == ComplianceConsts.GdprDataCollectingDataTypeJson)
+                    {
+                        archiveBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(collectedFiles));
                     }
 
                     var binaryObject = new BinaryObject(args.TenantId, archiveBytes, archiveName);

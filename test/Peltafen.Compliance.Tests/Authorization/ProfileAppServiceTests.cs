@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Abp;
 using Abp.BackgroundJobs;
@@ -170,6 +171,11 @@ namespace Peltafen.Compliance.Tests.Authorization
             Assert.Equal(new[] { "Chat__1", "profile-picture.png", "profile.json" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n).Select(n => n.EndsWith(".xlsx") ? n[..7] : n));
             Assert.Contains(zip.Id.ToString(), notification.Data);
             Assert.True(UsingDbContext(context => context.UserNotifications.Any(n => n.UserId == me.UserId && n.TenantNotificationId == notification.Id)));
+
+            await Resolve<ISettingManager>().ChangeSettingForApplicationAsync(AppSettings.Gdpr.CollectedDataFormat, "json");
+            await Resolve<UserCollectedDataPrepareJob>().ExecuteAsync(me);
+            var json = JsonDocument.Parse(UsingDbContext(context => context.BinaryObjects.Single(b => b.Description == "collected-data.json")).Bytes);
+            Assert.Equal(new byte[] { 7 }, json.RootElement.EnumerateArray().Single(f => f.GetProperty("FileName").GetString() == "profile-picture.png").GetProperty("FileContent").GetBytesFromBase64());
         }
     }
 }
