@@ -75,8 +75,8 @@ namespace Peltafen.Compliance.Chat
             // Tenant filter is off so messages between users of different tenants are found.
             using (UnitOfWorkManager.Current.DisableFilter(AbpDataFilters.MayHaveTenant))
             {
-                // A MinMessageId of 0 yields null rather than a list; a null MinMessageId means no
-                // upper bound.
+                // A MinMessageId of 0 yields null rather than a list; otherwise only messages older
+                // than it are listed, and a null MinMessageId means no upper bound.
                 if(input.MinMessageId == 0) { return default; }
 
                 // Newest first, capped at 1000 messages.
@@ -85,7 +85,7 @@ namespace Peltafen.Compliance.Chat
                         .WhereIf
                         (
                             input.MinMessageId.HasValue,
-                            cm => cm.Id <= input.MinMessageId.Value
+                            cm => cm.Id < input.MinMessageId.Value
                         )
                         .Where
                         (

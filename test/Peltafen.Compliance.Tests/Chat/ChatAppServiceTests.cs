@@ -44,7 +44,7 @@ namespace Peltafen.Compliance.Tests.Chat
 
             Assert.Equal((_admin.UserId, 2), (friend.FriendUserId, friend.UnreadMessageCount));
             Assert.Equal(new[] { "tres", "dos", "uno" }, messages.Items.Select(m => m.Message));
-            Assert.Equal(new[] { "dos", "uno" }, older.Items.Select(m => m.Message));
+            Assert.Equal(new[] { "uno" }, older.Items.Select(m => m.Message));
             Assert.Null(await _chatAppService.GetUserChatMessages(new GetUserChatMessagesInput { TargetUserId = _admin.UserId, MinMessageId = 0 }));
             Assert.Equal(new[] { _maria, _admin, _maria, _admin, _admin, _maria }, Resolve<RecordingChatCommunicator>().Messages.Select(m => m.User));
         }
