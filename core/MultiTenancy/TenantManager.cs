@@ -89,19 +89,27 @@ namespace Peltafen.Compliance.MultiTenancy
 
                     if (!templateId.HasValue)
                     {
-                        var adminRole = new Role(tenant.Id, StaticRoleNames.Tenants.Admin, StaticRoleNames.Tenants.Admin) { IsStatic = true };
-                        (await RoleManager.CreateAsync(adminRole)).CheckErrors(LocalizationManager);
-                        (await RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.User, StaticRoleNames.Tenants.User) { IsStatic = true, IsDefault = true })).CheckErrors(LocalizationManager);
-                        (await RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.Leader, StaticRoleNames.Tenants.Leader) { IsStatic = true })).CheckErrors(LocalizationManager);
-
-                        await RoleManager.GrantAllPermissionsAsync(adminRole);
-                        await UserRoleRepository.InsertAsync(new UserRole(tenant.Id, adminUser.Id, adminRole.Id));
+                        await CreateStaticRolesAsync(tenant.Id, adminUser.Id);
                     }
                 }
 
                 await uow.CompleteAsync();
                 return tenant.Id;
             }
+        }
+
+        /// <summary>
+        /// Creates the tenant's static roles, the admin one holding every tenant permission and given to the admin user.
+        /// </summary>
+        public virtual async Task CreateStaticRolesAsync(int tenantId, long adminUserId)
+        {
+            var adminRole = new Role(tenantId, StaticRoleNames.Tenants.Admin, StaticRoleNames.Tenants.Admin) { IsStatic = true };
+            (await RoleManager.CreateAsync(adminRole)).CheckErrors(LocalizationManager);
+            (await RoleManager.CreateAsync(new Role(tenantId, StaticRoleNames.Tenants.User, StaticRoleNames.Tenants.User) { IsStatic = true, IsDefault = true })).CheckErrors(LocalizationManager);
+            (await RoleManager.CreateAsync(new Role(tenantId, StaticRoleNames.Tenants.Leader, StaticRoleNames.Tenants.Leader) { IsStatic = true })).CheckErrors(LocalizationManager);
+
+            await RoleManager.GrantAllPermissionsAsync(adminRole);
+            await UserRoleRepository.InsertAsync(new UserRole(tenantId, adminUserId, adminRole.Id));
         }
 
         /// <summary>

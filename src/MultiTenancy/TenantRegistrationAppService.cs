@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Abp.Application.Editions;
 using Abp.Application.Features;
 using Abp.Application.Services.Dto;
-using Abp.Authorization.Users;
 using Abp.Configuration.Startup;
 using Abp.Localization;
 using Abp.Runtime.Session;
@@ -13,7 +12,6 @@ using Abp.UI;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
-using Peltafen.Compliance.Authorization.Roles;
 using Peltafen.Compliance.Authorization.Users;
 using Peltafen.Compliance.Configuration;
 using Peltafen.Compliance.Editions;
@@ -143,12 +141,7 @@ namespace Peltafen.Compliance.MultiTenancy
                 await CurrentUnitOfWork.SaveChangesAsync(); //To get admin user's id
 
                 //Static roles; the admin role holds every tenant permission and is given to the admin user
-                var adminRole = new Role(tenant.Id, StaticRoleNames.Tenants.Admin, StaticRoleNames.Tenants.Admin) { IsStatic = true };
-                CheckErrors(await TenantManager.RoleManager.CreateAsync(adminRole));
-                CheckErrors(await TenantManager.RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.User, StaticRoleNames.Tenants.User) { IsStatic = true, IsDefault = true }));
-                CheckErrors(await TenantManager.RoleManager.CreateAsync(new Role(tenant.Id, StaticRoleNames.Tenants.Leader, StaticRoleNames.Tenants.Leader) { IsStatic = true }));
-                await TenantManager.RoleManager.GrantAllPermissionsAsync(adminRole);
-                await TenantManager.UserRoleRepository.InsertAsync(new UserRole(tenant.Id, user.Id, adminRole.Id));
+                await TenantManager.CreateStaticRolesAsync(tenant.Id, user.Id);
 
                 //Notifications
                 await _appNotifier.WelcomeToTheApplicationAsync(user);
