@@ -29,11 +29,14 @@ namespace Peltafen.Compliance.Tests.Authorization
             await service.DelegateNewUser(new CreateUserDelegationDto { TargetUserId = targetId, TenantId = tenantId, StartTime = DateTime.Now.AddDays(-3), EndTime = DateTime.Now.AddDays(-2) });
 
             var all = await service.GetDelegatedUsers(new GetUserDelegationsInput());
+            var page = await service.GetDelegatedUsers(new GetUserDelegationsInput { SkipCount = 1, MaxResultCount = 1 });
             var active = Assert.Single(await service.GetActiveUserDelegations());
             await service.RemoveDelegation(new EntityDto<long>(active.Id));
 
             Assert.Equal(2, all.TotalCount);
             Assert.All(all.Items, d => Assert.Equal("target", d.Username));
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal(all.Items[1].Id, Assert.Single(page.Items).Id);
             Assert.Empty(await service.GetActiveUserDelegations());
             Assert.Equal(1, (await service.GetDelegatedUsers(new GetUserDelegationsInput())).TotalCount);
             Assert.Empty((await service.GetDelegatedUsers(new GetUserDelegationsInput { State = UserDelegationState.Active })).Items);

@@ -7,6 +7,7 @@ using Abp.Authorization;
 using Abp.Authorization.Users;
 using Abp.Domain.Repositories;
 using Abp.Extensions;
+using Abp.Linq.Extensions;
 using Abp.Localization;
 using Abp.Runtime.Session;
 using Microsoft.EntityFrameworkCore;
@@ -40,7 +41,7 @@ namespace Peltafen.Compliance.Authorization.Users.Delegation
             var query = CreateUserDelegationQuery(input);
             var totalCount = await AsyncQueryableExecuter.CountAsync(query);
 
-            var userDelegations = await AsyncQueryableExecuter.ToListAsync(query);
+            var userDelegations = await AsyncQueryableExecuter.ToListAsync(query.PageBy(input));
 
             return new PagedResultDto<UserDelegationDto>(
                 totalCount,
