@@ -9,6 +9,9 @@ namespace Peltafen.Compliance
 
         public const string Pages_DemoUiComponents = "Pages.DemoUiComponents";
         public const string Pages_Administration_DynamicProperties = "Pages.Administration.DynamicProperties";
+        public const string Pages_Administration_DynamicProperties_Create = "Pages.Administration.DynamicProperties.Create";
+        public const string Pages_Administration_DynamicProperties_Edit = "Pages.Administration.DynamicProperties.Edit";
+        public const string Pages_Administration_DynamicProperties_Delete = "Pages.Administration.DynamicProperties.Delete";
         public const string Pages_Administration_DynamicPropertyValue = "Pages.Administration.DynamicPropertyValue";
         public const string Pages_Administration_DynamicPropertyValue_Create = "Pages.Administration.DynamicPropertyValue.Create";
         public const string Pages_Administration_DynamicPropertyValue_Edit = "Pages.Administration.DynamicPropertyValue.Edit";

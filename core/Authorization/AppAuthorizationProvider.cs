@@ -19,6 +19,9 @@ namespace Peltafen.Compliance.Authorization
             context.CreatePermission(AppPermissions.Pages_DemoUiComponents, L("DemoUiComponents"));
 
             var dynamicProperties = context.CreatePermission(AppPermissions.Pages_Administration_DynamicProperties, L("DynamicProperties"));
+            dynamicProperties.CreateChildPermission(AppPermissions.Pages_Administration_DynamicProperties_Create, L("Create"));
+            dynamicProperties.CreateChildPermission(AppPermissions.Pages_Administration_DynamicProperties_Edit, L("Edit"));
+            dynamicProperties.CreateChildPermission(AppPermissions.Pages_Administration_DynamicProperties_Delete, L("Delete"));
             var dynamicPropertyValues = dynamicProperties.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue, L("DynamicPropertyValues"));
             dynamicPropertyValues.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue_Create, L("Create"));
             dynamicPropertyValues.CreateChildPermission(AppPermissions.Pages_Administration_DynamicPropertyValue_Edit, L("Edit"));

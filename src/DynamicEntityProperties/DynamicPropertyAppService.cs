@@ -50,7 +50,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
             return new ListResultDto<DynamicPropertyDto>(properties.Select(p => ObjectMapper.Map<DynamicPropertyDto>(p)).ToList());
         }
 
-        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicPropertyValue_Create)]
+        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicProperties_Create)]
         public async Task Add(DynamicPropertyDto dto)
         {
             // The DTO is mapped to a new entity, so any field the DTO does not carry takes its
@@ -60,7 +60,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
            await _dynamicPropertyManager.AddAsync(input);
         }
 
-        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicPropertyValue_Edit)]
+        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicProperties_Edit)]
         public async Task Update(DynamicPropertyDto dto)
         {
             // Builds the entity from the DTO alone and does not load the stored row, so the stored
@@ -70,7 +70,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
             await _dynamicPropertyManager.UpdateAsync(input);
         }
 
-        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicPropertyValue_Delete)]
+        [AbpAuthorize(AppPermissions.Pages_Administration_DynamicProperties_Delete)]
         public async Task Delete(int id)
         {
             await _dynamicPropertyManager.DeleteAsync(id);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
+using Abp.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Peltafen.Compliance.DynamicEntityProperties;
 using Peltafen.Compliance.DynamicEntityProperties.Dto;
@@ -42,6 +43,30 @@ namespace Peltafen.Compliance.Tests.DynamicEntityProperties
 
             await Assert.ThrowsAnyAsync<Exception>(() => service.Add(new DynamicPropertyDto { PropertyName = "Other", InputType = "UNKNOWN" }));
             await Assert.ThrowsAnyAsync<Exception>(() => service.Add(new DynamicPropertyDto { PropertyName = "Country", InputType = "CHECKBOX" }));
+        }
+
+        [Fact]
+        public async Task The_value_permissions_do_not_change_the_properties()
+        {
+            var service = Resolve<IDynamicPropertyAppService>();
+            await service.Add(new DynamicPropertyDto { PropertyName = "Country", InputType = "COMBOBOX" });
+            var country = (await service.GetAll()).Items.Single();
+            var clerk = CreateUser("clerk");
+            UsingDbContext(c =>
+            {
+                foreach (var name in new[] { AppPermissions.Pages_Administration_DynamicProperties, AppPermissions.Pages_Administration_DynamicPropertyValue_Create, AppPermissions.Pages_Administration_DynamicPropertyValue_Edit, AppPermissions.Pages_Administration_DynamicPropertyValue_Delete })
+                {
+                    c.UserPermissions.Add(new UserPermissionSetting { TenantId = AbpSession.TenantId, UserId = clerk, Name = name, IsGranted = true });
+                }
+                return c.SaveChanges();
+            });
+
+            AbpSession.UserId = clerk;
+
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => service.Add(new DynamicPropertyDto { PropertyName = "Nick", InputType = "SINGLE_LINE_STRING" }));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => service.Update(new DynamicPropertyDto { Id = country.Id, PropertyName = "Land", InputType = "COMBOBOX" }));
+            await Assert.ThrowsAsync<AbpAuthorizationException>(() => service.Delete(country.Id));
+            Assert.Equal("Country", Assert.Single((await service.GetAll()).Items).PropertyName);
         }
 
         [Fact]
