@@ -128,9 +128,9 @@ namespace Peltafen.Compliance.Tests.Data
                 new PlainTextColumnMapping { ColumnName = "Code", Index = 0, StartIndex = 0, Length = 3 },
                 new PlainTextColumnMapping { ColumnName = "Name", Index = 1, StartIndex = 3, Length = 9 });
 
-            await ImportFileAsync(await ConfigurationIdAsync("MainActivity"), "M01Industria\r\nM02Comercio \r\n");
+            await ImportFileAsync(await ConfigurationIdAsync("MainActivity"), "M01Industria\r\nM02Logística\r\n");
 
-            Assert.Equal(new[] { "M01 Industria", "M02 Comercio" }, await DescriptivesAsync("MainActivity"));
+            Assert.Equal(new[] { "M01 Industria", "M02 Logística" }, await DescriptivesAsync("MainActivity"));
         }
 
         [Fact]

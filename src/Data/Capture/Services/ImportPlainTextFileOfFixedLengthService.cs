@@ -52,9 +52,8 @@ namespace Peltafen.Compliance.Data.Capture.Services
                     }
                 }
 
-                // Decoded as ASCII, so non-ASCII bytes become '?' and do not change the character
-                // count that fixed lengths rely on.
-                src = Encoding.ASCII.GetString(ms.ToArray());
+                // Decoded as UTF-8, so fixed lengths count characters and accented letters are kept.
+                src = Encoding.UTF8.GetString(ms.ToArray());
             }
 
             // Whole records only, e.g. 1050 chars at length 100 gives 10; a shorter file gives 0
