@@ -421,12 +421,12 @@ namespace Peltafen.Compliance.Data.DynamicForms
         {
             // Data starting with '{' is read as JSON; otherwise it is treated as a form-encoded
             // string of key=value pairs joined by '&', each pair a member of the data and the
-            // JSON of its value (FormID=1&Data=[...]), and each pair must contain '='.
+            // JSON of its value (FormID=1&Data=[...]), cut at its first '=', which it must contain.
             DynFormData data = !string.IsNullOrWhiteSpace(currentData) ?
                 (
                     currentData.First() == '{' ?
                         JsonConvert.DeserializeObject<DynFormData>(currentData) :
-                        JsonConvert.DeserializeObject<DynFormData>(new Newtonsoft.Json.Linq.JObject(currentData.Split('&').Select(x => System.Net.WebUtility.UrlDecode(x)).Select(x => x.Split('=')).Select(x => new Newtonsoft.Json.Linq.JProperty(x[0], Newtonsoft.Json.Linq.JToken.Parse(x[1])))).ToString())
+                        JsonConvert.DeserializeObject<DynFormData>(new Newtonsoft.Json.Linq.JObject(currentData.Split('&').Select(x => System.Net.WebUtility.UrlDecode(x)).Select(x => x.Split('=', 2)).Select(x => new Newtonsoft.Json.Linq.JProperty(x[0], Newtonsoft.Json.Linq.JToken.Parse(x[1])))).ToString())
                 ) :
                 new DynFormData { FormID = config.ID };
 

@@ -87,13 +87,13 @@ namespace Peltafen.Compliance.Tests.Data
         [Fact]
         public void Form_encoded_data_is_merged_and_a_selection_the_model_no_longer_makes_is_dropped()
         {
-            var answers = new[] { new DynFormDataControl { DynFormControlID = "c3", Selected = { "R" } }, new DynFormDataControl { DynFormControlID = "c5", Value = "Stored" } };
+            var answers = new[] { new DynFormDataControl { DynFormControlID = "c3", Selected = { "R" } }, new DynFormDataControl { DynFormControlID = "c5", Value = "a=b" } };
             var stored = $"FormID={_configId}&Data={System.Uri.EscapeDataString(JsonConvert.SerializeObject(answers))}";
             using var uow = Resolve<IUnitOfWorkManager>().Begin();
 
             var data = _helpers.MergeDynamicFormData(_tenantId, "Person", stored, new DataModel { ["Color"] = "V" });
 
-            Assert.Equal("Stored", data.Data.Single(c => c.DynFormControlID == "c5").Value);
+            Assert.Equal("a=b", data.Data.Single(c => c.DynFormControlID == "c5").Value);
             Assert.Equal(new[] { "V" }, data.Data.Single(c => c.DynFormControlID == "c3").Selected);
         }
 
