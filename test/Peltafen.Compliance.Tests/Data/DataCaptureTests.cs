@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
@@ -18,6 +19,7 @@ using Peltafen.Compliance.Agent;
 using Peltafen.Compliance.Commons;
 using Peltafen.Compliance.Data;
 using Peltafen.Compliance.Data.Capture;
+using Peltafen.Compliance.Data.Capture.Services;
 using Peltafen.Compliance.Data.Repos;
 using Peltafen.Compliance.Dto;
 using Peltafen.Compliance.Storage;
@@ -131,6 +133,22 @@ namespace Peltafen.Compliance.Tests.Data
             await ImportFileAsync(await ConfigurationIdAsync("MainActivity"), "M01Industria\r\nM02Logística\r\n");
 
             Assert.Equal(new[] { "M01 Industria", "M02 Logística" }, await DescriptivesAsync("MainActivity"));
+        }
+
+        [Fact]
+        public void An_imports_position_is_kept_in_a_unit_of_work_of_its_own()
+        {
+            var id = UsingDbContext(c =>
+            {
+                var position = c.LastImportedPosition.Add(new LastImportedPosition { TenantId = AbpSession.TenantId, ExecutionId = "e1", Folder = "/in", File = "a.txt" }).Entity;
+                c.SaveChanges();
+                return position.Id;
+            });
+
+            typeof(ImportServiceBase).GetMethod("SetLastImportedPosition", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Resolve<ImportPlainTextFileWithSeparatorsService>(), new object[] { AbpSession.TenantId, "e1", "/in/a.txt", 42L });
+
+            Assert.Equal(42, UsingDbContext(c => c.LastImportedPosition.Single(p => p.Id == id).Position));
         }
 
         [Fact]

@@ -184,7 +184,12 @@ namespace Peltafen.Compliance.Data.Capture.Services
             using (var context = LocalIocManager.Resolve<ComplianceDbContext>())
             {
                         CurrentUnitOfWork.SetTenantId(tenantId);
-                        context.Database.UseTransaction(CurrentUnitOfWork.GetAllActiveDbContexts().ElementAt(0).Database.CurrentTransaction.GetDbTransaction());
+                        // The new unit is not transactional: there is no transaction to join, so the
+                        // position is kept whatever becomes of the import's own.
+                        context.Database.UseTransaction(CurrentUnitOfWork.GetAllActiveDbContexts().FirstOrDefault()?.Database.CurrentTransaction?.GetDbTransaction());
+                        context.LastImportedPosition
+                            .Single(x => x.Folder == Path.GetDirectoryName(fullFileName) && x.File == Path.GetFileName(fullFileName) && x.ExecutionId == executionId)
+                            .Position = lastImportedPosition;
 
                         var qq = context.SaveChanges();
             }
