@@ -55,6 +55,8 @@ namespace Peltafen.Compliance.Workflows
                     newWf.TenantId = toTenantId;
                     newWf.Id = original.Id;
                     newWf.Name = original.Name;
+                    newWf.Code = original.Code;
+                    newWf.Description = original.Description;
                     newWf.FileTypeId = original.FileTypeId;
 
                     _dbContext.WorkflowDefinitions.Add(newWf);
@@ -73,6 +75,7 @@ namespace Peltafen.Compliance.Workflows
                         }
 
                     var steps = await _dbContext.Steps.Where(s => s.TenantId == fromTenantId && s.WorkflowDefinitionId == original.Id).ToListAsync();
+                    var stepIds = new Dictionary<string, string>();
                     foreach (var originalStep in steps.Where(s => ouDictionary.ContainsKey(s.OrganizationUnitId)))
                     {
                         Step newStep = new Step();
@@ -100,8 +103,12 @@ namespace Peltafen.Compliance.Workflows
                         newStep.StartExpirationOn = originalStep.StartExpirationOn;
                         newStep.PosponeToConfig = originalStep.PosponeToConfig;
                         newStep.PosponeDaysNumberToExpire = originalStep.PosponeDaysNumberToExpire;
+                        newStep.IsInitialStep = originalStep.IsInitialStep;
+                        if (original.InitialStepId == originalStep.Id)
+                            newWf.InitialStepId = newStep.Id;
 
                         _dbContext.Steps.Add(newStep);
+                        stepIds[originalStep.Id] = newStep.Id;
 
                         var stepOus = await _dbContext.StepOrganizationUnits.Where(o => o.StepId == originalStep.Id).ToListAsync();
                         if (stepOus != null)
@@ -152,6 +159,10 @@ namespace Peltafen.Compliance.Workflows
                                 OriginId = newChoice.OriginId,
                                 ReferenceType = originalTarget.ReferenceType,
                                 ReferenceId = originalTarget.ReferenceId,
+                                WorkflowDefinitionId = newWf.Id,
+                                StepId = originalTarget.StepId != null ? stepIds.GetValueOrDefault(originalTarget.StepId) : null,
+                                WorkflowDefinitionOUId = originalTarget.WorkflowDefinitionOUId.HasValue ? ouDictionary.GetValueOrDefault(originalTarget.WorkflowDefinitionOUId.Value)?.Id : null,
+                                JobOrganizationUnitId = originalTarget.JobOrganizationUnitId.HasValue ? ouDictionary.GetValueOrDefault(originalTarget.JobOrganizationUnitId.Value)?.Id : null,
                             });
                         }
                     }

@@ -90,14 +90,15 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
                 var mesa = c.OrganizationUnits.Add(new OrganizationUnit(templateId, "Mesa") { Code = "00001" }).Entity;
                 var archivo = c.OrganizationUnits.Add(new OrganizationUnit(templateId, "Archivo") { Code = "00002", IsDeleted = true }).Entity;
                 c.SaveChanges();
-                var definition = new WorkflowDefinition { TenantId = templateId, Id = "REC", Name = "Reclamos" };
+                var definition = new WorkflowDefinition { TenantId = templateId, Id = "REC", Name = "Reclamos", Code = "REC" };
                 var step = new Step { TenantId = templateId, WorkflowDefinition = definition, OrganizationUnitId = mesa.Id, Code = "A", Type = StepType.User };
+                definition.InitialStepId = step.Id;
                 c.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU { WorkflowDefinition = definition, OrganizationUnitId = mesa.Id });
                 c.WorkflowDefinitionOUs.Add(new WorkflowDefinitionOU { WorkflowDefinition = definition, OrganizationUnitId = archivo.Id });
                 c.StepOrganizationUnits.Add(new StepOrganizationUnit { StepId = step.Id, OrganizationUnitId = mesa.Id });
                 c.StepOrganizationUnits.Add(new StepOrganizationUnit { StepId = step.Id, OrganizationUnitId = archivo.Id });
                 var choice = c.Choices.Add(new Choice { WorkflowDefinition = definition, Origin = step, ChoiceLabel = "Volver" }).Entity;
-                c.ChoiceTargets.Add(new ChoiceTarget { TenantId = templateId, ChoiceId = choice.Id, ReferenceId = "A" });
+                c.ChoiceTargets.Add(new ChoiceTarget { TenantId = templateId, ChoiceId = choice.Id, ReferenceId = "A", WorkflowDefinitionId = "REC", StepId = step.Id, WorkflowDefinitionOUId = mesa.Id });
                 c.Choices.Add(new Choice { WorkflowDefinition = definition, Origin = new Step { TenantId = templateId, WorkflowDefinition = definition, OrganizationUnitId = archivo.Id, Code = "Z" }, ChoiceLabel = "Archivar" });
                 return c.SaveChanges();
             });
@@ -113,13 +114,15 @@ namespace Peltafen.Compliance.Tests.MultiTenancy
                     var mesa = c.OrganizationUnits.Single(o => o.TenantId == id && o.DisplayName == "Mesa").Id;
                     var step = c.Steps.Single(s => s.TenantId == id);
                     var choice = c.Choices.Single(ch => ch.TenantId == id);
-                    Assert.Equal("Reclamos", c.WorkflowDefinitions.Single(w => w.TenantId == id && w.Id == "REC").Name);
+                    var definition = c.WorkflowDefinitions.Single(w => w.TenantId == id && w.Id == "REC");
+                    Assert.Equal(("Reclamos", "REC", step.Id), (definition.Name, definition.Code, definition.InitialStepId));
                     Assert.Equal(mesa, c.WorkflowDefinitionOUs.Single(o => o.TenantId == id).OrganizationUnitId);
                     Assert.Equal(("A", mesa), (step.Code, step.OrganizationUnitId));
                     Assert.Equal(mesa, c.StepOrganizationUnits.Single(o => o.StepId == step.Id).OrganizationUnitId);
                     Assert.Equal(("Volver", step.Id), (choice.ChoiceLabel, choice.OriginId));
                     var target = c.ChoiceTargets.Single(t => t.TenantId == id);
-                    Assert.Equal(("A", choice.Id), (target.ReferenceId, target.ChoiceId));
+                    // The target leads to the copied step in the copied unit.
+                    Assert.Equal(("A", choice.Id, step.Id, (long?)mesa), (target.ReferenceId, target.ChoiceId, target.StepId, target.WorkflowDefinitionOUId));
                     return true;
                 });
             }
