@@ -91,6 +91,7 @@ namespace Peltafen.Compliance.Tests.People
             await Call(s => s.CreateOrUpdateCustomerDocument(new CustomerDocumentEditInput { Document = new CustomerDocument { CustomerId = customerId, DefinedDocumentId = type, FileName = "dni.pdf", FileToken = "t1", FileType = "application/pdf" } }));
             var document = UsingDbContext(c => c.CustomerDocuments.Single());
             document.Comment = "vigente";
+            Add(new CustomerDocument { TenantId = TenantId, CustomerId = await AddCustomer(AddPerson("30222")), FileName = "otro.pdf" });
             await Call(s => s.CreateOrUpdateCustomerDocument(new CustomerDocumentEditInput { Id = document.Id, Document = document }));
 
             var edit = await Call(s => s.GetCustomerDocumentForEdit(new EntityDto<long>(document.Id)));

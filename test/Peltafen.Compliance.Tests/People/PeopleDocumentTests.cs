@@ -63,5 +63,17 @@ namespace Peltafen.Compliance.Tests.People
             var dueDilligenceText = ContentOf(dueDilligence);
             Assert.All(new[] { "Acme SA", "Servicios", "Banco Uno", "001-2", "Sin observaciones", "Página 1" }, t => Assert.Contains(t, dueDilligenceText));
         }
+
+        [Fact]
+        public void Each_form_section_name_stands_above_its_own_fields_after_an_empty_first_section()
+        {
+            var form = new DynamicFormView { DynamicFormSectionViews = { new DynamicFormSectionView { DynamicFormSectionName = "Vacia" } } };
+            form.DynamicFormSectionViews.AddRange(View("Fondos", "Ahorros")[0].DynamicFormSectionViews.Concat(View("Rubro", "Servicios")[0].DynamicFormSectionViews));
+            form.DynamicFormSectionViews[2].DynamicFormSectionName = "Actividad";
+            var kyc = new CustomerKycDocBuilder().BuildDocument(new CustomerKycDocModel { Customer = new CustomerDto { TenantId = AbpSession.TenantId.Value, IdentificationType = "DNI", IdentificationNumber = "30111" }, CustomerDynamicFormView = new FormView { form } });
+            var dueDilligence = new SupplierDueDilligenceDocBuilder().BuildDocument(new SupplierDueDilligenceDocModel { Supplier = new SupplierDto { TenantId = AbpSession.TenantId.Value, IdentificationType = "RUC", IdentificationNumber = "2030111" }, SupplierDynamicFormView = new FormView { form }, DueDilligenceProcess = new DueDilligenceProcessDto() });
+
+            Assert.All(new[] { ContentOf(kyc), ContentOf(dueDilligence) }, text => Assert.True(text.IndexOf("Ahorros") < text.IndexOf("Actividad")));
+        }
     }
 }
