@@ -207,6 +207,7 @@ namespace Peltafen.Compliance.People
                                                                                         && x.PersonType == customer.PersonType
                                                                                         && x.PersonNumeroDocumentoFiscal == customer.PersonNumeroDocumentoFiscal);
 
+                customer.DynamicFormData = await DynamicFormHelpers.GetDynFormDataAsync(customer);
                 CreateCustomerEditValue(customer, input);
 
                 if (customerRelated != null)
@@ -1678,6 +1679,7 @@ namespace Peltafen.Compliance.People
                                                                                && x.PersonType == supplier.PersonType
                                                                                && x.PersonNumeroDocumentoFiscal == supplier.PersonNumeroDocumentoFiscal);
 
+                supplier.DynamicFormData = await DynamicFormHelpers.GetDynFormDataAsync(supplier);
                 CreateSupplierEditValue(supplier, input);
 
 

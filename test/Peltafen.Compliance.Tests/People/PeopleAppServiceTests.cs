@@ -69,13 +69,15 @@ namespace Peltafen.Compliance.Tests.People
             var person = AddPerson();
             var id = await AddCustomer(person);
             var officer = CreateUser("officer");
+            UsingDbContext(c => c.DynamicFormConfigs.Where(f => f.TenantId == TenantId).ExecuteUpdate(u => u.SetProperty(f => f.InUse, true)));
 
             await Call(s => s.CreateOrUpdateCustomer(new CustomerEditInput { Id = id, PersonId = person, PersonIdTenantId = TenantId, ParentListCode = " P1 ", NotSetPersonTaxDataFlag = true }));
             await Call(s => s.UpdateCustomerOficialCuenta(new OficialCuentaChangeEditInput { TenantId = TenantId, Customer = new CustomerDto { Id = id }, OficialCuentaUserId = officer }));
             Assert.Equal("2", (await Call(s => s.GetPeopleSettings())).Customer_NextCode_From_Sequential);
 
             var customer = UsingDbContext(c => c.Customers.Single(x => x.Id == id));
-            Assert.Equal(("P1", officer), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId));
+            var form = UsingDbContext(c => c.DynamicFormConfigs.Single(f => f.TenantId == TenantId && f.EntityName == "Customer").Id);
+            Assert.Equal(("P1", officer, form), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId, customer.DynamicFormData.FormID));
             Assert.Equal("P1", Assert.Single(changed).New.DynamicFormData.GetStringValue("ParentListCode"));
         }
 

@@ -55,12 +55,13 @@ namespace Peltafen.Compliance.Tests.People
             var update = SupplierInput(person, psp);
             update.Id = id;
             update.ParentListCode = "L1";
+            UsingDbContext(c => c.DynamicFormConfigs.Where(f => f.TenantId == TenantId).ExecuteUpdate(u => u.SetProperty(f => f.InUse, true)));
             await Call(s => s.CreateOrUpdateSupplier(update));
 
             var supplier = UsingDbContext(c => c.Suppliers.Include(x => x.Sucursales).Single());
             var seeded = UsingDbContext(c => (Matrix: c.MatrixConfigurations.Single(m => m.ExternalKey == typeof(Supplier).FullName).Id, Admin: c.Users.Single(u => u.TenantId == TenantId && u.UserName == "admin").Id, Branch: c.Sucursales.Single(b => b.Code == "001").Id));
             Assert.Equal(("00000001", seeded.Matrix, seeded.Admin, seeded.Branch), (supplier.Codigo, supplier.MatrixConfigurationId, supplier.AssignedUserId, Assert.Single(supplier.Sucursales).SucursalId));
-            Assert.Equal("L1", supplier.DynamicFormData.GetStringValue("ParentListCode"));
+            Assert.Equal(("L1", UsingDbContext(c => c.DynamicFormConfigs.Single(f => f.TenantId == TenantId && f.EntityName == "Supplier").Id)), (supplier.DynamicFormData.GetStringValue("ParentListCode"), supplier.DynamicFormData.FormID));
             Assert.Equal((id, TenantId), (Assert.Single(created).Supplier.Id, created[0].TenantId));
             Assert.Equal("2", (await Call(s => s.GetPeopleSettings())).SupplierPsp_NextCode_From_Sequential);
             var stored = UsingDbContext(c => c.Persons.Single(p => p.Id == person));
