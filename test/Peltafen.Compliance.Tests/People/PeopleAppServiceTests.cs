@@ -69,13 +69,15 @@ namespace Peltafen.Compliance.Tests.People
             var person = AddPerson();
             var id = await AddCustomer(person);
             var officer = CreateUser("officer");
+            UsingDbContext(c => c.DynamicFormConfigs.Where(f => f.TenantId == TenantId).ExecuteUpdate(u => u.SetProperty(f => f.InUse, true)));
 
             await Call(s => s.CreateOrUpdateCustomer(new CustomerEditInput { Id = id, PersonId = person, PersonIdTenantId = TenantId, ParentListCode = " P1 ", NotSetPersonTaxDataFlag = true }));
             await Call(s => s.UpdateCustomerOficialCuenta(new OficialCuentaChangeEditInput { TenantId = TenantId, Customer = new CustomerDto { Id = id }, OficialCuentaUserId = officer }));
             Assert.Equal("2", (await Call(s => s.GetPeopleSettings())).Customer_NextCode_From_Sequential);
 
             var customer = UsingDbContext(c => c.Customers.Single(x => x.Id == id));
-            Assert.Equal(("P1", officer), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId));
+            var form = UsingDbContext(c => c.DynamicFormConfigs.Single(f => f.TenantId == TenantId && f.EntityName == "Customer").Id);
+            Assert.Equal(("P1", officer, form), (customer.DynamicFormData.GetStringValue("ParentListCode"), customer.AssignedUserId, customer.DynamicFormData.FormID));
             Assert.Equal("P1", Assert.Single(changed).New.DynamicFormData.GetStringValue("ParentListCode"));
         }
 
@@ -91,6 +93,7 @@ namespace Peltafen.Compliance.Tests.People
             await Call(s => s.CreateOrUpdateCustomerDocument(new CustomerDocumentEditInput { Document = new CustomerDocument { CustomerId = customerId, DefinedDocumentId = type, FileName = "dni.pdf", FileToken = "t1", FileType = "application/pdf" } }));
             var document = UsingDbContext(c => c.CustomerDocuments.Single());
             document.Comment = "vigente";
+            Add(new CustomerDocument { TenantId = TenantId, CustomerId = await AddCustomer(AddPerson("30222")), FileName = "otro.pdf" });
             await Call(s => s.CreateOrUpdateCustomerDocument(new CustomerDocumentEditInput { Id = document.Id, Document = document }));
 
             var edit = await Call(s => s.GetCustomerDocumentForEdit(new EntityDto<long>(document.Id)));
