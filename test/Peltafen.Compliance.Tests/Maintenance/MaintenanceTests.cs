@@ -66,6 +66,8 @@ namespace Peltafen.Compliance.Tests.Maintenance
             var tenants = Enumerable.Range(1, 11).Select(i => AddTenant("Tenant" + i, "Host=db;Database=tenant" + i)).ToArray();
             // As in the web host, whose request filters take the place of the interceptors, no call opens a unit of work of its own.
             Resolve<IUnitOfWorkDefaultOptions>().ConventionalUowSelectors.Clear();
+            // A periodic run has no signed-in user.
+            AbpSession.UserId = null;
             LocalIocManager.Register<ComplianceMaintenanceWorker<Tenant, User>>();
             var worker = Resolve<ComplianceMaintenanceWorker<Tenant, User>>();
 
