@@ -248,6 +248,16 @@ namespace Peltafen.Compliance.Tests.Alerts
         }
 
         [Fact]
+        public async Task Alert_generation_of_an_unknown_configuration_logs_it()
+        {
+            Resolve<AlertGenerationJobLauncher>().LaunchBackgroundJob(_tenantId, AbpSession.GetUserId(), null, 999);
+
+            await RunWaitingJobAsync<AlertGenerationJob>();
+
+            Assert.Equal("UserFriendlyException", UsingDbContext(c => c.AlertSystemLogs.Single()).Type);
+        }
+
+        [Fact]
         public async Task Alert_generation_on_a_customer_no_rule_matches_stores_an_alert_without_violation()
         {
             AddCustomer("Uruguay");
