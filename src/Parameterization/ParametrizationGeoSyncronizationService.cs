@@ -154,8 +154,10 @@ namespace Peltafen.Compliance.Parameterization
                                 var entry1 = dbTenant.Entry(countryEntry);
                                 // SetValues copies each host property value whose name matches
                                 // onto the tracked tenant entity, by name, not by reference.
-                                // Properties whose value changes are marked as modified.
+                                // Properties whose value changes are marked as modified; the
+                                // tenant id is set back, so the row stays the tenant's.
                                 entry1.CurrentValues.SetValues(country);
+                                entry1.Property(nameof(Country.TenantId)).IsModified = false;
 
                                 await dbTenant.SaveChangesAsync();
 
@@ -209,6 +211,7 @@ namespace Peltafen.Compliance.Parameterization
 
                                         var entry2 = dbTenant.Entry(stateEntry);
                                         entry2.CurrentValues.SetValues(state);
+                                        entry2.Property(nameof(State.TenantId)).IsModified = false;
 
                                         await dbTenant.SaveChangesAsync();
 
@@ -254,6 +257,7 @@ namespace Peltafen.Compliance.Parameterization
 
                                                 var entry3 = dbTenant.Entry(cityEntry);
                                                 entry3.CurrentValues.SetValues(city);
+                                                entry3.Property(nameof(City.TenantId)).IsModified = false;
 
                                                 await dbTenant.SaveChangesAsync();
 

@@ -120,6 +120,8 @@ namespace Peltafen.Compliance.Tests.Parameterization
 
                 Assert.Equal(("Chile", "Santiago", "Valparaiso"), TestDatabase.UsingDbContext(tenantDb, c =>
                     (c.Countries.Single(x => x.Id == country).Name, c.States.Single(x => x.Id == state).Name, c.States.IgnoreQueryFilters().Single(x => x.Id == hidden).Name)));
+                Assert.Equal(new int?[] { 1, 1 }, TestDatabase.UsingDbContext(tenantDb, c =>
+                    new[] { c.Countries.Single(x => x.Id == country).TenantId, c.States.Single(x => x.Id == state).TenantId }));
             }
             finally
             {
