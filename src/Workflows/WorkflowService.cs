@@ -855,7 +855,7 @@ namespace Peltafen.Compliance.Workflows
         {
             // Candidates: unassigned jobs of the instance in the user's tenant, where the user's
             // organization is among the definition's OUs and the level check passes.
-            string doAssign = "SELECT TOP 1 jobs.Id, ous.Id, users.Id FROM dbo.Jobs as jobs"
+            string doAssign = "SELECT TOP 1 jobs.Id, users.OrganizationId, users.Id FROM dbo.Jobs as jobs"
                     + " INNER JOIN dbo.WorkflowInstances AS INS ON JOBS.WorkflowInstanceID = INS.ID "
                     + " INNER JOIN dbo.WorkflowDefinitions AS DEF ON INS.WorkflowDefinitionId = DEF.Id "
                     + " INNER JOIN dbo.Users as users on users.Id = @userId "
