@@ -896,8 +896,7 @@ namespace Peltafen.Compliance.Documents
                            && ((from duu in _userDocumentTypeRepository.GetAll() where duu.DocumentTypeId == input.OrganizationUnit && duu.UserId == user.User.Id select duu).Any())
                            select new UserDocumentTypeDto { Id = us.UserId, Name = us.Name != null ? us.Name : null, Surname = us.Surname != null ? us.Surname : null, FullName = us.FullName != null ? us.FullName : null, EmailAddress = us.EmailAddress != null ? us.EmailAddress : null, OrganizationUnitId = user.Name != null ? (long?)user.User.OrganizationUnitId : null, OrganizationUnitName = us.OUName};
 
-            DocumentType docType = await _documentTypeRepository.GetAsync((long)input.OrganizationUnit);
-            if (!userList.Any() && docType.UserId.HasValue)
+            if (!userList.Any() && await _documentTypeRepository.GetAsync((long)input.OrganizationUnit) is { UserId: not null } docType)
             {
                 var targetUser = await UserManager.GetUserOrNullAsync(new UserIdentifier(AbpSession.TenantId,(long) docType.UserId));
                 var userto = from user in
