@@ -101,8 +101,8 @@ namespace Peltafen.Compliance.Auditing
                 .Concat(typeof(Compliance.Authorization.Accounts.Dto.IsTenantAvailableInput).Assembly.GetTypes())
                 .Select(t =>
                     {
-                        var rons = t.GetCustomAttributes(typeof(RemoteServiceAttribute)).FirstOrDefault();
-                        if (rons != null)
+                        var remoteServiceAttribute = t.GetCustomAttributes(typeof(RemoteServiceAttribute)).FirstOrDefault();
+                        if (remoteServiceAttribute != null)
                         {
                             return new
                             {

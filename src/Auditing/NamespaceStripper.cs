@@ -12,9 +12,9 @@ namespace Peltafen.Compliance.Auditing
         /// </summary>
         public string StripNameSpace(string serviceName)
         {
-            string[] d = { "Appservice", "Proxy" };
+            string[] ignoredSegments = { "Appservice", "Proxy" };
             // The comparison is case-sensitive, so "AppService" is not excluded.
-            return serviceName.Split(".").Last(x => x.All(c => !char.IsDigit(c)) && !d.Contains(x));
+            return serviceName.Split(".").Last(x => x.All(c => !char.IsDigit(c)) && !ignoredSegments.Contains(x));
         }
     }
 }

@@ -24,10 +24,10 @@ namespace Peltafen.Compliance.Logging
         public GetLatestWebLogsOutput GetLatestWebLogs()
         {
             string latestWebLogLines;
-            var logFileName = GetLatestLogFile();
+            var logFile = GetLatestLogFile();
             // FileShare.ReadWrite lets the file be opened while the logger still holds it for
             // writing.
-            using (var stream = System.IO.File.Open(logFileName.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var stream = System.IO.File.Open(logFile.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using var reader = new StreamReader(stream, Encoding.UTF8);
                 const int maxLines = 10000;
@@ -83,11 +83,11 @@ namespace Peltafen.Compliance.Logging
         {
             var logFolderPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory ?? throw new InvalidOperationException(), "Logs");
             var logDirectory = new DirectoryInfo(logFolderPath);
-            var logFileName = logDirectory
+            var logFile = logDirectory
                 .GetFiles("*")
                 .OrderByDescending(f => f.LastWriteTime)
                 .First();
-            return logFileName;
+            return logFile;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Peltafen.Compliance.Grids.Exporting
 	public class GridConfigListExcelExporter : NpoiExcelExporterBase, IGridConfigListExcelExporter
 	{
 
-		public FileDto ExportToFile(List<GridConfigListDto> gridConfigDto)
+		public FileDto ExportToFile(List<GridConfigListDto> gridConfigListDtos)
 		{
 			var file = CreateExcelPackage(
 				"GridConfigList.xlsx",
@@ -27,7 +27,7 @@ namespace Peltafen.Compliance.Grids.Exporting
                         );
 
                     AddObjects(
-						sheet, gridConfigDto,
+						sheet, gridConfigListDtos,
                         _ => _.Name,
                         _ => _.ShareWithTenant,
                         _ => _.Description,

@@ -9,6 +9,6 @@ namespace Peltafen.Compliance.Grids.Exporting
         /// <summary>
         /// Exports the given grid configuration rows into a single file.
         /// </summary>
-        FileDto ExportToFile(List<GridConfigListDto> personListDtos);
+        FileDto ExportToFile(List<GridConfigListDto> gridConfigListDtos);
     }
 }
