@@ -864,10 +864,10 @@ namespace Peltafen.Compliance.Organizations
                 levels.OrderBy(ou => ou.Name)
                 .Select(ou =>
                 {
-                    var LevelDto = ObjectMapper.Map<LevelDto>(ou);
+                    var levelDto = ObjectMapper.Map<LevelDto>(ou);
 
 
-                    return LevelDto;
+                    return levelDto;
                 }).ToList()
             );
         }
@@ -893,10 +893,10 @@ namespace Peltafen.Compliance.Organizations
                     levels
                         .Select(up =>
                         {
-                            var LevelDto = ObjectMapper.Map<LevelDto>(up);
+                            var levelDto = ObjectMapper.Map<LevelDto>(up);
 
 
-                            return LevelDto;
+                            return levelDto;
                         }).ToList()
                 );
         }
@@ -929,7 +929,7 @@ namespace Peltafen.Compliance.Organizations
             var organizationUnitDetails = await _organizationUnitDetailsRepository.GetAll().Where(w => w.LevelId == input.Id).ToListAsync();
             foreach (var organizationUnitDetail in organizationUnitDetails)
             {
-                var ou = await _organizationUnitManager.FindByIdAsync((long)organizationUnitDetail.OrganizationUnitId);
+                var ou = await _organizationUnitManager.FindByIdAsync(organizationUnitDetail.OrganizationUnitId);
 
                 if (ou != null)
                 {
