@@ -27,8 +27,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
         /// </summary>
         public List<string> GetAllAllowedInputTypeNames()
         {
-            List<string> ss = _dynamicEntityPropertyDefinitionManager.GetAllAllowedInputTypeNames();
-            return ss;
+            return _dynamicEntityPropertyDefinitionManager.GetAllAllowedInputTypeNames();
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Peltafen.Compliance.DynamicEntityProperties
         /// </summary>
         public List<string> GetAllEntities()
         {
-            var ss = _dynamicEntityPropertyDefinitionManager.GetAllEntities();
-            return ss;
+            return _dynamicEntityPropertyDefinitionManager.GetAllEntities();
         }
     }
 }

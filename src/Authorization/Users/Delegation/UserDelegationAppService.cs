@@ -51,7 +51,7 @@ namespace Peltafen.Compliance.Authorization.Users.Delegation
 
         public async Task DelegateNewUser(CreateUserDelegationDto input)
         {
-            var userDelegation = await _userDelegationManager.CreateAsync(
+            await _userDelegationManager.CreateAsync(
                 AbpSession.ToUserIdentifier(),
                 input.ToUserIdentifier(),
                 input.TenantId,

@@ -5,8 +5,6 @@ using Peltafen.Compliance.Authorization.Users.Dto;
 using System.Linq;
 using Abp.Extensions;
 using Abp.Authorization.Users;
-using Abp.Authorization;
-using Peltafen.Compliance.Authorization.Roles;
 
 namespace Peltafen.Compliance.Authorization.Users.Exporting
 {
@@ -80,12 +78,6 @@ namespace Peltafen.Compliance.Authorization.Users.Exporting
         #endregion maintenance zone
         public FileDto ExportToFile(List<UserListDto> userListDtos)
         {
-            var ListaRoles = new List<Role>();
-            var RolPermisos = "";
-            var ListaPermisos = new List<Permission>();
-            var NombrePermiso = "";
-
-
             return CreateExcelPackage(
                     "UsersExportList.xlsx",
                     excelPackage =>
