@@ -60,18 +60,18 @@ namespace Peltafen.Compliance.Data.Capture
             var data = System.Text.Json.JsonDocument.Parse(json);
             Guid configId;
 
-            if (!data.RootElement.TryGetProperty(nameof(ImportConfigurationApiArrayData.ConfigurationId), out System.Text.Json.JsonElement configIdContainer) || !configIdContainer.TryGetGuid(out configId))
+            if (!data.RootElement.TryGetProperty(nameof(ImportConfigurationApiArrayData.ConfigurationId), out System.Text.Json.JsonElement configIdElement) || !configIdElement.TryGetGuid(out configId))
                 throw new UserFriendlyException(Texts.FileManager.ImportFailedMessage);
 
-            ImportConfigurationApi configurationApiContainer = await _importConfigurationApiRepository.FirstOrDefaultAsync(x => x.ConfigurationID == ((Guid?)configId).GetValueOrDefault());
+            ImportConfigurationApi configurationApi = await _importConfigurationApiRepository.FirstOrDefaultAsync(x => x.ConfigurationID == configId);
 
-            if (configurationApiContainer == null)
+            if (configurationApi == null)
                 throw new UserFriendlyException(Texts.FileManager.ImportFailedMessage);
 
             // The stored configuration names the target repository and holds the import settings
             // as JSON.
-            Repository repository = new RepositoryContext().Fetch(configurationApiContainer.RepositoryID);
-            ApiImportConfiguration configuration = System.Text.Json.JsonSerializer.Deserialize<ApiImportConfiguration>(configurationApiContainer.Configuration);
+            Repository repository = new RepositoryContext().Fetch(configurationApi.RepositoryID);
+            ApiImportConfiguration configuration = System.Text.Json.JsonSerializer.Deserialize<ApiImportConfiguration>(configurationApi.Configuration);
 
             // The import runs for the current session's tenant with the injected event bus.
             await configuration.ImportAsync(repository, json, AbpSession.TenantId, EventBus);

@@ -5,7 +5,6 @@ using Abp.Domain.Uow;
 using Abp.Localization;
 using Abp.MultiTenancy;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Transactions;
@@ -27,15 +26,11 @@ namespace Peltafen.Compliance.Data.Capture
 
         public override async Task ExecuteAsync(ImportServiceArgs args)
         {
-            var message = "Started";
-            var details = string.Empty;
             IUnitOfWorkCompleteHandle completeUow;
             IDisposable disposable;
 
-            var sw = Stopwatch.StartNew();
-
             using (var ms = new MemoryStream())
-            using (var sw2 = new StreamWriter(ms))
+            using (var logWriter = new StreamWriter(ms))
             {
                 try
                 {
@@ -54,7 +49,7 @@ namespace Peltafen.Compliance.Data.Capture
                         // import.
                         try
                         {
-                            await sw2.WriteLineAsync($"{localJobExecutionStarted} at: [{DateTime.Now.ToString("G")}]");
+                            await logWriter.WriteLineAsync($"{localJobExecutionStarted} at: [{DateTime.Now.ToString("G")}]");
                         }
                         catch (Exception ex)
                         {
@@ -66,19 +61,19 @@ namespace Peltafen.Compliance.Data.Capture
                             var jobLauncher = LocalIocManager.Resolve<ImportServiceJobLauncher>();                            
 
                             foreach (var inputFileException in jobLauncher.ImportFile(args))
-                                await sw2.WriteLineAsync($"{localJobDataQualityProblem} {inputFileException.Message}");
+                                await logWriter.WriteLineAsync($"{localJobDataQualityProblem} {inputFileException.Message}");
 
-                            await sw2.WriteLineAsync($"{localJobExecutionSucess} at: [{DateTime.Now.ToString("G")}]");
+                            await logWriter.WriteLineAsync($"{localJobExecutionSucess} at: [{DateTime.Now.ToString("G")}]");
                         }
                         catch (ConfigurationException ex)
                         {
                             Logger.Error(ex.ToString(), ex);
-                            await sw2.WriteLineAsync($"{localJobExecutionError} {ex.ToLogString()}");
+                            await logWriter.WriteLineAsync($"{localJobExecutionError} {ex.ToLogString()}");
                         }
                         catch (PeltafenComplianceException ex)
                         {
                             Logger.Error(ex.ToString(), ex);
-                            await sw2.WriteLineAsync($"{localJobDataQualityProblem} {ex.ToLogString()}");
+                            await logWriter.WriteLineAsync($"{localJobDataQualityProblem} {ex.ToLogString()}");
                         }
                         catch (Exception ex)
                         {
@@ -90,17 +85,13 @@ namespace Peltafen.Compliance.Data.Capture
                         }
                     }
 
-                    sw.Stop();
-
-                    message = $"[{TaskName}] execution successful. Took {sw.Elapsed.ToString(@"hh\:mm\:ss", System.Globalization.CultureInfo.InvariantCulture)}";
-
                     // Saving the log is best effort; any failure here is swallowed so a successful
                     // import is not reported as failed.
                     try
                     {
                         // Flush before ToArray, or buffered lines written by the StreamWriter
                         // would be missing from the log.
-                        sw2.Flush();
+                        logWriter.Flush();
 
                         ms.Position = 0;
 
@@ -108,7 +99,7 @@ namespace Peltafen.Compliance.Data.Capture
                         // names unique for runs in the same second.
                         var id = Guid.NewGuid();
 
-                        var br = new BinaryObject_Tenant(new BinaryObject(args.TenantId, ms.ToArray(), $"DataImportProcess [{args.ImportConfigurationId}] [{args.FileName}] at [{DateTime.Now.ToString("G")}] <{id}>.txt")
+                        var binaryObject = new BinaryObject_Tenant(new BinaryObject(args.TenantId, ms.ToArray(), $"DataImportProcess [{args.ImportConfigurationId}] [{args.FileName}] at [{DateTime.Now.ToString("G")}] <{id}>.txt")
                         {
                             Id = id
                         });
@@ -116,7 +107,7 @@ namespace Peltafen.Compliance.Data.Capture
                         using (completeUow = UnitOfWorkManager.Begin(TransactionScopeOption.RequiresNew))
                         using (disposable = CurrentUnitOfWork.SetTenantId(args.TenantId))
                         {
-                            await BinaryObjectManager.SaveAsync(br);
+                            await BinaryObjectManager.SaveAsync(binaryObject);
                             completeUow.Complete();
                         }                   
                     }
@@ -124,9 +115,6 @@ namespace Peltafen.Compliance.Data.Capture
                 }
                 catch (Exception ex)
                 {
-                    sw.Stop();
-
-                    message = $"[{TaskName}] execution failed. Took {sw.Elapsed.ToString(@"hh\:mm\:ss", System.Globalization.CultureInfo.InvariantCulture)}";
                     Logger.Error(ex.ToString(), ex);
 
                     throw;
