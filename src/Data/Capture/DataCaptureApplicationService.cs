@@ -754,7 +754,7 @@ namespace Peltafen.Compliance.Data.Capture
                         if (columnOptions.Error is true)
                             throw new UserFriendlyException($"Could not retrieve columns options for {column.ColumnName}_Other");
 
-                        foreach (var option in columnOptions!.ColumnOptions)
+                        foreach (var option in columnOptions.ColumnOptions)
                         {
                             // When free text is allowed, the option is offered as a prefix such as
                             // "A: ", so a value can follow it.

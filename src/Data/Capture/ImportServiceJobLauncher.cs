@@ -6,7 +6,6 @@ using Abp.Domain.Uow;
 using Abp.Extensions;
 using Abp.Localization;
 using Abp.MultiTenancy;
-using Abp.Runtime.Session;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Data.Common;
@@ -157,7 +156,7 @@ namespace Peltafen.Compliance.Data.Capture
                 if (File.Exists(Path.Combine(dataPluginImportSource, fileName)))
                 {
                     var message = dataPluginDLC.LocalizationSource.GetString("DataImportProcess.ImportProcessFor");
-                    throw new ConfigurationException(@message + " " + fileName + " " + dataPluginDLC.LocalizationSource.GetString("DataImportProcess.AlreadyInProgess"));
+                    throw new ConfigurationException(message + " " + fileName + " " + dataPluginDLC.LocalizationSource.GetString("DataImportProcess.AlreadyInProgess"));
                 }
 
                 // Moves the file from the temp directory into the import directory; a missing
@@ -198,7 +197,6 @@ namespace Peltafen.Compliance.Data.Capture
         /// </summary>
         public static void ScheduleJob(int tenantId, long userId, ImportConfiguration ic)
         {
-            IAbpSession abpSession = IocManager.Instance.Resolve<IAbpSession>();
 
             if (ic.IsRecurrent)
             {
@@ -229,7 +227,6 @@ namespace Peltafen.Compliance.Data.Capture
         /// </summary>
         public static void UnscheduleJob(int tenantId, ImportConfiguration ic)
         {
-            IAbpSession abpSession = IocManager.Instance.Resolve<IAbpSession>();
 
             if (ic.IsRecurrent)
             {

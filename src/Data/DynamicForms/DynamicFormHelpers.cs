@@ -119,7 +119,6 @@ namespace Peltafen.Compliance.Data.DynamicForms
             Culture culture = CurrentUserCulture(tenantId);
             NumberFormatInfo cultureNumberFormat = culture.GetNumberFormatInfo();
             CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-            NumberFormatInfo invariantNumberFormat = invariantCulture.NumberFormat;
 
             foreach (var control in configDto.Controls.Select(x => new { Control = x, Data = data.Data.Where(d => d.DynFormControlID == x.ID).FirstOrDefault() })
                                                       .Select(x => new FormViewControl { Config = x.Control, Data = x.Data }))

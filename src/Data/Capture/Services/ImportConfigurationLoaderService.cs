@@ -50,7 +50,7 @@ namespace Peltafen.Compliance.Data.Capture.Services
                         // on every row that uses it.
                         if (map.DefaultValue != null && !Converters.Convert(col.Type, map.DefaultValue, out _))
                         {
-                            throw new ConfigurationException(string.Format(@message, 
+                            throw new ConfigurationException(string.Format(message, 
                                 $"Repository '{importConfiguration.Repository.Name}'", 
                                 $"Column mapping for '{col.Name}'", 
                                 $"Cannot convert Default Value '{map.DefaultValue}' to '{col.Type}'"));

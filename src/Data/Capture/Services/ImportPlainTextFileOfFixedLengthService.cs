@@ -3,7 +3,6 @@ using Abp.Domain.Services;
 using Abp.Domain.Uow;
 using System;
 using Abp.Extensions;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -38,8 +37,7 @@ namespace Peltafen.Compliance.Data.Capture.Services
 
             // Data already loaded wins; otherwise the given stream is used, and the file is read
             // from disk only when both are null.
-            var data = Data;
-            var src = data;
+            var src = Data;
             if (src == null)
             {
                 var ms = fileContent;
@@ -63,8 +61,6 @@ namespace Peltafen.Compliance.Data.Capture.Services
             Debug.Assert(total > 0);
 
             var maxInputFileErrorCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-
-            var inputFileExceptions = new ConcurrentBag<InputFileException>();
 
             // One data service per worker thread, so parallel rows do not share an instance.
             var dataServicesThreadLocal = new ThreadLocal<IDataServices>(() => (IDataServices)IocManager.GetNotTransient(dataServicesType));

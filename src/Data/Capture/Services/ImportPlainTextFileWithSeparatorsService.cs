@@ -5,7 +5,6 @@ using Abp.Domain.Uow;
 using Abp.Extensions;
 using Microsoft.EntityFrameworkCore;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -34,8 +33,7 @@ namespace Peltafen.Compliance.Data.Capture.Services
 
             // Each character of the separator string is passed on as a separator.
             var seps = Configuration.DetailsLineLineSeparatorString.ToArray();
-            var data = Data;
-            var src = data;
+            var src = Data;
             if (src == null)
             {
                 var ms = fileContent;
@@ -52,8 +50,6 @@ namespace Peltafen.Compliance.Data.Capture.Services
             }
 
             var maxInputFileErrorCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-
-            var inputFileExceptions = new ConcurrentBag<InputFileException>();
 
             var dataServicesThreadLocal = new ThreadLocal<IDataServices>(() => (IDataServices)IocManager.GetNotTransient(dataServicesType));
 

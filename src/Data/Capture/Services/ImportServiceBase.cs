@@ -191,7 +191,7 @@ namespace Peltafen.Compliance.Data.Capture.Services
                             .Single(x => x.Folder == Path.GetDirectoryName(fullFileName) && x.File == Path.GetFileName(fullFileName) && x.ExecutionId == executionId)
                             .Position = lastImportedPosition;
 
-                        var qq = context.SaveChanges();
+                        context.SaveChanges();
             }
         }
     }
