@@ -157,10 +157,10 @@ namespace Peltafen.Compliance.Documents
                         where x.Key.Version == _documentDefinitionRepository.GetAll().Where(d => d.DocumentId == documentId).Max(d => d.Version)
                         select x;
 
-            List<long> answerIds = test.Select(q => q.Key.Id).ToList();
+            List<long> questionIds = test.Select(q => q.Key.Id).ToList();
 
             var answers = from ans in _testAnswersRepository.GetAll()
-                          where answerIds.Contains(ans.DocumentTestQuestion.Id)
+                          where questionIds.Contains(ans.DocumentTestQuestion.Id)
                           select ans;
             
             var res = test.Select(s=>new DocumentTestQuestionDefinitionDto
@@ -344,7 +344,7 @@ namespace Peltafen.Compliance.Documents
                 }
                 else
                 {
-                    BinaryObject obj = await _binaryObjectManager.GetOrNullAsync((Guid)binaryObjectId);
+                    BinaryObject obj = await _binaryObjectManager.GetOrNullAsync(binaryObjectId);
                     _binaryObjectManager.Delete(obj);
 
                 }
@@ -587,7 +587,7 @@ namespace Peltafen.Compliance.Documents
 
                 if (userto.Count() == 1)
                 {
-                    await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = (long)docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
+                    await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
                 }
 
                 userList = from user in
@@ -672,20 +672,11 @@ namespace Peltafen.Compliance.Documents
 
                         if (userto.Count() == 1)
                         {
-                            await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = (long)docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
+                            await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
                         }
                     }
 
                     DocumentType documentType = await _documentTypeRepository.GetAsync(input.DocumentTypeDefinition.Id);
-
-                    UsersInputDto usersInputDto = new UsersInputDto()
-                    {
-                        Filter = "",
-                        Level = null,
-                        SuperLevel = null,
-                        OrganizationGroup = null,
-                        OrganizationUnit = documentType.Id
-                    };
 
                     if (input.IsGlobal == false)
                     {
@@ -768,18 +759,9 @@ namespace Peltafen.Compliance.Documents
 
                         if (userto.Count() == 1)
                         {
-                            await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = (long)docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
+                            await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : "" });
                         }
                     }
-
-                    UsersInputDto usersInputDto = new UsersInputDto()
-                    {
-                        Filter = "",
-                        Level = null,
-                        SuperLevel = null,
-                        OrganizationGroup = null,
-                        OrganizationUnit = documentType.Id
-                    };
 
                     if (input.IsGlobal == false)
                     {
@@ -917,7 +899,7 @@ namespace Peltafen.Compliance.Documents
 
                 if (userto.Count() == 1)
                 {
-                    await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = (long)docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : ""});
+                    await _documentDistributionLevelRepository.InsertAsync(new DocumentDistributionLevel() { DocumentTypeId = docType.Id, Name = userto.FirstOrDefault().Name != null ? userto.FirstOrDefault().Name : ""});
                 }
 
                 userList = from user in
@@ -999,11 +981,11 @@ namespace Peltafen.Compliance.Documents
 
             var count = await query.CountAsync();
 
-            var documents = await query
+            var levels = await query
                 .PageBy(input)
                 .ToListAsync();
 
-            var levelListDtos = documents.Select(u => ObjectMapper.Map<LevelDto>(u)).ToList();
+            var levelListDtos = levels.Select(u => ObjectMapper.Map<LevelDto>(u)).ToList();
 
             return new PagedResultDto<LevelDto>(
                 count,

@@ -9,13 +9,13 @@ namespace Peltafen.Compliance.Documents
     public partial class DocumentsJob
     {
         private readonly IDbContextProvider<ComplianceDbContext> _dbContextProvider;
-        private readonly IAppNotifier notificationScript;
+        private readonly IAppNotifier _appNotifier;
 
         public DocumentsJob(AbpAsyncTimer timer, IDbContextProvider<ComplianceDbContext> dbContextProvider, IAppNotifier appNotifier)
             : base(timer)
         {
             _dbContextProvider = dbContextProvider;
-            notificationScript = appNotifier;
+            _appNotifier = appNotifier;
             Timer.Period = (int)TimeSpan.FromDays(1).TotalMilliseconds;
         }
 

@@ -34,7 +34,7 @@ namespace Peltafen.Compliance.Documents
                     });
             // Alerts go out one document at a time, each with the file attached.
             foreach (var item in notifiers)
-                await notificationScript.NotifyOf(item.publishers, AppNotificationNames.Reader, item.reader,
+                await _appNotifier.NotifyOf(item.publishers, AppNotificationNames.Reader, item.reader,
                     NotificationText.New_Document_by(item.item.Created, item.item.Edited),
                     new Compliance.Dto.FileDto[] { new Compliance.Dto.FileDto(item.item.FileName, item.item.FileContent) });
         }
