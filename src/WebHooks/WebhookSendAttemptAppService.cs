@@ -41,15 +41,15 @@ namespace Peltafen.Compliance.WebHooks
 
             // A null result from the store is replaced by an empty page, so the mapper never
             // receives null.
-            IPagedResult<WebhookSendAttempt> webhookSendAttemptsCount = new PagedResultDto<WebhookSendAttempt>();
+            IPagedResult<WebhookSendAttempt> webhookSendAttemptsPage = new PagedResultDto<WebhookSendAttempt>();
 
             if (webhookSendAttemptFiltered != null)
             {
-                webhookSendAttemptsCount = webhookSendAttemptFiltered;
+                webhookSendAttemptsPage = webhookSendAttemptFiltered;
             }
 
             var webhookSendAttempts =
-                ObjectMapper.Map<PagedResultDto<GetAllSendAttemptsOutput>>(webhookSendAttemptsCount);
+                ObjectMapper.Map<PagedResultDto<GetAllSendAttemptsOutput>>(webhookSendAttemptsPage);
 
             return webhookSendAttempts;
         }

@@ -59,7 +59,7 @@ namespace Peltafen.Compliance.Workflows
 
         public WorkflowApplicationService(
              IWebHostEnvironment hostingEnvironment,
-             ITempFileCacheManager tempFileChangeManager,
+             ITempFileCacheManager tempFileCacheManager,
              IDbContextProvider<ComplianceDbContext> dbContextProvider,
              UserManager userManager,
              IRepository<OrganizationUnit, long> organizationUnitRepository,
@@ -88,7 +88,7 @@ namespace Peltafen.Compliance.Workflows
             _jobRepository = jobRepository;
             _workflowService = workflowService;
             _workflowInstanceRepository = workflowInstanceRepository;
-            _tempFileCacheManager = tempFileChangeManager;
+            _tempFileCacheManager = tempFileCacheManager;
             _hostingEnvironment = hostingEnvironment;
         }
         [HttpPost]
@@ -901,7 +901,7 @@ namespace Peltafen.Compliance.Workflows
                                                                 .Where(c => c.OrganizationUnitId == organizationUnitId)
                                                                 .Select(x => x.UserId);
 
-                var ChoiceTargetOUUsers = new ChoiceTargetOUUsers()
+                var choiceTargetOUUsers = new ChoiceTargetOUUsers()
                 {
                     OUName = ou.DisplayName,
                     Users = await _dbContextProvider.GetDbContextAsync().Result.Set<User>()
@@ -913,7 +913,7 @@ namespace Peltafen.Compliance.Workflows
                                                     })
                                                     .ToListAsync()
                 };
-                return ChoiceTargetOUUsers;
+                return choiceTargetOUUsers;
             }
 
         }

@@ -295,7 +295,7 @@ namespace Peltafen.Compliance.Workflows
                 dbapi.WorkflowInstances.Add(instance);
 
                 if (startInfo.Attachment != null)
-                    dbapi.DtoAblyFileAttachments.Add(startInfo.Attachment);
+                    dbapi.FileAttachments.Add(startInfo.Attachment);
 
                 // instance.Id is read before SaveChanges, so it holds whatever value the entity
                 // has before it is persisted.

@@ -48,7 +48,7 @@ namespace Peltafen.Compliance.Data.Query
 
         public DbSet<WorkflowInstance> WorkflowInstances => DbContext.WorkflowInstances;
 
-        public DbSet<FileAttachment> DtoAblyFileAttachments => DbContext.FileAttachments;
+        public DbSet<FileAttachment> FileAttachments => DbContext.FileAttachments;
 
         public DbSet<RequestedStepAttachment> RequestedStepAttachments => DbContext.RequestedStepAttachments;
 
