@@ -468,8 +468,6 @@ namespace Peltafen.Compliance.Workflows
                                                               c.TenantId == tenantId)
                                                   .FirstOrDefaultAsync();
 
-                    var instanceDto = instance.MapTo<WorkflowInstanceDto>();
-
                     var jobs = await this._dbContextProvider.GetDbContextAsync().Result.Set<Job>()
                                      .Where(c => instance.Id == c.WorkflowInstanceID &&
                                                  c.TenantId == tenantId)

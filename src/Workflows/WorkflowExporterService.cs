@@ -10,7 +10,6 @@ using iText.Layout.Element;
 using iText.Layout.Properties;
 using iText.Kernel.Colors;
 using iText.Kernel.Font;
-using iText.Kernel.Geom;
 using iText.Kernel.Pdf;
 using iText.Kernel.Pdf.Canvas;
 using iText.Kernel.Events;
@@ -173,9 +172,7 @@ namespace Peltafen.Compliance.Workflows
                 PdfDocumentEvent docEvent = (PdfDocumentEvent)currentEvent;
                 PdfCanvas canvas = new PdfCanvas(docEvent.GetPage().NewContentStreamAfter(),
                     docEvent.GetPage().GetResources(), docEvent.GetDocument());
-                // area is read but not used; the footer position is fixed at (300, 30) points from
-                // the bottom-left corner.
-                Rectangle area = docEvent.GetPage().GetPageSize();
+                // The footer position is fixed at (300, 30) points from the bottom-left corner.
                 canvas.BeginText()
                     .SetFontAndSize(PdfFontFactory.CreateFont(StandardFonts.TIMES_ROMAN), 11)
                     .MoveText(300, 30)

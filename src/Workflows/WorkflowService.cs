@@ -630,7 +630,6 @@ namespace Peltafen.Compliance.Workflows
         {
             var cntx = GetContext();
             var instance = await GetContext().WorkflowInstances.Where(wi => wi.Id == backInfo.InstanceId).SingleOrDefaultAsync();
-            var tenantId = GetCurrentTenantId();
 
             var fromJob = await cntx.Jobs.Where(j => j.WorkflowInstanceID == instance.Id && j.Id == backInfo.FromJobId).SingleOrDefaultAsync();
 
@@ -917,7 +916,6 @@ namespace Peltafen.Compliance.Workflows
             }
             if (IsTenancyFilterEnabled)
             {
-                var user = this.GetContext().Users.Where(u => u.Id == userId).FirstOrDefault();
                 // TOP 1 makes the count 0 or 1, so a single row is enough to assign.
                 retval = result.Count == 1;
                 if (retval)
