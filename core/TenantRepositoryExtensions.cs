@@ -106,11 +106,6 @@ namespace Peltafen.Compliance
             return entity.TenantId;
         }
 
-        public static Task<T> FirstOrDefaultAsyncWithTask<T>(this IQueryable<T> query)
-        {
-            return query.FirstOrDefaultAsync();
-        }
-
         public static PersonDto2 MapPersonDto2(this Person person, IObjectMapper objectMapper)
         {
             return objectMapper.Map<PersonDto2>(person);

@@ -476,7 +476,7 @@ namespace Peltafen.Compliance.People
                 Descriptive descriptive;
                 long descriptiveId;
 
-                var query_res = await query.FirstOrDefaultAsyncWithTask();
+                var query_res = await query.FirstOrDefaultAsync();
                 if (query_res != null)
                 {
                     descriptiveId = query_res.doc.DefinedDocumentId;
@@ -780,7 +780,7 @@ namespace Peltafen.Compliance.People
                 long descriptiveId;
 
 
-                var query_res = await query.FirstOrDefaultAsyncWithTask();
+                var query_res = await query.FirstOrDefaultAsync();
                 if (query_res != null)
                 {
                     descriptiveId = query_res.doc.DomicilioTypeId;
@@ -1436,7 +1436,7 @@ namespace Peltafen.Compliance.People
 
                 PersonActividad actividad;
 
-                var query_res = await query.FirstOrDefaultAsyncWithTask();
+                var query_res = await query.FirstOrDefaultAsync();
                 if (query_res != null)
                 {
                     actividad = query_res.doc;
@@ -1811,7 +1811,7 @@ namespace Peltafen.Compliance.People
                                  select new { sith, dd, queryTradeResult, supplierId, supplierTenantId };
 
                 var supplier = SupplierRepository.GetAll().FirstOrDefault(x => x.Id == input.Id);
-                var eftResults = await queryTrade.FirstOrDefaultAsyncWithTask();
+                var eftResults = await queryTrade.FirstOrDefaultAsync();
 
 
                 var dto = new SupplierDto
@@ -1833,7 +1833,7 @@ namespace Peltafen.Compliance.People
                     dto.SupplierSucursalId = suppliersSucursals.Select(x => x.SucursalId.ToString()).ToArray();
                 }
 
-                var trade = await queryTrade.FirstOrDefaultAsyncWithTask();
+                var trade = await queryTrade.FirstOrDefaultAsync();
                 if (trade != null) { dto.TradeHistoryResult = trade.queryTradeResult; }
                 var viewer = await GetPersonViewer(supplier.PersonId.Value);
                 dto.IdentificationTypeName = viewer.IdentificationName;
@@ -1997,7 +1997,7 @@ namespace Peltafen.Compliance.People
                                    resultIdValue = net_request
                                };
 
-                var result = (await queryDdp.FirstOrDefaultAsyncWithTask()).result;
+                var result = (await queryDdp.FirstOrDefaultAsync()).result;
 
                 var negationDocument = result.StateDocumentNegation;
                 var negationDocumentData = await DynamicFormHelpers.GetMemberFileDataAsync(negationDocument, negationDocument.FileData);
@@ -2129,7 +2129,7 @@ namespace Peltafen.Compliance.People
 
                 Peltafen.Compliance.People.Suppliers.SupplierBankAccount account;
 
-                var query_res = await query.FirstOrDefaultAsyncWithTask();
+                var query_res = await query.FirstOrDefaultAsync();
                 if (query_res != null)
                 {
                     account = query_res.doc;
@@ -2297,7 +2297,7 @@ namespace Peltafen.Compliance.People
                 long descriptiveId;
 
 
-                var query_res = await query.FirstOrDefaultAsyncWithTask();
+                var query_res = await query.FirstOrDefaultAsync();
                 if (query_res != null)
                 {
                     descriptiveId = query_res.doc.DefinedDocumentId;
