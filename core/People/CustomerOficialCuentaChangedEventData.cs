@@ -29,7 +29,7 @@ namespace Peltafen.Compliance.People
             Input = input;
             OfficialNewOrActuallyModified = input.PreviousOficialCuentaUserId == null || input.PreviousOficialCuentaUserId != input.OficialCuentaUserId;
             LastKnownModification = Clock.Now;
-            NovedonOrActualStaff = input.NovedadTime ?? DateTime.MinValue;
+            NovedadTime = input.NovedadTime ?? DateTime.MinValue;
         }
 
         public int TenantId { get; }
@@ -42,9 +42,9 @@ namespace Peltafen.Compliance.People
         public bool OfficialNewOrActuallyModified { get; }
 
         /// <summary>
-        /// When the change is in force (the staff's novelty); without one, it is the officer in force.
+        /// When the change is in force; without one, it is the officer in force.
         /// </summary>
-        public DateTime NovedonOrActualStaff { get; }
+        public DateTime NovedadTime { get; }
 
         public DateTime LastKnownModification { get; }
     }

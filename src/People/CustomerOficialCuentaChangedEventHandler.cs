@@ -20,9 +20,9 @@ namespace Peltafen.Compliance.People
         [UnitOfWork]
         public void HandleEvent(CustomerOficialCuentaChangedEventData eventData)
         {
-            // Acts only when the officer is new or actually changed and the staff value is earlier
+            // Acts only when the officer is new or actually changed and its novedad time is earlier
             // than the last known modification; the change joins the caller's unit of work.
-            if (eventData.OfficialNewOrActuallyModified && (eventData.NovedonOrActualStaff < eventData.LastKnownModification))
+            if (eventData.OfficialNewOrActuallyModified && (eventData.NovedadTime < eventData.LastKnownModification))
             {
                 using (var uow = UnitOfWorkManager.Begin())
                 {

@@ -136,7 +136,7 @@ namespace Peltafen.Compliance.People
 
             }
 
-            var processState = input.Approved ? DueDilligenceStepState.Approved : DueDilligenceStepState.Waiting;
+            var stepState = input.Approved ? DueDilligenceStepState.Approved : DueDilligenceStepState.Waiting;
 
             var ddStepLastSequence = await _ddpStepReposiory.GetAll().Where(x => x.DueDilligenceProcessId == process.Id).OrderByDescending(x => x.Sequence).Select(x => x.Sequence).FirstOrDefaultAsync();
 
@@ -145,7 +145,7 @@ namespace Peltafen.Compliance.People
                 TenantId = tenantId,
                 DueDilligenceProcessId = process.Id,
                 Time = DateTimeOffset.Now,
-                State = processState,
+                State = stepState,
                 ApproverUserId = AbpSession.UserId.Value,
                 Sequence = ddStepLastSequence + 1,
                 Observations = input.Observations

@@ -933,8 +933,8 @@ namespace Peltafen.Compliance.People
             }
             else
             {
-                var descriptive = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id.Value);
-                ObjectMapper.Map(input, descriptive);
+                var identificationType = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id.Value);
+                ObjectMapper.Map(input, identificationType);
             }
 
 
@@ -948,7 +948,7 @@ namespace Peltafen.Compliance.People
         public async Task DeleteIdentificationType(EntityDto<long> input)
         {
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
-            var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
+            var identificationType = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
 
             var dta = (from dt in _dynamicEntityPropertyRepository.GetAll().Where(x => x.TenantId == tenantId)
                        join dt1 in _dynamicPropertyRepository.GetAll().Where(x => x.TenantId == tenantId) on dt.DynamicPropertyId equals dt1.Id
@@ -956,9 +956,9 @@ namespace Peltafen.Compliance.People
                        join dt3 in _dynamicItemValueRepository.GetAll().Where(x => x.TenantId == tenantId) on dt2.Value equals dt3.Id.ToString()
                        select dt3).ToArray();
 
-            if (dta.Where(x => x.Value == descriptiveGrid.Id.ToString()).ToArray().Length == 0)
+            if (dta.Where(x => x.Value == identificationType.Id.ToString()).ToArray().Length == 0)
             {
-                await IdentificationTypeRepository.DeleteAsync(descriptiveGrid);
+                await IdentificationTypeRepository.DeleteAsync(identificationType);
             }
             else
             {
@@ -1017,9 +1017,9 @@ namespace Peltafen.Compliance.People
             int tenantId = CurrentUnitOfWork.GetTenantId().Value;
             using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
             {
-                var descriptiveGrid = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
+                var identificationType = await IdentificationTypeRepository.FirstOrDefaultAsync(input.Id);
 
-                descriptiveGrid.IsDeleted = false;
+                identificationType.IsDeleted = false;
             }
 
         }
@@ -1566,7 +1566,7 @@ namespace Peltafen.Compliance.People
             var user = await UserManager.GetUserByIdAsync(AbpSession.UserId.Value);
             var person = await PersonRepository.FirstOrDefaultAsync(x => x.TenantId == input.PersonIdTenantId && x.Id == input.PersonId);
             var personFormData = await DynamicFormHelpers.GetDynFormDataAsync(person);
-            var spbe = user.UserType == UserType.ExternalTorlaBex;
+            var isExternalUser = user.UserType == UserType.ExternalTorlaBex;
 
             // Setting DocumentNumber for Person
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
@@ -1603,7 +1603,7 @@ namespace Peltafen.Compliance.People
                     supplier.IsFromIntranet = true;
                 }
 
-                supplier.EbankAltaTenantId = spbe ? 1 : supplier.EbankAltaTenantId;
+                supplier.EbankAltaTenantId = isExternalUser ? 1 : supplier.EbankAltaTenantId;
                 tenantId = supplier.EbankAltaTenantId.Value;
 
                 #region set sucursal from Person
@@ -1688,8 +1688,8 @@ namespace Peltafen.Compliance.People
                     supplierRelated.LastModifierUserId = input.LastModifierUserId;
                     supplierRelated.EbankAltaTenantId = input.EbankAltaTenantId;
 
-                    var customerRelatedDynFormData = await DynamicFormHelpers.GetDynFormDataAsync<Peltafen.Compliance.People.Suppliers.Supplier>(supplierRelated);
-                    customerRelatedDynFormData.SetStringValue("ClientType", supplier.DynamicFormData.GetStringValue("ClientType"));
+                    var supplierRelatedDynFormData = await DynamicFormHelpers.GetDynFormDataAsync<Peltafen.Compliance.People.Suppliers.Supplier>(supplierRelated);
+                    supplierRelatedDynFormData.SetStringValue("ClientType", supplier.DynamicFormData.GetStringValue("ClientType"));
 
 
                     supplier.Company = TenantManager.Tenants.FirstOrDefault(x => x.Id == supplierRelated.CompanyId);
@@ -1697,10 +1697,10 @@ namespace Peltafen.Compliance.People
                     supplierRelated.Company = supplier.Company;
                     supplierRelated.DynamicFormData = supplier.Company.DynFormData;
 
-                    var customerRelatedv = await DynamicFormHelpers.ValidateDynamicFormAsync(supplierRelated);
-                    if (!customerRelatedv.success)
+                    var supplierRelatedv = await DynamicFormHelpers.ValidateDynamicFormAsync(supplierRelated);
+                    if (!supplierRelatedv.success)
                     {
-                        throw new UserFriendlyException(customerRelatedv.validationError, customerRelatedv.validationError, BindInvalidErrors(customerRelatedv.validationResults));
+                        throw new UserFriendlyException(supplierRelatedv.validationError, supplierRelatedv.validationError, BindInvalidErrors(supplierRelatedv.validationResults));
                     }
                     await SupplierRepository.UpdateAsync(supplierRelated);
                 }
@@ -2561,7 +2561,7 @@ namespace Peltafen.Compliance.People
                 var sucursal = await CustomerRepository.GetAll().Where(x => x.TenantId == input.CustomerIdTenantId && x.Id == input.CustomerId).Select(x => (int)x.SucursalId).FirstOrDefaultAsync();
                 var customer = await db.Customers.FirstOrDefaultAsync(x => x.Id == input.CustomerId && x.TenantId == input.CustomerIdTenantId);
                 
-                var y = default(CustomerKycResultDto);
+                var kycResult = default(CustomerKycResultDto);
                 var results = new List<CustomerKycResultDto>(); 
                 var dto = new CustomerKycDto();
 
@@ -2569,7 +2569,7 @@ namespace Peltafen.Compliance.People
                 {
                     dto = ObjectMapper.Map<CustomerKycDto>(x.cust);
                     
-                        y = new CustomerKycResultDto
+                        kycResult = new CustomerKycResultDto
                                 {
                                     CommentList = await db.CommentAndStatusCustomerKyc.Where(c => c.CustomerKycId == x.cust.Id).ToArrayAsync(),
                                     CustomerKyc = dto,
@@ -2579,7 +2579,7 @@ namespace Peltafen.Compliance.People
                                     SucursalName = (await DynamicFormHelpers.GetDynFormDataAsync(await SucursalRepository.FirstOrDefaultAsync(sucursal))).GetStringValue("Name1")
                                 };
                     
-                    results.Add(y);
+                    results.Add(kycResult);
                 }
                 
                 

@@ -214,7 +214,7 @@ namespace Peltafen.Compliance.People.Customers
                             {
                                 // The identification types from up to three document levels are
                                 // concatenated, and a missing level adds nothing.
-                                var commentCell = CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault() + (from d in corporateStructure.DocumentsLevel2 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault() + (from d in corporateStructure.DocumentsLevel3 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault());
+                                var identificationTypeCell = CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault() + (from d in corporateStructure.DocumentsLevel2 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault() + (from d in corporateStructure.DocumentsLevel3 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationType + " ").FirstOrDefault());
                                 // When level 1 is the person, only the level 1 identification
                                 // number is shown and the capacity comes from level 2. Otherwise
                                 // the numbers from all three levels are joined.
@@ -222,9 +222,9 @@ namespace Peltafen.Compliance.People.Customers
                                 {
                                     if (!String.IsNullOrEmpty(corporateStructure.IdentificationType))
                                     {
-                                        commentCell.Add(CreateDataParagraph(corporateStructure.IdentificationType));
+                                        identificationTypeCell.Add(CreateDataParagraph(corporateStructure.IdentificationType));
                                     }
-                                    table.AddCell(commentCell);
+                                    table.AddCell(identificationTypeCell);
                                     table.AddCell(CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationNumber).FirstOrDefault()));
                                     table.AddCell(CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault() + " " + (from d in corporateStructure.DocumentsLevel2 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault() + " " + (from d in corporateStructure.DocumentsLevel3 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault()));
                                     table.AddCell(CreateTableCell(corporateStructure.CapacityOrJurisdictionLevel2));
@@ -234,9 +234,9 @@ namespace Peltafen.Compliance.People.Customers
                                 {
                                     if (!String.IsNullOrEmpty(corporateStructure.IdentificationType))
                                     {
-                                        commentCell.Add(CreateDataParagraph(corporateStructure.IdentificationType));
+                                        identificationTypeCell.Add(CreateDataParagraph(corporateStructure.IdentificationType));
                                     }
-                                    table.AddCell(commentCell);
+                                    table.AddCell(identificationTypeCell);
                                     table.AddCell(CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationNumber).FirstOrDefault() + (from d in corporateStructure.DocumentsLevel2 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationNumber).FirstOrDefault() + (from d in corporateStructure.DocumentsLevel3 where d.IndividualId == corporateStructure.PersonIndividualId select d.IdentificationNumber).FirstOrDefault()));
                                     table.AddCell(CreateTableCell((from d in corporateStructure.DocumentsLevel1 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault() + " " + (from d in corporateStructure.DocumentsLevel2 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault() + " " + (from d in corporateStructure.DocumentsLevel3 where d.IndividualId == corporateStructure.PersonIndividualId select d.Name + " " + d.Surname).FirstOrDefault()));
                                     table.AddCell(CreateTableCell(corporateStructure.CapacityOrJurisdictionLevel1));

@@ -74,17 +74,16 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
                 return;
             }
 
-            ICellStyle branco = sheet.Workbook.CreateCellStyle();
-            ICellStyle cinza = sheet.Workbook.CreateCellStyle();
+            ICellStyle evenRowStyle = sheet.Workbook.CreateCellStyle();
+            ICellStyle oddRowStyle = sheet.Workbook.CreateCellStyle();
 
-            // "branco" is filled grey and "cinza" white, the reverse of their names; even rows use
-            // branco.
-            branco.FillPattern = FillPattern.SolidForeground;
-            branco.FillBackgroundColor = IndexedColors.White.Index;
-            branco.FillForegroundColor = IndexedColors.Grey25Percent.Index;
-            cinza.FillPattern = FillPattern.SolidForeground;
-            cinza.FillBackgroundColor = IndexedColors.White.Index;
-            cinza.FillForegroundColor = IndexedColors.White.Index;
+            // Even rows are filled grey and odd rows white.
+            evenRowStyle.FillPattern = FillPattern.SolidForeground;
+            evenRowStyle.FillBackgroundColor = IndexedColors.White.Index;
+            evenRowStyle.FillForegroundColor = IndexedColors.Grey25Percent.Index;
+            oddRowStyle.FillPattern = FillPattern.SolidForeground;
+            oddRowStyle.FillBackgroundColor = IndexedColors.White.Index;
+            oddRowStyle.FillForegroundColor = IndexedColors.White.Index;
 
             for (var i = 0; i < items.Count; i++)
             {
@@ -112,7 +111,7 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
                                 // Dates get the row style with the "dd/mm/yyyy" format.
                                 cell.SetCellValue((DateTime)value);
 
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 SetCellDataFormat(cell, "dd/mm/yyyy");
 
                                 break;
@@ -120,44 +119,44 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
 
 							case string _:
                                 cell.SetCellValue((string)value);
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case int _:
                                 cell.SetCellValue((int)value);
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case short _:
                                 cell.SetCellValue((short)value);
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case long _:
                                 cell.SetCellValue((long)value);
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case double _:
                                 cell.SetCellValue((double)value);
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case decimal _:
                                 // Decimals are stored as double, and very precise values may be
                                 // rounded.
                                 cell.SetCellValue(Convert.ToDouble(value));
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case bool _:
                                 cell.SetCellValue((bool)value ? "Yes" : "No");
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							case Enum _:
                                 cell.SetCellValue(((Enum)value).ToString("G"));
-                                cell.CellStyle = branco;
+                                cell.CellStyle = evenRowStyle;
                                 break;
 
 							default:
@@ -178,56 +177,56 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
 						{
 							case null:
                                 cell.SetCellValue("");
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case DateTime _:
 							{
                                 cell.SetCellValue((DateTime)value);
 
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 SetCellDataFormat(cell, "dd/mm/yyyy");
 								break;
 							}
 
 							case string _:
                                 cell.SetCellValue((string)value);
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case int _:
                                 cell.SetCellValue((int)value);
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case short _:
                                 cell.SetCellValue((short)value);
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case long _:
                                 cell.SetCellValue((long)value);
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case double _:
                                 cell.SetCellValue((double)value);
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case decimal _:
                                 cell.SetCellValue(Convert.ToDouble(value));
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case bool _:
                                 cell.SetCellValue((bool)value ? "Yes" : "No");
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							case Enum _:
                                 cell.SetCellValue(((Enum)value).ToString("G"));
-                                cell.CellStyle = cinza;
+                                cell.CellStyle = oddRowStyle;
                                 break;
 
 							default:

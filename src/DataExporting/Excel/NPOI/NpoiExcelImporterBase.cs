@@ -20,7 +20,7 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
         protected List<TEntity> ProcessExcelFile(byte[] fileBytes, Func<ISheet, int, TEntity> processExcelRow)
         {
             // Reads the first sheet and skips row 0, which is taken as a header.
-            var entityIdList = new List<TEntity>();
+            var entities = new List<TEntity>();
 
             using (var stream = new MemoryStream(fileBytes))
             {
@@ -32,16 +32,16 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
                     // Empty rows are skipped, and rows the callback maps to null are left out.
                     if (sheet.GetRow(row) != null)
                     {
-                        var entityId = processExcelRow(sheet, row);
-                        if (entityId != null)
+                        var entity = processExcelRow(sheet, row);
+                        if (entity != null)
                         {
-                            entityIdList.Add(entityId);
+                            entities.Add(entity);
                         }
                     }
                 }
             }
 
-            return entityIdList;
+            return entities;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
         /// </summary>
         protected List<TEntity> ProcessExcelFileAtSheet(byte[] fileBytes, int sheetnumber, Func<ISheet, int, TEntity> processExcelRow)
         {
-            var entityIdList = new List<TEntity>();
+            var entities = new List<TEntity>();
 
             using (var stream = new MemoryStream(fileBytes))
             {
@@ -60,16 +60,16 @@ namespace Peltafen.Compliance.DataExporting.Excel.NPOI
                 {
                     if (sheet.GetRow(row) != null)
                     {
-                        var entityId = processExcelRow(sheet, row);
-                        if (entityId != null)
+                        var entity = processExcelRow(sheet, row);
+                        if (entity != null)
                         {
-                            entityIdList.Add(entityId);
+                            entities.Add(entity);
                         }
                     }
                 }
             }
 
-            return entityIdList;
+            return entities;
         }
     }
 }
