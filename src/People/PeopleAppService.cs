@@ -342,7 +342,7 @@ namespace Peltafen.Compliance.People
             var tenantId = input.Id.ToTenantId();
             using (var uow = UnitOfWorkManager.Begin())
             {
-                using (var _CurrentUnitOfWorkProvider = CurrentUnitOfWork.SetTenantId(tenantId))
+                using (CurrentUnitOfWork.SetTenantId(tenantId))
                 using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
                 {
                     var customer = await CustomerRepository.GetAllIncluding(x => x.Person).FirstOrDefaultAsync(x => x.Id == input.Id);
@@ -1062,7 +1062,7 @@ namespace Peltafen.Compliance.People
             var tenantId = input.Id.ToTenantId();
             using (var uow = UnitOfWorkManager.Begin())
             {
-                using (var _CurrentUnitOfWorkProvider = CurrentUnitOfWork.SetTenantId(tenantId))
+                using (CurrentUnitOfWork.SetTenantId(tenantId))
                 using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.SoftDelete))
                 {
                     var person = await PersonRepository.FirstOrDefaultAsync(x => x.Id == input.Id);
@@ -1572,8 +1572,7 @@ namespace Peltafen.Compliance.People
             input.PersonNumeroDocumentoFiscal = personFormData.GetStringValue("TaxIdNumber");
             var table = _dynamicEntityPropertyRepository.GetAll().Where(x => x.DynamicProperty.PropertyName == "Code" && x.EntityFullName == "IdentificationType").FirstOrDefault().EntityFullName;
             var cCNProvider = await DynamicFormHelpers.GetDynamicComboItemValueByTableAsync(table, input.RegisterPspId);
-            var r = input.RegisterPspId;
-            if (r != null && r.ToString() != "0")
+            if (input.RegisterPspId != null && input.RegisterPspId.ToString() != "0")
             {
                 cCNProvider = await DynamicFormHelpers.GetDynamicComboItemValueAsync(input.RegisterPspId);
             }
@@ -1928,7 +1927,7 @@ namespace Peltafen.Compliance.People
                     CancelNotes = x.re.CancelNotes,
                     CreatorUserEmail = x.userEmailAddress,
                     CreatorUserProfilePictureId = x.userProfilePictureId,
-                    CustomerId = (long)x.re.ProcessId,
+                    CustomerId = x.re.ProcessId,
                     CustomerLegalIdentityDate = x.sup != null ? x.sup.DynamicFormData.GetData<DateTime>("legalIdentityDate") : DateTime.MinValue,
                     CustomerLegalIdentityName = x.sup != null ? x.per.DynamicFormData.GetStringValue("LegalIdentityName") : null,
                     Id = x.re.Id,
@@ -2052,7 +2051,7 @@ namespace Peltafen.Compliance.People
 
                 if (result != null)
                 {
-                    externalSupplierTenantId = (int)result.TenantId;
+                    externalSupplierTenantId = result.TenantId;
                     using (CurrentUnitOfWork.SetTenantId(externalSupplierTenantId))
                     {
                         result = query.FirstOrDefault();
@@ -2463,7 +2462,7 @@ namespace Peltafen.Compliance.People
 
                 if (input.Id == null || input.Id.Value == 0)
                 {
-                    result = (long)await CustomerKycRepository.InsertOrUpdateAndGetIdAsync(input.Kyc);
+                    result = await CustomerKycRepository.InsertOrUpdateAndGetIdAsync(input.Kyc);
                     input.Id = result;
                 }
                 else
@@ -2511,7 +2510,7 @@ namespace Peltafen.Compliance.People
                             CustomerId = customer.Id
                         };
 
-                        var (contentLength, sourcePath, sourceName) = (bytes.Length, FileDtoConsts.WebUploadFolder, (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
+                        var (contentLength, sourcePath, _) = (bytes.Length, FileDtoConsts.WebUploadFolder, (await DynamicFormHelpers.GetDynFormDataAsync(customerKyc)).GetData<string>("KycFile"));
 
 
                         var member = (await DynamicFormHelpers.GetWorkerInputMemberAsync(customer)).SenderMember;
@@ -2536,7 +2535,6 @@ namespace Peltafen.Compliance.People
         [AbpAuthorize("People.Permissions.Customers.Kyc", "People.Permissions.Customers.Kyc.Edit")]
         public async Task<PagedResultDto<Peltafen.Compliance.People.Customers.CustomerKycDto>> GetCustomerKycForList(Peltafen.Compliance.People.Customers.CustomerKycListInput input)
         {
-            int tenantId = input.PersonIdTenantId;
             using (var db = ComplianceDbContextProvider.GetDbContext())
             {
                 var filteredLinks = (await CustomerKycRepository
@@ -2644,7 +2642,7 @@ namespace Peltafen.Compliance.People
                 {
                     using (var db = ComplianceDbContextProvider.GetDbContext(tenantId))
                     {
-                        using (var uww = CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.MayHaveTenant))
+                        using (CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.MayHaveTenant))
                         {
                             await PersonPrefsService.UpdateSettings("ShareHistoryOnCompaniesInTradeHistory", input.SetShareHistoryOnCompaniesInTradeHistory);
 

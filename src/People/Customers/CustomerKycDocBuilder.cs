@@ -319,7 +319,6 @@ namespace Peltafen.Compliance.People.Customers
 
                         tmpLine = tmpStr1Arr[1].Substring(0, 1).ToUpper() + tmpStr1Arr[1].Substring(1, tmpStr1Arr[1].Length - 1);
 
-                        var tmpMonth = tmpStr1Arr[1];
 
                         // The year suffix comes from DateTime.Now, not the tenant-local time. For
                         // example, 2024 gives "/24".
