@@ -84,7 +84,7 @@ namespace Peltafen.Compliance.Agent
             if (resultado)
             {
                 // With "Server=a;Failover Partner=b;Database=x;User ID=u", posicion is
-                // "Server=a;Failover Partner=b;Database=", cadena is "x" and factRec is ";User
+                // "Server=a;Failover Partner=b;Database=", cadena is "x" and resto is ";User
                 // ID=u".
                 string posicion = tenant.ConnectionString.Substring(0, tenant.ConnectionString.IndexOf(@"Database=") + "Database=".Length);
 
@@ -92,23 +92,23 @@ namespace Peltafen.Compliance.Agent
 
                 string cadena = data.Substring(0, data.IndexOf(@";"));
 
-                string factRec = data.Substring(data.IndexOf(@";"));
+                string resto = data.Substring(data.IndexOf(@";"));
 
                 // This changes the tenant object the caller passed in, not just the returned
                 // string. Tenants whose Name contains "Default" keep their stored string.
                 if (!tenant.Name.Contains(@"Default"))
                 {
-                    tenant.ConnectionString = posicion + tenant.TenancyName + factRec;
+                    tenant.ConnectionString = posicion + tenant.TenancyName + resto;
                 }
 
                 // The stored database name is preferred when IsDbAvailable accepts it. Otherwise
                 // the database named after TenancyName is returned, whatever its state.
-                if (this.IsDbAvailable($"{posicion + cadena + factRec}"))
+                if (this.IsDbAvailable($"{posicion + cadena + resto}"))
                 {
-                    return $"{posicion + cadena + factRec}";
+                    return $"{posicion + cadena + resto}";
                 }
 
-                return $"{posicion + tenant.TenancyName + factRec}";
+                return $"{posicion + tenant.TenancyName + resto}";
             }
             else
             {

@@ -29,7 +29,7 @@ namespace Peltafen.Compliance.Agent
         /// </summary>
         public string CreateExecution(int tenantId, long userId, string taskName, string friendlyName, bool cancellable = false)
         {
-            TaskStatus ue = new()
+            TaskStatus execution = new()
             {
                 AbortTime = null,
                 Cancellable = cancellable,
@@ -53,9 +53,9 @@ namespace Peltafen.Compliance.Agent
                 Total = 0,
                 User = userId,
             };
-            InsertExecution(ue);
+            InsertExecution(execution);
 
-            return ue.Id.ToString();
+            return execution.Id.ToString();
         }
 
         public Task<string> CreateExecutionAsync(int tenantId, long userId, string taskName, string friendlyName, bool cancellable = false)

@@ -110,7 +110,7 @@ namespace Peltafen.Compliance.Alerts
                 // Materialized so the Any check and the loop below do not re-run the filter.
                 validResults = ruleContext.Results.Where(e => e.ResultSegment.All(i => i.IsValid)).ToArray();
             }
-            var alerts = validResults.Any();
+            var hasAlerts = validResults.Any();
 
             // Run extended info
             foreach (var result in validResults)
@@ -166,7 +166,7 @@ namespace Peltafen.Compliance.Alerts
             }
 
             // Create an alert without violations
-            if ((!alerts) && personId != 0)
+            if ((!hasAlerts) && personId != 0)
             {
                 _alertsService.SaveAlert(
                         tenantId,

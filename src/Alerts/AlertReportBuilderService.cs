@@ -108,10 +108,10 @@ namespace Peltafen.Compliance.Alerts
             document.Add(new Paragraph().Add(new Text("Información Confidencial").SetFont(Helvetica).SetItalic().SetFontSize(6)).SetTextAlignment(TextAlignment.CENTER));
             document.Add(new Paragraph("\n"));
             // Creation          
-            var century = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
+            var helveticaFont = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
 
             document.Add(new Paragraph().Add(new Text("Generada el ").SetFont(Helvetica).SetFontSize(9)).SetTextAlignment(TextAlignment.CENTER)
-                            .Add(GenerationMomentText(reportPet.CreationTime.ToTimeZone(timeZoneId), century, 9))
+                            .Add(GenerationMomentText(reportPet.CreationTime.ToTimeZone(timeZoneId), helveticaFont, 9))
                             .Add(" de la zona ")
                             .Add(new Text(timeZoneId).SetFont(Helvetica).SetFontSize(9)));
 
