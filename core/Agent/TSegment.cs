@@ -21,14 +21,4 @@ namespace Peltafen.Compliance.Agent
             Interlocked.Increment(ref _queries);
         }
     }
-
-    public class TValueHolder<T>
-    {
-        public TValueHolder(T value)
-        {
-            Value = value;
-        }
-
-        public T Value { get; set; }
-    }
 }

@@ -62,16 +62,14 @@ namespace Peltafen.Compliance.Agent
         /// </summary>
         protected void GetImportServiceDirectories(Tenant tenant, out string sourceDirectory, out string backupDirectory)
         {
-            Tenant currentTenant = tenant;
-
-            if (currentTenant == null)
+            if (tenant == null)
             {
                 throw new Exception($"No se encontró el tenant actual.");
             }
 
             if (string.IsNullOrWhiteSpace(tenant.ImportFilesDirectory))
             {
-                throw new Exception($"No se encontraron los directorios por defecto para el tenant '{currentTenant.TenancyName}'.");
+                throw new Exception($"No se encontraron los directorios por defecto para el tenant '{tenant.TenancyName}'.");
             }
 
             sourceDirectory = tenant.ImportFilesDirectory;

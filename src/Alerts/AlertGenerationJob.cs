@@ -225,7 +225,7 @@ namespace Peltafen.Compliance.Alerts
                     // can persist it with the caller's tenant and user stamped.
                     var c = dbcontext.RuleScheduleConfigurations.FirstOrDefault(e => e.Id == config.Id);
                     dbcontext.Entry(c).CurrentValues.SetValues(config);
-                    (dbcontext as ComplianceDbContext).SetTenantUser(c, currentUserTenantId, currentUserId);
+                    dbcontext.SetTenantUser(c, currentUserTenantId, currentUserId);
                     dbcontext.SaveChanges();
                 }
             }

@@ -56,7 +56,7 @@ namespace Peltafen.Compliance.Alerts
 
             Rule.RuleContext[] infoDependentRules = null;
 
-            var latestActivity = _activitiesQuestionaireService.GetLatestActivitiesForCustomer(personId) as IEnumerable<ActivityDto>;
+            var latestActivity = _activitiesQuestionaireService.GetLatestActivitiesForCustomer(personId);
             activityQueryVersionNumbers.AddRange(latestActivity.Select(x => x.QueryVersionNumber));
 
             // Dependent rule info is built only when the customer has activities; otherwise

@@ -39,13 +39,12 @@ namespace Peltafen.Compliance.Alerts
             alarmTimer.Start();
 
             object outcome = null;
-            IndicadorSensibleReporteGenerado reporte = null;
 
             try
             {
                 // A missing or non-numeric id throws here, before either step runs.
                 long? ruleId = Convert.ToInt64(args.GetArgumentValue(ConfigurationIdArgName));
-                reporte = ProcesarIndicadorSensible(args.TenantId, ruleId);
+                ProcesarIndicadorSensible(args.TenantId, ruleId);
 
                 await EjecutaAuditoriaIncumplimientoClientes(args.UserId.Value, ruleId);
                 outcome = "OK";

@@ -489,8 +489,7 @@ namespace Peltafen.Compliance.Alerts
         [HttpPost]
         public async Task LaunchAlertGenerationBackgroundJob(EntityDto<long> input)
         {
-            long vintRuleScheduleConfigurationId = input.Id;
-            var launchRuleScheduleConfiguration = await _ruleScheduleConfigurationRepository.GetAllIncluding(x => x.RuleConfigurations).Where(x => x.Id == vintRuleScheduleConfigurationId).FirstOrDefaultAsync();
+            var launchRuleScheduleConfiguration = await _ruleScheduleConfigurationRepository.GetAllIncluding(x => x.RuleConfigurations).Where(x => x.Id == input.Id).FirstOrDefaultAsync();
 
             _alertGenerationJoblauncher.MonitorTerceroRuleScheduleConfigurationBackgroundJobNow(AbpSession.TenantId, launchRuleScheduleConfiguration.Id, launchRuleScheduleConfiguration.ExecutionType);
         }

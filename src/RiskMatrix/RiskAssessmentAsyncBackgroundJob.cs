@@ -70,7 +70,6 @@ namespace Peltafen.Compliance.RiskMatrix
             try
             {
                 EFComplianceDbStats activityStats = new EFComplianceDbStats();
-                var totalHolder = new Agent.TValueHolder<int>(0);
 
                 EFComplianceDbStats globalStats;
                 using (var stats = new GlobalStatsCollector(riskService.Segment))
@@ -94,7 +93,7 @@ namespace Peltafen.Compliance.RiskMatrix
                     {
                         await riskService.Execute(query, t =>
                         {
-                            var result = threadsvc.Value.ExecuteRiskEvaluation(cntx, config.GetMatrixConfiguration(), t.Record.GetIdValue().AsLong(), config.Method == RiskAssessmentMethodType.Smart);
+                            threadsvc.Value.ExecuteRiskEvaluation(cntx, config.GetMatrixConfiguration(), t.Record.GetIdValue().AsLong(), config.Method == RiskAssessmentMethodType.Smart);
                             Interlocked.Increment(ref total);
                         });
                     }
@@ -137,15 +136,14 @@ namespace Peltafen.Compliance.RiskMatrix
                 }
 
                 sw.Stop();
-                var evaluated = count;
-                record.Success(sw.Elapsed, evaluated);
+                record.Success(sw.Elapsed, count);
                 record.Peformance = new
                 {
                     global = globalStats.ToString(),
                     avg = activityStats.ToString()
                 };
 
-                Logger.Debug($"Total execution time: [{sw.Elapsed}]. Users Evaluated: {evaluated}.");
+                Logger.Debug($"Total execution time: [{sw.Elapsed}]. Users Evaluated: {count}.");
             }
             catch (ValidationException e)
             {

@@ -33,9 +33,8 @@ namespace Peltafen.Compliance.RiskMatrixModule.Dashboard
         public async Task<ChartData[]> GetClientsCountByRiskChartData(ClientsCountByRiskInput input)
         {
 
-            var someDate = input.Date;
-            var initDate = someDate;
-            var endDate = someDate.AddDays(25);
+            var initDate = input.Date;
+            var endDate = initDate.AddDays(25);
 
             return await riskAssessmentRepository_.GetClientsCountByRiskChartDataAsync(AbpSession.GetTenantId(), initDate, endDate, new[] { (int)(input.MatrixConfigurationId ?? 0) });
         }
@@ -47,9 +46,8 @@ namespace Peltafen.Compliance.RiskMatrixModule.Dashboard
 
             PersonTypeDto personType = (PersonTypeDto)Enum.Parse(typeof(PersonTypeDto), $"{input.SelectedPersonType}");
 
-            var someDate = input.Date;
-            var initDate = someDate;
-            var endDate = someDate.AddDays(25);
+            var initDate = input.Date;
+            var endDate = initDate.AddDays(25);
 
             result.Total7Data = await riskAssessmentRepository_.GetClientsCountByRiskAndPersonTypeChartDataAsync(AbpSession.GetTenantId(), (int)personType, initDate, endDate, new[] { (int)(input.MatrixConfigurationId ?? 0) });
 
