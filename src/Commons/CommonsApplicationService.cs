@@ -133,8 +133,8 @@ namespace Peltafen.Compliance.Commons
             // the next line then throws.
             using (CurrentUnitOfWork.DisableFilter(AbpDataFilters.SoftDelete))
             {
-                var _tableDescriptivos = await _descriptiveRepository.FirstOrDefaultAsync(input.Id);
-                _tableDescriptivos.IsDeleted = false;
+                var descriptivo = await _descriptiveRepository.FirstOrDefaultAsync(input.Id);
+                descriptivo.IsDeleted = false;
             }
         }
 

@@ -20,10 +20,10 @@ namespace Peltafen.Compliance.Commons
         /// </summary>
         public static void CreateOrUpdateNumerator(this Numerator numerator, SqlServerApi dbapi)
         {
-            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
+            var connection = dbapi.DbContext.Database.GetDbConnection();
             {
-                if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                sqlhc.Execute(numerator.ToMergeSqlString().Result, numerator);
+                if (connection.State.Equals(ConnectionState.Closed)) { connection.Open(); }
+                connection.Execute(numerator.ToMergeSqlString().Result, numerator);
             }
         }
 
@@ -37,10 +37,10 @@ namespace Peltafen.Compliance.Commons
         public static Numerator GetNextNumerator(this SqlServerApi dbapi, int tenantId, string numeratorId)
         {
             Numerator result = default(Numerator);
-            var sqlhc = dbapi.DbContext.Database.GetDbConnection();
+            var connection = dbapi.DbContext.Database.GetDbConnection();
             {
-                if (sqlhc.State.Equals(ConnectionState.Closed)) { sqlhc.Open(); }
-                result = sqlhc.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result, new { TenantId = tenantId, NumeratorId = numeratorId }).FirstOrDefault();
+                if (connection.State.Equals(ConnectionState.Closed)) { connection.Open(); }
+                result = connection.Query<Numerator>(new Numerator(tenantId, numeratorId).ToSelectSqlString(Numerator.DefaultLookupFilter).Result, new { TenantId = tenantId, NumeratorId = numeratorId }).FirstOrDefault();
             }
             return result;
         }

@@ -48,24 +48,23 @@ namespace Peltafen.Compliance.Parameterization
             var items = GetCountryList();
             if (items.Count == 0) return new ListResultDto<CountryDto>();
 
-            IEnumerable<string> Namee = new[]
+            var names = new List<string>
             {
                 "CH"
             };
-            var Names = Namee.ToList();
             // The literal "País" acts as the "no filter" sentinel; any other value, including an
             // empty string, is matched by substring against each field.
             if (input.Filter != "País")
             {
                 // Contains is case-sensitive ordinal matching, and a null Filter throws here, so
                 // callers must send either the sentinel or a non-null string; a null field does not
-                // match. The Names check does not depend on the item, so a match there keeps every
+                // match. The names check does not depend on the item, so a match there keeps every
                 // country.
                 items = items
                         .Where(i => i.Name?.Contains(input.Filter) == true ||
                                     i.Code?.Contains(input.Filter) == true ||
                                     i.SubCode?.Contains(input.Filter) == true ||
-                                    Names.Exists(x => x.Contains(input.Filter))
+                                    names.Exists(x => x.Contains(input.Filter))
                         )
                         .ToList()
                     ;
@@ -128,10 +127,10 @@ namespace Peltafen.Compliance.Parameterization
         /// </summary>
         public async Task<ListResultDto<string>> GetArgentinianStates()
         {
-            // With caseSensitive false the ternary picks CurrentCulture, a case-sensitive
+            // With ignoreCase false the ternary picks CurrentCulture, a case-sensitive
             // comparer; keys differing only in case would count as distinct.
-            var caseSensitive = false;
-            var comparer = caseSensitive
+            var ignoreCase = false;
+            var comparer = ignoreCase
                                ? StringComparer.OrdinalIgnoreCase
                                : StringComparer.CurrentCulture;
             var dictionary = new Dictionary<string, string>(comparer);
