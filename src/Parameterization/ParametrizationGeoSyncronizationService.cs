@@ -98,9 +98,7 @@ namespace Peltafen.Compliance.Parameterization
                 {
                     try
                     {
-                        IUnitOfWorkCompleteHandle uowManagerTenant = null;
-
-                        uowManagerTenant = IocManager.Instance.Resolve<IUnitOfWorkManager>().Begin(uowOptions);
+                        var tenantUnitOfWork = IocManager.Instance.Resolve<IUnitOfWorkManager>().Begin(uowOptions);
                         // The tenant is set on uowManager.Current, which is the unit of work just
                         // begun on the line above. The context resolved next is bound to that
                         // tenant, so this call must stay before GetDbContext.
@@ -167,21 +165,13 @@ namespace Peltafen.Compliance.Parameterization
                                     .Select(s => s.Id)
                                     .AsParallel();
 
-                                // Holds the country Id that the state and city queries filter on.
-                                // stateId is never read.
-                                var tupleIds = new
-                                {
-                                    countryId = country.Id,
-                                    stateId = 0L
-                                };
-
                                 // Unlike the country query, this one ignores query filters, so
                                 // states are matched by Id, CountryId and IsDeleted alone.
                                 var statesParallel = statesAllIds.Intersect(
                                     dbTenant.States
                                     .AsNoTracking()
                                     .IgnoreQueryFilters()
-                                    .Where(w => w.CountryId == tupleIds.countryId)
+                                    .Where(w => w.CountryId == country.Id)
                                     .Where(w => !w.IsDeleted)
                                     .Select(s => s.Id)
                                     .AsParallel()
@@ -203,7 +193,7 @@ namespace Peltafen.Compliance.Parameterization
                                         // so a matched row hidden by the tenant filter is found too.
                                         var stateEntry = dbTenant.States
                                             .IgnoreQueryFilters()
-                                            .Where(w => w.CountryId == tupleIds.countryId)
+                                            .Where(w => w.CountryId == country.Id)
                                             .Where(w => w.Id == stateId)
                                             .Select(s => s)
                                             .AsParallel()
@@ -216,7 +206,7 @@ namespace Peltafen.Compliance.Parameterization
                                         await dbTenant.SaveChangesAsync();
 
                                         var citiesAllIds = citiesList
-                                            .Where(w => w.CountryId == tupleIds.countryId)
+                                            .Where(w => w.CountryId == country.Id)
                                             .Where(w => w.StateId == state.Id)
                                             .Select(s => s.Id)
                                             .AsParallel();
@@ -290,9 +280,9 @@ namespace Peltafen.Compliance.Parameterization
 
                         // The unit of work is completed before the context is disposed. A tenant
                         // that throws skips this line and the disposals after it.
-                        await uowManagerTenant.CompleteAsync();
+                        await tenantUnitOfWork.CompleteAsync();
                         dbTenant.Dispose();
-                        uowManagerTenant.Dispose();
+                        tenantUnitOfWork.Dispose();
 
                     }
                     catch (Exception)

@@ -93,7 +93,7 @@ namespace Peltafen.Compliance.MultiTenancy.HostDashboard
                 // the first weekday after them for a first bucket that starts mid-week; a week with no
                 // rows still gets a record with amount 0.
                 var weekEnd = weekStart.AddDays(7 + ((int)firstDayOfWeek - (int)weekStart.DayOfWeek + 7) % 7);
-                var weeklyAmount = incomeStastistics.Where(d => d.Date >= weekStart && d.Date < weekEnd).Sum(s => s.Amount); ;
+                var weeklyAmount = incomeStastistics.Where(d => d.Date >= weekStart && d.Date < weekEnd).Sum(s => s.Amount);
 
                 weeklyStastistics.Add(new IncomeStastistic
                 {
